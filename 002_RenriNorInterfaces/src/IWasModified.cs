@@ -1,0 +1,17 @@
+namespace RenriNor.Interfaces
+{
+    
+    
+    /// <summary>
+    /// Tracks unsaved changes until ClearWasModified is called.
+    /// </summary>
+    public interface IWasModified
+    {
+        bool WasModified
+        {
+            get;
+        }
+        
+        void ClearWasModified();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace EmbeddedData
+{
+	class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

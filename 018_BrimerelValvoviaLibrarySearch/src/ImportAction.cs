@@ -1,0 +1,23 @@
+namespace BrimerelValvovia.LibrarySearch
+{
+    /// <summary>
+    /// Enum for ImportAction
+    /// </summary>
+    public enum ImportAction
+    {
+        /// <summary>
+        /// Reading source file
+        /// </summary>
+        Reading = 0,
+
+        /// <summary>
+        /// Validating entry
+        /// </summary>
+        Validating = 1,
+
+        /// <summary>
+        /// Importing spectrum and writing to library
+        /// </summary>
+        Importing = 2
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+using System.Windows;
+using System.Diagnostics.CodeAnalysis;
+
+namespace BrimerelValvovia.UIComponents.Events
+{
+    [ExcludeFromCodeCoverage]
+    public class LibraryStatisticsPaneReopenEvent:PubSubEvent<Visibility>
+    {
+    }
+}
