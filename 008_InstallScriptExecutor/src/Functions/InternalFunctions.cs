@@ -36,9 +36,9 @@ namespace InstallScriptExecutor.Functions
                 bool isRightSection = false;
                 bool isValueRetrieved = false;
                 string chunkOfText = reader.ReadLine();
-                // Stops at the first empty line or at any line that is neither a [section] nor
-                // name=value, so values after a blank line are never reached.
-                while (!string.IsNullOrEmpty(chunkOfText) && (chunkOfText.StartsWith("[") || chunkOfText.Contains("=")) && !isValueRetrieved)
+                // Blank lines between sections are skipped; stops at the end of the file or at any
+                // line that is neither a [section] nor name=value.
+                while (chunkOfText != null && (chunkOfText.Length == 0 || chunkOfText.StartsWith("[") || chunkOfText.Contains("=")) && !isValueRetrieved)
                 {
                     //Are we entering the RIGHT section?
                     if (!isRightSection && chunkOfText.StartsWith("[") && chunkOfText.Replace("[", "").Replace("]", "").Equals(sectionname))
