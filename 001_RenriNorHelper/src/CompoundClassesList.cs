@@ -44,10 +44,10 @@ namespace RenriNor.Helper
             foreach(CompoundClass compoundClass in Enum.GetValues(typeof(CompoundClass)))
             {
                 // None is left out so it never appears as a selectable class.
-                if(compoundClass == CompoundClass.None)
+                if(compoundClass == CompoundClass.Uknown)
                     continue;
                 // The id is the enum value narrowed to short.
-                yield return new CompoundClassDescription((short)compoundClass, compoundClass, compoundClass.GetDisplayName(), compoundClass.GetOrder());
+                yield return new CompoundClassDescription((short)compoundClass, compoundClass, compoundClass.GetDescription(), compoundClass.GetOrder());
             }
             
         }

@@ -35,8 +35,8 @@ namespace RenriNor.Helper
         {
             // The type name is written first so LoadStreamable can recreate the same type before
             // reading its data.
-            Internalisation.Write(GetTypeName(streamable), writer);
-            streamable.Save(writer);
+            Helpers.StringToStream16(GetTypeName(streamable), writer);
+            streamable.SaveToStream(writer);
         }
 
         public static bool IsStreamable(string typeName)
@@ -53,7 +53,7 @@ namespace RenriNor.Helper
         public static IStreamable LoadStreamable(BinaryReader reader)
         {
             // Reads the type name written by SaveStreamable; the two must stay in the same order.
-            var typeName = Internalisation.Read<string>(reader, Internalisation.VersionStamp);
+            var typeName = Helpers.StringFromStream16(reader);
             return LoadStreamable(reader, typeName);
         }
 
@@ -68,7 +68,7 @@ namespace RenriNor.Helper
             if (streamable == null)
                 throw new TypeLoadException("Stored class is not IStreambale type.");
             // The reader must be positioned right after the type name.
-            streamable.Load(reader);
+            streamable.LoadFromStream(reader);
             return streamable;
         }
     }

@@ -3,7 +3,6 @@ using System.Text ;
 using System.Text.RegularExpressions ; 
 using System.Collections.Generic;
 using System.Linq;
-using RenriNor.Utility.TypeHelper;
 
 using RenriNor.RtfParser;
 namespace RenriNor.Helper 
@@ -131,10 +130,10 @@ namespace RenriNor.Helper
 
                // The longer variants below are checked after this plain case. Each one only
                // touches a "<BR>" that sits directly before its closing tags.
-               string t =  s.ReplaceString( "<BR></P>" , "</P>" ) ;
-               t =  t.ReplaceString( "<BR></SUP></P>" ,  "</SUP></P>" ) ;
-               t =  t.ReplaceString( "<BR></SUB></P>" ,  "</SUB></P>" ) ;
-               t =  t.ReplaceString( "<BR></FONT></P>" ,  "</FONT></P>" ) ;
+               string t =  Helpers.ReplaceText( s, "<BR></P>" , "</P>" ) ;
+               t =  Helpers.ReplaceText( t, "<BR></SUP></P>" ,  "</SUP></P>" ) ;
+               t =  Helpers.ReplaceText( t, "<BR></SUB></P>" ,  "</SUB></P>" ) ;
+               t =  Helpers.ReplaceText( t, "<BR></FONT></P>" ,  "</FONT></P>" ) ;
                
 
                return  t ;

@@ -28,12 +28,12 @@ namespace RenriNor.Helper
 
 		public void SaveToStream(BinaryWriter writer)
 		{
-			StreamHelper.saveString(_data, writer);
+			Helpers.StringToStream8(_data, writer);
 		}
 
 		public void LoadFromStream(BinaryReader reader)
 		{
-			_data = StreamHelper.loadString(reader, 7400);
+			_data = Helpers.StringFromStream8(reader, 7400);
 		}
 
 		public void SaveToStream(BinaryWriter writer, StreamableVersion requiredVersion)

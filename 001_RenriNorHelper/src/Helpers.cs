@@ -46,14 +46,14 @@ namespace RenriNor.Helper
 		#endregion
 
 		/// <summary>
-		/// In ccNever mode an earlier true state is kept. Every other mode returns newState.
+		/// In Or mode an earlier true state is kept. Every other mode returns newState.
 		/// </summary>
 		public static bool CopyWasModified(
 		bool oldState, bool newState,
 		CopyMode mode)
 		{
-			if (mode == CopyMode.ccAlways) return newState;
-			if (mode == CopyMode.ccNever) return oldState || newState;
+			if (mode == CopyMode.Copy) return newState;
+			if (mode == CopyMode.Or) return oldState || newState;
 			return newState;
 		}
 
@@ -187,6 +187,20 @@ namespace RenriNor.Helper
 			writer.Write(value.Revision);
 		}
 
+		public static void WriteHeader(ref CaptionedStreamableVersion version, BinaryWriter writer, string magicHeader)
+		{
+			version.WriteStreamVersion(writer, magicHeader);
+		}
+
+		/// <summary>
+		/// Returns 0 for a foreign header, otherwise the read version as main * 10000 + secondary * 100 + patch.
+		/// </summary>
+		public static int ReadHeader(ref CaptionedStreamableVersion current, BinaryReader reader, string magicHeader, ref CaptionedStreamableVersion dataVersion)
+		{
+			if (current.CheckReadStreamVersion(reader, magicHeader, out dataVersion) > current.CompatibilityKey) return 0;
+			return dataVersion.MainVer * 10000 + dataVersion.SecVer * 100 + dataVersion.Patch;
+		}
+
 		public static Version VersionFromStream(BinaryReader reader)
 		{
 			var Result = new Version(
@@ -268,7 +282,7 @@ namespace RenriNor.Helper
 				byte[] bytesInStream;
 				using (BinaryWriter mzBinaryWriter = new BinaryWriter(memoryStream))
 				{
-					content.Write(mzBinaryWriter);
+					content.SaveToStream(mzBinaryWriter);
 				}
 				// получаем массив байт из памяти
 				bytesInStream = memoryStream.ToArray();
@@ -297,7 +311,7 @@ namespace RenriNor.Helper
 				// Read from memory stream 
 				using (BinaryReader mzBinaryReader = new BinaryReader(memoryStream))
 				{
-					content.Read(mzBinaryReader);
+					content.LoadFromStream(mzBinaryReader);
 				}
 			}
 		}

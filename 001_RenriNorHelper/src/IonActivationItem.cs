@@ -112,7 +112,7 @@ namespace RenriNor.Helper
             {
                 // An item with only a relative value does not count as defined. It needs an
                 // absolute value and an activation type other than Undefined.
-                return (this.HasBothValues || this.HasAbsoluteValue) && this.IonActivation != IonActivation.Undefined;
+                return (this.HasBothValues || this.HasAbsoluteValue) && this.IonActivation != IonActivation.Unknown;
             }
         }
         #endregion
@@ -124,7 +124,7 @@ namespace RenriNor.Helper
         {
             get
             {
-                return (this.IonActivation != IonActivation.Undefined);
+                return (this.IonActivation != IonActivation.Unknown);
             }
         }
         #endregion
@@ -137,7 +137,7 @@ namespace RenriNor.Helper
             get
             {
                 // If the activation type is Undefined, this is false even when a number is stored.
-                return this.IonActivation != IonActivation.Undefined && this.RelativeValue != UndefinedValue;
+                return this.IonActivation != IonActivation.Unknown && this.RelativeValue != UndefinedValue;
             }
         }
         #endregion
@@ -149,7 +149,7 @@ namespace RenriNor.Helper
         {
             get
             {
-                return this.IonActivation != IonActivation.Undefined && this.AbsoluteValue != UndefinedValue;
+                return this.IonActivation != IonActivation.Unknown && this.AbsoluteValue != UndefinedValue;
             }
         }
         #endregion

@@ -67,7 +67,7 @@ namespace RenriNor.Helper
         {
             get
             {
-                return Items.Select(item => item.RelativeEnergy);
+                return Items.Select(item => item.RelativeValue);
             }
         }
 
@@ -78,7 +78,7 @@ namespace RenriNor.Helper
         {
             get
             {
-                return Items.Select(item => item.AbsoluteEnergy);
+                return Items.Select(item => item.AbsoluteValue);
             }
         }
 
@@ -90,7 +90,7 @@ namespace RenriNor.Helper
             get
             {
                 // False for an empty collection, and false if any single item lacks an activation.
-                return _data.Count > 0 && _data.All(x => x.HasIonActivation);
+                return _data.Count > 0 && _data.All(x => x.IsIonActivation);
             }
         }
 
@@ -115,7 +115,7 @@ namespace RenriNor.Helper
                 // A single item counts only if its own HasIonActivation is true.
                 if (_data.Count == 1)
                 {
-                    return _data[0].HasIonActivation;
+                    return _data[0].IsIonActivation;
                 }
                 return false;
             }
@@ -174,7 +174,7 @@ namespace RenriNor.Helper
         {
             // Each source item is rebuilt from its three values, so the copy and the source never
             // share an item and later edits to one are not seen in the other.
-            _data = src.Items.Select(x => new IonActivationItem(x.IonActivation, x.RelativeEnergy, x.AbsoluteEnergy)).ToList();
+            _data = src.Items.Select(x => new IonActivationItem(x.IonActivation, x.RelativeValue, x.AbsoluteValue)).ToList();
             // Handlers are attached only to the new items. Handlers on items held before the call
             // are left attached.
             foreach (var item in _data)
@@ -214,8 +214,8 @@ namespace RenriNor.Helper
             var item = new IonActivationItem
                                 {
                                     IonActivation = ionActivation,
-                                    AbsoluteEnergy = -1,
-                                    RelativeEnergy = relativeEnergy
+                                    AbsoluteValue = -1,
+                                    RelativeValue = relativeEnergy
                                 };
             Add(item);
         }
@@ -258,7 +258,7 @@ namespace RenriNor.Helper
             // Items are copied rather than shared, and duplicates are kept, unlike in Union.
             foreach (var ia in ionActivations.Items)
             {
-                var item = new IonActivationItem(ia.IonActivation, ia.RelativeEnergy, ia.AbsoluteEnergy);
+                var item = new IonActivationItem(ia.IonActivation, ia.RelativeValue, ia.AbsoluteValue);
                 item.PropertyChanged += ElmOnPropertyChanged;
                 _data.Add(item);
             }
@@ -275,7 +275,7 @@ namespace RenriNor.Helper
             // The item is written back to its slot after the change. No collection-level event is
             // raised here; any notification comes from the item itself.
             IonActivationItem item = _data[idx];
-            item.RelativeEnergy = value;
+            item.RelativeValue = value;
             _data[idx] = item;
         }
 
@@ -287,7 +287,7 @@ namespace RenriNor.Helper
         public void SetAbsoluteEnergy(int idx, double value)
         {
             IonActivationItem item = _data[idx];
-            item.AbsoluteEnergy = value;
+            item.AbsoluteValue = value;
             _data[idx] = item;
         }
 
@@ -331,7 +331,7 @@ namespace RenriNor.Helper
             // Enumerable.Union keeps the items already held first, in their order, and then adds
             // incoming items that TupleComparer does not match to any earlier one. Incoming items
             // are taken in as they are, not copied, so they end up shared with the source.
-            var data2 = _data.Union(items, new TupleComparer()).ToList();
+            var data2 = _data.Union(items, new IonActivationItemComparer()).ToList();
             // Handlers are detached from every old item and attached to every merged one, so each
             // kept item ends up with exactly one subscription.
             foreach (var item in _data)
@@ -535,7 +535,7 @@ namespace RenriNor.Helper
                     last = item.IonActivation;
                     // The first entry is formatted with an extra flag that the later entries never
                     // get.
-                    res.Append(IonActivationItem.Format(item, true, true, false, false));
+                    res.Append(item.ToString(true, true, false, false));
                 }
                 else
                 {
@@ -545,11 +545,11 @@ namespace RenriNor.Helper
                     if (last != item.IonActivation)
                     {
                         last = item.IonActivation;
-                        res.Append(string.Format("; {0}", IonActivationItem.Format(item, true, false, false, false)));
+                        res.Append(string.Format("; {0}", item.ToString(true, false, false, false)));
                     }
                     else
                     {
-                        res.Append(string.Format("; {0}", IonActivationItem.Format(item, false, false, false, false)));
+                        res.Append(string.Format("; {0}", item.ToString(false, false, false, false)));
                     }
                 }
             }

@@ -39,7 +39,7 @@ namespace RenriNor.Helper
                 var orig = data[i];
                 if (orig is IDeepCloneable)
                 {
-                    result.data[i] = (T)((IDeepCloneable)orig).Clone();
+                    result.data[i] = (T)((IDeepCloneable)orig).DeepClone();
                 }
                 else if (orig is ValueType)
                 {

@@ -3,7 +3,6 @@ namespace RenriNor.Helper
     using System.Collections.Generic;
     using System.Linq;
 
-    using RenriNor.Interface;
 
     public partial class SavGolSmooth : IFilter1D
     {

@@ -642,6 +642,33 @@ namespace RenriNor.Helper
             if (i == n) W[n - 1] = n;
         }
 
+        public static double Round(double value, int digits)
+        {
+            return Math.Round(value, digits);
+        }
+
+        /// <summary>
+        /// Pearson correlation of the common length of x and y; 0 when fewer than two pairs or a
+        /// variance is zero.
+        /// </summary>
+        public static double Correlation(double[] x, double[] y)
+        {
+            int n = Math.Min(x.Length, y.Length);
+            if (n < 2) return 0.0;
+            double mx = 0.0, my = 0.0;
+            for (int i = 0; i < n; i++) { mx += x[i]; my += y[i]; }
+            mx /= n;
+            my /= n;
+            double sxy = 0.0, sxx = 0.0, syy = 0.0;
+            for (int i = 0; i < n; i++)
+            {
+                sxy += (x[i] - mx) * (y[i] - my);
+                sxx += (x[i] - mx) * (x[i] - mx);
+                syy += (y[i] - my) * (y[i] - my);
+            }
+            return sxx == 0.0 || syy == 0.0 ? 0.0 : sxy / Math.Sqrt(sxx * syy);
+        }
+
         /// <summary>
         /// Least squares linear regression for y=a+bx
         /// </summary>

@@ -4,7 +4,6 @@ namespace RenriNor.Helper
     using System.Collections.Generic;
     using System.Linq;
 
-    using RenriNor.Interface;
 
     public class TopHatFilter : IFilter1D
     {
