@@ -61,7 +61,7 @@ namespace RenriNor.MassFrontier.Tolerance
             AccurateMass50 result = default(AccurateMass50);
             result.Precision = AccuracyUnit50.MMU;
             result.Resolution = ResolutionType50.UnitResolution;
-            switch (tolerance.Accuracy.Unit)
+            switch (tolerance.AccuracyUnit)
             {
                 case AccuracyUnit.Unit:
                     result.Resolution = ResolutionType50.UnitResolution;
@@ -71,26 +71,26 @@ namespace RenriNor.MassFrontier.Tolerance
                     result.Resolution = ResolutionType50.MassResolution;
                     result.ResolutionUnit = AccuracyUnit50.MMU;
                     // Doubles the half-width and converts to mmu: 0.005 amu gives 10 mmu.
-                    result.MMUResolution = 2.0 * tolerance.Accuracy.Value * 1000.0;
+                    result.MMUResolution = 2.0 * tolerance.Accuracy * 1000.0;
                     break;
 
                 case AccuracyUnit.MMU:
                     result.Resolution = ResolutionType50.MassResolution;
                     result.ResolutionUnit = AccuracyUnit50.MMU;
-                    result.MMUResolution = tolerance.Accuracy.Value * 2.0;
+                    result.MMUResolution = tolerance.Accuracy * 2.0;
                     break;
 
                 case AccuracyUnit.ResPower:
                     result.Resolution = ResolutionType50.ResolvingPower;
                     // This halves the value where other units double it, so converting back with 2
                     // * ResPower restores the original value.
-                    result.ResPower = tolerance.Accuracy.Value / 2.0;
+                    result.ResPower = tolerance.Accuracy / 2.0;
                     break;
 
                 case AccuracyUnit.PPM:
                     result.Resolution = ResolutionType50.MassResolution;
                     result.ResolutionUnit = AccuracyUnit50.PPM;
-                    result.PPMResolution = tolerance.Accuracy.Value * 2.0;
+                    result.PPMResolution = tolerance.Accuracy * 2.0;
                     break;
             }
             if (tolerance.MinIsotopicPeakHeightMeasured)
@@ -117,18 +117,18 @@ namespace RenriNor.MassFrontier.Tolerance
             MSToleranceSetting mSToleranceSetting = new MSToleranceSetting();
             if (defaultValue != null)
             {
-                mSToleranceSetting.Update(defaultValue);
+                mSToleranceSetting.Copy(defaultValue);
             }
             switch (this.Resolution)
             {
                 case ResolutionType50.UnitResolution:
-                    mSToleranceSetting.Accuracy.Value = 0.5;
-                    mSToleranceSetting.Accuracy.Unit = AccuracyUnit.Unit;
+                    mSToleranceSetting.Accuracy = 0.5;
+                    mSToleranceSetting.AccuracyUnit = AccuracyUnit.Unit;
                     break;
 
                 case ResolutionType50.ResolvingPower:
-                    mSToleranceSetting.Accuracy.Value = 2.0 * this.ResPower;
-                    mSToleranceSetting.Accuracy.Unit = AccuracyUnit.ResPower;
+                    mSToleranceSetting.Accuracy = 2.0 * this.ResPower;
+                    mSToleranceSetting.AccuracyUnit = AccuracyUnit.ResPower;
                     break;
 
                 case ResolutionType50.MassResolution:
@@ -138,13 +138,13 @@ namespace RenriNor.MassFrontier.Tolerance
                             // Halving is not applied here, so a round trip through AMU or MMU does
                             // not return the starting value. MMU 5 becomes MMUResolution 10 and
                             // then 20.
-                            mSToleranceSetting.Accuracy.Value = 2.0 * this.MMUResolution;
-                            mSToleranceSetting.Accuracy.Unit = AccuracyUnit.MMU;
+                            mSToleranceSetting.Accuracy = 2.0 * this.MMUResolution;
+                            mSToleranceSetting.AccuracyUnit = AccuracyUnit.MMU;
                             break;
 
                         case AccuracyUnit50.PPM:
-                            mSToleranceSetting.Accuracy.Value = 2.0 * this.PPMResolution;
-                            mSToleranceSetting.Accuracy.Unit = AccuracyUnit.PPM;
+                            mSToleranceSetting.Accuracy = 2.0 * this.PPMResolution;
+                            mSToleranceSetting.AccuracyUnit = AccuracyUnit.PPM;
                             break;
                     }
                     break;

@@ -35,6 +35,9 @@ namespace RenriNor.MassFrontier.Tolerance
         public Boolean ShowAccuracy { get; set; }
         public Boolean ShowResolution { get; set; }
 
+        public Boolean MinIsotopicPeakHeightMeasured { get; set; }
+        public IsotopicPeakHeightMemoryPrecision MinIsotopicPeakHeightMemoryPrecision { get; set; }
+
         protected override MSToleranceSetting SetDefault()
         {
             Digits = 2;
@@ -83,6 +86,8 @@ namespace RenriNor.MassFrontier.Tolerance
             DeltaMassUnit = source.DeltaMassUnit;
             ShowAccuracy = source.ShowAccuracy;
             ShowResolution = source.ShowResolution;
+            MinIsotopicPeakHeightMeasured = source.MinIsotopicPeakHeightMeasured;
+            MinIsotopicPeakHeightMemoryPrecision = source.MinIsotopicPeakHeightMemoryPrecision;
         }
 
         #region ToString
@@ -96,7 +101,7 @@ namespace RenriNor.MassFrontier.Tolerance
             var p = 0;
             if (DigitsAuto)
             {
-                p = mass.ComputeDigits(GetAccuracy(mass), AccuracyUnit.AMU);
+                p = MSTolerance.GetPrecision(mass, GetAccuracy(mass), AccuracyUnit.AMU);
             }
             else
             {
@@ -112,7 +117,7 @@ namespace RenriNor.MassFrontier.Tolerance
             var p = 0;
             if (DigitsAuto)
             {
-                p = mass.ComputeDigits(amuAccuracy, AccuracyUnit.AMU);
+                p = MSTolerance.GetPrecision(mass, amuAccuracy, AccuracyUnit.AMU);
             }
             else
             {
@@ -126,7 +131,7 @@ namespace RenriNor.MassFrontier.Tolerance
             var p = 0;
             if (DigitsAuto)
             {
-                p = mass.ComputeDigits(GetAccuracy(mass), AccuracyUnit.AMU);
+                p = MSTolerance.GetPrecision(mass, GetAccuracy(mass), AccuracyUnit.AMU);
             }
             else
             {
@@ -144,12 +149,12 @@ namespace RenriNor.MassFrontier.Tolerance
 
         public string AccuracyToString(double accuracy)
         {
-            return accuracy.AccuracyToString(AccuracyUnit);
+            return MSTolerance.AccuracyToString(accuracy, AccuracyUnit);
         }
 
         public string AccuracyToString(double accuracy, double mz, bool useUnit = true)
         {
-            return accuracy.AccuracyToString(mz, AccuracyUnit, useUnit);
+            return MSTolerance.AccuracyToStringWithUnit(accuracy, mz, AccuracyUnit, useUnit);
         }
 
         /// <summary>
@@ -158,7 +163,7 @@ namespace RenriNor.MassFrontier.Tolerance
         /// </summary>
         public string DeltaMassToString(double accuracy, double mz, bool useUnit = true)
         {
-            return accuracy.AccuracyToString(mz, DeltaMassUnit, useUnit);
+            return MSTolerance.AccuracyToStringWithUnit(accuracy, mz, DeltaMassUnit, useUnit);
         }
 
         public string DeltaMassToString(double mass, double delta, double amuAccuracy)
@@ -166,7 +171,7 @@ namespace RenriNor.MassFrontier.Tolerance
             var p = 0;
             if (DigitsAuto)
             {
-                p = mass.ComputeDigits(amuAccuracy, AccuracyUnit.AMU);
+                p = MSTolerance.GetPrecision(mass, amuAccuracy, AccuracyUnit.AMU);
             }
             else
             {
@@ -182,7 +187,7 @@ namespace RenriNor.MassFrontier.Tolerance
 
         public double GetAccuracy(double mass)
         {
-            return mass.GetAccuracy(Accuracy, AccuracyUnit);
+            return MSTolerance.GetAccuracy(mass, Accuracy, AccuracyUnit);
         }
 
         /// <summary>
@@ -193,7 +198,7 @@ namespace RenriNor.MassFrontier.Tolerance
         {
             if (DigitsAuto)
             {
-                return accuracy.ComputeDigits(AccuracyUnit);
+                return MSTolerance.GetPrecision(accuracy, AccuracyUnit);
             }
             return Digits;
         }

@@ -8,7 +8,8 @@ namespace RenriNor.MassFrontier.Tolerance
         MMU = 0,
         PPM = 1,
         AMU = 2,
-        Unit = 3
+        Unit = 3,
+        DIG = 4
     }
 
     public enum ResolutionType50
