@@ -1,0 +1,25 @@
+// Stand-in for the vendor's scan-filter enumerations (BrimerelValvovia.CommonCore.Data.FilterEnums),
+// written from the callers in this repository; the values are what ScanDefinition.FromString parses.
+namespace BrimerelValvovia.CommonCore.Data.FilterEnums
+{
+    public enum MassAnalyzerType { Any, MassAnalyzerITMS, MassAnalyzerTQMS, MassAnalyzerSQMS, MassAnalyzerTOFMS, MassAnalyzerFTMS, MassAnalyzerSector }
+
+    public enum PolarityType { Negative, Positive, Any }
+
+    public enum ScanDataType { Centroid, Profile, Any }
+
+    public enum IonizationModeType
+    {
+        ElectronImpact, ChemicalIonization, FastAtomBombardment, ElectroSpray, AtmosphericPressureChemicalIonization,
+        NanoSpray, ThermoSpray, FieldDesorption, MatrixAssistedLaserDesorptionIonization, GlowDischarge, Any
+    }
+
+    public enum ActivationType
+    {
+        CollisionInducedDissociation, MultiPhotonDissociation, ElectronCaptureDissociation, PQD, ElectronTransferDissociation,
+        HigherEnergyCollisionalDissociation, Any, SAactivation, ProtonTransferReaction, NegativeProtonTransferReaction,
+        NegativeElectronTransferDissociation, UltraVioletPhotoDissociation
+    }
+
+    public enum ScanModeType { Full, Zoom, Sim, Srm, Crm, Q1Ms, Q3Ms, Any }
+}
