@@ -21,6 +21,7 @@ namespace ObviLix
 	public class CustomBootstrapper : BootstrapperApplication
 	{
         private bool _engineDetectionComplete;
+        private bool _engineApplyComplete;
         public MsiException PackageException;
 
         #region Public Properties
@@ -60,6 +61,11 @@ namespace ObviLix
         public bool IsRebootRequired { get; set; }
 
         public bool UserTriggerReboot { get; set; }
+
+        /// <summary>
+        /// Set by the Cancel button; the next package or MSI message callback answers Cancel.
+        /// </summary>
+        public bool CancelRequested { get; set; }
 
         private MainWindow MainWindow { get; set; }
 
@@ -109,12 +115,14 @@ namespace ObviLix
                         // InstallerFinalResult already holds.
                         if (string.IsNullOrEmpty(CustomValidationResult))
                         {
-                            // Only a plain install marks everything. Modify and uninstall keep the
-                            // states set from detection and config.
-                            if (RequestedActionCommand == LaunchAction.Install)
-                                MsiBundle.MarkEverythingToInstall();
+                            // No screen sets the requested states in a silent run, so they are set
+                            // here the way the screen of each action sets them.
+                            SetSilentRequestedStates();
                             RegisterOperationEvents();
                             StartOperation();
+                            // Plan and Apply go on in the engine, so Run waits for ApplyComplete
+                            // before the finally block quits with the result.
+                            WaitApplyToComplete();
                         }
                         break;
 
@@ -222,6 +230,31 @@ namespace ObviLix
                 RequestedActionCommand = LaunchAction.Uninstall;
             else if (mainPackages.Any(msiPackage => msiPackage.CurrentState == PackageState.Present))
                 RequestedActionCommand = LaunchAction.Modify;
+        }
+
+        /// <summary>
+        /// Install marks every package Present, Uninstall marks everything Absent, Repair repairs
+        /// the packages that are Present, and Modify keeps what is installed.
+        /// </summary>
+        private void SetSilentRequestedStates()
+        {
+            switch (RequestedActionCommand)
+            {
+                case LaunchAction.Install:
+                    MsiBundle.MarkEverythingToInstall();
+                    break;
+                case LaunchAction.Uninstall:
+                    MsiBundle.AllMsiPackages.ForEach(p => p.RequestedState = RequestState.Absent);
+                    MsiBundle.AllMsiFeatures.ForEach(f => f.RequestedState = FeatureState.Absent);
+                    break;
+                case LaunchAction.Repair:
+                    MsiBundle.AllMsiPackages.Where(p => p.CurrentState == PackageState.Present).ToList().ForEach(p => p.RequestedState = RequestState.Repair);
+                    break;
+                case LaunchAction.Modify:
+                    MsiBundle.AllMsiPackages.Where(p => p.CurrentState == PackageState.Present).ToList().ForEach(p => p.RequestedState = RequestState.Present);
+                    MsiBundle.AllMsiFeatures.ForEach(f => f.RequestedState = f.CurrentState);
+                    break;
+            }
         }
 
         private void CheckBootstrapperCustomValidations()
@@ -339,6 +372,16 @@ namespace ObviLix
             }
         }
 
+        private void WaitApplyToComplete()
+        {
+            // Polls once a second, like the detection wait. _engineApplyComplete is set only by
+            // OnApplyComplete.
+            while (!_engineApplyComplete)
+            {
+                Thread.Sleep(1000);
+            }
+        }
+
         private void OnDetectRelatedBundle(object sender, DetectRelatedBundleEventArgs detectedBundle)
         {
         }
@@ -443,11 +486,13 @@ namespace ObviLix
 
         private void OnExecutePackageBegin(object sender, ExecutePackageBeginEventArgs e)
         {
+            if (CancelRequested) e.Result = Result.Cancel;
             LogCurrentStatus($"Package [{MsiBundle.GetPackageName(e.PackageId)}]: Installing.");
         }
 
         private void OnExecuteMsiMessage(object sender, ExecuteMsiMessageEventArgs e)
         {
+            if (CancelRequested) e.Result = Result.Cancel;
             LogCurrentStatus($"MSI Message: {e.Message}.");
         }
 
@@ -488,6 +533,7 @@ namespace ObviLix
             //http://stackoverflow.com/questions/5802753/setting-exit-code-when-using-wix-burn-bundle
             if (e.Restart == ApplyRestart.RestartInitiated || e.Restart == ApplyRestart.RestartRequired)
                 IsRebootRequired = true;
+            _engineApplyComplete = true;
         }
 
         private void OnShutdown(object sender, ShutdownEventArgs e)

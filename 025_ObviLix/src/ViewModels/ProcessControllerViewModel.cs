@@ -391,7 +391,7 @@ namespace ObviLix.ViewModels
                     break;
 
                 case LaunchAction.Modify:
-                    _mainProcessFlowViews.Add(new ModifyMenuViewModel());
+                    _mainProcessFlowViews.Add(new ModifyViewModel());
                     AddFeatureSelectionToQueue();
                     break;
             }
@@ -548,8 +548,8 @@ namespace ObviLix.ViewModels
 
         private void CancelOperation()
         {
-            // Sent with no token-owning Id, so any listener on this token, whichever controller,
-            // gets it.
+            // Sent with no token-owning Id; the operation applier screen, whichever controller holds
+            // it, passes it on to the bootstrapper.
             MessengerInstance.Send(true, "Request.CancelOperation");
         }
     }

@@ -42,6 +42,9 @@ namespace ObviLix.ViewModels
                     // even if the package has one.
                     if (BootstrapperApp.RequestedActionCommand == LaunchAction.Uninstall)
                         MainPackageIqReportPath = "";
+                    // Busy only while the report path is looked up; the Finish button is usable
+                    // again once it is off.
+                    IsBusy = false;
                 }
             }
         }
