@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using RenriNor.Interfaces;
 
 namespace RenriNor.Helper
@@ -66,7 +67,8 @@ namespace RenriNor.Helper
         public int CheckReadStreamVersion(BinaryReader reader, string magicHeader, out CaptionedStreamableVersion ver)
         {
             ver = new CaptionedStreamableVersion(0, 0, 0, magicHeader);
-            if (!string.IsNullOrEmpty(magicHeader) && Helpers.StringFromStream8(reader, MaxHeaderLength) != magicHeader)
+            if (!string.IsNullOrEmpty(magicHeader) && (reader.ReadInt32() != magicHeader.Length
+                || Encoding.ASCII.GetString(reader.ReadBytes(magicHeader.Length)) != magicHeader))
                 return 2;
             ver.MainVer = reader.ReadInt32();
             ver.SecVer = reader.ReadInt32();

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using RenriNor.Helper;
-using RenriNor.Helper.Mappings.EnumMappings;
-using RenriNor.MassFrontier.CommonInfo.ChemDrawSupport;
 using RenriNor.MassFrontier.CommonInfo.Compound;
 
 namespace RenriNor.MassFrontier.CommonInfo.OldFormatMappings
@@ -307,7 +305,7 @@ namespace RenriNor.MassFrontier.CommonInfo.OldFormatMappings
             // or Unspecified when the old data has no matching entry.
             halfIsoWidth = null;
             scanNo = null;
-            ia = IonActivation.Unspecified;
+            ia = IonActivation.Unknown;
             nceEnergy = null;
             foreach (DelphiInfoGroup group in oldInfos.Groups)
             {
@@ -360,7 +358,7 @@ namespace RenriNor.MassFrontier.CommonInfo.OldFormatMappings
                             // Values outside the defined enum members fall back to Unspecified.
                             if (!Enum.IsDefined(typeof(IonActivations), ia))
                             {
-                                ia = IonActivation.Unspecified;
+                                ia = IonActivation.Unknown;
                             }
                         }
                         else if (groupName == "MSMSInfo" && k == "CollisionEnergyType")
@@ -477,7 +475,7 @@ namespace RenriNor.MassFrontier.CommonInfo.OldFormatMappings
                 }
                 catch (Exception)
                 {
-                    ia = IonActivation.Unspecified;
+                    ia = IonActivation.Unknown;
                 }
             }
         }

@@ -246,7 +246,7 @@ namespace RenriNor.MassFrontier.CommonInfo.OldFormatMappings
       if (metaData.MsMsInfo.MassAnalyzerSpecified)
         analyzer = (Analyzer)metaData.MsMsInfo.MassAnalyzer.Id;
       else
-        analyzer = Analyzer.Undefined;
+        analyzer = Analyzer.Unknown;
       //ScanNumber and ParentScanNumber
       if (metaData.ScanInfo.ScanNumberSpecified)
         scanNumber = metaData.ScanInfo.ScanNumber;

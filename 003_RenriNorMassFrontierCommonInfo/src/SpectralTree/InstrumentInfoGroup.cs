@@ -4,6 +4,7 @@ using RenriNor.Helper;
 using RenriNor.Interfaces;
 using RenriNor.MassFrontier.CommonInfo.Base;
 using RenriNor.MassFrontier.XmlMetaData;
+using System.Xml.Serialization;
 
 namespace RenriNor.MassFrontier.CommonInfo.SpectralTree
 {
