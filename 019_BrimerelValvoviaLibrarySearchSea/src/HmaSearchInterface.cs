@@ -674,6 +674,7 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
         /// <summary>
         /// The delete Rt operation
         /// </summary>
-        DeleteRt
+        DeleteRt,
+        ByID
     }
 }

@@ -42,7 +42,10 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
         /// Write a maintenance record.
         /// </summary>
         WriteMaintenaceRecord,
-        UpdateMaintenanceRecord
+        UpdateMaintenanceRecord,
+        Insert,
+        Update,
+        Updating
     }
 
     /// <summary>
@@ -82,7 +85,26 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
         CompoundId,
         mzCloudId,
         ScanFilterFields,
-        Invalid = 27
+        Invalid = 27,
+        MassZ,
+        PrecursorMassZ,
+        RetentionTime,
+        ScanNumber,
+        SpectrumID,
+        SpectralMatch,
+        PrimaryKey,
+        PrimaryKeyRange,
+        SpectralDatabasePrimaryKey,
+        SequentialIndex,
+        SequentialRecord,
+        KeywordSearch,
+        Formula,
+        Filter,
+        PrecursorMz,
+        Curate,
+        LowToHighAccurateMass,
+        All,
+        Unknown
     }
 
     /// <summary>
@@ -97,6 +119,8 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
         /// <summary>
         /// The reverse
         /// </summary>
-        Reverse
+        Reverse,
+        ForwardSearch = Forward,
+        ReverseSearch = Reverse
     }
 }

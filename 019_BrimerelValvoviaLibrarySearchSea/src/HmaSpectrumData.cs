@@ -134,6 +134,7 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
             blobIntensity = new double[0];
             blobAccuracy = new double[0];
             blobResolution = new double[0];
+            blobNoises = new double[0];
             blobFlags = new byte[0];
             blobTopPeak = new double[0];
             Version = 0;

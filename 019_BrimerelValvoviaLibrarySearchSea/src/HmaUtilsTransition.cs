@@ -1,11 +1,9 @@
 using System;
 using System.Data.SQLite;
-using BrimerelValvovia.CommonCore.Data.Extensions;
 using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.CommonCore.Data.Interfaces;
 using BrimerelValvovia.CommonCore.Data;
 using BrimerelValvovia.CommonCore.Data.FilterEnums;
-using BrimerelValvovia.LibrarySearch.SearchCore.Parallel;
 
 namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
 {
