@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.CommonCore.Data.FilterEnums;
+using BrimerelValvovia.CommonCore.PeakDetect;
 
 namespace BrimerelValvovia.SharedServices.Interfaces
 {

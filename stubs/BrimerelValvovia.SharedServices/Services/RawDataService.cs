@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.CommonCore.Data.FilterEnums;
+using BrimerelValvovia.CommonCore.PeakDetect;
 using BrimerelValvovia.CommonCore.RawFileReader;
 using BrimerelValvovia.SharedServices.Interfaces;
 
