@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using BrimerelValvovia.UIComponents.ViewModels;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.ElementalComposition.Enumerations;
 using Prism.Events;

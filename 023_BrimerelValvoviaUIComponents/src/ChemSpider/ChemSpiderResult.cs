@@ -21,7 +21,16 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
 
         public int Results { get; set; }
 
-        public ImageSource ImagePath { get; set; }
+        private object imagePath;
+
+        /// <summary>
+        /// Held as an object so that the class loads without the WPF assemblies.
+        /// </summary>
+        public ImageSource ImagePath
+        {
+            get { return (ImageSource)imagePath; }
+            set { imagePath = value; }
+        }
 
         /// <summary>
         /// Returns a shallow copy, so the copy shares the same ImageSource and strings as the

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -25,6 +26,12 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
         /// Status values after which polling stops. Failed and not-found states count as finished
         /// too, so the results request is still made for them.
         /// </summary>
+        /// <summary>
+        /// Address of the compounds web API, ending in '/'; the setting ChemSpiderBaseAddress
+        /// overrides the public one.
+        /// </summary>
+        public string BaseAddress { get; set; } = ConfigurationManager.AppSettings["ChemSpiderBaseAddress"] ?? "https://api.rsc.org/compounds/v1/";
+
         private readonly HashSet<string> m_finishedStatus = new HashSet<string> { "Suspended", "Failed", "Not Found", "Complete" };
 
         /// <summary>
@@ -56,7 +63,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                 var serializer = new JavaScriptSerializer();
                 content = serializer.Serialize(filter);
 
-                requestUrl = "https://api.rsc.org/compounds/v1/filter/inchikey";
+                requestUrl = BaseAddress + "filter/inchikey";
             }
 
             if (!string.IsNullOrEmpty(smileskey))
@@ -66,7 +73,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                 var serializer = new JavaScriptSerializer();
                 content = serializer.Serialize(filter);
 
-                requestUrl = "https://api.rsc.org/compounds/v1/filter/smiles";
+                requestUrl = BaseAddress + "filter/smiles";
             }
 
             if (!string.IsNullOrEmpty(compoundName))
@@ -78,7 +85,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                 var serializer = new JavaScriptSerializer();
                 content = serializer.Serialize(filter);
 
-                requestUrl = "https://api.rsc.org/compounds/v1/filter/name";
+                requestUrl = BaseAddress + "filter/name";
             }
 
             if (!string.IsNullOrEmpty(formulaName))
@@ -88,7 +95,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                 var serializer = new JavaScriptSerializer();
                 content = serializer.Serialize(filter);
 
-                requestUrl = "https://api.rsc.org/compounds/v1/filter/formula";
+                requestUrl = BaseAddress + "filter/formula";
             }
 
             try
@@ -130,7 +137,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
 
             if ((results != null) && (results.Count() > 0))
             {
-                string urlSegment = "https://api.rsc.org/compounds/v1/records/{0}/details";
+                string urlSegment = BaseAddress + "records/{0}/details";
                 // Limits the fetch count to the number of hits. For example, 10 hits with 5
                 // requested fetches 5, and 10 hits with 20 requested fetches 10. A request of 0
                 // fetches nothing.
@@ -161,7 +168,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                             result.ChemSpiderID = results[k];
                             if (callFromChemSpiderSearch)
                             {
-                                m_getImageResultsUrl = "https://api.rsc.org/compounds/v1/records/{0}/image";
+                                m_getImageResultsUrl = BaseAddress + "records/{0}/image";
                                 var imagequery = string.Format(m_getImageResultsUrl, results[k]);
 
                                 var imageResultsResponseMessage = client.GetAsync(imagequery).Result;
@@ -200,7 +207,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                                             // The BitmapImage refers to the file on disk, which is
                                             // why the picture is saved under the temp folder
                                             // first.
-                                            result.ImagePath = new System.Windows.Media.Imaging.BitmapImage(new Uri(path, UriKind.RelativeOrAbsolute));
+                                            SetImagePath(result, path);
                                             imageData.Dispose();
                                         }
                                         ms.Dispose();
@@ -226,13 +233,21 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
             return chemspiderResults.Take(noOfResultsToDisplay).ToList();
         }
 
+        /// <summary>
+        /// Kept apart from the search so that the search runs without the WPF assemblies.
+        /// </summary>
+        private static void SetImagePath(ChemSpiderResult result, string path)
+        {
+            result.ImagePath = new System.Windows.Media.Imaging.BitmapImage(new Uri(path, UriKind.RelativeOrAbsolute));
+        }
+
         private List<ChemSpiderResult> GetStatusAndResultsFromChemSpiderAsync(HttpClient client, string statusContent, int compoundsToDisplay, bool callFromChemSpiderSearch)
         {
             string queryId = null;
             object[] results = null;
             List<ChemSpiderResult> chemspiderResults = new List<ChemSpiderResult>();
 
-            m_getStatusUrl = "https://api.rsc.org/compounds/v1/filter/{0}/status";
+            m_getStatusUrl = BaseAddress + "filter/{0}/status";
 
             var statusSerializer = new JavaScriptSerializer();
             dynamic queryIDResponseStatus = statusSerializer.Deserialize<object>(statusContent);
@@ -262,7 +277,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                 }
             }
 
-            m_getResultsUrl = "https://api.rsc.org/compounds/v1/filter/{0}/results";
+            m_getResultsUrl = BaseAddress + "filter/{0}/results";
             var resultsUrl = string.Format(m_getResultsUrl, queryId);
 
             var resultsResponseMessage = client.GetAsync(resultsUrl).Result;

@@ -59,7 +59,7 @@ namespace BrimerelValvovia.UIComponents.Classes {
         /// </summary>
         public string GetDefaultMapOptionsFilePath() {
             string mdaasSettingsDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
-            mdaasSettingsDir = System.IO.Path.Combine(mdaasSettingsDir, "Vendor Instruments");
+            mdaasSettingsDir = System.IO.Path.Combine(mdaasSettingsDir, "Brimerel Scientific");
             if (!System.IO.Directory.Exists(mdaasSettingsDir)) {
                 System.IO.Directory.CreateDirectory(mdaasSettingsDir);
             }

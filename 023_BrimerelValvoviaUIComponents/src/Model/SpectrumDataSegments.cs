@@ -9,8 +9,6 @@ using BrimerelValvovia.ElementalComposition;
 
 namespace BrimerelValvovia.UIComponents.Model
 {
-    namespace BrimerelValvovia.UIComponents.Model
-    {
         /// <summary>
         /// Contains the method to create isd from scan object
         /// based on various processes such as segmented scan, 
@@ -360,5 +358,4 @@ namespace BrimerelValvovia.UIComponents.Model
                 }
             }
         }
-    }
 }

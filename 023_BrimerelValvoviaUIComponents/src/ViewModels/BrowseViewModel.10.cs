@@ -24,9 +24,7 @@ using Microsoft.Win32;
 using BrimerelValvovia.CommonCore.Data.Interfaces;
 using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.CommonCore.Data.FilterEnums;
-using BrimerelValvovia.UIComponents.Common;
 using BrimerelValvovia.UIComponents.ViewModels;
-using BrimerelValvovia.UXLibrary.Common.Utility;
 using BrimerelValvovia.SpectralCuration;
 using System.Web.Script.Serialization;
 using BrimerelValvovia.CommonCore.WpfMOLFileIO;
@@ -70,7 +68,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
         private void ApplyPassword()
         {
-            if (dbPassword.PasswordTxt.Password != DatabaseSecurity.Decrypt(DatabaseSecurity.Password, "<password-encryption-key>"))
+            if (dbPassword.PasswordTxt.Password != DatabaseSecurity.Decrypt(DatabaseSecurity.Password, "<encryption-key>"))
             {
                 dbPassword.PasswordErrorLbl.Content = Properties.Resources.PasswordIncorrectValidationMsg;
                 return;

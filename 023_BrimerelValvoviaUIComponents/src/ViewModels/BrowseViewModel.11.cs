@@ -97,12 +97,12 @@ using BrimerelValvovia.ElementalComposition.Interfaces;
                             this.CurrentCuratedHeader = this.CreatePlotHeader(this.CuratedScan);
                             this.CurrentGraphicScan = this.CreateGraphicsScan(this.CuratedScan);
                             IElementalCompositionParams elementalCompositionParams = new ElementalCompositionParams();
-                            string path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Example Vendor", "mzVault"), "UserDefinedElementCompOptions.xml");
+                            string path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Brimerel Scientific", "mzVault"), "UserDefinedElementCompOptions.xml");
                             IElementalCompDataManager elementalCompDataManager = new ElementalCompDataManager();
                             searchOptions = elementalCompDataManager.CreateDefaultElementalCompositionParams();
                             searchOptions.LoadElementalComposition(path);
                             searchOptions.Charge = this.Charge;
-                            ISpectrumDataSegments spectrumDataSegment = new Model.BrimerelValvovia.UIComponents.Model.SpectrumDataSegments();
+                            ISpectrumDataSegments spectrumDataSegment = new Model.SpectrumDataSegments();
                             // The formula is combined with the chosen adduct. An empty result
                             // means the formula could not be read.
                             ObservableCollection<ElementData> elementDatas = curateSpectrum.GetElementsFromFormula(compoundEntry.Formula, SelectedAdduct, 1, 1);

@@ -9,18 +9,11 @@ using System.Windows.Interop;
 using BrimerelValvovia.UIComponents.BaseClasses;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Constants;
-using BrimerelValvovia.UIComponents.Enums;
-using BrimerelValvovia.UIComponents.Extensions;
 using BrimerelValvovia.UIComponents.Interface;
-using BrimerelValvovia.UIComponents.Libraries;
-using BrimerelValvovia.UIComponents.Messages;
-using BrimerelValvovia.UIComponents.ViewControllers;
 using BrimerelValvovia.UIComponents.ViewModels;
 using BrimerelValvovia.UIComponents.Views;
-using BrimerelValvovia.UIComponents.Common;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.UIComponents.Properties;
-using BrimerelValvovia.LibrarySearch.ResultModel;
 using Infragistics.Windows.DockManager.Events;
 using Microsoft.Win32;
 

@@ -16,12 +16,9 @@ using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Constants;
 using BrimerelValvovia.UIComponents.Controls;
 using BrimerelValvovia.UIComponents.Events;
-using BrimerelValvovia.UIComponents.Factories;
 using BrimerelValvovia.UIComponents.Interface;
 using BrimerelValvovia.LibrarySearch;
-using BrimerelValvovia.UIComponents.Programhelpers;
 using BrimerelValvovia.UIComponents.Properties;
-using BrimerelValvovia.UIComponents.Services;
 using BrimerelValvovia.UXLibrary.Common;
 using Panel = System.Windows.Controls.Panel;
 

@@ -12,7 +12,6 @@ using System.Text;
 using BrimerelValvovia.UIComponents.Classes;
 using System.IO;
 using System.Xml.Serialization;
-using BrimerelValvovia.UIComponents.EnumHelper;
 using System.ComponentModel;
 using BrimerelValvovia.UIComponents.Properties;
 

@@ -13,18 +13,14 @@ using System.Web.UI.WebControls;
 using System.Web.Script.Serialization;
 using Infragistics.Windows.Ribbon.Events;
 using BrimerelValvovia.CommonCore.Data.Interfaces;
-using DocumentFormat.OpenXml.Drawing.Charts;
 using BrimerelValvovia.CommonCore.Data.Data;
-using DocumentFormat.OpenXml.Drawing;
 using System.Windows.Documents;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.UIComponents.ChemSpider;
 using BrimerelValvovia.CommonCore.Data;
 using MvvmDialogs;
 using BrimerelValvovia.LibrarySearch;
-using DocumentFormat.OpenXml.Presentation;
 using System.Net.Http;
-using BrimerelValvovia.CommonCore.WpfMOLFileIO.MolFile;
 using BrimerelValvovia.ElementalComposition;
 
 namespace BrimerelValvovia.UIComponents.ViewModels

@@ -10,7 +10,7 @@ using Application = System.Windows.Application;
 using System.Collections.ObjectModel;
 using Prism.Commands;
 using Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using BrimerelValvovia.SharedServices.Interfaces;
 using BrimerelValvovia.CommonCore.WpfPlot;
@@ -20,18 +20,13 @@ using BrimerelValvovia.LibrarySearch;
 using BrimerelValvovia.UIComponents.BaseClasses;
 using BrimerelValvovia.SharedServices;
 using BrimerelValvovia.UIComponents.Classes;
-using BrimerelValvovia.UIComponents.Settings;
 using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.SharedServices.Events;
 using BrimerelValvovia.SharedServices.License;
-using BrimerelValvovia.UIComponents.MassScale.Tolerance;
 using BrimerelValvovia.UIComponents.Interface;
-using DocumentFormat.OpenXml.Wordprocessing;
 using BrimerelValvovia.UIComponents.Events;
-using BrimerelValvovia.UIComponents.Command;
 using System.Data.SQLite;
 using Microsoft.Win32;
-using BrimerelValvovia.UIComponents.Widgets;
 
 namespace BrimerelValvovia.UIComponents.ViewModels
 {

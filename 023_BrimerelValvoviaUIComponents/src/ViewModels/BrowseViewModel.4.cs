@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MvvmDialogs;
 using Prism.Events;
 using BrimerelValvovia.CommonCore.Data.Business;
@@ -30,7 +30,7 @@ using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Interface;
 using BrimerelValvovia.UIComponents.Views;
-using BrimerelValvovia.UIComponents.Model.BrimerelValvovia.UIComponents.Model;
+using BrimerelValvovia.UIComponents.Model;
 
 using BrimerelValvovia.CommonCore.MolFileReader;
 using BrimerelValvovia.CommonCore.Data;

@@ -10,7 +10,6 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     using System.Windows;
     using System.Windows.Controls;
 
-    using BrowserSearch.Utilities;
 
     using Classes;
 
@@ -18,11 +17,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
     using EventArguments;
 
-    using FileIO;
 
-    using FileIO.Enums;
 
-    using MvvmDialogs.ViewModels;
 
     using Prism.Commands;
 
@@ -48,7 +44,6 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     using Color = System.Windows.Media.Color;
     using Colors = System.Windows.Media.Colors;
     using Forms = System.Windows.Forms;
-    using Message = Events.Message;
     using Scan = CommonCore.Data.Business.Scan;
 
     /// <summary>
@@ -311,7 +306,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
                 AddMaintenceEntry(compoundsUpdated, searchDB1, Resources.SpectrumThresholded);
                 
-                DisplayAllEntriesInDatabase(forceUpdate: true);
+                DisplayAllEntriesInDatabase(true);
                 IsDatabaseDirty = true;
                 IsWaitCursor = false;
             }
@@ -509,7 +504,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             {
                 // Any pending edits are saved without prompting before the database is changed, so
                 // the later page reload does not lose them.
-                SaveConfirm(promptResult: false);
+                SaveConfirm(false);
                 // Copying needs exactly one checked record; a missing or non-positive id skips the
                 // copy without any message.
                 var recordId = CheckedRecords.Where(x => x.IsSelected).Select(x => x.CompoundId).FirstOrDefault();
@@ -561,7 +556,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         {
             try
             {
-                SaveConfirm(promptResult: false);
+                SaveConfirm(false);
 
                 int compoundId;
                 if (dbSearch.AddBlankRecord(string.Empty, -1, DataBaseFile, out compoundId))

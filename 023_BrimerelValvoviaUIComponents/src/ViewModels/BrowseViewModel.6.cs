@@ -29,7 +29,7 @@ using BrimerelValvovia.UIComponents.Views;
 using BrimerelValvovia.SharedServices.Services;
 using System.Xml;
 using System.Xml.Linq;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace BrimerelValvovia.UIComponents.ViewModels
 {
@@ -38,6 +38,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     /// </summary>
     public partial class BrowseViewModel : BaseViewModel, IBrowseViewModel, IDataErrorInfo
     {
+        // These fields and properties repeat members that BrowseViewModel.cs, .2 and .3 hold in full;
+        // the repeat stays out of the build.
+#if BROWSEVIEWMODEL_REPEAT
         #region Private Variables
        
         /// <summary>
@@ -402,6 +405,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         /// </summary>
         public bool IsNewLibrary { get; set; }
         #endregion
+#endif
 
         /// <summary>
         /// Initialize RawFileProperties

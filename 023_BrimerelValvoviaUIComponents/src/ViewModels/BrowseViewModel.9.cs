@@ -18,10 +18,7 @@ using BrimerelValvovia.UIComponents.Constants;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Interface;
 using BrimerelValvovia.UIComponents.Properties;
-using BrimerelValvovia.UIComponents.Threads;
 using BrimerelValvovia.UIComponents.BaseClasses;
-using BrimerelValvovia.UIComponents.UserControls;
-using BrimerelValvovia.LibrarySearch.SearchAlgorithms.CommonData;
 using BrimerelValvovia.CommonCore.WpfMOLFileIO;
 using BrimerelValvovia.CommonCore.MolFileReader;
 
@@ -466,7 +463,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             // opens, so every library shares the same tempDBFile.db path.
             if (string.IsNullOrEmpty(ApplicationCache.TempFolderPath) || !Directory.Exists(ApplicationCache.TempFolderPath))
             {
-                string tempFolderPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Contoso Instruments", "mzVault"), DateTime.Now.ToString("dd-MM-yyyy HH-mm-ss-fff"));
+                string tempFolderPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Brimerel Scientific", "mzVault"), DateTime.Now.ToString("dd-MM-yyyy HH-mm-ss-fff"));
                 Directory.CreateDirectory(tempFolderPath);
                 ApplicationCache.TempFolderPath = tempFolderPath;
             }

@@ -16,32 +16,18 @@ using BrimerelValvovia.CommonCore.PlotCore;
 using BrimerelValvovia.CommonCore.WpfMOLFileIO;
 using BrimerelValvovia.ElementalComposition;
 using BrimerelValvovia.ElementalComposition.Interfaces;
-using BrimerelValvovia.ElementalComposition.Layout.Events.Messages;
 using BrimerelValvovia.LibrarySearch;
-using BrimerelValvovia.LibrarySearch.Helpers;
-using BrimerelValvovia.LibrarySearch.Progress;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
-using BrimerelValvovia.LibrarySearch.SearchAlgorithms.Helpers;
 using BrimerelValvovia.SharedServices.Interfaces;
 using BrimerelValvovia.UIComponents.BaseClasses;
 using BrimerelValvovia.UIComponents.Classes;
-using BrimerelValvovia.UIComponents.Classes.Graph;
-using BrimerelValvovia.UIComponents.Commands;
 using BrimerelValvovia.UIComponents.Controls;
-using BrimerelValvovia.UIComponents.Extensions;
 using BrimerelValvovia.UIComponents.EventArguments;
 using BrimerelValvovia.UIComponents.Events;
-using BrimerelValvovia.UIComponents.Helpers;
 using BrimerelValvovia.UIComponents.Interface;
-using BrimerelValvovia.UIComponents.Printing;
 using BrimerelValvovia.UIComponents.Properties;
-using BrimerelValvovia.UIComponents.ProteomeDiscover;
-using BrimerelValvovia.UIComponents.QualBrowser.ViewModels;
-using BrimerelValvovia.UIComponents.ValidationRules;
 using BrimerelValvovia.UIComponents.Views;
-using BrimerelValvovia.UIComponents.XcaliburSequence;
 using BrimerelValvovia.UXLibrary.Common;
-using BrimerelValvovia.UXLibrary.KeyWords;
 
 namespace BrimerelValvovia.UIComponents.ViewModels
 {
@@ -213,7 +199,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             OpenRecentLibraryCommand = new DelegateCommand<object>(OpenRecentLibrary);
             // The aggregator is resolved through the global ServiceLocator, so the container must
             // be configured before this view model is constructed. Otherwise the call fails.
-            eventAggregator = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IEventAggregator>();
+            eventAggregator = CommonServiceLocator.ServiceLocator.Current.GetInstance<IEventAggregator>();
             // These three subscriptions let other views report database edits and security changes
             // back to this view model. Each handler runs on the thread Prism's default
             // subscription uses.

@@ -21,7 +21,7 @@ using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Controls;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Interface;
-using BrimerelValvovia.UIComponents.Model.BrimerelValvovia.UIComponents.Model;
+using BrimerelValvovia.UIComponents.Model;
 using BrimerelValvovia.UIComponents.Properties;
 using BrimerelValvovia.UIComponents.Views;
 using BrimerelValvovia.LibrarySearch;
@@ -465,7 +465,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             SelectedPrecursorToleranceUnit = "ppm";
             PrecursorTolerance = 5.0;
 
-            this.eventAggregator = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IEventAggregator>();
+            this.eventAggregator = CommonServiceLocator.ServiceLocator.Current.GetInstance<IEventAggregator>();
 
             this.isNewCompoundList = isNew;
             this.isNewXcalList = isNewXcal;
@@ -785,7 +785,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
                 // User element-composition options are loaded from a fixed file under the user
                 // profile. They supply the constraints used for recalibration.
-                var pathName = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Example Instruments", "mzVault"), "UserDefinedElementCompOptions.xml");
+                var pathName = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Brimerel Scientific", "mzVault"), "UserDefinedElementCompOptions.xml");
                 var parameters = ((IElementalCompDataManager)new ElementalCompDataManager()).CreateDefaultElementalCompositionParams();
                 parameters.LoadElementalComposition(pathName);
                 foreach (var scan in ms2Spectrum)
@@ -848,7 +848,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
                         var adduct = compoundInformation.Adduct;
 
-                        ISpectrumDataSegments spectrumDataSegments = new BrimerelValvovia.UIComponents.Model.BrimerelValvovia.UIComponents.Model.SpectrumDataSegments();
+                        ISpectrumDataSegments spectrumDataSegments = new BrimerelValvovia.UIComponents.Model.SpectrumDataSegments();
 
                         var elements = curateSpectrum.GetElementsFromFormula(compoundInformation.Formula, adduct );
                         // If the formula and adduct give no elements, recalibration is impossible.

@@ -13,7 +13,7 @@ using BrimerelValvovia.SharedServices;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.EventArguments;
 using BrimerelValvovia.UIComponents.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace BrimerelValvovia.UIComponents.ViewModels
 {

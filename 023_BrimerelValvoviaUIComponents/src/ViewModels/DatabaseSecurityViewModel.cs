@@ -130,7 +130,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             ManageAccessCommand = new DelegateCommand(ManageAccess);
             CloseApplyCommand = new DelegateCommand(HandleApplyCloseCommand);
             CloseConfirmCommand = new DelegateCommand(HandleConfirmCloseCommand);
-            eventAggregator = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IEventAggregator>();
+            eventAggregator = CommonServiceLocator.ServiceLocator.Current.GetInstance<IEventAggregator>();
             if (eventAggregator != null)
             {
                 eventAggregator.GetEvent<DataBaseSecurityEvent>().Subscribe(OnDataBaseSecurityModification);
@@ -251,7 +251,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         {
             if (isConfirmed && parameter == 1 && !string.IsNullOrWhiteSpace(SelectedLibrary))
             {
-                eventAggregator = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IEventAggregator>();
+                eventAggregator = CommonServiceLocator.ServiceLocator.Current.GetInstance<IEventAggregator>();
                 if (eventAggregator != null)
                 {
                     eventAggregator.GetEvent<DatabaseSecuritySaveEvent>().Unsubscribe(SaveDBSecurity);

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using BrimerelValvovia.ElementalComposition;
 using BrimerelValvovia.ElementalComposition.Enumerations;
 using BrimerelValvovia.ElementalComposition.Interfaces;
@@ -513,7 +513,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             // The file lives under the user profile, so each Windows user has their own defaults.
             string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
-            folderPath = Path.Combine(folderPath, "Contoso Instruments");
+            folderPath = Path.Combine(folderPath, "Brimerel Scientific");
             if (!Directory.Exists(folderPath))
             {
                 Directory.CreateDirectory(folderPath);

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Globalization;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.ComponentModel;
 using System.Windows;
 using Prism.Commands;

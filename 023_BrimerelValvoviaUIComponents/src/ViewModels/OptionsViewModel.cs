@@ -2,16 +2,14 @@ using MvvmDialogs;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
-using Prism.Regions;
 using System;
 using System.ComponentModel;
 using System.Windows.Controls;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using BrimerelValvovia.UIComponents.EventArguments;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Properties;
 using System.Windows;
-using BrimerelValvovia.UIComponents.Interfaces;
 using BrimerelValvovia.UIComponents.Classes;
 
 namespace BrimerelValvovia.UIComponents.ViewModels

@@ -7,7 +7,7 @@ using System.Windows.Threading;
 using System.Windows;
 using System.IO;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 
 using BrimerelValvovia.UIComponents.BaseClasses;

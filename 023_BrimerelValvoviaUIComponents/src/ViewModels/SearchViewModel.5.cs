@@ -5,9 +5,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     using Controls;
     using CommonCore.Data;
     using CommonCore.Data.Business;
-    using CommonCore.Element;
     using CommonCore.PlotCore;
-    using CommonCore.RawFileReader;
     using CommonCore.WpfMOLFileIO;
     using LibrarySearch.SearchAlgorithms;
     using LibrarySearch.SearchCore;

@@ -1,9 +1,7 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Prism.Events;
-using Prism.Ioc;
-using BrimerelValvovia.LibrarySearch.Search;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MvvmDialogs;
 using System;
 using System.Collections.Generic;
@@ -19,15 +17,12 @@ using BrimerelValvovia.CommonCore.Data;
 using BrimerelValvovia.CommonCore.MassPrecisionEstimator;
 using BrimerelValvovia.CommonCore.Utilities;
 using BrimerelValvovia.ElementalComposition;
-using BrimerelValvovia.Graphics;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.SharedServices.PlugInFramework;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Constants;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Interface;
-using BrimerelValvovia.UIComponents.Parsing;
-using BrimerelValvovia.UIComponents.Services;
 using BrimerelValvovia.UIComponents.Views;
 using BrimerelValvovia.UIComponents.BaseClasses;
 using System.IO.Packaging;
@@ -35,9 +30,7 @@ using Infragistics.Windows.DockManager.Events;
 using Microsoft.Win32;
 using Infragistics.Windows.Ribbon;
 using BrimerelValvovia.UIComponents.Properties;
-using BrimerelValvovia.LibrarySearch.Plot;
 using BrimerelValvovia.LibrarySearch.SearchCore;
-using BrimerelValvovia.UIComponents.Utility;
 
 namespace BrimerelValvovia.UIComponents.ViewModels
 {

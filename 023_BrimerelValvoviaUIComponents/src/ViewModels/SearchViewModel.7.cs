@@ -71,7 +71,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         Worksheet w = new Worksheet();
                         SheetData sd = new SheetData();
                         var columns = new DocumentFormat.OpenXml.Spreadsheet.Columns();
-                        columns.Append(this.CreateColumnData(1, 4, 25));
+                        columns.Append(CreateColumnData(1, 4, 25));
                         w.Append(columns);
                         Row row = null;
                          List<HmaDatabaseRecord> dataSource = null;
@@ -296,7 +296,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         Worksheet w1 = new Worksheet();
                         SheetData sd1 = new SheetData();
                         var columns1 = new DocumentFormat.OpenXml.Spreadsheet.Columns();
-                        columns1.Append(this.CreateColumnData(1, 13, 25));
+                        columns1.Append(CreateColumnData(1, 13, 25));
                         // The same order applies to the results sheet: the column widths are
                         // appended to the worksheet before its SheetData.
                         w1.Append(columns1);

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System.Windows;
 using BaseDialogViewModel = Prism.Mvvm.BindableBase;
 using Prism.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.UIComponents.Properties;
 

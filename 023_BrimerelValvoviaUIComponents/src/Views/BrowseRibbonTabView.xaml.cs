@@ -5,7 +5,7 @@ using Infragistics.Windows;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Events;
 using Infragistics.Windows.Ribbon;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using System.Windows;
 using BrimerelValvovia.UIComponents.Events;

@@ -7,7 +7,7 @@ using System.Diagnostics;
 using BrimerelValvovia.UIComponents.Controls;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.ViewModels;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Commands;
 using Prism.Events;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using BrimerelValvovia.LibrarySearch.ViewModels;
 using BrimerelValvovia.UIComponents.ViewModels;
 
 namespace BrimerelValvovia.UIComponents.Views

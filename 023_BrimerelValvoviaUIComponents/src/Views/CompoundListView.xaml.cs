@@ -9,7 +9,7 @@ using BrimerelValvovia.UIComponents.Controls;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.ViewModels;
 using Infragistics.Windows.DataPresenter;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace BrimerelValvovia.UIComponents.Views
 {

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using BrimerelValvovia.UIComponents.ViewModels;
 using MvvmDialogs;
-using BrimerelValvovia.UIComponents.Services;
 using System.Windows;
 
 namespace BrimerelValvovia.UIComponents.Views
