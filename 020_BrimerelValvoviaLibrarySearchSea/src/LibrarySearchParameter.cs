@@ -19,7 +19,45 @@ namespace BrimerelValvovia.LibrarySearch.SearchCore
         AllAlgorithms = 0x10,
         HighResLowResAlgorithms = 0x20,
         HighResNistAlgorithms = 0x40,
-        LowResNistAlgorithms = 0x80
+        LowResNistAlgorithms = 0x80,
+        // The score names the callers use. HighResolutionDp, OptDp and Nist are the three RenriNor
+        // scores (tested bit by bit); the combinations are the OR of the scores they compute.
+        None = NoAlgorithms,
+        NoSelection = NoAlgorithms,
+        HighResolutionDp = HighResAlgorithm,
+        High = HighResolutionDp,
+        HighRes = HighResolutionDp,
+        HighResSearch = HighResolutionDp,
+        OptDp = LowResAlgorithm,
+        Opt = OptDp,
+        Optdp = OptDp,
+        OptimalSearch = OptDp,
+        Nist = NistAlgorithm,
+        NistSearch = Nist,
+        NistMsms = Nist,
+        HighOpt = HighResolutionDp | OptDp,
+        OptimalFullSearch = HighOpt,
+        HighNist = HighResolutionDp | Nist,
+        HighResAndNistOnly = HighNist,
+        ExhaustiveSeach = HighNist,
+        LowRes = HighNist,
+        OptNist = OptDp | Nist,
+        LowResAndNistOnly = OptNist,
+        ALL = OptNist,
+        Microbio = OptNist,
+        All = HighResolutionDp | OptDp | Nist,
+        HighResLowResDpAndNist = All,
+        HighResFullSearch = All,
+        Abio = All,
+        // The correlation scores (014); the flag-style ones are tested with a bitwise AND.
+        CorrelationScore = HmaAlgorithm,
+        EuclideanDistanceScore = 0x100,
+        CosineCorrelationScore = 0x200,
+        WeightedCosineCorrelationScore = 0x400,
+        CosineCorrelationScoreWithDelta = 0x800,
+        WeightedDotProductScore = 0x1000,
+        PearsonCorrelationScore = 0x2000,
+        SpearmanCorrelationScore = 0x4000
     }
 
     public enum SortType
@@ -29,7 +67,23 @@ namespace BrimerelValvovia.LibrarySearch.SearchCore
         OptDpScore = 2,
         NistScore = 3,
         CompoundName = 4,
-        Formula = 4
+        Formula = 4,
+        // The names the callers use, each joined to the score it sorts by.
+        SortByHighresScore = HighResScore,
+        Hrms = HighResScore,
+        HighFreq = HighResScore,
+        Optdp = HighResScore,
+        Score = ClassicScore,
+        OptdpScore = OptDpScore,
+        SortByOptDspScore = OptDpScore,
+        DotProduct = OptDpScore,
+        OpenSearch = OptDpScore,
+        Frag = OptDpScore,
+        SortByNistScore = NistScore,
+        Nist = NistScore,
+        NIST = NistScore,
+        Compound = CompoundName,
+        MasslistMatch = 5
     }
 
     /// <summary>
@@ -86,7 +140,7 @@ namespace BrimerelValvovia.LibrarySearch.SearchCore
         public List<Double> PreferredIntensities { get; set; }
     }
 
-    public enum MassAnalyserType { FT, IT, Q, SECTOR, TOF, THEORETICAL, UNKNOWN }
+    public enum MassAnalyserType { FT, IT, Q, SECTOR, TOF, THEORETICAL, UNKNOWN, Orbitrap = FT, IonTrap = IT, TQMS = Q }
 
 
     public enum IonActivation { CID, HCD, EIEIO, PID, ECD, SID, AIMR, IRMPD, SORI, PSD, UNKNOWN }
