@@ -342,12 +342,12 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
         /// Writes the spectrum fields over the row with its SpectrumId. The peak arrays are written
         /// only when the spectrum holds peaks, so a spectrum read without peaks keeps the stored ones.
         /// </summary>
-        private static void UpdateSpectrum(SQLiteConnection connection, HmaSpectrumData spectrum)
+        private static int UpdateSpectrum(SQLiteConnection connection, HmaSpectrumData spectrum)
         {
             var withPeaks = spectrum.blobMass != null && spectrum.blobMass.Length > 0;
             var columns = withPeaks ? SpectrumColumns.Concat(BlobColumns).ToArray() : SpectrumColumns;
             var values = (withPeaks ? SpectrumValues(spectrum).Concat(BlobValues(spectrum)) : SpectrumValues(spectrum)).Concat(new object[] { spectrum.SpectrumID }).ToArray();
-            Execute(connection, "UPDATE SpectrumTable SET " + string.Join(", ", columns.Select((x, i) => x + " = @p" + i)) + " WHERE SpectrumId = @p" + columns.Length, values);
+            return Execute(connection, "UPDATE SpectrumTable SET " + string.Join(", ", columns.Select((x, i) => x + " = @p" + i)) + " WHERE SpectrumId = @p" + columns.Length, values);
         }
 
         private bool Update(string fileName, IEnumerable<HmaDatabaseRecord> records, IEnumerable<HmaSpectrumData> spectra, int compoundId = 0)
@@ -363,20 +363,20 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
                         changed += UpdateCompound(connection, record, compoundId > 0 ? compoundId : record.CompoundId);
                         foreach (var spectrum in record.SpectrumData.Where(x => x.SpectrumID > 0))
                         {
-                            UpdateSpectrum(connection, spectrum);
+                            changed += UpdateSpectrum(connection, spectrum);
                         }
                     }
 
                     foreach (var spectrum in spectra ?? new HmaSpectrumData[0])
                     {
-                        UpdateSpectrum(connection, spectrum);
+                        changed += UpdateSpectrum(connection, spectrum);
                     }
 
                     Execute(connection, "UPDATE HeaderTable SET LastModifiedDate = @p0", DateTime.Now.ToString("yyyy MM dd HH:mm:ss"));
                     transaction.Commit();
                 }
 
-                return records == null || changed > 0;
+                return changed > 0;
             }
             catch (Exception e)
             {
@@ -1060,8 +1060,7 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
         }
 
         /// <summary>
-        /// Updates the spectrum whose SpectrumId is searchItem from the record's first spectrum, and
-        /// the compound fields of that spectrum's compound.
+        /// Updates the spectrum whose SpectrumId is searchItem from the record's first spectrum.
         /// </summary>
         public bool UpdateRecord(WriteOperation writeOp, HmaDatabaseRecord record, string searchItem)
         {
@@ -1070,9 +1069,8 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
                 return false;
             }
 
-            var compoundId = Convert.ToInt32(Scalar(_databasePath, "SELECT CompoundId FROM SpectrumTable WHERE SpectrumId = @p0", spectrumId) ?? 0);
             record.SpectrumData[0].SpectrumID = spectrumId;
-            return compoundId > 0 && Update(_databasePath, new[] { record }, null, compoundId);
+            return Update(_databasePath, null, new[] { record.SpectrumData[0] });
         }
 
         /// <summary>
