@@ -14,7 +14,11 @@ using System.IO;
 
 namespace LibrarySearchUnitTests
 {
+  /// <summary>
+  /// Needs a WPF TabControl, a message box and an STA thread, so it runs on Windows only.
+  /// </summary>
   [TestClass]
+  [TestCategory("RequiresWindows")]
   public class OptionsViewModelTests
   {
     private string libraryFolderPath = String.Empty;

@@ -287,7 +287,8 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                 {
                     var resultsResponseContent = resultsResponseMessage.Content.ReadAsStringAsync().Result;
                     dynamic queryIDResultsResponse = new JavaScriptSerializer().Deserialize<object>(resultsResponseContent);
-                    results = queryIDResultsResponse[ResultsString] as object[];
+                    // Some runtimes give JSON arrays as an ArrayList, others as an object array.
+                    results = (queryIDResultsResponse[ResultsString] as System.Collections.IEnumerable)?.Cast<object>().ToArray();
                     // No hits gives null, not an empty list.
                     if ((results == null) || (!results.Any()))
                     {

@@ -44,7 +44,7 @@ namespace BrimerelValvovia.UIComponents.Classes
         {
             ErrorMessage = string.Empty;
             this.StatusMessage = string.Empty;
-            this.ProgressIndicatorControl = null;
+            this.progressIndicatorControl = null;
             // A new instance is needed to restart the incomplete-files message with its header.
             this._firstFile = true;
         }
@@ -65,7 +65,31 @@ namespace BrimerelValvovia.UIComponents.Classes
         /// <summary>
         /// Gets or sets the ProgressIndicatorControl.
         /// </summary>
-        public ProgressIndicator ProgressIndicatorControl { get; set; }
+        public ProgressIndicator ProgressIndicatorControl
+        {
+            get { return (ProgressIndicator)this.progressIndicatorControl; }
+            set { this.progressIndicatorControl = value; }
+        }
+
+        /// <summary>
+        /// The indicator is held as an object, and used only in ShowProgress, so that imports run
+        /// without the WPF assemblies when no indicator is set.
+        /// </summary>
+        private object progressIndicatorControl;
+
+        /// <summary>
+        /// Shows the message and value on the indicator; a maximum above zero first sets the
+        /// maximum and makes the indicator visible.
+        /// </summary>
+        private void ShowProgress(string message, int value, int maximum)
+        {
+            if (maximum > 0)
+            {
+                this.ProgressIndicatorControl.Maximum = maximum;
+                this.ProgressIndicatorControl.Visibility = System.Windows.Visibility.Visible;
+            }
+            this.ProgressIndicatorControl.Process(message, value);
+        }
 
         /// <summary>
         /// Starts true so that the header line of the incomplete-files message is written only once
@@ -982,12 +1006,10 @@ namespace BrimerelValvovia.UIComponents.Classes
         {
             // The progress bar is shown only when more than one entry was counted. For a
             // single-entry file, the progress indicator is left as it is.
-            if (this.ProgressIndicatorControl != null && numberEntries > 1)
+            if (this.progressIndicatorControl != null && numberEntries > 1)
             {
-                this.ProgressIndicatorControl.Maximum = numberEntries;
-                this.ProgressIndicatorControl.Visibility = System.Windows.Visibility.Visible;
                 var message = string.Format(Properties.Resources.ImportEntries, 0, numberEntries);
-                this.ProgressIndicatorControl.Process(message, 0);
+                this.ShowProgress(message, 0, numberEntries);
             }
 
             // The record lives outside the read loop because its fields arrive on separate lines.
@@ -1342,10 +1364,10 @@ namespace BrimerelValvovia.UIComponents.Classes
                                     // it steps in units of 5000. A file with fewer entries than
                                     // that shows 0 until the method returns.
                                     totalEntries += MaxRecordsCache;
-                                    if (this.ProgressIndicatorControl != null && numberEntries > 1)
+                                    if (this.progressIndicatorControl != null && numberEntries > 1)
                                     {
                                         var message = string.Format(Properties.Resources.ImportEntries, totalEntries, numberEntries);
-                                        this.ProgressIndicatorControl.Process(message, totalEntries);
+                                        this.ShowProgress(message, totalEntries, 0);
                                     }
                                 }
                                 // Resetting the name counter after a record is cached lets the
@@ -1408,12 +1430,10 @@ namespace BrimerelValvovia.UIComponents.Classes
         /// </summary>
         private bool ImportPsiSpecLibFile(LibrarySearchDB database, string filename, int numberEntries)
         {
-            if (this.ProgressIndicatorControl != null && numberEntries > 1)
+            if (this.progressIndicatorControl != null && numberEntries > 1)
             {
-                this.ProgressIndicatorControl.Maximum = numberEntries;
-                this.ProgressIndicatorControl.Visibility = System.Windows.Visibility.Visible;
                 var message = string.Format(Properties.Resources.ImportEntries, 0, numberEntries);
-                this.ProgressIndicatorControl.Process(message, 0);
+                this.ShowProgress(message, 0, numberEntries);
             }
 
             HmaDatabaseRecord record = null;
@@ -1632,10 +1652,10 @@ namespace BrimerelValvovia.UIComponents.Classes
 
                                     // Progress advances only per full batch of 5000.
                                     totalEntries += MaxRecordsCache;
-                                    if (this.ProgressIndicatorControl != null && numberEntries > 1)
+                                    if (this.progressIndicatorControl != null && numberEntries > 1)
                                     {
                                         var message = string.Format(Properties.Resources.ImportEntries, totalEntries, numberEntries);
-                                        this.ProgressIndicatorControl.Process(message, totalEntries);
+                                        this.ShowProgress(message, totalEntries, 0);
                                     }
                                 }
                                 entryCompoundName = 0;

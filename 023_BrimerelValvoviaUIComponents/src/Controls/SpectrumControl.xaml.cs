@@ -6,6 +6,7 @@ using BrimerelValvovia.CommonCore.PlotCore;
 using BrimerelValvovia.CommonCore.WpfPlot;
 using BrimerelValvovia.CommonCore.WpfPlot.Controls;
 using BrimerelValvovia.ElementalComposition;
+using BrimerelValvovia.LibrarySearch.SearchCore;
 using BrimerelValvovia.UIComponents.ViewModels;
 using System.Windows.Controls;
 using BrimerelValvovia.UIComponents.Classes;

@@ -1,4 +1,3 @@
-using BrimerelValvovia.CommonCore.SpectralCuration.LibrariesSearchSDKInterop;
 
 namespace BrimerelValvovia.UIComponents.Interface
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using Infragistics.Windows.Editors.Events;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;

@@ -16,17 +16,13 @@ using Prism.Commands;
 using System.IO;
 using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.CommonCore.PlotCore;
-using BrimerelValvovia.CommonCore.PeakDetect.Results;
-using BrimerelValvovia.SharedServices.Utilities.M1;
 using BrimerelValvovia.UIComponents.Classes;
 using EventAggregator = Prism.Events.EventAggregator;
 using BrimerelValvovia.CommonCore.WpfMOLFileIO;
 using BrimerelValvovia.UIComponents.ChemSpider;
-using static BrimerelValvovia.SharedServices.Converters.MathUtil.Da;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using System.Linq;
-using BrimerelValvovia.SharedServices.CrossLink.Mass;
 
 namespace BrimerelValvovia.UIComponents.ViewModels
 {

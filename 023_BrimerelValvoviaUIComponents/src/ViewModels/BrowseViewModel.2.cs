@@ -21,8 +21,6 @@ using BrimerelValvovia.UIComponents.BaseClasses;
 using BrimerelValvovia.SharedServices;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.CommonCore.Data.Business;
-using BrimerelValvovia.SharedServices.Events;
-using BrimerelValvovia.SharedServices.License;
 using BrimerelValvovia.UIComponents.Interface;
 using BrimerelValvovia.UIComponents.Events;
 using System.Data.SQLite;

@@ -25,12 +25,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     using BrimerelValvovia.CommonCore.Data;
     using BrimerelValvovia.CommonCore.Data.Business;
     using BrimerelValvovia.CommonCore.Data.Interfaces;
-    using BrimerelValvovia.CommonCore.Data.Interfaces.FtmsSkewing;
-    using BrimerelValvovia.CommonCore.Data.Reports;
     using BrimerelValvovia.CommonCore.Element;
-    using BrimerelValvovia.CommonCore.MassPrecisionEstimator;
     using BrimerelValvovia.CommonCore.PlotCore;
-    using BrimerelValvovia.CommonCore.RawFileReaderAdapter;
     using BrimerelValvovia.ElementalComposition;
     using BrimerelValvovia.ElementalComposition.Enumerations;
     using BrimerelValvovia.ElementalComposition.Interfaces;

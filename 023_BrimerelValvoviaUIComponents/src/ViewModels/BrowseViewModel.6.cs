@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using Infragistics.Windows.Editors.Events;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

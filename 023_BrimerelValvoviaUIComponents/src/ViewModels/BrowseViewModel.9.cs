@@ -11,8 +11,6 @@ using System.Windows;
 using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.CommonCore.PlotCore;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
-using BrimerelValvovia.SharedServices.Constants;
-using BrimerelValvovia.SharedServices.Services.Interface;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Constants;
 using BrimerelValvovia.UIComponents.Events;

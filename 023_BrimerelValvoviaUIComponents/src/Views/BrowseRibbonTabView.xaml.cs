@@ -3,7 +3,6 @@ using System.Windows.Controls.Primitives;
 using Infragistics.Controls.Editors;
 using Infragistics.Windows;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Events;
 using Infragistics.Windows.Ribbon;
 using CommonServiceLocator;
 using Prism.Events;

@@ -13,7 +13,6 @@ using Prism.Events;
 using System.Linq;
 using Infragistics.Controls.Editors;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Events;
 using Infragistics.Windows.Ribbon;
 using Infragistics.Windows.DockManager;
 using Infragistics.Windows.Editors;

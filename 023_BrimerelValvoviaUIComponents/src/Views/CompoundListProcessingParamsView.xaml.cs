@@ -1,4 +1,3 @@
-using Infragistics.Windows.Editors.Events;
 using System.Windows;
 using System.Windows.Controls;
 
