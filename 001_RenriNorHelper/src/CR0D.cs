@@ -28,7 +28,10 @@ namespace RenriNor.Helper
         Sector,
         [EnumOrder(7)]
         [System.ComponentModel.Description("In silico generated spectrum.")]
-        Theoretical
+        Theoretical,
+        [EnumOrder(8)]
+        [System.ComponentModel.Description("Mixed analyzers")]
+        MIXED
     }
     /// <summary>
     /// The underlying type is short, so any value cast in from int must fit in 16 bits.
@@ -324,7 +327,16 @@ namespace RenriNor.Helper
         /// </summary>
         [EnumOrder(5)] 
         [System.ComponentModel.Description("Chromatogram")]
-        Chromatogram = 5
+        Chromatogram = 5,
+        [EnumOrder(6)]
+        [System.ComponentModel.Description("MS2 child spectrum")]
+        MS2ChildSpectrum = 6,
+        [EnumOrder(7)]
+        [System.ComponentModel.Description("Profile spectrum")]
+        Profile = 7,
+        [EnumOrder(8)]
+        [System.ComponentModel.Description("Mixed spectrum kinds")]
+        MIXED = 8
     }
     public delegate object ObjectAllocator();
     
@@ -349,6 +361,7 @@ namespace RenriNor.Helper
         Unknown = 0,
         Raw = 1,
         Filtered = 2,
-        Calibrated = 4
+        Calibrated = 4,
+        MIXED = 8
     }
 }

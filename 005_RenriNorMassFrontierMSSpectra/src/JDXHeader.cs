@@ -330,7 +330,7 @@ namespace RenriNor.MassFrontier.MSSpectra
                     for (var i = 0; i < spectrum.Count; i++)
                     {
                         column++;
-                        writer.Write(spectrum.Mass(i).ToString("0.#######") + " " + spectrum.Intensity(i).ToString("0.#######") + " ");
+                        writer.Write(spectrum.Mass[i].ToString("0.#######") + " " + spectrum.Abund[i].ToString("0.#######") + " ");
                         if (column == 5)
                         {
                             writer.WriteLine();

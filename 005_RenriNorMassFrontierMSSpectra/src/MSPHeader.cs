@@ -1,7 +1,4 @@
 using System.IO;
-using RenriNor.Helpers;
-using RenriNor.Interfaces.MSSpectrum;
-using RenriNor.MassFrontier.CommonInfo.V2;
 
 
 namespace RenriNor.MassFrontier.MSSpectra
@@ -68,7 +65,7 @@ namespace RenriNor.MassFrontier.MSSpectra
                         // Line counts in steps of 10, so reaching 100 means ten pairs; with 23
                         // peaks, breaks follow pairs 10 and 20.
                         Line += 10;
-                        AFile.Write(ASpectrum[i].MZ.ToString("F4") + " " + ASpectrum[i].HAbundance.ToString("F4") + "; ");
+                        AFile.Write(ASpectrum[i].Mass.ToString("F4") + " " + ASpectrum[i].Abund.ToString("F4") + "; ");
                         if (Line == 100)
                         {
                             AFile.WriteLine();

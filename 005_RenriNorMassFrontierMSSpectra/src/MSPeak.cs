@@ -71,6 +71,18 @@ namespace RenriNor.MassFrontier.MSSpectra
 
         #endregion
 
+        /// <summary>
+        /// Sets the peak from a mass window: the accuracy is the wider side of the range.
+        /// </summary>
+        public void Set(double mass, Generic.AccuracyRange accuracy, double resolution, double abund, PeakFlag peakFlags)
+        {
+            Mass = mass;
+            Accuracy = Math.Max(accuracy.Left, accuracy.Right);
+            Resolution = resolution;
+            Abund = abund;
+            PeakFlags = peakFlags;
+        }
+
         #region General virtualtual Procedures
 
         public override BaseMSPeak Alloc()
@@ -107,26 +119,26 @@ namespace RenriNor.MassFrontier.MSSpectra
             // still covers both originals.
             double medium1 = Math.Min(this.Mass - this.Accuracy, x.Mass - x.Accuracy);
             double medium2 = Math.Max(this.Mass + this.Accuracy, x.Mass + x.Accuracy);
-            double newAbundance = this.Abundance + x.Abundance;
+            double newAbundance = this.Abund + x.Abund;
 
             if (cumulateAbundances)
             {
                 // Guards the weighted average against division by zero when both abundances are
                 // zero or near zero; in that case Mass is left unchanged.
                 if (newAbundance > Constants.tiny)
-                    this.Mass = (this.Mass * this.Abundance + x.Mass * x.Abundance) / newAbundance;
+                    this.Mass = (this.Mass * this.Abund + x.Mass * x.Abund) / newAbundance;
             }
             else
             {
                 // In this mode Mass stays this peak's mass, and only the larger abundance is kept.
-                if (x.Abundance > this.Abundance)
-                    this.Abundance = x.Abundance;
+                if (x.Abund > this.Abund)
+                    this.Abund = x.Abund;
             }
 
             if (cumulateAbundances)
-                this.Abundance = newAbundance;
+                this.Abund = newAbundance;
             else
-                this.Abundance = Math.Max(this.Abundance, x.Abundance);
+                this.Abund = Math.Max(this.Abund, x.Abund);
 
             // The new accuracy is the larger distance from the merged mass to either end of the
             // union range. Example: 100±0.1 and 100.4±0.1 with equal abundance merge to 100.2,
@@ -135,7 +147,7 @@ namespace RenriNor.MassFrontier.MSSpectra
 
             // Resolutions are added as absolute values, so a negative resolution on either side
             // still widens the result.
-            this.Resolution = (Math.Abs(this.Resolution) + Math.Abs(x.Resolution)).Int32();
+            this.Resolution = Convert.ToInt32(Math.Abs(this.Resolution) + Math.Abs(x.Resolution));
             // Only flags set on both peaks survive a merge.
             this.PeakFlags = this.PeakFlags & x.PeakFlags;
         }
@@ -154,13 +166,13 @@ namespace RenriNor.MassFrontier.MSSpectra
         public virtual string MassToString(int Digits = -1)
         {
             // Digits only raises the precision: the result never shows fewer decimals than
-            // Massprec gives for this peak.
-            return Mass.DoubleToString(Math.Max(Digits, Massprec(this)));
+            // Precision gives for this peak.
+            return Mass.ToString("F" + Math.Max(Digits, Precision));
         }
 
         public virtual string MassToString(MSToleranceSetting tolerance)
         {
-            if (tolerance.HasValue)
+            if (!tolerance.UserDefinedAccuracy)
                 return tolerance.MassToString(Mass, Accuracy);
             else
                 return tolerance.MassToString(Mass);
@@ -168,7 +180,7 @@ namespace RenriNor.MassFrontier.MSSpectra
 
         public virtual string AbundToString(int digits = -1)
         {
-            return AbundToString(Abundance, digits);
+            return AbundToString(Abund, digits);
         }
 
         public static string AbundToString(double abund, int digits = -1)
@@ -177,45 +189,45 @@ namespace RenriNor.MassFrontier.MSSpectra
             // automatic.
             if (digits >= 0) return abund.ToString("F" + Math.Max(0, digits));
 
-            int prec = abund.Precision(AccuracyUnit.Th);
+            int prec = MSTolerance.GetPrecision(abund, AccuracyUnit.AMU);
             return abund.ToString("F" + Math.Max(0, prec));
         }
 
         public virtual string AccuracyToString(int digits = -1)
         {
-            return (Accuracy).DoubleToString(Math.Max(digits, Massprec(this)));
+            return (Accuracy).ToString("F" + Math.Max(digits, Precision));
         }
 
         public virtual string AccuracyToString(AccuracyUnit accuracyUnit)
         {
             // Unknown falls back to mmu so the result is always in a concrete unit.
             AccuracyUnit unit = accuracyUnit == AccuracyUnit.Unknown ? AccuracyUnit.MMU : accuracyUnit;
-            Double c = this.Mass.Accuracy(this.Accuracy, unit);
+            Double c = MSTolerance.GetRelativeAccuracy(this.Mass, this.Accuracy, unit);
 
-            return c.AccuracyToString(unit);
+            return MSTolerance.AccuracyToString(c, unit);
         }
 
         public virtual string AccuracyToString(MSToleranceSetting msTolerances)
         {
-            return msTolerances.ResolutionToString(Accuracy);
+            return msTolerances.AccuracyToString(Accuracy);
         }
 
         public virtual string ResolutionToString(int digits = -1)
         {
-            return Resolution.DoubleToString(Math.Max(digits, Massprec(this)));
+            return Resolution.ToString("F" + Math.Max(digits, Precision));
         }
 
         public virtual string ResolutionToString(AccuracyUnit accuracyUnit)
         {
             AccuracyUnit unit = accuracyUnit == AccuracyUnit.Unknown ? AccuracyUnit.MMU : accuracyUnit;
-            Double c = this.Mass.Accuracy(this.Resolution, unit);
+            Double c = MSTolerance.GetRelativeAccuracy(this.Mass, this.Resolution, unit);
 
-            return c.AccuracyToString(unit);
+            return MSTolerance.AccuracyToString(c, unit);
         }
 
         public virtual string ResolutionToString(MSToleranceSetting tolerance)
         {
-            return tolerance.ResolutionToString(Resolution);
+            return tolerance.AccuracyToString(Resolution);
         }
 
         #endregion
@@ -231,7 +243,7 @@ namespace RenriNor.MassFrontier.MSSpectra
 
             writer.Write((float)this.Accuracy);
             writer.Write((float)this.Resolution);
-            writer.Write((float)this.Abundance);
+            writer.Write((float)this.Abund);
             writer.Write(this.IonType);
         }
 
@@ -245,7 +257,7 @@ namespace RenriNor.MassFrontier.MSSpectra
 
             this.Accuracy = reader.ReadDouble();
             this.Resolution = reader.ReadDouble();
-            this.Abundance = reader.ReadDouble();
+            this.Abund = reader.ReadDouble();
             this.IonType = reader.ReadUInt16();
 
             // Loading resets the flags, so nothing is carried over from an earlier use of this
@@ -259,7 +271,7 @@ namespace RenriNor.MassFrontier.MSSpectra
 
             this.Accuracy = (float)reader.ReadSingle();
             this.Resolution = (float)reader.ReadSingle();
-            this.Abundance = (float)reader.ReadSingle();
+            this.Abund = (float)reader.ReadSingle();
             this.IonType = reader.ReadUInt16();
 
             ClearPeakFlags();
@@ -275,7 +287,7 @@ namespace RenriNor.MassFrontier.MSSpectra
 
             this.Accuracy = reader.ReadDouble();
             this.Resolution = this.Accuracy;
-            this.Abundance = reader.ReadDouble();
+            this.Abund = reader.ReadDouble();
             this.IonType = reader.ReadUInt16();
 
             ClearPeakFlags();
@@ -295,11 +307,11 @@ namespace RenriNor.MassFrontier.MSSpectra
 
             // Each PeakFlag is mapped to a fixed stream bit, so the file format does not depend on
             // the PeakFlag enum values.
-            if ((this.PeakFlags & PeakFlag.MarkedPeak) != PeakFlag.None)
+            if ((this.PeakFlags & PeakFlag.ExplainedPeak) != PeakFlag.None)
                 flag |= FlagMarkedPeak;
             if ((this.PeakFlags & PeakFlag.BasePeak) != PeakFlag.None)
                 flag |= FlagBasePeak;
-            if ((this.PeakFlags & PeakFlag.MassShifted) != PeakFlag.None)
+            if ((this.PeakFlags & PeakFlag.MassShiftedPeak) != PeakFlag.None)
                 flag |= FlagMassShifted;
             if ((this.PeakFlags & PeakFlag.IsotopicPeak) != PeakFlag.None)
                 flag |= FlagIsotopicPeak;
@@ -325,11 +337,11 @@ namespace RenriNor.MassFrontier.MSSpectra
             // Flags are ORed onto the set left after ClearPeakFlags in the peak loader, so the
             // result holds only the bits from the stream.
             if ((FlagMarkedPeak & flag) != 0)
-                this.PeakFlags = this.PeakFlags | PeakFlag.MarkedPeak;
+                this.PeakFlags = this.PeakFlags | PeakFlag.ExplainedPeak;
             if ((FlagBasePeak & flag) != 0)
                 this.PeakFlags = this.PeakFlags | PeakFlag.BasePeak;
             if ((FlagMassShifted & flag) != 0)
-                this.PeakFlags = this.PeakFlags | PeakFlag.MassShifted;
+                this.PeakFlags = this.PeakFlags | PeakFlag.MassShiftedPeak;
             if ((FlagIsotopicPeak & flag) != 0)
                 this.PeakFlags = this.PeakFlags | PeakFlag.IsotopicPeak;
             if ((FlagUnexplainedPeak & flag) != 0)
@@ -347,11 +359,11 @@ namespace RenriNor.MassFrontier.MSSpectra
             var flag = reader.ReadInt32();
 
             if ((FlagMarkedPeak & flag) != 0)
-                this.PeakFlags = this.PeakFlags | PeakFlag.MarkedPeak;
+                this.PeakFlags = this.PeakFlags | PeakFlag.ExplainedPeak;
             if ((FlagBasePeak & flag) != 0)
                 this.PeakFlags = this.PeakFlags | PeakFlag.BasePeak;
             if ((FlagMassShifted & flag) != 0)
-                this.PeakFlags = this.PeakFlags | PeakFlag.MassShifted;
+                this.PeakFlags = this.PeakFlags | PeakFlag.MassShiftedPeak;
             if ((FlagIsotopicPeak & flag) != 0)
                 this.PeakFlags = this.PeakFlags | PeakFlag.IsotopicPeak;
             if ((FlagUnexplainedPeak & flag) != 0)

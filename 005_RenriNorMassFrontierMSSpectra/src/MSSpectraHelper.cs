@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.IO;
 using System.Linq;
-using RenriNor.MassFrontier.MSTolerance;
 using RenriNor.MassFrontier.MSSpectra.Generic;
 using RenriNor.Helper;
 using System.Runtime.Serialization;

@@ -1,4 +1,5 @@
 using System;
+using RenriNor.Helper;
 using RenriNor.MassFrontier.MSSpectra.Generic;
 using Singletons;
 
@@ -21,12 +22,12 @@ namespace RenriNor.MassFrontier.MSSpectra
 
         public override BaseMSPeak Alloc()
         {
-            return MemoryPool.Alloc();
+            return MemoryPool.Pool();
         }
 
         public override void Dealloc()
         {
-            MemoryPool.Dealloc(this);
+            MemoryPool.Return(this);
         }
         #endregion Memory manager
 
@@ -39,7 +40,7 @@ namespace RenriNor.MassFrontier.MSSpectra
         /// The ratio is abundance over noise. With zero noise a fixed table value is returned
         /// instead of dividing by zero.
         /// </summary>
-        public double SNRation { get => Noise != 0 ? Abundance / Noise : SpectrumTable.ReadDouble(2956); }
+        public double SNRation { get => Noise != 0 ? Abund / Noise : SpectrumTable.ReadDouble(2956); }
 
         void ClearPeak()
         {
@@ -66,21 +67,21 @@ namespace RenriNor.MassFrontier.MSSpectra
         {
             // The bounds are taken before MZ changes, so the combined width covers both original
             // peaks.
-            double low = Math.Min(MZ - DeltaMZ, x.MZ - x.DeltaMZ);
-            double high = Math.Max(MZ + DeltaMZ, x.MZ + x.DeltaMZ);
-            double a = Abundance + x.Abundance;
+            double low = Math.Min(Mass - Accuracy, x.Mass - x.Accuracy);
+            double high = Math.Max(Mass + Accuracy, x.Mass + x.Accuracy);
+            double a = Abund + x.Abund;
             if (cumulateAbundances)
             {
-                if (!a.IsZero())
-                    MZ = (MZ * Abundance + x.MZ * x.Abundance) / a;
+                if (!ExMath.IsZero(a))
+                    Mass = (Mass * Abund + x.Mass * x.Abund) / a;
             }
-            else if (x.Abundance > Abundance)
-                Abundance = x.Abundance;
+            else if (x.Abund > Abund)
+                Abund = x.Abund;
 
             if (cumulateAbundances)
-                Abundance = a;
+                Abund = a;
             else
-                Abundance = Abundance > x.Abundance ? Abundance : x.Abundance;
+                Abund = Abund > x.Abund ? Abund : x.Abund;
 
             // Noise follows the abundance rule: summed when cumulating, otherwise the larger value
             // is kept.
@@ -91,11 +92,9 @@ namespace RenriNor.MassFrontier.MSSpectra
 
             // Half-width around the new MZ that still spans both peaks. From the example above,
             // with each DeltaMZ 0.5, the span is 99.5 to 102.5, so DeltaMZ = max(2, 1) = 2.
-            DeltaMZ = Math.Max(Math.Abs(MZ - low), Math.Abs(high - MZ));
-            // Snr values combine in quadrature, so 3 and 4 give 5.
-            Snr = Math.Sqrt(Snr * Snr + x.Snr * x.Snr);
+            Accuracy = Math.Max(Math.Abs(Mass - low), Math.Abs(high - Mass));
             // Only flags set on both peaks survive.
-            Flags = Flags & x.Flags;
+            PeakFlags = PeakFlags & x.PeakFlags;
         }
 
         public override void Sum(BaseMSPeak x, bool normaliseAbundances, double normThis, double normX, ref double left, ref double right)
@@ -138,18 +137,6 @@ namespace RenriNor.MassFrontier.MSSpectra
         protected override BaseMSSpectrum<NoiseMSPeak, HugePeakArray<NoiseMSPeak>> Alloc()
         {
             return new NoiseMSSpectrum();
-        }
-
-        public override PeakSortType SortMode
-        {
-            get => base.SortMode;
-            set
-            {
-                base.SortMode = value;
-                // Sorting by noise index sets a bidirectional error message taken from the table.
-                if (value == PeakSortType.NoiseIndex)
-                    SetBidirectionalErrorMessage(SpectrumTable.ReadInt32(2984));
-            }
         }
     }
 }

@@ -28,9 +28,8 @@ namespace RenriNor.MassFrontier.MSSpectra
         public static NoiseMSSpectrum AverageSpectrum(this IEnumerable<NoiseMSSpectrum> list, bool normalizeAbundance,
             double accuracyFactor, double quantile)
         {
-            // Takes the cancellation token from CancellationTokenHelper instead of asking the
-            // caller for one.
-            return AverageSpectrum(list, normalizeAbundance, accuracyFactor, quantile, CancellationTokenHelper.PopCancellationToken());
+            // Runs without cancellation instead of asking the caller for a token.
+            return AverageSpectrum(list, normalizeAbundance, accuracyFactor, quantile, System.Threading.CancellationToken.None);
         }
 
         /// <summary>
@@ -69,7 +68,7 @@ namespace RenriNor.MassFrontier.MSSpectra
         public static NoiseMSSpectrum MergeSpectrum(this IEnumerable<NoiseMSSpectrum> list, bool cummulateAbundances,
             bool normalizeAbundance, double accuracyFactor, double quantile)
         {
-            return MergeSpectrum(list, cummulateAbundances, normalizeAbundance, accuracyFactor, quantile, CancellationTokenHelper.PopCancellationToken());
+            return MergeSpectrum(list, cummulateAbundances, normalizeAbundance, accuracyFactor, quantile, System.Threading.CancellationToken.None);
         }
 
         /// <summary>

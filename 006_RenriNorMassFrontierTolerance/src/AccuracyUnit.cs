@@ -10,5 +10,6 @@ namespace RenriNor.MassFrontier.Tolerance
         MMU = 2,
         ResPower = 3,
         PPM = 4,
+        Unknown = 5,
     }
 }

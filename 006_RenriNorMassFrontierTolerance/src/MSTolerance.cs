@@ -226,6 +226,14 @@ namespace RenriNor.MassFrontier.Tolerance
             return Math.Min(num, 7);
         }
 
+        /// <summary>
+        /// Folds a tolerance into a running smallest tolerance; a running value of 0 is not set yet.
+        /// </summary>
+        public static double GetRelativeToleranceForMass(double current, double tolerance)
+        {
+            return current > 0.0 ? Math.Min(current, tolerance) : tolerance;
+        }
+
         public static int GetPrecision(double accuracy, AccuracyUnit unit)
         {
             // Relative units are evaluated at the fixed 300 base mass.

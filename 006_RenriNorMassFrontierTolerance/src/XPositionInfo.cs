@@ -88,4 +88,16 @@ namespace RenriNor.MassFrontier.Tolerance
 
         #endregion
     }
+    public static class XPositionInfoExtensions
+    {
+        /// <summary>
+        /// True for a set position with 0 &lt; XMin &lt;= XPos &lt;= XMax, the precursor rule of
+        /// ShortMSSpectrum.Check.
+        /// </summary>
+        public static bool IsValidPosition(this XPositionInfo? position)
+        {
+            return position.HasValue && position.Value.XMin > 0.0 &&
+                position.Value.XMin <= position.Value.XPos && position.Value.XPos <= position.Value.XMax;
+        }
+    }
 }

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using RenriNor.Helper;
 using RenriNor.Interfaces;
-using RenriNor.MassFrontier.CommonInfo.V2;
 using RenriNor.MassFrontier.Tolerance;
 
 namespace RenriNor.MassFrontier.MSSpectra.Generic
@@ -35,12 +34,12 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
 		#region private fields
 
-		private Polarity _polarity = Polarity.Undefined;
+		private Polarity _polarity = Polarity.Unknown;
 		private Analyzer _analyzer;
 		private XPositionInfo? _precursor = null;
 		private IonActivations _ionActivations = new IonActivations();
 		private Postprocessing _postprocessing = Postprocessing.Raw;
-		private MSSpectrumKind _spectrumKind = MSSpectrumKind.Scan;
+		private MSSpectrumKind _spectrumKind = MSSpectrumKind.SingleFile;
 		private int _scanNo = 0;
 		private Ids _parentScansNo;
 		private Ids _ids = null;
@@ -107,10 +106,10 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
 		public static Polarity GetPolarity(string filter)
 		{
-			if (filter == null) return Polarity.Undefined;
+			if (filter == null) return Polarity.Unknown;
 			else if (IsPositive(filter)) return Polarity.Positive;
 			else if (IsNegative(filter)) return Polarity.Negative;
-			else return Polarity.Undefined;
+			else return Polarity.Unknown;
 		}
 
 		public static bool? IsCentroid(string filter)
@@ -152,10 +151,10 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
 		public static Analyzer GetAnalyzer(string filter)
 		{
-			if (filter == null) return Analyzer.Undefined;
-			else if (IsITMS(filter)) return Analyzer.ITMS;
-			else if (IsFTMS(filter)) return Analyzer.FTMS;
-			else return Analyzer.Undefined;
+			if (filter == null) return Analyzer.Unknown;
+			else if (IsITMS(filter)) return Analyzer.IT;
+			else if (IsFTMS(filter)) return Analyzer.FT;
+			else return Analyzer.Unknown;
 		}
 
 		public static bool IsITMS(string filter)
@@ -283,18 +282,18 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 		{
 			// A null or unrecognised filter defaults to FullMS; the checks run in order, so the
 			// first matching scan type wins.
-			if (filter == null) return ScanType.FullMS;
+			if (filter == null) return ScanType.Full;
 			if (IsSIM(filter)) return ScanType.SIM;
 			else if (IsSRM(filter)) return ScanType.SRM;
 			else if (IsCRM(filter)) return ScanType.CRM;
 			else if (IsQ1MS(filter)) return ScanType.Q1MS;
 			else if (IsQ3MS(filter)) return ScanType.Q3MS;
-			return ScanType.FullMS;
+			return ScanType.Full;
 		}
 
 		public static IonizationMethod GetIonizationMethod(string filter)
 		{
-			if (filter == null) return IonizationMethod.Undefined;
+			if (filter == null) return IonizationMethod.Unknown;
 			else if (filter.IndexOf(" ESI ", System.StringComparison.Ordinal) >= 0) return IonizationMethod.ESI;
 			else if (filter.IndexOf(" EI ", System.StringComparison.Ordinal) >= 0) return IonizationMethod.EI;
 			else if (filter.IndexOf(" APCI ", System.StringComparison.Ordinal) >= 0) return IonizationMethod.APCI;
@@ -305,7 +304,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			else if (filter.IndexOf(" FD ", System.StringComparison.Ordinal) >= 0) return IonizationMethod.FD;
 			else if (filter.IndexOf(" MALDI ", System.StringComparison.Ordinal) >= 0) return IonizationMethod.MALDI;
 			else if (filter.IndexOf(" GD ", System.StringComparison.Ordinal) >= 0) return IonizationMethod.GD;
-			else return IonizationMethod.Undefined;
+			else return IonizationMethod.Unknown;
 		}
 
 		public static BaseMSSpectrum<TPeak, TPeakList> UnionByMassRange(BaseMSSpectrum<TPeak, TPeakList> x, BaseMSSpectrum<TPeak, TPeakList> y)
@@ -410,13 +409,13 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 							l[i] = this[i];
 						}
 						for (int i = newLength; i < oldLength; i++) {
-							this[i].Dispose();
+							this[i].Dealloc();
 						}
 						_peaks = newList;
 						break;
 					default:
 						for (int i = oldLength - 1; i >= newLength; i--) {
-							IPeaks[i].Dispose();
+							IPeaks[i].Dealloc();
 						}
 						_peaks.Count = newLength;
 						break;
@@ -450,13 +449,13 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			LastSortedPeakIndex = 0;
 			sortMode = PeakSortType.Unsorted;
 			sortModeRef = 0;
-			Polarity = Polarity.Undefined;
-			Analyzer = Analyzer.Undefined;
+			Polarity = Polarity.Unknown;
+			Analyzer = Analyzer.Unknown;
 			Postprocessing = Postprocessing.Raw;
 			Precursor = null;
 			MassRange = new MassRange();
 			IonActivations.Clear();
-			SpectrumKind = MSSpectrumKind.Scan;
+			SpectrumKind = MSSpectrumKind.SingleFile;
 			ScanNo = 0;
 		    Ids = null;
 		    ParentScansNo = null;
@@ -549,7 +548,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 		public bool IsHighResolution
 		{
 			get { 
-				if (Analyzer == Analyzer.FTMS) return true;
+				if (Analyzer == Analyzer.FT) return true;
 				// Without an FTMS analyzer, a spectrum counts as high resolution only when every
 				// peak accuracy is below 0.1.
 				if (Count > 0) return Enumerable.Max(this, peak => peak.Accuracy) < 0.1;
@@ -559,7 +558,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
 		public bool HasSingleIonActivation
 		{
-			get { return IonActivations.IsSingleton(); }
+			get { return IonActivations.HasSingleValue; }
 		}
 
 		public IonActivation SingleIonActivation
@@ -574,7 +573,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			{
 				if (IonActivations.Count == 1) {
 					IonActivationItem item = IonActivations.ToArray()[0];
-					return item.RelativeActivationEnergy;
+					return item.RelativeValue;
 				}
 				throw new Exception("This property cannot by evaluated for multisteps energies.");
 			}
@@ -586,7 +585,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			{
 				if (IonActivations.Count == 1) {
 					IonActivationItem item = IonActivations.ToArray()[0];
-					return item.ActivationEnergy;
+					return item.AbsoluteValue;
 				}
 				throw new Exception("This property cannot by evaluated for multisteps energies.");
 			}
@@ -635,7 +634,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 		public int GetFirstScanNo()
 		{
 			if (HasIds)
-				return Ids.FirstGroupAsNoLeftClosedInterval.GetNumberAtPosition(0);
+				return Ids.Items.Min();
 			return ScanNo > 0 ? ScanNo : 0;
 		}
 
@@ -824,40 +823,40 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			if (Count == 1) return double.MaxValue;
 			if (Count == 2) {
 				if (index == 0) {
-					if (direction != PeakDirection.Right) return double.MaxValue;
+					if (direction != PeakDirection.Up) return double.MaxValue;
 					return Math.Abs(Mass[1] - Mass[0]);
 				}
-				if (direction != PeakDirection.Left) return double.MaxValue;
+				if (direction != PeakDirection.Down) return double.MaxValue;
 				return Math.Abs(Mass[1] - Mass[0]);
 			}
 			if (Count == 3) {
 				if (index == 0) {
-					if (direction != PeakDirection.Right)
+					if (direction != PeakDirection.Up)
 						return double.MaxValue;
 					return Math.Abs(Mass[1] - Mass[0]);
 				}
 				if (index == 1) {
-					if (direction != PeakDirection.Left)
+					if (direction != PeakDirection.Down)
 						return Math.Abs(Mass[2] - Mass[1]);
 					return Math.Abs(Mass[1] - Mass[0]);
 				}
 				if (index == 2) {
-					if (direction != PeakDirection.Left)
+					if (direction != PeakDirection.Down)
 						return double.MaxValue;
 					return Math.Abs(Mass[2] - Mass[1]);
 				}
 			}
 			if (index == 0) {
-				if (direction != PeakDirection.Right)
+				if (direction != PeakDirection.Up)
 					return double.MaxValue;
 				return Mass[1] - Mass[0];
 			}
 			if (index == Count - 1) {
-				if (direction != PeakDirection.Left)
+				if (direction != PeakDirection.Down)
 					return double.MaxValue;
 				return Mass[Count - 1] - Mass[Count - 2];
 			}
-			if (direction != PeakDirection.Left)
+			if (direction != PeakDirection.Down)
 				return Mass[index + 1] - Mass[index];
 			return Mass[index] - Mass[index - 1];
 		}
@@ -904,25 +903,25 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			}
 			if (Count == 2) {
 				if (peak == IPeaks[0]) {
-					if (direction != PeakDirection.Right) return double.MaxValue;
+					if (direction != PeakDirection.Up) return double.MaxValue;
 					return Math.Abs(Mass[1] - Mass[0]);
 				}
-				if (direction != PeakDirection.Left) return double.MaxValue;
+				if (direction != PeakDirection.Down) return double.MaxValue;
 				return Math.Abs(Mass[1] - Mass[0]);
 			}
 			if (Count == 3) {
 				if (peak == IPeaks[0]) {
-					if (direction != PeakDirection.Right)
+					if (direction != PeakDirection.Up)
 						return double.MaxValue;
 					return Math.Abs(Mass[1] - Mass[0]);
 				}
 				if (peak == IPeaks[1]) {
-					if (direction != PeakDirection.Left)
+					if (direction != PeakDirection.Down)
 						return Math.Abs(Mass[2] - Mass[1]);
 					return Math.Abs(Mass[1] - Mass[0]);
 				}
 				if (peak == IPeaks[2]) {
-					if (direction != PeakDirection.Left)
+					if (direction != PeakDirection.Down)
 						return double.MaxValue;
 					return Math.Abs(Mass[2] - Mass[1]);
 				}
@@ -1073,7 +1072,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 				while (result == -1) {
 					if (high < low) break;
 					int middle = (low + high) / 2;
-					if (mz.InRange(delta, Mass[middle], accuracyFactor * Accuracy[middle])) {
+					if (MSTolerance.CompareMM(mz, delta, Mass[middle], accuracyFactor * Accuracy[middle])) {
 						result = middle;
 						break;
 					}
@@ -1081,11 +1080,11 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					else low = middle + 1;
 				}
 				if (result >= 0) {
-					while (result > 0 && mz.InRange(delta, Mass[result - 1], accuracyFactor * Accuracy[result - 1])) {
+					while (result > 0 && MSTolerance.CompareMM(mz, delta, Mass[result - 1], accuracyFactor * Accuracy[result - 1])) {
 						result--;
 					}
 					double d = distance(this[result]);
-					for (int i = result + 1; i < Count && mz.InRange(delta, Mass[i], accuracyFactor * Accuracy[i]); i++) {
+					for (int i = result + 1; i < Count && MSTolerance.CompareMM(mz, delta, Mass[i], accuracyFactor * Accuracy[i]); i++) {
 						double dTmp = distance(this[i]);
 						if (d > dTmp) {
 							d = dTmp;
@@ -1129,7 +1128,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					while (result == -1) {
 						if (high < low) break;
 						int middle = (low + high) / 2;
-						if (mz.InRange(delta, Mass[middle], accuracyFactor * Accuracy[middle])) {
+						if (MSTolerance.CompareMM(mz, delta, Mass[middle], accuracyFactor * Accuracy[middle])) {
 							result = middle;
 							break;
 						}
@@ -1138,12 +1137,12 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					}
 					if (result>=0){
 						// Moves left to the first matching peak, but never below startAt.
-						while (result > startAt && mz.InRange(delta, Mass[result - 1], accuracyFactor * Accuracy[result - 1])) {
+						while (result > startAt && MSTolerance.CompareMM(mz, delta, Mass[result - 1], accuracyFactor * Accuracy[result - 1])) {
 							result--;
 						}
 						if (!findFirst) {
 							double distance = Math.Abs(mz - Mass[result]);
-							for (int i = result + 1; i < Count && mz.InRange(delta, Mass[i], accuracyFactor * Accuracy[i]); i++) {
+							for (int i = result + 1; i < Count && MSTolerance.CompareMM(mz, delta, Mass[i], accuracyFactor * Accuracy[i]); i++) {
 								if(distance > Math.Abs(mz - Mass[i])) {
 									distance = Math.Abs(mz - Mass[i]);
 									result = i;
@@ -1167,7 +1166,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 				if (findFirst) throw new ArgumentException("findFirst cannot be true for unsorted spectrum");
 				double distance = Double.MaxValue;
 				for (int i = 0; i < Count; i++) {
-					if (mz.InRange(delta,Mass[i],accuracyFactor*Accuracy[i])) {
+					if (MSTolerance.CompareMM(mz, delta,Mass[i],accuracyFactor*Accuracy[i])) {
 						if (distance > Math.Abs(mz - Mass[i])) {
 							distance = Math.Abs(mz - Mass[i]);
 							result = i;
@@ -1488,19 +1487,19 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					double k2pow = spec.Abund[j]/maxAcundanceY;
 					if (k2pow < abundTreshold)
 						continue;
-					if (!p1mass.InRange(p1accuracy, p2mass, p2accuracy)) {
+					if (!MSTolerance.CompareMM(p1mass, p1accuracy, p2mass, p2accuracy)) {
 						break;
 					}
 					// Each matched pair adds its mass difference weighted by the sum of relative
 					// abundances raised to intensityWeightFactor; the weighted mean shift is then
 					// subtracted from every mass.
-					deltaMZ += (p1mass - p2mass)*(k1pow + k2pow).Pow(intensityWeightFactor);
-					sum += (k1pow + k2pow).Pow(intensityWeightFactor);
+					deltaMZ += (p1mass - p2mass)*Math.Pow(k1pow + k2pow, intensityWeightFactor);
+					sum += Math.Pow(k1pow + k2pow, intensityWeightFactor);
 				}
 			}
 			// Returns false and leaves masses untouched when no pair passed the threshold and
 			// tolerance checks.
-			if (!sum.EQ(0)) {
+			if (!ExMath.IsZero(sum)) {
 				deltaMZ /= sum;
 				foreach (var p in this) {
 					p.Mass = p.Mass - deltaMZ;
@@ -1516,12 +1515,12 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 		{
 		    // Spectra match when activations compare equal, isolation widths are equal and low
 		    // masses differ by at most 0.1; a missing precursor counts as width and low mass 0.
-		    var xHighLow1 = this.Precursor.HasValue ? this.Precursor.Value.HighNeutralMass - this.Precursor.Value.LowNeutralMass : 0;
-		    var xHighLow2 = spectrum2.Precursor.HasValue ? spectrum2.Precursor.Value.HighNeutralMass - spectrum2.Precursor.Value.LowNeutralMass : 0;
-            var xLow1 = this.Precursor.HasValue ? this.Precursor.Value.LowNeutralMass : 0;
-            var xLow2 = spectrum2.Precursor.HasValue ? spectrum2.Precursor.Value.LowNeutralMass : 0;
+		    var xHighLow1 = this.Precursor.HasValue ? this.Precursor.Value.XMax - this.Precursor.Value.XMin : 0;
+		    var xHighLow2 = spectrum2.Precursor.HasValue ? spectrum2.Precursor.Value.XMax - spectrum2.Precursor.Value.XMin : 0;
+            var xLow1 = this.Precursor.HasValue ? this.Precursor.Value.XMin : 0;
+            var xLow2 = spectrum2.Precursor.HasValue ? spectrum2.Precursor.Value.XMin : 0;
 			if (IonActivations.CompareTo(spectrum2.IonActivations) == 0) {
-				if (xHighLow1.EQ(xHighLow2)) {
+				if (ExMath.AreIdentical(xHighLow1, xHighLow2)) {
 					return Math.Abs(xLow1 - xLow2) <= 0.1;
 				}
 			}
@@ -1540,10 +1539,10 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			// missing.
 			if (this.Precursor == null || spectrum.Precursor == null)
 				return this.Precursor.HasValue == spectrum.Precursor.HasValue;
-			var x = this.Precursor.Value.LowNeutralMass;
-			if (Math.Abs(x - spectrum.Precursor.Value.LowNeutralMass) <= tolerance) {
-				var z = this.Precursor.Value.HighNeutralMass;
-				return Math.Abs(z - spectrum.Precursor.Value.HighNeutralMass) <= tolerance;
+			var x = this.Precursor.Value.XMin;
+			if (Math.Abs(x - spectrum.Precursor.Value.XMin) <= tolerance) {
+				var z = this.Precursor.Value.XMax;
+				return Math.Abs(z - spectrum.Precursor.Value.XMax) <= tolerance;
 			}
 			return false;
 		}
@@ -1570,8 +1569,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 				if (result == 0)
 					result = spectrum1.Count.CompareTo(spectrum2.Count);
 				if (result == 0) {
-					double x = spectrum1.Precursor.HasValue ? spectrum1.Precursor.Value.HighNeutralMass - spectrum1.Precursor.Value.LowNeutralMass : 0;
-					double y = spectrum2.Precursor.HasValue ? spectrum2.Precursor.Value.HighNeutralMass - spectrum2.Precursor.Value.LowNeutralMass : 0;
+					double x = spectrum1.Precursor.HasValue ? spectrum1.Precursor.Value.XMax - spectrum1.Precursor.Value.XMin : 0;
+					double y = spectrum2.Precursor.HasValue ? spectrum2.Precursor.Value.XMax - spectrum2.Precursor.Value.XMin : 0;
 					result = x.CompareTo(y);
 				}
 				return result;
@@ -1581,23 +1580,23 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 				// AveragedSpectrum, then the rest; other pairs fall back to peak count.
 				if (spectrum1.SpectrumKind == MSSpectrumKind.MS2ChildSpectrum)
 					return -1;
-				else if (spectrum1.SpectrumKind == MSSpectrumKind.Scan) {
+				else if (spectrum1.SpectrumKind == MSSpectrumKind.SingleFile) {
 					if (spectrum2.SpectrumKind == MSSpectrumKind.MS2ChildSpectrum)
 						return 1;
 					else
 						return -1;
 				}
-				else if (spectrum1.SpectrumKind == MSSpectrumKind.MergedProfileSpectrum) {
+				else if (spectrum1.SpectrumKind == MSSpectrumKind.Composite) {
 					if (spectrum2.SpectrumKind == MSSpectrumKind.MS2ChildSpectrum ||
-					    spectrum2.SpectrumKind == MSSpectrumKind.Scan)
+					    spectrum2.SpectrumKind == MSSpectrumKind.SingleFile)
 						return 1;
 					else
 						return -1;
 				}
-				else if (spectrum1.SpectrumKind == MSSpectrumKind.AveragedSpectrum) {
+				else if (spectrum1.SpectrumKind == MSSpectrumKind.Average) {
 					if (spectrum2.SpectrumKind == MSSpectrumKind.MS2ChildSpectrum ||
-					    spectrum2.SpectrumKind == MSSpectrumKind.Scan ||
-					    spectrum2.SpectrumKind == MSSpectrumKind.MergedProfileSpectrum)
+					    spectrum2.SpectrumKind == MSSpectrumKind.SingleFile ||
+					    spectrum2.SpectrumKind == MSSpectrumKind.Composite)
 						return 1;
 					else
 						return -1;
@@ -1624,7 +1623,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 							result.Ids = null;
 							continue;
 						}
-						if (result.HasIds && spec.HasIds) result.Ids.UnionWith(spec.Ids);
+						if (result.HasIds && spec.HasIds) result.Ids.Add(spec.Ids);
 					}
 				}
 			}
@@ -1642,7 +1641,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 							result.ParentScansNo = null;
 							continue;
 						}
-						if (result.HasParentScansNo && spec.HasParentScansNo) result.ParentScansNo.UnionWith(spec.ParentScansNo);
+						if (result.HasParentScansNo && spec.HasParentScansNo) result.ParentScansNo.Add(spec.ParentScansNo);
 					}
 				}
 			}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RenriNor.Helper;
+using RenriNor.MassFrontier.Tolerance;
 
 namespace RenriNor.MassFrontier.MSSpectra.Generic
 {
@@ -89,8 +90,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
         public static bool OverlappingIsolationWidths(FullPrecursorInfo x, FullPrecursorInfo y)
         {
-            // Passes mass and accuracy, not the isolation widths, to IsolationWindowOverlapping.
-            return IsolationWindowOverlapping(x.Mass, x.Accuracy, y.Mass, y.Accuracy);
+            // Passes mass and accuracy, not the isolation widths, to MSTolerance.CompareMM.
+            return MSTolerance.CompareMM(x.Mass, x.Accuracy, y.Mass, y.Accuracy);
         }
 
         /// <summary>

@@ -34,6 +34,10 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         /// </summary>
         int IPeakArray<T>.Count
         {
+            get
+            {
+                return Count;
+            }
             set
             {
                 Count = value;

@@ -1,9 +1,6 @@
 using RenriNor.Helper;
-using RenriNor.Helpers;
 using RenriNor.Interfaces;
-using RenriNor.MassFrontier.CommonInfo.V2;
 using RenriNor.MassFrontier.MSSpectra.Generic;
-using RenriNor.MassFrontier.MSTolerance;
 using RenriNor.MassFrontier.Tolerance;
 using RenriNor.Settings;
 using System;
@@ -77,7 +74,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					if (isFirst)
 					{
 						isFirst = false;
-						result.IonActivations.AddRange(current.IonActivations);
+						result.IonActivations.Union(current.IonActivations);
 						result.Polarity = current.Polarity;
 						result.Analyzer = current.Analyzer;
 						result.Postprocessing = current.Postprocessing;
@@ -87,13 +84,13 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 						if (current.Precursor.IsValidPosition())
 						{
 							RenriNor.MassFrontier.Tolerance.XPositionInfo xPositionInfo = new RenriNor.MassFrontier.Tolerance.XPositionInfo();
-							xPositionInfo.Position = current.Precursor.Value.Position;
-							xPositionInfo.Error = current.Precursor.Value.Error;
-							xPositionInfo.Max = current.Precursor.Value.Max;
+							xPositionInfo.XPos = current.Precursor.Value.XPos;
+							xPositionInfo.XMin = current.Precursor.Value.XMin;
+							xPositionInfo.XMax = current.Precursor.Value.XMax;
 							result.Precursor = new RenriNor.MassFrontier.Tolerance.XPositionInfo?(xPositionInfo);
-							minError = current.Precursor.Value.Error;
-							maxValue = current.Precursor.Value.Max;
-							positionSum = current.Precursor.Value.Position;
+							minError = current.Precursor.Value.XMin;
+							maxValue = current.Precursor.Value.XMax;
+							positionSum = current.Precursor.Value.XPos;
 							precursorCount = 1;
 						}
 						else
@@ -104,22 +101,22 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					}
 					else
 					{
-						result.IonActivations.Add(current.IonActivations);
+						result.IonActivations.Union(current.IonActivations);
 						// A property becomes MIXED only if it is specified so far and the inputs
-						// disagree; NOT_SPECIFIED from the first spectrum stays as it is.
-						if (result.Polarity != Polarity.NOT_SPECIFIED && result.Polarity != current.Polarity)
+						// disagree; Unknown from the first spectrum stays as it is.
+						if (result.Polarity != Polarity.Unknown && result.Polarity != current.Polarity)
 						{
-							result.Polarity = Polarity.MIXED;
+							result.Polarity = (Polarity.Positive | Polarity.Negative);
 						}
-						if (result.Analyzer != Analyzer.NOT_SPECIFIED && result.Analyzer != current.Analyzer)
+						if (result.Analyzer != Analyzer.Unknown && result.Analyzer != current.Analyzer)
 						{
 							result.Analyzer = Analyzer.MIXED;
 						}
-						if (result.Postprocessing != Postprocessing.NOT_SPECIFIED && result.Postprocessing != current.Postprocessing)
+						if (result.Postprocessing != Postprocessing.Unknown && result.Postprocessing != current.Postprocessing)
 						{
 							result.Postprocessing = Postprocessing.MIXED;
 						}
-						if (result.SpectrumKind != MSSpectrumKind.NOT_SPECIFIED && result.SpectrumKind != current.SpectrumKind)
+						if (result.SpectrumKind != MSSpectrumKind.None && result.SpectrumKind != current.SpectrumKind)
 						{
 							result.SpectrumKind = MSSpectrumKind.MIXED;
 						}
@@ -138,18 +135,18 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 						}
 						else if (result.Precursor.IsValidPosition() && current.Precursor.IsValidPosition())
 						{
-							if (minError > current.Precursor.Value.Error)
+							if (minError > current.Precursor.Value.XMin)
 							{
-								minError = current.Precursor.Value.Error;
+								minError = current.Precursor.Value.XMin;
 							}
-							if (maxValue < current.Precursor.Value.Max)
+							if (maxValue < current.Precursor.Value.XMax)
 							{
-								maxValue = current.Precursor.Value.Max;
+								maxValue = current.Precursor.Value.XMax;
 							}
-							positionSum += current.Precursor.Value.Position;
+							positionSum += current.Precursor.Value.XPos;
 							precursorCount++;
 						}
-						result.MassRange = MzAccuracyHelper.CombineMzRanges(result.MassRange, current.MassRange);
+						result.MassRange = MassRange.Union(result.MassRange, current.MassRange);
 					}
 				}
 			}
@@ -158,9 +155,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			if (result.Precursor.IsValidPosition() && precursorCount > 0)
 			{
 				RenriNor.MassFrontier.Tolerance.XPositionInfo xPositionInfo = new RenriNor.MassFrontier.Tolerance.XPositionInfo();
-				xPositionInfo.Error = minError;
-				xPositionInfo.Max = maxValue;
-				xPositionInfo.Position = positionSum / (double)precursorCount;
+				xPositionInfo.XMin = minError;
+				xPositionInfo.XMax = maxValue;
+				xPositionInfo.XPos = positionSum / (double)precursorCount;
 				result.Precursor = new RenriNor.MassFrontier.Tolerance.XPositionInfo?(xPositionInfo);
 			}
 		}
@@ -187,7 +184,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					}
 					// Peaks are read through the indexer in PRIORITY order from here on, so this
 					// must be set before PreparePeaks reads them.
-					current.SortMode = PeakSortType.PRIORITY;
+					current.SortMode = PeakSortType.AbundDecreaseSorted;
 					SpectrumData<TPeak, TPeakList> spectrumData = new SpectrumData<TPeak, TPeakList>(normaliseAbundances ? current.FindMaxAbund() : 0.0, current);
 					spectraData.Add(spectrumData);
 					AverageSpectra.PreparePeaks<TPeak, TPeakList>(spectrumData, accuracyFactorm, normaliseAbundances);
@@ -290,14 +287,14 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			}
 			TPeak averagePeak = result[pos];
 			pos++;
-			averagePeak.Add(nextPeak.Peak);
+			averagePeak.Copy(nextPeak.Peak);
 			double maxAbund = highestSpectrum.MaxAbund;
 			double massSum = 0.0;
 			double abundSum = 0.0;
 			// For Left 99.9 and Right 100.3, halfWidth is 0.2 and center is 100.1.
 			double halfWidth = (nextPeak.Right - nextPeak.Left) / 2.0;
 			double center = nextPeak.Left + halfWidth;
-			SpectrumData.AddMassToAbundSums(averagePeak, null, normaliseAbundances, maxAbund, 0.0, ref massSum, ref abundSum);
+			averagePeak.Sum(null, normaliseAbundances, maxAbund, 0.0, ref massSum, ref abundSum);
 			foreach (SpectrumData<TPeak, TPeakList> current in from item in peaks
 			where item != highestSpectrum && item.MassSortedPeaks.Count > 0
 			select item)
@@ -327,7 +324,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					{
 						break;
 					}
-					if (SpectrumData.IsCandidate<TPeak>(candidate, center, halfWidth, accuracyFactorm))
+					if (MSTolerance.CompareMM(candidate.Mass, accuracyFactorm * candidate.Accuracy, center, halfWidth))
 					{
 						LinkedListNode<MergePeak<TPeak>> peakNode = current.MassSortedPeaks[index].Item2;
 						current.MassSortedPeaks.RemoveAt(index);
@@ -344,7 +341,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 								matchCount++;
 								firstMatch = false;
 							}
-							SpectrumData.AddMassToAbundSums(averagePeak, candidate, normaliseAbundances, maxAbund, current.Item1, ref massSum, ref abundSum);
+							averagePeak.Sum(candidate, normaliseAbundances, maxAbund, current.Item1, ref massSum, ref abundSum);
 							// RemoveAt shifted the next peak into this index, so continue skips
 							// the index++ below.
 							continue;
@@ -365,8 +362,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			// spectrum that supplied the seed peak is not counted in matchCount.
 			if (quantile <= 0.0 || (double)matchCount / (double)peaks.Count >= quantile)
 			{
-				SpectrumData.NormalisePeak(averagePeak, matchCount, massSum, abundSum, cummulateAbundances);
-				if (averagePeak.NormAbund <= 0.0)
+				averagePeak.Normalise(matchCount, massSum, abundSum, cummulateAbundances);
+				if (averagePeak.Abund <= 0.0)
 				{
 					// A peak whose normalised abundance ends up zero or negative is dropped, and
 					// its slot is reused by the next average.
@@ -432,7 +429,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					// left neighbour, so neighbouring windows never overlap. With mass 100,
 					// accuracy 0.05 and factor 2 the window edge is 99.9, but a neighbour at 99.96
 					// gives a midpoint of 99.98, and 99.98 is used.
-					left = mathf.GetMax(mergePeak.Mass - accuracy_outer, leftPeak.Mass + (peak.Mass - leftPeak.Mass) / 2.0);
+					left = Math.Max(mergePeak.Mass - accuracy_outer, leftPeak.Mass + (peak.Mass - leftPeak.Mass) / 2.0);
 				}
 				else
 				{
@@ -445,7 +442,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 				{
 					// The right edge is limited the same way by the midpoint to the right
 					// neighbour.
-					right = mathf.GetMin(mergePeak.Mass + accuracy_outer2, peak.Mass + (rightPeak.Mass - peak.Mass) / 2.0);
+					right = Math.Min(mergePeak.Mass + accuracy_outer2, peak.Mass + (rightPeak.Mass - peak.Mass) / 2.0);
 				}
 				else
 				{
@@ -454,7 +451,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 				mergePeak.Right = right;
 				// With normalisation, the largest peak scores 100 and the rest are scaled against
 				// it.
-				mergePeak.RelAbund = (useNormAbund ? (100.0 * peak.Abundance / d_max) : peak.Abundance);
+				mergePeak.RelAbund = (useNormAbund ? (100.0 * peak.Abund / d_max) : peak.Abund);
 				LinkedListNode<MergePeak<TPeak>> linkedListNode = peaks.First;
 				// Inserts the peak before the first node that does not compare equal to it, or at
 				// the end when there is none.
@@ -504,7 +501,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 				// The final position is always reported, even when it is not a multiple of step.
 				if (pos % step == 0 || pos == maxPos)
 				{
-					progress.Report(msg + pos + "/" + maxPos);
+					progress.Report(new ProgressValue { Message = msg + pos + "/" + maxPos, Position = pos, Max = maxPos });
 				}
 			}
 			return false;

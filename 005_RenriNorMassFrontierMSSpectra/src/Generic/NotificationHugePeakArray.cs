@@ -107,6 +107,10 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         #region IRawArray interface
         int IPeakArray<T>.Count
         {
+            get
+            {
+                return Count;
+            }
             set
             {
                 Count = value;

@@ -1,4 +1,4 @@
-using RenriNor.Helpers;
+using RenriNor.Helper;
 using Singletons;
 using System;
 using System.Collections;
@@ -32,7 +32,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     {
                         values[i] = Abund[i];
                     }
-                    threshold = MathHelper.Median(values, SpectrumTable.ReadInt32(7352));
+                    threshold = Statistics.Median(values, SpectrumTable.ReadInt32(7352));
                 }
                 else
                 {
@@ -44,14 +44,14 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     {
                         window[k] = Abund[k];
                     }
-                    threshold = MathHelper.Median(window, SpectrumTable.ReadInt32(7368));
+                    threshold = Statistics.Median(window, SpectrumTable.ReadInt32(7368));
                     for (int j = windowSize; j < Count; j++)
                     {
                         window[position] = Abund[j];
                         position = (position == windowSize - 1) ? 0 : (position + 1);
                         // The threshold is the largest median over all window positions, so one
                         // noisy stretch raises it for the whole spectrum.
-                        threshold = System.Math.Max(threshold, MathHelper.Median(window, SpectrumTable.ReadInt32(7384)));
+                        threshold = System.Math.Max(threshold, Statistics.Median(window, SpectrumTable.ReadInt32(7384)));
                     }
                 }
                 // Median threshold is relative to maximum abundance
@@ -125,7 +125,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                         // accumulate values
                         sumMass += Mass[i];
                         sumAbund += Abund[i];
-                        sumMassSq += MathHelper.Pow(Mass[i]);
+                        sumMassSq += ExMath.Sqr(Mass[i]);
                         sumMassAbund += Mass[i] * Abund[i];
                         matchCount += 1;
                     }
@@ -152,7 +152,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 {
                     if (!indexBackgroundMask[i])
                     {
-                        abundVariance += MathHelper.Pow(Abund[i] - meanAbund);
+                        abundVariance += ExMath.Sqr(Abund[i] - meanAbund);
                     }
                 }
                 abundVariance /= matchCount - SpectrumTable.ReadInt32(7520);
@@ -162,7 +162,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 {
                     if (!indexBackgroundMask[i])
                     {
-                        sumMassDevSq += MathHelper.Pow(Mass[i] - meanMass);
+                        sumMassDevSq += ExMath.Sqr(Mass[i] - meanMass);
                     }
                 }
 
@@ -172,7 +172,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     if (!indexBackgroundMask[i])
                     {
                         // allowed distance dependent on mass
-                        limit = abundVariance * (SpectrumTable.ReadDouble(7544) / peakCount + MathHelper.Pow(Mass[i] - meanMass) / sumMassDevSq);
+                        limit = abundVariance * (SpectrumTable.ReadDouble(7544) / peakCount + ExMath.Sqr(Mass[i] - meanMass) / sumMassDevSq);
                         limit = SingletonHolder096.Invoke(SpectrumTable.ReadDouble(7552) - alpha, peakCount - SpectrumTable.ReadInt32(7560)) * SingletonHolder1172.Invoke(limit);
 
                         // peak is probably background

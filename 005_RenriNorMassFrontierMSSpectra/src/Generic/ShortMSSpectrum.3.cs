@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Settings;
-using Settings.Helpers;
 using RenriNor.Helper;
-using RenriNor.Helpers;
-using RenriNor.MassFrontier.MSTolerance;
 using RenriNor.MassFrontier.CommonInfo;
+using RenriNor.MassFrontier.Tolerance;
 
 namespace RenriNor.MassFrontier.MSSpectra.Generic
 {
@@ -26,7 +23,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 int del = 0;
 
                 //Sorting according to intensities (descending)
-                SortMode = PeakSortType.DESCENDINGABUND;
+                SortMode = PeakSortType.AbundDecreaseSorted;
                 LockSortMode();
 
                 try
@@ -35,7 +32,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     for (i = 0; i < Count; i += 1)
                         spekRef[i] = new PeakElement(Abund[i], i);
 
-                    spekRef.Sort((x, y) => Utils.Compare(ref x.X, y.X));
+                    spekRef.Sort((x, y) => y.X.CompareTo(x.X));
 
                     var dAvg = new Dictionary<int, AveragedPeak>();
 
@@ -56,7 +53,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                             double mz2 = Mass[j];
                             if (mz2 <= 0) continue;
 
-                            if (!TRange.AreSimilarParam(mz, acc, PrecisionRound.Value(mz2), accuracyFactor * Accuracy[j]))
+                            if (!MSTolerance.CompareMM(mz, acc, mz2, accuracyFactor * Accuracy[j]))
                                 break;
 
                             current.Add(mz2, Abund[j], cummulateAbundances, averageMZ);
@@ -68,7 +65,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                             double mz2 = Mass[j];
                             if (mz2 <= 0) break;
 
-                            if (!TRange.AreSimilarParam(mz, acc, PrecisionRound.Value(mz2), accuracyFactor * Accuracy[j]))
+                            if (!MSTolerance.CompareMM(mz, acc, mz2, accuracyFactor * Accuracy[j]))
                                 break;
 
                             current.Add(mz2, Abund[j], cummulateAbundances, averageMZ);
@@ -98,7 +95,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     UnlockSortMode();
                 }
 
-                SortMode = PeakSortType.MZ;
+                SortMode = PeakSortType.MZSorted;
 
                 if (del> 0)
                 {
@@ -128,9 +125,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
             try
             {
-                SortMode = PeakSortType.MZ;
+                SortMode = PeakSortType.MZSorted;
 
-                var isIncreasingMZ = SortMode == PeakSortType.MZ;
+                var isIncreasingMZ = SortMode == PeakSortType.MZSorted;
                 var minimalAbundace = -Double.MaxValue;
 
 
@@ -156,8 +153,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     peaks = new HugeArray<TPeak>((int)Math.Min(n, (long)Count));
                 else
                     peaks = new HugeArray<TPeak>(Count);
-                SortMode = PeakSortType.DESCENDINGABUND;
-                if (SortMode != PeakSortType.DESCENDINGABUND)
+                SortMode = PeakSortType.AbundDecreaseSorted;
+                if (SortMode != PeakSortType.AbundDecreaseSorted)
                     throw new Exception("Spectrum has locked sort mode.");
                 for (int i = 0; i < Count; i++)
                 {
@@ -199,7 +196,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             {
                 spec.Count = count;
                 for (int i = 0; i < peaks.Count; i++)
-                    spec[i].Set(peaks[i]);
+                    spec[i].Copy(peaks[i]);
             }
             return spec;
         }
@@ -228,7 +225,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         {
             int D1 = 0;
 
-            SortMode = PeakSortType.MZ;
+            SortMode = PeakSortType.MZSorted;
             int i2 = GetIndexForMass(minMZ, maxMZ - minMZ);
             int i1 = i2;
             if (i1 >= 0)
@@ -263,10 +260,10 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             double minRatio = 1.0;
             if (isoProfil.Count == 0) return 0;
             double maxAbund = isoProfil.FindMaxAbund();
-            isoProfil.SortMode = PeakSortType.MZ;
+            isoProfil.SortMode = PeakSortType.MZSorted;
 
             double firstAccuracy = isoProfil.Accuracy[0];
-            isoProfil.SortMode = PeakSortType.DESCENDINGABUND;
+            isoProfil.SortMode = PeakSortType.AbundDecreaseSorted;
             double maxAbund2 = FindMaxAbund();
             double minAbund = FindMinAbund(true) / maxAbund2;
             matcher.TargetIndex = GetIndexForMass(isoProfil.MZ[0], firstAccuracy);
@@ -332,8 +329,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 var peaks1 = new LinkedList<MergePeak<TPeak>>();
                 var peaks2 = new LinkedList<MergePeak<TPeak>>();
 
-                spec1.SortMode = PeakSortType.MZ;
-                spec2.SortMode = PeakSortType.MZ;
+                spec1.SortMode = PeakSortType.MZSorted;
+                spec2.SortMode = PeakSortType.MZSorted;
 
 
                 AverageSpectra.PreparePeaks<TPeak, TPeakList>(spec1, peaks1, accuracyFactor, true);
@@ -405,7 +402,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 averageMass /= totalIntensity;
 
                 var newPeak = new TPeak();
-                newPeak.Set(averageMass, new AccuracyRange(averageMass - minMass, maxMass - averageMass), Math.Sqrt(totalResolution / count), Math.Abs(difference), count == 1 ? (highestIs1 ? PeakFlag.First : PeakFlag.Second) : PeakFlag.Both);
+                newPeak.Set(averageMass, new AccuracyRange(averageMass - minMass, maxMass - averageMass), Math.Sqrt(totalResolution / count), Math.Abs(difference), count == 1 ? (highestIs1 ? PeakFlag.Mark1 : PeakFlag.Mark2) : (PeakFlag.Mark1 | PeakFlag.Mark2));
                 result[pos++] = newPeak;
             }
         }
@@ -452,12 +449,12 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
                 if (spec1est.Count > usedNHighestPeaks)
                 {
-                    spec1est.SortMode = PeakSortType.DESCENDINGABUND;
+                    spec1est.SortMode = PeakSortType.AbundDecreaseSorted;
                     spec1est.Count = usedNHighestPeaks;
                 }
                 if (spec2est.Count > usedNHighestPeaks)
                 {
-                    spec2est.SortMode = PeakSortType.DESCENDINGABUND;
+                    spec2est.SortMode = PeakSortType.AbundDecreaseSorted;
                     spec2est.Count = usedNHighestPeaks;
                 }
                 return spec1est.DistanceFactor2(spec2est, identitySearch, applyMZAlignment, abundTreshold, accuracyFactor, out absAvgDist);

@@ -1,7 +1,8 @@
 using System;
 using System.Collections;
 using System.Linq;
-using RenriNor.MassFrontier.MSPeakTolerance;
+using RenriNor.Helper;
+using RenriNor.MassFrontier.Tolerance;
 
 namespace RenriNor.MassFrontier.MSSpectra.Generic
 {
@@ -31,8 +32,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             var dirPerc = 0.0;
             // Both spectra must be ordered by m/z. The forward scans from GetIndexForMass and the
             // early breaks below rely on that order.
-            SortMode = PeakSortType.MZ;
-            spec.SortMode = PeakSortType.MZ;
+            SortMode = PeakSortType.MZSorted;
+            spec.SortMode = PeakSortType.MZSorted;
 
             var maxab1 = FindMaxAbund();
             var maxab2 = spec.FindMaxAbund();
@@ -66,7 +67,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     var a1 = p1.Accuracy * accuracyFactor;
                     // The lookup window is widened to 3.1 times the accuracy factor, so peaks
                     // displaced by the offset being estimated can still be found.
-                    var index = spec.GetIndexForMass(SortType.PERM, m11, a1, false, 3.1d * accuracyFactor);
+                    var index = spec.GetIndexForMass(0, m11, a1, false, 3.1d * accuracyFactor);
                     if (index < 0)
                         continue;
 
@@ -83,7 +84,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
                         // Masses ascend, so the first peak that is out of tolerance ends the
                         // candidates for this query peak.
-                        if (!Mtcf.Compare(m11, a1, m21, a2))
+                        if (!MSTolerance.CompareMM(m11, a1, m21, a2))
                             break;
 
                         // The offset is the mean mass difference, weighted by the average
@@ -94,7 +95,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 }
 
                 // If no pair passed, dirPerc stays 0 and no shift is applied.
-                if (!w2.AlmostEquals(0.0))
+                if (!ExMath.AreIdentical(w2, 0.0))
                     dirPerc /= w2;
             }
 
@@ -135,7 +136,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
                 var unmatched = true;
 
-                var index = spec.GetIndexForMass(SortType.PERM, m11, a11, false, accuracyFactor);
+                var index = spec.GetIndexForMass(0, m11, a11, false, accuracyFactor);
                 if (index >= 0)
                 {
                     for (var j = index; j < spec.Count; j++)
@@ -170,7 +171,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
                         // One query peak may pair with several reference peaks. Each pair adds a
                         // separate entry to u1/u2.
-                        if (Mtcf.Compare(m11, a11, m21, a22))
+                        if (MSTolerance.CompareMM(m11, a11, m21, a22))
                         {
                             q++;
                             CheckLen(q, ref u1, ref u2);
@@ -201,11 +202,11 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                             d += dd;
 
                             var maxAcc = Math.Max(a11, a22);
-                            if (maxAcc.AlmostEquals(0.0))
+                            if (ExMath.AreIdentical(maxAcc, 0.0))
                             {
                                 // With zero tolerance, any mass difference counts as a full
                                 // mismatch.
-                                if (!(m11 - m21).AlmostEquals(0.0))
+                                if (!ExMath.AreIdentical(m11 - m21, 0.0))
                                     as2 += dd;
                             }
                             else
@@ -337,12 +338,12 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 {
                     // Intensity order is set before Count is reduced, so the peaks kept are the
                     // first N in that order.
-                    c1.SortMode = PeakSortType.INTENSITY;
+                    c1.SortMode = PeakSortType.AbundDecreaseSorted;
                     c1.Count = usedNHighestPeaks;
                 }
                 if (c2.Count > usedNHighestPeaks)
                 {
-                    c2.SortMode = PeakSortType.INTENSITY;
+                    c2.SortMode = PeakSortType.AbundDecreaseSorted;
                     c2.Count = usedNHighestPeaks;
                 }
                 return c1.DistanceFactor2Test(c2, identitySearch, applyMZAlignment, abundTreshold, accuracyFactor, out absAvgDist);

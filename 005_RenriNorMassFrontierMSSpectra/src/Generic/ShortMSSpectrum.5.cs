@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Utils = Qon2.Utils;
 
-using RenriNor.MassFrontier.CommonInfo.V2;
 
 namespace RenriNor.MassFrontier.MSSpectra.Generic
 {
@@ -25,8 +25,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
       // Both spectra are re-sorted by mass because the peak walks below rely on ascending masses:
       // each inner loop starts at the first candidate index and breaks once masses pass the
       // tolerance window.
-      SortMode = PeakSortType.ByMass;
-      spec.SortMode = PeakSortType.ByMass;
+      SortMode = PeakSortType.MZSorted;
+      spec.SortMode = PeakSortType.MZSorted;
 
       double maxAbundThis = FindMaxAbund();
       double maxAbundSpec = spec.FindMaxAbund();
@@ -53,7 +53,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         for (int i = 0; i < Count; i++)
         {
           TPeak peak = this[i];
-          double peakAbundThis = peak.Abun / maxAbundThis;
+          double peakAbundThis = peak.Abund / maxAbundThis;
           if (peakAbundThis < abundTreshold)
             continue;
           double peakMassThis = peak.Mass;
@@ -65,7 +65,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
               peak = spec[k];
               double peakMassSpec = peak.Mass;
               double tolerSpec = peak.Accuracy * accuracyFactor * Constants.DEF_LARGEST_MASS_DIFF;
-              double peakAbundSpec = peak.Abun / maxAbundSpec;
+              double peakAbundSpec = peak.Abund / maxAbundSpec;
               if (peakAbundSpec < abundTreshold)
                 continue;
               if (!Qon2.Utils.Global.SmallerX(peakMassThis, tolerThis, peakMassSpec, tolerSpec))
@@ -97,7 +97,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         else
           peakMass0 = Qon2.Utils.Global.GreaterZero(peak.Accuracy * accuracyFactor, Constants.DEF_DIST_FACTOR * Qon2.Utils.Global.GreaterZero(peakMassOriginal - (MZ[i - 1] - massDev), MZ[i + 1] - massDev - peakMassOriginal));
 
-        double peakAbund = 100 * peak.Abun / maxAbundThis;
+        double peakAbund = 100 * peak.Abund / maxAbundThis;
         if (peakAbund / 100 < abundTreshold)
           continue;
         summatchFactorI += peakAbund;
@@ -111,7 +111,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
           {
             peak = spec[k];
             double peakMassSpec = peak.Mass;
-            double peakAbundSpec = 100 * peak.Abun / maxAbundSpec;
+            double peakAbundSpec = 100 * peak.Abund / maxAbundSpec;
             if (peakAbundSpec / 100 < abundTreshold)
               continue;
             double PeakMass1;
@@ -268,7 +268,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
       int m = 0;
       thisSpecI = new int[m + M_STEP];
       specI = new int[m + M_STEP];
-      spec.SortMode = PeakSortType.ByMass;
+      spec.SortMode = PeakSortType.MZSorted;
       HashSet<int> specList = new HashSet<int>();
 
       for (int i = 0; i < Count; i++)
@@ -342,7 +342,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
       writer.Write(HasParentScansNo ? ParentScansNo.First() : 0);
       writer.Write(Count);
       for (int i = 0; i < Count; i++)
-        this[i].ToStream(writer);
+        this[i].SavePeakToStream(writer);
     }
     #endregion
   }

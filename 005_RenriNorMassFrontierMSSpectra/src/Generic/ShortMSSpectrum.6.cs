@@ -43,10 +43,10 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             }
 
             // ce
-            IonActivations.LoadFromStream(reader);
+            IonActivations.LoadFromStream100(reader);
             // Only version 4.0.0 stores a mass range and a list of ion activations. The 3.x
             // records store a single energy triple instead.
-            this.MassRange = DMassRange.FromBinaryReader(reader);
+            this.MassRange = MassRange.LoadFromStream100(reader);
             this.Postprocessing = (Postprocessing)reader.ReadInt32();
             // parent scan no array
             var countIn = reader.ReadInt32();
@@ -66,7 +66,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             this.Count = ReadPeakCount(reader);
             for (int i = 0; i < this.Count; i += 1)
             {
-                this[i].LoadFromStream(reader);
+                this[i].LoadPeaksFromStream(reader);
             }
         }
         protected void LoadFromStream3_3_0(BinaryReader reader)
@@ -109,7 +109,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             this.Count = ReadPeakCount(reader);
             for (int i = 0; i < this.Count; i += 1)
             {
-                this[i].LoadFromStream(reader);
+                this[i].LoadPeaksFromStream(reader);
             }
         }
 
@@ -156,7 +156,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             this.Count = ReadPeakCount(reader);
             for (int i = 0; i < this.Count; i += 1)
             {
-                this[i].LoadFromStream(reader);
+                this[i].LoadPeaksFromStream(reader);
             }
         }
 
@@ -230,9 +230,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 case 0:
                     return EnergyUnit.Unknown;
                 case 1:
-                    return EnergyUnit.Percent;
+                    return EnergyUnit.Normalized;
                 default: //Possibly an incorrect value
-                    return EnergyUnit.V;
+                    return EnergyUnit.Absolute;
             }
         }
 
@@ -274,7 +274,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             this.Count = ReadPeakCount(reader);
             for (int i = 0; i < this.Count; i += 1)
             {
-                this[i].LoadFromStream(reader);
+                this[i].LoadPeaksFromStream(reader);
             }
         }
 
@@ -330,7 +330,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
             for (var i = 0; i < this.Count; i += 1)
             {
-                this[i].LoadFromStream(reader);
+                this[i].LoadPeaksFromStream(reader);
             }
         }
 
@@ -349,7 +349,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             this.Count = ReadPeakCount(reader);
             for (var i = 0; i < this.Count; i += 1)
             {
-                this[i].LoadFromStream(reader);
+                this[i].LoadPeaksFromStream(reader);
             }
 
         }

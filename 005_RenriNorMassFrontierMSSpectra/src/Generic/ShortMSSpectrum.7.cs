@@ -1,6 +1,5 @@
 using System;
 using RenriNor.Helper;
-using RenriNor.Interfaces.MassFrontier;
 using RenriNor.MassFrontier.Tolerance;
 
 namespace RenriNor.MassFrontier.MSSpectra.Generic
@@ -14,11 +13,11 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 		{
 			if (throwException)
 			{
-				if (Polarity == Polarity.Invalid)
+				if (Polarity == Polarity.Unknown)
 				{
 					throw new Exception("Polarity was not defined somewhere.");
 				}
-				if (Analyzer == Analyzer.Invalid)
+				if (Analyzer == Analyzer.Unknown)
 				{
 					throw new Exception("Analyzer was not defined somewhere.");
 				}
@@ -29,31 +28,31 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 						throw new Exception("Precursor was not defined");
 					}
 				}
-				// Precursor must satisfy 0 < Delta <= Z <= Value; without checkPrecursor only the
-				// Z > 0 test is dropped.
-				if ((!checkPrecursor || Precursor.Value.Z > 0.0) &&
-					(Precursor.Value.Value > 0.0) &&
-					(Precursor.Value.Delta > 0.0) &&
-					(Precursor.Value.Z >= Precursor.Value.Delta) &&
-					(Precursor.Value.Z <= Precursor.Value.Value))
+				// Precursor must satisfy 0 < XMin <= XPos <= XMax; without checkPrecursor only the
+				// XPos > 0 test is dropped.
+				if ((!checkPrecursor || Precursor.Value.XPos > 0.0) &&
+					(Precursor.Value.XMax > 0.0) &&
+					(Precursor.Value.XMin > 0.0) &&
+					(Precursor.Value.XPos >= Precursor.Value.XMin) &&
+					(Precursor.Value.XPos <= Precursor.Value.XMax))
 				{
 					return true;
 				}
-				var str = string.Format("Precursor was not defined somewhere or invalid precursor ({0}, {1}, {2}).", Precursor.Value.Delta, Precursor.Value.Z, Precursor.Value.Value);
+				var str = string.Format("Precursor was not defined somewhere or invalid precursor ({0}, {1}, {2}).", Precursor.Value.XMin, Precursor.Value.XPos, Precursor.Value.XMax);
 				throw new Exception(str);
 			}
-			if (Polarity != Polarity.Invalid && Analyzer != Analyzer.Invalid)
+			if (Polarity != Polarity.Unknown && Analyzer != Analyzer.Unknown)
 			{
 				if (checkPrecursor)
 				{
-					// The non-throwing path applies the same Delta <= Z <= Value range, but only
+					// The non-throwing path applies the same XMin <= XPos <= XMax range, but only
 					// when checkPrecursor is set.
-					if ((Precursor.Value.Z > 0.0) &&
-						(Precursor.Value.Value > 0.0) &&
-						(Precursor.Value.Delta > 0.0) &&
-						(Precursor.Value.Z >= Precursor.Value.Delta))
+					if ((Precursor.Value.XPos > 0.0) &&
+						(Precursor.Value.XMax > 0.0) &&
+						(Precursor.Value.XMin > 0.0) &&
+						(Precursor.Value.XPos >= Precursor.Value.XMin))
 					{
-						return Precursor.Value.Z <= Precursor.Value.Value;
+						return Precursor.Value.XPos <= Precursor.Value.XMax;
 					}
 					return false;
 				}
@@ -64,15 +63,20 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
 		public class MSPeakIonType : MSPeakAccess
 		{
+			/// <summary>
+			/// Ion type of a measured peak, the value a cleared peak holds.
+			/// </summary>
+			public const UInt16 Measured = 0;
+
 			internal MSPeakIonType(ShortMSSpectrum<TPeak, TPeakList> spec)
 				: base(spec)
 			{
 			}
 			public UInt16 this[int i]
 			{
-				get { return spectrum[i].IonTypeEncoded; }
+				get { return spectrum[i].IonType; }
 				// Writes go through the peak reference so the stored peak itself changes.
-				set { spectrum.GetPeakRefernece(i).IonTypeEncoded = value; }
+				set { spectrum.GetPeakRefernece(i).IonType = value; }
 			}
 		}
 		public class MSPeakFlags : MSPeakAccess
@@ -83,8 +87,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			}
 			public PeakFlag this[int i]
 			{
-				get { return spectrum[i].Flags; }
-				set { spectrum.GetPeakRefernece(i).Flags = value; }
+				get { return spectrum[i].PeakFlags; }
+				set { spectrum.GetPeakRefernece(i).PeakFlags = value; }
 			}
 		}
 

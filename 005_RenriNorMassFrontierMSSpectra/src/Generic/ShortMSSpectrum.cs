@@ -71,6 +71,14 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             return new ShortMSSpectrum<TPeak, TPeakList>();
         }
 
+        /// <summary>
+        /// Takes the shared properties of the given spectra, as averaging and merging do.
+        /// </summary>
+        public void MergeProperties(IEnumerable<ShortMSSpectrum<TPeak, TPeakList>> list)
+        {
+            AverageSpectra.MergeProperties<TPeak, TPeakList>(this, list);
+        }
+
         public MSPeakIonType IonType { get { return ionTypes; } }
 
         public MSPeakFlags PeakFlags { get { return peakFlags; } }
@@ -213,7 +221,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             spec.Copy(this);
             double maxAbundance = FindMaxAbund();
             // The sort mode is set to MZ before the abundances are rescaled.
-            spec.SortMode = PeakSortType.MZ;
+            spec.SortMode = PeakSortType.MZSorted;
             foreach (TPeak peak in spec)
                 peak.Abund = norm * peak.Abund / maxAbundance;
             return spec;
@@ -232,7 +240,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             try
             {
                 // Count is grown with sort mode MZ and then the new slots are filled in place.
-                SortMode = PeakSortType.MZ;
+                SortMode = PeakSortType.MZSorted;
                 Count += spec.Count;
                 for (int i = pos; i < Count; i += 1)
                     this[i].Copy((BaseMSPeak)spec[i - pos]);
@@ -256,7 +264,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             var lastSortMode = SortMode;
             try
             {
-                SortMode = PeakSortType.MZ;
+                SortMode = PeakSortType.MZSorted;
                 Count += peaks.Count();
                 int i = pos;
                 foreach (var peak in peaks)
@@ -285,7 +293,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             int pos = this.Count;
             Count += spec.Count;
             // Unlike AddSpectrum, the sort mode is left at MZ afterwards.
-            SortMode = PeakSortType.MZ;
+            SortMode = PeakSortType.MZSorted;
             for (int i = pos; i < Count; i += 1)
             {
                 this[i].Copy((BaseMSPeak)spec[i - pos]);
@@ -332,13 +340,13 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         /// <param name="worstValue">true - find the worst value from all spectrum peaks, false - find the best value from all spectrum peaks</param>
         public void GetCumulativeAccuracy(out AccuracyUnit accuracyUnit, out double accuracyVal, bool worstValue = true)
         {
-            accuracyUnit = AccuracyUnit.ppm;
+            accuracyUnit = AccuracyUnit.PPM;
             accuracyVal = 0.0;
             AccuracyUnit above;
             if (worstValue)
-                above = AccuracyUnit.None;
+                above = AccuracyUnit.Unknown;
             else
-                above = AccuracyUnit.mDa;
+                above = AccuracyUnit.MMU;
             double? val = null;
             // The loop visits only even indices and stops while at least six peaks remain beyond
             // i, so spectra with fewer than seven peaks leave val null and return ppm with 0.0.
@@ -349,19 +357,19 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 // While the unit is still ppm and the worst value is wanted, the chain keeps the
                 // largest absolute tolerance seen so far; otherwise each step folds the new
                 // tolerance into the running value through GetRelativeToleranceForMass.
-                if (accuracyUnit == AccuracyUnit.ppm && worstValue)
+                if (accuracyUnit == AccuracyUnit.PPM && worstValue)
                     check = Math.Max(val == null ? 0.0 : (double)val, // we need create chain from max absolute tolerance
-                        MSTolerance.GetToleranceForMass(this.Mass[i], this.Accuracy[i], above));
+                        MSTolerance.GetAccuracy(this.Mass[i], this.Accuracy[i], above));
                 else //mDa or ppm and !worstValue
                     check = MSTolerance.GetRelativeToleranceForMass(val == null ? 0.0 : (double)val, // we need create chain from min relative tolerance
-                        MSTolerance.GetToleranceForMass(this.Mass[i], this.Accuracy[i], above));
+                        MSTolerance.GetAccuracy(this.Mass[i], this.Accuracy[i], above));
 
                 val = check;
 
                 // The first visited peak whose accuracy differs from zero by more than 0.0001
                 // switches the unit to the chosen above unit, and later iterations then take the
                 // relative branch.
-                if (accuracyUnit == AccuracyUnit.ppm && (!MSTolerance.AbsEqualToleranceForMasses(Accuracy[i], 0.0, 0.0001)))
+                if (accuracyUnit == AccuracyUnit.PPM && (!ExMath.AreIdentical(Accuracy[i], 0.0, 0.0001)))
                 {
                     accuracyUnit = above;
                 }
@@ -369,9 +377,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             // When val has a value, the reported unit is always the above unit, which is None for
             // worstValue; so the worst-value path reports None whenever at least one peak was
             // visited.
-            if (accuracyUnit != AccuracyUnit.None)
+            if (accuracyUnit != AccuracyUnit.Unknown)
             {
-                Debug.Assert(!val.HasValue || AccuracyUnit.ppm == accuracyUnit || AccuracyUnit.mDa == accuracyUnit);
+                Debug.Assert(!val.HasValue || AccuracyUnit.PPM == accuracyUnit || AccuracyUnit.MMU == accuracyUnit);
                 if (val.HasValue)
                 {
                     accuracyUnit = above;
@@ -384,7 +392,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         {
             for (int i = 0; i < Count; i += 1)
             {
-                Accuracy[i] = MSTolerance.GetToleranceForMass(this.Mass[i], accuracyVal, accuracyUnit);
+                Accuracy[i] = MSTolerance.GetAccuracy(this.Mass[i], accuracyVal, accuracyUnit);
             }
         }
 
@@ -397,7 +405,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         {
             for (int i = 0; i < Count; i += 1)
             {
-                Resolution[i] = MSTolerance.GetToleranceForMass(this.Mass[i], resolutionVal, resolutionUnit);
+                Resolution[i] = MSTolerance.GetAccuracy(this.Mass[i], resolutionVal, resolutionUnit);
             }
         }
 
@@ -537,7 +545,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             // The destination peak is fetched, merged and written back, because the indexer may
             // return a copy.
             var p =  this[dest];
-            p.Copy((MSPeak)this[src], cumulateAbundances);
+            p.Merge((MSPeak)this[src], cumulateAbundances);
             this[dest] = p;
         }
 
@@ -599,11 +607,11 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             {
                 // Sorting is turned off while peaks are rewritten one by one so that indices stay
                 // stable, then restored in finally.
-                this.SortMode = PeakSortType.None;
+                this.SortMode = PeakSortType.Unsorted;
                 for (int i = 0; i < Count; i += 1)
                 {
                     TPeak peak = this[i];
-                    peak.ClearFlags(peakFlagsToRemove);
+                    peak.ClearPeakFlags(peakFlagsToRemove);
                     this[i] = peak;
                 }
             }
@@ -671,9 +679,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             {
                 // Masses must match within 0.0001, abundances normalised to 100 within 0.01, and
                 // accuracies within 0.00001.
-                if (!MSTolerance.AbsEqualToleranceForMasses(Mass[i], spec.Mass[i], 0.0001)
-                    || !MSTolerance.AbsEqualToleranceForMasses(this.GetNormAbund(i, maxAbund, 100.0), spec.GetNormAbund(i, addMaxAbund, 100.0), 0.01)
-                    || !MSTolerance.AbsEqualToleranceForMasses(Accuracy[i], spec.Accuracy[i], 0.00001))
+                if (!ExMath.AreIdentical(Mass[i], spec.Mass[i], 0.0001)
+                    || !ExMath.AreIdentical(this.GetNormAbund(i, maxAbund, 100.0), spec.GetNormAbund(i, addMaxAbund, 100.0), 0.01)
+                    || !ExMath.AreIdentical(Accuracy[i], spec.Accuracy[i], 0.00001))
                     return false;
             }
             return true;
@@ -690,10 +698,10 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 case MSThresholdMethod.Histogram:
                     return CalcHistogramThreshold(strength);
                 case MSThresholdMethod.Combined:
-                    // The linear-fit strength is derived as strength percent of MaximumValue; for
-                    // example, MaximumValue 500 and strength 2 gives 10.
-                    return CalcCombinatedThresholdValue(strength, (MaximumValue / 100.0) * strength);
-                case MSThresholdMethod.None:
+                    // The linear-fit strength is derived as strength percent of the largest abundance; for
+                    // example, a largest abundance of 500 and strength 2 gives 10.
+                    return CalcCombinatedThresholdValue(strength, (FindMaxAbund() / 100.0) * strength);
+                case MSThresholdMethod.Manual:
                 default:
                     return 0.0;
             }

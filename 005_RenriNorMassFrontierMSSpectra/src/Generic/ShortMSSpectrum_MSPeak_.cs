@@ -6,7 +6,6 @@ using System.Linq;
 using RenriNor.Helper;
 using RenriNor.Interfaces;
 using RenriNor.Settings;
-using RenriNor.MassFrontier.Mass;
 using RenriNor.MassFrontier.Tolerance;
 
 namespace RenriNor.MassFrontier.MSSpectra.Generic
@@ -44,7 +43,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 {
                     throw new InvalidDataException("Invalid parent scan count: " + parentScansCount);
                 }
-                ParentScansNo = new List<Int32>();
+                ParentScansNo = new Ids();
             }
             else
             {
@@ -59,21 +58,21 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             {
                 for (int i = 0; i < Count; i++)
                 {
-                    (this[i] as TPeak).PeakFromStream(reader);
+                    (this[i] as TPeak).LoadFromStreamEx(reader);
                 }
             }
             else if (newVersion == 9860)
             {
                 for (int i = 0; i < Count; i++)
                 {
-                    (this[i] as TPeak).PeakFromStream4_0__5_0(reader);
+                    (this[i] as TPeak).LoadFromStreamEx_Delphi(reader);
                 }
             }
             else
             {
                 for (int i = 0; i < Count; i++)
                 {
-                    (this[i] as TPeak).PeakFromStream5_1__6_0(reader);
+                    (this[i] as TPeak).LoadPeaksFromStream(reader);
                 }
             }
         }
@@ -154,11 +153,11 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             if (Precursor.HasValue)
             {
                 writer.Write((byte)1);
-                Precursor.Value.WriteToStream(writer);
+                Precursor.Value.SaveToStream(writer);
             }
             else writer.Write((byte)0);
-            IonActivations.SaveToStream(writer);
-            MassRange.SaveToStream(writer);
+            IonActivations.SaveToStream100(writer);
+            MassRange.SaveToStream100(writer);
             writer.Write((int)Postprocessing);
             // A missing list is written as a zero count, so the reader sees the same thing as for
             // an empty list.
@@ -192,7 +191,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             int k;
 
             k = 0;
-            while (k < Count) this[k++].PeakToStream(writer);
+            while (k < Count) this[k++].SaveToStreamEx(writer);
         }
 
         /// <summary>
@@ -262,14 +261,14 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             if (reader.ReadByte() == 1)
             {
                 var x = new XPositionInfo();
-                x.ReadFromStream(reader);
+                x.LoadFromStream(reader);
                 Precursor = x;
             }
             else
                 Precursor = null;
 
-            IonActivations.LoadFromStream(reader);
-            this.MassRange = MassRange.LoadFromStream(reader);
+            IonActivations.LoadFromStream100(reader);
+            this.MassRange = MassRange.LoadFromStream100(reader);
             Postprocessing = (Postprocessing)reader.ReadInt32();
 
             cnt = reader.ReadInt32();
@@ -284,7 +283,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     // cnt.
                     if (j > 0) lst.Add(j);
                 }
-                Ids = lst.ToArray();
+                Ids = new Ids(lst);
                 // The first kept id also serves as the scan number.
                 if (Ids.Count() > 0) ScanNo = Ids.First();
             }
@@ -298,13 +297,13 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     var j = reader.ReadInt32();
                     if (j > 0) lst.Add(j);
                 }
-                ParentScansNo = lst.ToArray();
+                ParentScansNo = new Ids(lst);
             }
             // A minimum of 1 byte per peak only screens out counts that are plainly too large.
             Count = ReadPeakCount(reader, 1);
 
             int k = 0;
-            while (k < Count) this[k++].PeakFromStream(reader);
+            while (k < Count) this[k++].LoadFromStreamEx(reader);
         }
 
         /// <summary>

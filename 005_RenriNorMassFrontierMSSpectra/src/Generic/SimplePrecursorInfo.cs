@@ -146,11 +146,11 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             else if (_types.Length == 1)
             {
                 if (double.IsNaN(_absEnergy[0]))
-                    return String.Format("M: {0} E: {3} {1} {2}", Mass, _types[0], RenriNor.Helper.EnergyUnit.Percent, _relEnergy[0]);
+                    return String.Format("M: {0} E: {3} {1} {2}", Mass, _types[0], RenriNor.Helper.EnergyUnit.Normalized, _relEnergy[0]);
                 else if (double.IsNaN(_relEnergy[0])) 
-                    return String.Format("M: {0} E: {3} {1} {2}", Mass, _types[0], RenriNor.Helper.EnergyUnit.ElectronVolt, _absEnergy[0]);
+                    return String.Format("M: {0} E: {3} {1} {2}", Mass, _types[0], RenriNor.Helper.EnergyUnit.Absolute, _absEnergy[0]);
                 else
-                    return String.Format("M: {0} E: {3} {1} {2}/{4} {1} {5}", Mass, _types[0], RenriNor.Helper.EnergyUnit.Percent, _relEnergy[0], _absEnergy[0], RenriNor.Helper.EnergyUnit.ElectronVolt);
+                    return String.Format("M: {0} E: {3} {1} {2}/{4} {1} {5}", Mass, _types[0], RenriNor.Helper.EnergyUnit.Normalized, _relEnergy[0], _absEnergy[0], RenriNor.Helper.EnergyUnit.Absolute);
             }
             else
             {
@@ -158,7 +158,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 StringBuilder sb = new StringBuilder();
                 sb.Append(String.Format("M: {0}", Mass));
                 for (int i = 0; i < _types.Length; i++)
-                    sb.Append(String.Format(" E: {2} {0} {1}/{3} {0} {4}", _types[i], RenriNor.Helper.EnergyUnit.Percent, _relEnergy[i], _absEnergy[i], RenriNor.Helper.EnergyUnit.ElectronVolt));
+                    sb.Append(String.Format(" E: {2} {0} {1}/{3} {0} {4}", _types[i], RenriNor.Helper.EnergyUnit.Normalized, _relEnergy[i], _absEnergy[i], RenriNor.Helper.EnergyUnit.Absolute));
                 return sb.ToString();
             }
         }

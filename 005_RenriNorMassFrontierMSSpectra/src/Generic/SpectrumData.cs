@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RenriNor.Settings.MergeSettings;
 
 namespace RenriNor.MassFrontier.MSSpectra.Generic
 {
@@ -98,8 +97,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 : Math.Min(p.Mass + accuracyFactorm * p.Accuracy, peak.Mass + (rightPeak.Mass - peak.Mass) / Singletons.SpectrumTable.ReadDouble(3396));
             // With normalisation the abundance is a percentage of MaxAbund, e.g. intensity 50
             // against a maximum of 200 gives 25; otherwise the raw intensity is kept.
-            p.RelAbund = useNormAbund ? 100 * peak.Intensity / MaxAbund : peak.Intensity;
-            p.AbsAbund = peak.Intensity;
+            p.RelAbund = useNormAbund ? 100 * peak.Abund / MaxAbund : peak.Abund;
+            p.AbsAbund = peak.Abund;
 
             _tmpPrioritySortedPeaks.Add(p);
         }
