@@ -52,7 +52,7 @@ namespace Infragistics.Windows.Editors
             checkBox.Click += (sender, e) =>
             {
                 HasValueChanged = true;
-                Value = checkBox.IsChecked;
+                SetCurrentValue(ValueProperty, checkBox.IsChecked);
                 HasValueChanged = false;
             };
         }
