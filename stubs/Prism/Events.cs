@@ -56,7 +56,11 @@ namespace Prism.Events
         {
             lock (subscriptions)
             {
-                subscriptions.RemoveAll(s => s.Value == subscriber);
+                int index = subscriptions.FindIndex(s => s.Value == subscriber);
+                if (index >= 0)
+                {
+                    subscriptions.RemoveAt(index);
+                }
             }
         }
 
