@@ -36,6 +36,12 @@ namespace BrimerelValvovia.UXLibrary.Common.Services
     {
         public bool? ShowModalDialog(object viewModel, WindowOptions options)
         {
+            // A call from another thread is shown on the application's UI thread.
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                return dispatcher.Invoke(() => ShowModalDialog(viewModel, options));
+            }
             var window = new Window
             {
                 DataContext = viewModel,
