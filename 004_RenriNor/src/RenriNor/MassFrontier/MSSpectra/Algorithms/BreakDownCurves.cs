@@ -13,23 +13,23 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
       double accuracyCorrection = 1.0, double maxBDCThreshold = 0.0, int maxCurves = int.MaxValue, double noiseThreshold = 0.0)
     {
       var breakdownCurves = new List<BreakDownCurve>();
-      var spectraList = spectra.Where(sp => sp != null && sp.ActivationType == ionActivation && sp.FragmentationType == analyzer).ToList();
+      var spectraList = spectra.Where(sp => sp != null && sp.SingleIonActivation == ionActivation && sp.Analyzer == analyzer).ToList();
       var spectrumDataList = new List<SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>>>(spectraList.Count);
       double maxint = EmbeddedTable.ReadDouble(140);
       foreach (MSSpectrum spectrum in spectraList)
       {
         // Sorting comes first because the later binary search over the peak list depends on mass
         // order.
-        spectrum.Sort(PeakSortType.ByMassIntensityIncreased);
-        double max = spectrum.GetMaxAbundPeak();
+        spectrum.SortMode = PeakSortType.MZSorted;
+        double max = spectrum.FindMaxAbund();
         if (maxint < max)
           maxint = max;
-        SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> spectrumData = new SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>>(spectrum.GetMaxAbundPeak(), spectrum);
+        SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> spectrumData = new SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>>(spectrum.FindMaxAbund(), spectrum);
         spectrumData.Comparer = MergePeak<ExMSPeak>.ComparePeakByAbsIntensityDecreased;
         SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> nextPeak = spectrumData;
         spectrumDataList.Add(nextPeak);
         CollectAllStrayPeaks(nextPeak, normalization, accuracyCorrection, noiseThreshold);
-        nextPeak.SortNextPeaks();
+        nextPeak.SortPeaks();
       }
       SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> maincpd;
       // Each pass takes the most intense remaining peak across all spectra as the seed of a new
@@ -37,9 +37,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
       // spectrum has a next peak.
       while (GetMaxStrayPeak(spectrumDataList, out maincpd))
       {
-        // With summed intensities the seed intensity is compared unscaled; otherwise it is divided
+        // Without normalisation the seed intensity is compared unscaled; otherwise it is divided
         // by the largest abundance seen across the spectra.
-        double relativeBDC = normalization == BreakDownCurveNormalization.SumIntensities ? maincpd.MaxPeak.Intensity : maincpd.MaxPeak.Intensity / maxint;
+        double relativeBDC = normalization == BreakDownCurveNormalization.None ? maincpd.NextPeak.AbsAbund : maincpd.NextPeak.AbsAbund / maxint;
         // The post-decrement means maxCurves curves are built before the stop; a start of zero
         // yields none. A seed below maxBDCThreshold also ends the search, as every later seed is
         // weaker.
@@ -49,7 +49,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
       }
       // Interpolation runs only when at least one spectrum passed the filter. The sorted distinct
       // precursor masses give the covered range, lowest first.
-      var precursorMasses = spectraList.Select(spectrum => spectrum.PrecursorMass).Distinct().ToList();
+      var precursorMasses = spectraList.Select(spectrum => (spectrum.Precursor?.XPos ?? 0)).Distinct().ToList();
       if (precursorMasses.Any())
       {
         precursorMasses.Sort();
@@ -69,62 +69,62 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
       List<SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>>> spectrumDataList,
       SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> phenom, BreakDownCurveNormalization normalization, double accuracyCorrection)
     {
-      var mergePeak = phenom.MaxPeak;
+      var mergePeak = phenom.NextPeak;
       var breakDownCurve = new BreakDownCurve();
       breakDownCurve.IonActivation = ionActivation;
       breakDownCurve.Analyzer = analyzer;
       // The curve's m/z is the intensity-weighted mean of the matched masses. For example, a seed
       // of mass 100 at intensity 3 plus a match of 102 at intensity 1 gives (300 + 102) / 4 =
       // 100.5.
-      var norm = new WeightedAccumulator(mergePeak.AbsIntensity, mergePeak.CentroidMass);
-      BreakDownPoint point = breakDownCurve.AddBreakDownPoint(phenom.SpecRef.PrecursorMass,
-        normalization == BreakDownCurveNormalization.SumIntensities ? mergePeak.AbsIntensity : mergePeak.AbsIntensity / EmbeddedTable.ReadDouble(172));
+      var norm = new WeightedAccumulator(mergePeak.AbsAbund, mergePeak.Mass);
+      BreakDownPoint point = breakDownCurve.Add((phenom.SpecRef.Precursor?.XPos ?? 0),
+        normalization == BreakDownCurveNormalization.None ? mergePeak.AbsAbund : mergePeak.AbsAbund / EmbeddedTable.ReadDouble(172));
       double dmassMax = mergePeak.Mass;
-      double minusDeltaMass = (mergePeak.CorrectedMass - mergePeak.Mass) / EmbeddedTable.ReadDouble(180);
+      double minusDeltaMass = (mergePeak.Right - mergePeak.Mass) / EmbeddedTable.ReadDouble(180);
       double plusdeltaMass = mergePeak.Mass + minusDeltaMass;
       foreach (var spectrum in spectrumDataList.Where(spec => spec != phenom))
       {
-        bool hasNoPeaks = spectrum.PeakList.Count == 0;
+        bool hasNoPeaks = spectrum.MassSortedPeaks.Count == 0;
         double? dmassProd = null;
         double putativeProduct = EmbeddedTable.ReadDouble(192);
         if (!hasNoPeaks)
         {
-          int smallestindex = BinarySearch(spectrum.PeakList, dmassMax);
+          int smallestindex = BinarySearch(spectrum.MassSortedPeaks, dmassMax);
           // A negative result is the bitwise complement of the insertion point. If it equals the
           // count, the start is clamped to the last peak.
           if (smallestindex < 0) smallestindex = ~smallestindex;
-          if (smallestindex == spectrum.PeakList.Count)
+          if (smallestindex == spectrum.MassSortedPeaks.Count)
             smallestindex -= 1;
           // Steps back from the search position until a peak's upper edge, mass plus scaled
           // tolerance, falls below the fragment mass, so lower-mass peaks whose window still
           // reaches it are not skipped. Index 0 is never tested by this loop.
           while (smallestindex > 0)
           {
-            var precBelowDmassMax = spectrum.PeakList[smallestindex].Item1;
-            if (precBelowDmassMax.Mass + precBelowDmassMax.MassTolerance * accuracyCorrection < mergePeak.Mass)
+            var precBelowDmassMax = spectrum.MassSortedPeaks[smallestindex].Item1;
+            if (precBelowDmassMax.Mass + precBelowDmassMax.Accuracy * accuracyCorrection < mergePeak.Mass)
               break;
             smallestindex--;
           }
           // Walks forward from the first candidate and stops once a peak's lower edge, mass minus
-          // tolerance, lies above the fragment's corrected mass, since no later peak can match.
-          while (smallestindex < spectrum.PeakList.Count)
+          // tolerance, lies above the right edge of the fragment window, since no later peak can match.
+          while (smallestindex < spectrum.MassSortedPeaks.Count)
           {
-            var front = spectrum.PeakList[smallestindex].Item1;
-            if (front.Mass - front.MassTolerance > mergePeak.CorrectedMass)
+            var front = spectrum.MassSortedPeaks[smallestindex].Item1;
+            if (front.Mass - front.Accuracy > mergePeak.Right)
               break;
-            if (ExMSPeak.EqualsWithTolerance(front, plusdeltaMass, minusDeltaMass, accuracyCorrection))
+            if (front.IsSimilarAs(plusdeltaMass, minusDeltaMass, accuracyCorrection))
             {
-              var node = spectrum.PeakList[smallestindex].Item2;
+              var node = spectrum.MassSortedPeaks[smallestindex].Item2;
               // The index is not advanced after a removal because the next peak shifts into this
               // slot. Each matched peak leaves both lists, so it cannot seed or join another
               // curve.
-              spectrum.PeakList.RemoveAt(smallestindex);
-              spectrum.NextPeaks.Remove(node);
+              spectrum.MassSortedPeaks.RemoveAt(smallestindex);
+              spectrum.PrioritySortedPeaks.Remove(node);
               // Among several matches in one spectrum, only the most intense sets the point's
               // value and the mass fed to the weighted mean.
-              if (dmassProd == null || dmassProd < node.Value.AbsIntensity)
+              if (dmassProd == null || dmassProd < node.Value.AbsAbund)
               {
-                dmassProd = node.Value.AbsIntensity;
+                dmassProd = node.Value.AbsAbund;
                 putativeProduct = front.Mass;
               }
             }
@@ -138,7 +138,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
         {
           lock (norm)
           {
-            BreakDownPoint bdp = breakDownCurve.AddBreakDownPoint(spectrum.SpecRef.PrecursorMass, EmbeddedTable.ReadDouble(224));
+            BreakDownPoint bdp = breakDownCurve.Add((spectrum.SpecRef.Precursor?.XPos ?? 0), EmbeddedTable.ReadDouble(224));
           }
         }
         else
@@ -146,12 +146,12 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
           lock (norm)
           {
             norm.Accumulate(dmassProd.Value, putativeProduct);
-            BreakDownPoint bdp = breakDownCurve.AddBreakDownPoint(spectrum.SpecRef.PrecursorMass,
-              normalization == BreakDownCurveNormalization.SumIntensities ? dmassProd.Value : dmassProd.Value / EmbeddedTable.ReadDouble(240));
+            BreakDownPoint bdp = breakDownCurve.Add((spectrum.SpecRef.Precursor?.XPos ?? 0),
+              normalization == BreakDownCurveNormalization.None ? dmassProd.Value : dmassProd.Value / EmbeddedTable.ReadDouble(240));
           }
         }
       }
-      breakDownCurve.Mz = norm.WeightedMean;
+      breakDownCurve.MZ = norm.WeightedMean;
       return breakDownCurve;
     }
 
@@ -217,7 +217,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
       {
         // With a positive noise threshold, only peaks whose share of the spectrum's largest
         // abundance exceeds it become candidates.
-        var peaks = spec.Where(p => p.AbsIntensity / maxAbundance > noiseThreshold).ToList();
+        var peaks = spec.Where(p => p.Abund / maxAbundance > noiseThreshold).ToList();
         int count = peaks.Count;
         for (int i = 0; i < peaks.Count; i++)
         {
@@ -225,7 +225,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
           // and the first a default previous one.
           var curPeak = i != 0 ? nextPeak : peaks[i];
           nextPeak = i + 1 != count ? peaks[i + 1] : default(BasicMSPeak);
-          cineSpecRef.AddPeak(curPeak, prevPeak, nextPeak, accuracyCorrection, breakDownCurveNormalization == BreakDownCurveNormalization.SumIntensities);
+          cineSpecRef.AddPeak(curPeak, prevPeak, nextPeak, accuracyCorrection, breakDownCurveNormalization == BreakDownCurveNormalization.None);
           prevPeak = curPeak;
         }
         return;
@@ -235,7 +235,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
       {
         var curPeak = i != 0 ? nextPeak : spec[i];
         nextPeak = i + 1 != num ? spec[i + 1] : default(BasicMSPeak);
-        cineSpecRef.AddPeak(curPeak, prevPeak, nextPeak, accuracyCorrection, breakDownCurveNormalization == BreakDownCurveNormalization.SumIntensities);
+        cineSpecRef.AddPeak(curPeak, prevPeak, nextPeak, accuracyCorrection, breakDownCurveNormalization == BreakDownCurveNormalization.None);
         prevPeak = curPeak;
       }
     }
@@ -274,7 +274,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 
       public override bool Equals(ExMSPeak x, ExMSPeak y)
       {
-        return ExMSPeak.EqualsWithTolerance(x, y.Mass, y.MassTolerance * tolerance, tolerance);
+        return x.IsSimilarAs(y.Mass, y.Accuracy * tolerance, tolerance);
       }
 
       public override bool Equals(object obj)

@@ -3,7 +3,6 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 	using RenriNor.MassFrontier.MSSpectra.Generic;
 	using System;
 	using System.Linq;
-	using RenriNor.MassFrontier.MSSpectra.Generic.IO;
 	
 	/// <summary>
 	/// Collection of algoritms which are used to cut mz range of spectra. Used for comparison of spectra with different mz range.
@@ -26,9 +25,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 
 			MassRange result;
 
-			if (!query.IsValid)
+			if (!query.IsDefined)
 			{
-				if (!library.IsValid)
+				if (!library.IsDefined)
 				{
 					// When neither range is valid there is nothing to cut to, so the originals are
 					// handed back as they are and the method reports false.
@@ -43,7 +42,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 			}
 			else
 			{
-				if (!library.IsValid)
+				if (!library.IsDefined)
 				{
 					result = query;
 				}
@@ -74,11 +73,13 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 
 			// The same bounds are applied to both spectra so that both end up covering the same
 			// m/z window.
-			var llibrary = originalLibrary.GetPeaks(result.Min, result.Max);
-			filteredLibrary.AddPeaksSorted(llibrary);
+			var llibrary = originalLibrary.GetMZRangePeaks(result.Min, result.Max);
+			filteredLibrary.AddPeaks(llibrary);
+			filteredLibrary.Sort();
 
-			var lquery = originalQuery.GetPeaks(result.Min, result.Max);
-			filteredQuery.AddPeaksSorted(lquery);
+			var lquery = originalQuery.GetMZRangePeaks(result.Min, result.Max);
+			filteredQuery.AddPeaks(lquery);
+			filteredQuery.Sort();
 			
 			return true;
 		}
@@ -97,9 +98,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 
 			MassRange result;
 
-			if (!query.IsValid)
+			if (!query.IsDefined)
 			{
-				if (!library.IsValid)
+				if (!library.IsDefined)
 				{
 					filteredQuery = originalQuery;
 					filteredLibrary = originalLibrary;
@@ -112,7 +113,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 			}
 			else
 			{
-				if (!library.IsValid)
+				if (!library.IsDefined)
 				{
 					result = query;
 				}
@@ -135,11 +136,13 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 			filteredQuery = new MSSpectrum();
 			filteredLibrary = new MSSpectrum();
 
-			var llibrary = originalLibrary.GetPeaks(result.Min, result.Max);
-			filteredLibrary.AddPeaksSorted(llibrary);
+			var llibrary = originalLibrary.GetMZRangePeaks(result.Min, result.Max);
+			filteredLibrary.AddPeaks(llibrary);
+			filteredLibrary.Sort();
 
-			var lquery = originalQuery.GetPeaks(result.Min, result.Max);
-			filteredQuery.AddPeaksSorted(lquery);
+			var lquery = originalQuery.GetMZRangePeaks(result.Min, result.Max);
+			filteredQuery.AddPeaks(lquery);
+			filteredQuery.Sort();
 
 			return true;
 		}

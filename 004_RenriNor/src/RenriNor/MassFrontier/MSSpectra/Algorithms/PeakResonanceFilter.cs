@@ -10,7 +10,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
     {
         public static void ClearResonance<TPeak, TPeakList>(BaseMSSpectrum<TPeak, TPeakList> spectrum, IEnumerable<TPeak> resonancePeaks = null) where TPeak : BaseMSPeak, new() where TPeakList : class, IPeakArray<TPeak>, new()
         {
-            ClearResonance(spectrum, PeakResonanceFilterParameters.CreateDefault(), resonancePeaks);
+            ClearResonance(spectrum, PeakResonanceFilterParameters.Default, resonancePeaks);
         }
 
         public static void ClearResonance<TPeak, TPeakList>(BaseMSSpectrum<TPeak, TPeakList> spectrum, PeakResonanceFilterParameters parameters, IEnumerable<TPeak> resonancePeaks = null) where TPeak : BaseMSPeak, new() where TPeakList : class, IPeakArray<TPeak>, new()
@@ -21,7 +21,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
             foreach (var peak in resonancePeaks)
             {
                 var cp = peak;
-                var isolationIons = spectrum.Where(c => !(resonancePeaks.Contains(c) || (c.MZ > cp.MZ + parameters.Delta || c.MZ < cp.MZ - parameters.Delta) || Math.Abs(c.Abundance - cp.Abundance) > parameters.RelativeIntensityTreshhold * cp.Abundance));
+                var isolationIons = spectrum.Where(c => !(resonancePeaks.Contains(c) || (c.Mass > cp.Mass + parameters.Delta || c.Mass < cp.Mass - parameters.Delta) || Math.Abs(c.Abund - cp.Abund) > parameters.RelativeIntensityTreshhold * cp.Abund));
                 filtredPeaks.AddRange(isolationIons);
             }
             spectrum.RemovePeaks(filtredPeaks);
@@ -29,7 +29,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 
         public static bool IsSpectrumValid<TPeak, TPeakList>(BaseMSSpectrum<TPeak, TPeakList> spectrum, out List<TPeak> resonancePeaks) where TPeak : BaseMSPeak, new() where TPeakList : class, IPeakArray<TPeak>, new()
         {
-            resonancePeaks = FindResonacePeaks(spectrum, PeakResonanceFilterParameters.CreateDefault());
+            resonancePeaks = FindResonacePeaks(spectrum, PeakResonanceFilterParameters.Default);
             return resonancePeaks != null ? resonancePeaks.Count == 0 : true;
         }
 
@@ -48,16 +48,16 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
             try
             {
                 var maxAbundance = spectrum.FindMaxAbund();
-                spectrum.SortMode = PeakSortType.sdtMZValue;
+                spectrum.SortMode = PeakSortType.MZSorted;
                 double maxMZDist = spectrum.FindMaxMZValue() - spectrum.FindMinMZValue();
                 double density = spectrum.Count / (maxMZDist / (parameters.Delta * 2));
                 int idx = 0;
                 while (idx < spectrum.Count)
                 {
                     var mp = spectrum[idx];
-                    if (mp.Abundance/maxAbundance > parameters.MinEvaluatedRelativeIntesity)
+                    if (100.0 * mp.Abund / maxAbundance > parameters.MinEvaluatedRelativeIntesity)
                     {
-                        var Ni = spectrum.Count(c => Math.Abs(c.Abundance - mp.Abundance) < parameters.RelativeIntensityTreshhold * mp.Abundance && c.MZ <= mp.MZ + parameters.Delta && c.MZ >= mp.MZ - parameters.Delta);
+                        var Ni = spectrum.Count(c => Math.Abs(c.Abund - mp.Abund) < parameters.RelativeIntensityTreshhold * mp.Abund && c.Mass <= mp.Mass + parameters.Delta && c.Mass >= mp.Mass - parameters.Delta);
                         if (Ni > density * parameters.DensityRationTreshold && Ni > parameters.MinNumberOfPeaksInRange)
                             resonacePeaks.Add(mp);
                      }
@@ -74,7 +74,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
         
         public static void ClearResonance(MSSpectrum spectrum, IEnumerable<ExMSPeak> resonancePeaks = null)
         {
-            ClearResonance(spectrum, PeakResonanceFilterParameters.CreateDefault(), resonancePeaks);
+            ClearResonance(spectrum, PeakResonanceFilterParameters.Default, resonancePeaks);
         }
 
         
@@ -87,7 +87,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
             }
             finally
             {
-                spectrum.Size = peakCount;
+                spectrum.Count = peakCount;
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using RenriNor.Helpers;
 using RenriNor.Interfaces;
 using RenriNor.MassFrontier.MSSpectra.Generic;
 
