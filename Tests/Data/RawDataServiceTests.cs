@@ -25,9 +25,9 @@ namespace LibraryManager.Tests.Data
             Scan profile = service.GetScanAtScanNumber(1);
             Scan ms2 = service.GetScanAtRetentionTime(0.7);
 
-            Assert.AreEqual(6, profile.PreferredMasses.Length);
-            profile.PreferCentroids = true;
             CollectionAssert.AreEqual(new[] { 195.085, 302.145 }, profile.PreferredMasses);
+            profile.PreferCentroids = false;
+            Assert.AreEqual(6, profile.PreferredMasses.Length);
             Assert.AreEqual(2, ms2.ScanStatistics.ScanNumber);
             CollectionAssert.AreEqual(new[] { 4000.0, 12000.0 }, ms2.PreferredIntensities);
             ms2.PreferredIntensities[0] = 0;

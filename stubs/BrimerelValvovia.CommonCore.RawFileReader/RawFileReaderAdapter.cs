@@ -7,7 +7,8 @@
 //   Filter <filter text>           e.g. FTMS + c ESI d Full ms2 445.12@hcd35.00 [100.00-500.00]
 //   <mass> <intensity>             one peak per line, masses ascending ('.' as decimal point)
 // A filter with "p" marks profile points (the centroids are then the local maxima); otherwise the pairs are
-// centroids. FileFactory never throws: a missing or unreadable file gives an object with IsError and FileError set.
+// centroids. Scans are read with PreferCentroids set; a caller clears it to get the profile points.
+// FileFactory never throws: a missing or unreadable file gives an object with IsError and FileError set.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -145,7 +146,7 @@ namespace BrimerelValvovia.CommonCore.RawFileReader
             }
             if (definition.Ranges.Length > 0)
                 scan.SegmentedScan.MassRanges = definition.Ranges;
-            scan.PreferCentroids = !profile;
+            scan.PreferCentroids = true;
             var stats = scan.ScanStatistics;
             stats.IsCentroidScan = !profile;
             stats.PacketCount = masses.Count;
