@@ -1,6 +1,8 @@
 using System;
 using RenriNor.MassFrontier.MSSpectra;
 using RenriNor.MassFrontier.MSSpectra.Generic;
+using RenriNor.Helper;
+using RenriNor.MassFrontier.Tolerance;
 
 namespace EmbeddedData
 {
@@ -78,7 +80,7 @@ namespace EmbeddedData
     {
       // Returns 1.0 when the difference does not exceed the smaller abundance, when both are below
       // 0.5, or when the difference equals 1.0.
-      if (match <= probAt50 || Math.Max(match, probAt50) < 0.5 || ToleranceMath.AreEqual(match, 1.0))
+      if (match <= probAt50 || Math.Max(match, probAt50) < 0.5 || ExMath.AreIdentical(match, 1.0))
         return 1.0;
 
       // For example match 0.6, probAt50 0.2, thresh 50 gives (1 - 1/3) * (1/1.1) * 0.5, about
@@ -182,8 +184,8 @@ namespace EmbeddedData
       // their abundances; abundance ordering is applied to the copies.
       T MSSin = (T)inspec.DeepCloneNormalised(999.0);
       T MSSln = (T)dbspec.DeepCloneNormalised(999.0);
-      MSSin.SortMode = PeakSortType.Abundance;
-      MSSln.SortMode = PeakSortType.Abundance;
+      MSSin.SortMode = PeakSortType.MZSorted;
+      MSSln.SortMode = PeakSortType.MZSorted;
 
       double a = 0.0;
       double b = 0.0;
@@ -202,7 +204,7 @@ namespace EmbeddedData
       {
         // A peak joins the current group if it lies below the running window end k or within 0.5
         // of it; groups from both spectra share the same k, so overlapping peaks are pooled.
-        if (i <= MSSin.Count - 1 && (MSSin.Mass[i] < k || MassWindowChecker.IsWithin(MSSin.Mass[i], MSSin.Accuracy[i], k, 0.5)))
+        if (i <= MSSin.Count - 1 && (MSSin.Mass[i] < k || MSTolerance.CompareMM(MSSin.Mass[i], MSSin.Accuracy[i], k, 0.5)))
         {
           // The window end only grows, by at least 0.5 mass units past the peak; a peak at 100.2
           // with accuracy 0.1 pushes k to at least 100.7.
@@ -231,7 +233,7 @@ namespace EmbeddedData
           continue;
         }
 
-        if (j <= MSSln.Count - 1 && (MSSln.Mass[j] < k || MassWindowChecker.IsWithin(MSSln.Mass[j], MSSln.Accuracy[j], k, 0.5)))
+        if (j <= MSSln.Count - 1 && (MSSln.Mass[j] < k || MSTolerance.CompareMM(MSSln.Mass[j], MSSln.Accuracy[j], k, 0.5)))
         {
           k = Math.Max(k, MSSln.Mass[j] + Math.Max(0.5, MSSln.Accuracy[j]));
 
@@ -329,19 +331,19 @@ namespace EmbeddedData
         EnsureBestSimilarity(inspec);
         EnsureBestSimilarity(dbspec);
 
-        if (f > SimilarityThresholds.GetScore(inspec.BestSimilarity))
+        if (f > inspec.BestSimilarity.Match)
         {
-          BestSpectrumSimilarity inBest = BestSimilarityFactory.Create();
-          SimilarityLinker.SetSpectrum(inBest, dbspec);
-          SimilarityScoreSetter.SetScore(inBest, f);
+          BestSpectrumSimilarity inBest = new BestSpectrumSimilarity();
+          inBest.Spectrum = dbspec;
+          inBest.Match = f;
           inspec.BestSimilarity = inBest;
         }
 
-        if (f > SimilarityThresholds.GetScore(dbspec.BestSimilarity))
+        if (f > dbspec.BestSimilarity.Match)
         {
-          BestSpectrumSimilarity dbBest = BestSimilarityFactory.Create();
-          SimilarityLinker.SetSpectrum(dbBest, inspec);
-          SimilarityScoreSetter.SetScore(dbBest, f);
+          BestSpectrumSimilarity dbBest = new BestSpectrumSimilarity();
+          dbBest.Spectrum = inspec;
+          dbBest.Match = f;
           dbspec.BestSimilarity = dbBest;
         }
       }

@@ -35,16 +35,16 @@ namespace EmbeddedData
         EnsureBestSimilarity(firstSpectrum);
         EnsureBestSimilarity(secondSpectrum);
         // Strictly greater, so a tie keeps the existing best match.
-        if (distance > SimilarityThresholds.GetSimilarity(firstSpectrum.BestSimilarity))
+        if (distance > firstSpectrum.BestSimilarity.Match)
         {
-          SimilarityLinker.SetSpectrum(firstSpectrum.BestSimilarity, secondSpectrum);
-          SimilarityScoreSetter.SetSimilarity(firstSpectrum.BestSimilarity, distance);
+          firstSpectrum.BestSimilarity.Spectrum = secondSpectrum;
+          firstSpectrum.BestSimilarity.Match = distance;
         }
         // Updated independently; the pair need not end up pointing at each other.
-        if (distance > SimilarityThresholds.GetSimilarity(secondSpectrum.BestSimilarity))
+        if (distance > secondSpectrum.BestSimilarity.Match)
         {
-          SimilarityLinker.SetSpectrum(secondSpectrum.BestSimilarity, firstSpectrum);
-          SimilarityScoreSetter.SetSimilarity(secondSpectrum.BestSimilarity, distance);
+          secondSpectrum.BestSimilarity.Spectrum = firstSpectrum;
+          secondSpectrum.BestSimilarity.Match = distance;
         }
       }
       else

@@ -22,10 +22,10 @@ namespace EmbeddedData
       bool distanceOption, bool trackBestSimilarity, bool trueNegative, out double secondaryScore)
     {
       double distance;
-      // Zeroed first because the test routine takes the secondary score by ref, not out.
+      // Zeroed first; the test routine sets it through out.
       secondaryScore = 0;
       distance = firstSpectrum.DistanceFactorTest(secondSpectrum, distanceOption,
-        ref secondaryScore, trueNegative, tolerance, peakCount, factor);
+        out secondaryScore, trueNegative, tolerance, peakCount, factor);
 
       // Below the stored minimum, or with tracking off, both best matches are cleared rather than
       // left stale.
@@ -35,17 +35,17 @@ namespace EmbeddedData
         EnsureBestSimilarity(firstSpectrum);
         EnsureBestSimilarity(secondSpectrum);
         // Strictly greater, so an equal score keeps the earlier match.
-        if (distance > SimilarityThresholds.GetSimilarity(firstSpectrum.BestSimilarity))
+        if (distance > firstSpectrum.BestSimilarity.Match)
         {
-          SimilarityLinker.SetSpectrum(firstSpectrum.BestSimilarity, secondSpectrum);
-          SimilarityScoreSetter.SetSimilarity(firstSpectrum.BestSimilarity, distance);
+          firstSpectrum.BestSimilarity.Spectrum = secondSpectrum;
+          firstSpectrum.BestSimilarity.Match = distance;
         }
         // Each side is checked on its own, so one spectrum can adopt the other while the other
         // keeps a better match.
-        if (distance > SimilarityThresholds.GetSimilarity(secondSpectrum.BestSimilarity))
+        if (distance > secondSpectrum.BestSimilarity.Match)
         {
-          SimilarityLinker.SetSpectrum(secondSpectrum.BestSimilarity, firstSpectrum);
-          SimilarityScoreSetter.SetSimilarity(secondSpectrum.BestSimilarity, distance);
+          secondSpectrum.BestSimilarity.Spectrum = firstSpectrum;
+          secondSpectrum.BestSimilarity.Match = distance;
         }
       }
       else

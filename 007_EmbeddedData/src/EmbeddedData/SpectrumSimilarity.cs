@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using RenriNor.MassFrontier.MSSpectra;
 using RenriNor.MassFrontier.MSSpectra.Generic;
+using RenriNor.Helper;
+using RenriNor.MassFrontier.Tolerance;
 
 namespace EmbeddedData
 {
@@ -173,7 +175,7 @@ namespace EmbeddedData
         /// </summary>
         private double GetIntensityConvolution(double iX, double iY, double iMaxY)
         {
-            if (iX <= iY || Math.Max(iX, iY) < EmbeddedResourceReader.ReadDouble(1428) || ToleranceMath.IsWithinTolerance(iX, EmbeddedResourceReader.ReadDouble(1436)))
+            if (iX <= iY || Math.Max(iX, iY) < EmbeddedResourceReader.ReadDouble(1428) || ExMath.AreIdentical(iX, EmbeddedResourceReader.ReadDouble(1436)))
             {
                 return EmbeddedResourceReader.ReadDouble(1444);
             }
@@ -303,7 +305,7 @@ namespace EmbeddedData
                 {
                     // A peak joins the window if it lies below the window end or within its own
                     // accuracy of it.
-                    if (queryCopy.Mass[queryIndex] < windowEnd || MassWindowChecker.IsInRange(queryCopy.Mass[queryIndex], queryCopy.Accuracy[queryIndex], windowEnd, EmbeddedResourceReader.ReadDouble(1760)))
+                    if (queryCopy.Mass[queryIndex] < windowEnd || MSTolerance.CompareMM(queryCopy.Mass[queryIndex], queryCopy.Accuracy[queryIndex], windowEnd, EmbeddedResourceReader.ReadDouble(1760)))
                     {
                         // Max keeps the window end from shrinking, so a narrow-accuracy peak
                         // cannot cut short a window that a wider peak opened.
@@ -313,15 +315,15 @@ namespace EmbeddedData
                         int rangeIndex = EmbeddedResourceReader.ReadInt32(1784);
                         // The factor is reset for each peak, and every range is tested. Where
                         // ranges overlap, the largest range abundance wins.
-                        while (rangeIndex < CountValues(AState.MinMass))
+                        while (rangeIndex < CountValues(AState.MassRangeStarts))
                         {
-                            if (queryCopy.Mass[queryIndex] >= AState.MinMass[rangeIndex] && queryCopy.Mass[queryIndex] <= AState.MaxMass[rangeIndex])
+                            if (queryCopy.Mass[queryIndex] >= AState.MassRangeStarts[rangeIndex] && queryCopy.Mass[queryIndex] <= AState.MassRangeEnds[rangeIndex])
                             {
                                 if (factor == EmbeddedResourceReader.ReadDouble(1788))
                                 {
                                     factor = EmbeddedResourceReader.ReadDouble(1796);
                                 }
-                                factor = Math.Max(factor, AState.Abund[rangeIndex]);
+                                factor = Math.Max(factor, AState.MassRangeWeights[rangeIndex]);
                             }
                             rangeIndex += EmbeddedResourceReader.ReadInt32(1804);
                         }
@@ -341,21 +343,21 @@ namespace EmbeddedData
                 }
                 if (libIndex <= libCopy.Count - EmbeddedResourceReader.ReadInt32(1820))
                 {
-                    if (libCopy.Mass[libIndex] < windowEnd || MassWindowChecker.IsInRange(libCopy.Mass[libIndex], libCopy.Accuracy[libIndex], windowEnd, EmbeddedResourceReader.ReadDouble(1824)))
+                    if (libCopy.Mass[libIndex] < windowEnd || MSTolerance.CompareMM(libCopy.Mass[libIndex], libCopy.Accuracy[libIndex], windowEnd, EmbeddedResourceReader.ReadDouble(1824)))
                     {
                         windowEnd = Math.Max(windowEnd, libCopy.Mass[libIndex] + Math.Max(EmbeddedResourceReader.ReadDouble(1832), libCopy.Accuracy[libIndex]));
                         libGroupIntensity += SpectrumSimilarity<TSpectrum, TPeak, TPArray>.ApplyIntensityWeight(libCopy.Abund[libIndex]) * SpectrumSimilarity<TSpectrum, TPeak, TPArray>.ApplyMassWeight(libCopy.Mass[libIndex]);
                         factor = EmbeddedResourceReader.ReadDouble(1840);
                         int rangeIndex = EmbeddedResourceReader.ReadInt32(1848);
-                        while (rangeIndex < CountValues(AState.MinMass))
+                        while (rangeIndex < CountValues(AState.MassRangeStarts))
                         {
-                            if (libCopy.Mass[libIndex] >= AState.MinMass[rangeIndex] && libCopy.Mass[libIndex] <= AState.MaxMass[rangeIndex])
+                            if (libCopy.Mass[libIndex] >= AState.MassRangeStarts[rangeIndex] && libCopy.Mass[libIndex] <= AState.MassRangeEnds[rangeIndex])
                             {
                                 if (factor == EmbeddedResourceReader.ReadDouble(1852))
                                 {
                                     factor = EmbeddedResourceReader.ReadDouble(1860);
                                 }
-                                factor = Math.Max(factor, AState.Abund[rangeIndex]);
+                                factor = Math.Max(factor, AState.MassRangeWeights[rangeIndex]);
                             }
                             rangeIndex += EmbeddedResourceReader.ReadInt32(1868);
                         }
@@ -440,18 +442,18 @@ namespace EmbeddedData
                 EnsureBestSimilarity(ALibSpectrum);
                 // The comparison is strict, so an equal score keeps the existing record. Each
                 // spectrum's record links to the other spectrum, not to itself.
-                if (similarity > SimilarityThresholds.GetScore(AQuerySpectrum.BestSimilarity))
+                if (similarity > AQuerySpectrum.BestSimilarity.Match)
                 {
-                    BestSpectrumSimilarity queryBest = BestSimilarityFactory.Create();
-                    SimilarityLinker.Link(queryBest, ALibSpectrum);
-                    SimilarityScoreSetter.SetScore(queryBest, similarity);
+                    BestSpectrumSimilarity queryBest = new BestSpectrumSimilarity();
+                    queryBest.Spectrum = ALibSpectrum;
+                    queryBest.Match = similarity;
                     AQuerySpectrum.BestSimilarity = queryBest;
                 }
-                if (similarity > SimilarityThresholds.GetScore(ALibSpectrum.BestSimilarity))
+                if (similarity > ALibSpectrum.BestSimilarity.Match)
                 {
-                    BestSpectrumSimilarity libBest = BestSimilarityFactory.Create();
-                    SimilarityLinker.Link(libBest, AQuerySpectrum);
-                    SimilarityScoreSetter.SetScore(libBest, similarity);
+                    BestSpectrumSimilarity libBest = new BestSpectrumSimilarity();
+                    libBest.Spectrum = AQuerySpectrum;
+                    libBest.Match = similarity;
                     ALibSpectrum.BestSimilarity = libBest;
                 }
             }

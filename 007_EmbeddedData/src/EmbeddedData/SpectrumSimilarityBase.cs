@@ -35,7 +35,7 @@ namespace EmbeddedData
 				// set.
 				if (spectrum.BestSimilarity == null)
 				{
-					spectrum.BestSimilarity = BestSimilarityFactory.Create();
+					spectrum.BestSimilarity = new BestSpectrumSimilarity();
 				}
 			}
 			#endregion

@@ -1,6 +1,8 @@
 using System;
 using RenriNor.MassFrontier.MSSpectra;
 using RenriNor.MassFrontier.MSSpectra.Generic;
+using RenriNor.Helper;
+using RenriNor.MassFrontier.Tolerance;
 
 namespace EmbeddedData
 {
@@ -26,8 +28,8 @@ namespace EmbeddedData
 
             // The merge below only works if both spectra are in ascending mass order, so the sort
             // mode is set before anything is read.
-            spc1.SortMode = PeakSortType.Mass;
-            spc2.SortMode = PeakSortType.Mass;
+            spc1.SortMode = PeakSortType.MZSorted;
+            spc2.SortMode = PeakSortType.MZSorted;
 
             if ((spc1.Count == 0) || (spc2.Count == 0)) return null;
 
@@ -70,7 +72,7 @@ namespace EmbeddedData
                 // A peak joins the current group if it lies below the window end or within
                 // tolerance of it. spc1 is drained into the group before spc2 is considered.
                 if ((i1 <= spc1.Count - EmbeddedResourceReader.ReadInt32(920)) &&
-                    ((spc1.Mass[i1] < mid) || MassWindowChecker.IsWithin(spc1.Mass[i1], spc1.Accuracy[i1], mid, EmbeddedResourceReader.ReadDouble(924))))
+                    ((spc1.Mass[i1] < mid) || MSTolerance.CompareMM(spc1.Mass[i1], spc1.Accuracy[i1], mid, EmbeddedResourceReader.ReadDouble(924))))
                 {
                     // The window end only ever moves up, so a run of closely spaced peaks can
                     // stretch one group beyond a single tolerance width.
@@ -83,10 +85,10 @@ namespace EmbeddedData
                     intBase = EmbeddedResourceReader.ReadDouble(940);
                     // Every mass range that contains the peak multiplies the weight, so
                     // overlapping ranges compound their factors.
-                    for (int j = EmbeddedResourceReader.ReadInt32(948); j < CountValues(mtol.LowerBounds); j += EmbeddedResourceReader.ReadInt32(952))
+                    for (int j = EmbeddedResourceReader.ReadInt32(948); j < CountValues(mtol.MassRangeStarts); j += EmbeddedResourceReader.ReadInt32(952))
                     {
-                        if ((spc1.Mass[i1] >= mtol.LowerBounds[j]) && (spc1.Mass[i1] <= mtol.UpperBounds[j]))
-                            intBase *= mtol.Factors[j];
+                        if ((spc1.Mass[i1] >= mtol.MassRangeStarts[j]) && (spc1.Mass[i1] <= mtol.MassRangeEnds[j]))
+                            intBase *= mtol.MassRangeWeights[j];
                     }
                     int1 += spc1.Abund[i1] * intBase;
 
@@ -95,17 +97,17 @@ namespace EmbeddedData
                 }
 
                 if ((i2 <= spc2.Count - EmbeddedResourceReader.ReadInt32(960)) &&
-                    ((spc2.Mass[i2] < mid) || MassWindowChecker.IsWithin(spc2.Mass[i2], spc2.Accuracy[i2], mid, EmbeddedResourceReader.ReadDouble(964))))
+                    ((spc2.Mass[i2] < mid) || MSTolerance.CompareMM(spc2.Mass[i2], spc2.Accuracy[i2], mid, EmbeddedResourceReader.ReadDouble(964))))
                 {
                     mid = Math.Max(mid, spc2.Mass[i2] + Math.Max(EmbeddedResourceReader.ReadDouble(972), spc2.Accuracy[i2]));
 
                     a2 += spc2.Abund[i2];
                     m2 += spc2.Abund[i2] * spc2.Mass[i2];
                     intBase = EmbeddedResourceReader.ReadDouble(980);
-                    for (int j = EmbeddedResourceReader.ReadInt32(988); j < CountValues(mtol.LowerBounds); j += EmbeddedResourceReader.ReadInt32(992))
+                    for (int j = EmbeddedResourceReader.ReadInt32(988); j < CountValues(mtol.MassRangeStarts); j += EmbeddedResourceReader.ReadInt32(992))
                     {
-                        if ((spc2.Mass[i2] >= mtol.LowerBounds[j]) && (spc2.Mass[i2] <= mtol.UpperBounds[j]))
-                            intBase *= mtol.Factors[j];
+                        if ((spc2.Mass[i2] >= mtol.MassRangeStarts[j]) && (spc2.Mass[i2] <= mtol.MassRangeEnds[j]))
+                            intBase *= mtol.MassRangeWeights[j];
                     }
                     int2 += spc2.Abund[i2] * intBase;
 
@@ -225,16 +227,16 @@ namespace EmbeddedData
                 EnsureBestSimilarity(spc1);
                 EnsureBestSimilarity(spc2);
 
-                if (res > SimilarityThresholds.GetValue(spc1.BestSimilarity))
+                if (res > spc1.BestSimilarity.Match)
                 {
-                    SimilarityLinker.SetReference(spc1.BestSimilarity, spc2);
-                    SimilarityScoreSetter.SetValue(spc1.BestSimilarity, res);
+                    spc1.BestSimilarity.Spectrum = spc2;
+                    spc1.BestSimilarity.Match = res;
                 }
 
-                if (res > SimilarityThresholds.GetValue(spc2.BestSimilarity))
+                if (res > spc2.BestSimilarity.Match)
                 {
-                    SimilarityLinker.SetReference(spc2.BestSimilarity, spc1);
-                    SimilarityScoreSetter.SetValue(spc2.BestSimilarity, res);
+                    spc2.BestSimilarity.Spectrum = spc1;
+                    spc2.BestSimilarity.Match = res;
                 }
             }
             else

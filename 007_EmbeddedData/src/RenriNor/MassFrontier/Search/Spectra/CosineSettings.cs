@@ -22,8 +22,8 @@ namespace RenriNor.MassFrontier.Search.Spectra
         {
             // Reads go through a delegate each time, so the value is never cached here and a
             // change made through the setter shows on the next read.
-            get { return EmbeddedData.IntensityWeightSetting.Invoke(); }
-            set { EmbeddedData.IntensityWeightStore.Invoke(value); }
+            get { return EmbeddedData.SpectrumSimilarity<MSSpectrum, ExMSPeak, NotificationHugePeakArray<ExMSPeak>>.IntensityWeight; }
+            set { EmbeddedData.SpectrumSimilarity<MSSpectrum, ExMSPeak, NotificationHugePeakArray<ExMSPeak>>.IntensityWeight = value; }
         }
 
         /// <summary>
@@ -31,8 +31,8 @@ namespace RenriNor.MassFrontier.Search.Spectra
         /// </summary>
         public static double MassWeight
         {
-            get { return EmbeddedData.MassWeightSetting.Invoke(); }
-            set { EmbeddedData.MassWeightStore.Invoke(value); }
+            get { return EmbeddedData.SpectrumSimilarity<MSSpectrum, ExMSPeak, NotificationHugePeakArray<ExMSPeak>>.MassWeight; }
+            set { EmbeddedData.SpectrumSimilarity<MSSpectrum, ExMSPeak, NotificationHugePeakArray<ExMSPeak>>.MassWeight = value; }
         }
 
         /// <summary>
@@ -42,8 +42,8 @@ namespace RenriNor.MassFrontier.Search.Spectra
         {
             // Like the weights, this is a process-wide setting that affects every similarity
             // calculation that reads it.
-            get { return EmbeddedData.PenaltySetting.Invoke(); }
-            set { EmbeddedData.PenaltyStore.Invoke(value); }
+            get { return EmbeddedData.SpectrumSimilarity<MSSpectrum, ExMSPeak, NotificationHugePeakArray<ExMSPeak>>.UsePenalty; }
+            set { EmbeddedData.SpectrumSimilarity<MSSpectrum, ExMSPeak, NotificationHugePeakArray<ExMSPeak>>.UsePenalty = value; }
         }
     }
 }
