@@ -20,7 +20,7 @@ namespace RenriNor.MassFrontier.Search.Spectra
         /// </summary>
         public static double IntensityWeight
         {
-            // Reads go through a delegate each time, so the value is never cached here and a
+            // Reads go to the scorer's static weight each time, so the value is never cached here and a
             // change made through the setter shows on the next read.
             get { return EmbeddedData.SpectrumSimilarity<MSSpectrum, ExMSPeak, NotificationHugePeakArray<ExMSPeak>>.IntensityWeight; }
             set { EmbeddedData.SpectrumSimilarity<MSSpectrum, ExMSPeak, NotificationHugePeakArray<ExMSPeak>>.IntensityWeight = value; }
