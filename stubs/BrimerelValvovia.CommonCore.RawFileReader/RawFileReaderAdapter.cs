@@ -62,10 +62,6 @@ namespace BrimerelValvovia.CommonCore.RawFileReader
             return ScanDefinition.FromString(filter);
         }
 
-        public void Dispose()
-        {
-        }
-
         private void Read()
         {
             if (!File.Exists(FileName))

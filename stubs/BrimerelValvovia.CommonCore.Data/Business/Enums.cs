@@ -8,12 +8,12 @@ namespace BrimerelValvovia.CommonCore.Data.Business
 
     public enum Polarity { Negative, Positive, Any }
 
-    public enum Device { None, MS, Analog, AD, Pda, UV, Other }
+    public enum Device { MS }
 
     public enum TraceType { TIC, BasePeak, MassRange }
 
     [Flags]
-    public enum PeakOptions { None = 0, Saturated = 1, Fragmented = 2, Merged = 4, Exception = 8, Reference = 16, Modified = 32, LockPeak = 64 }
+    public enum PeakOptions { None = 0 }
 
     /// <summary>A mass tolerance value and the unit it is given in.</summary>
     public class MassTolerance

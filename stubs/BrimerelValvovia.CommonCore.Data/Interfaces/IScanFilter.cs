@@ -1,6 +1,5 @@
 // Stand-in for the vendor's scan-filter and raw-file interfaces (BrimerelValvovia.CommonCore.Data.Interfaces),
 // written from the callers in this repository.
-using System;
 using BrimerelValvovia.CommonCore.Data.FilterEnums;
 
 namespace BrimerelValvovia.CommonCore.Data.Interfaces
@@ -37,13 +36,11 @@ namespace BrimerelValvovia.CommonCore.Data.Interfaces
     }
 
     /// <summary>An open raw file. FileFactory returns one even for a missing file; IsError and FileError report it.</summary>
-    public interface IRawDataExtended : IDisposable
+    public interface IRawDataExtended
     {
         bool IsError { get; }
 
         string FileError { get; }
-
-        string FileName { get; }
 
         IScanFilter GetFilterFromString(string filter);
     }
