@@ -8,8 +8,9 @@ namespace BrimerelValvovia.LibraryManager
     using BrimerelValvovia.UXLibrary.Common.Services;
     using BrimerelValvovia.UXLibrary.Controls;
 
-    using Microsoft.Practices.Unity;
     using Prism.Unity;
+    using Unity;
+    using Unity.Resolution;
 
     /// <summary>
     /// This is the main entry point for the application.
