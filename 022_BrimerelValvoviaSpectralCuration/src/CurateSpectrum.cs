@@ -51,7 +51,7 @@ namespace BrimerelValvovia.SpectralCuration
         /// Null or empty formula yields null, while a formula that parses to nothing yields an
         /// empty collection.
         /// </summary>
-        public ObservableCollection<ElementData> GetElementsFromFormula(string formula, string adduct, int numberOfAdducts, int adductLimit)
+        public ObservableCollection<ElementData> GetElementsFromFormula(string formula, string adduct, int numberOfAdducts = 1, int adductLimit = 1)
         => string.IsNullOrEmpty(formula) ? null : _formulaParser.GetElementsFromFormula(formula, adduct, numberOfAdducts, adductLimit);
 
 
@@ -118,7 +118,7 @@ namespace BrimerelValvovia.SpectralCuration
         /// <param name="intensityThreshold"></param>
         /// <param name="noiseAndSatellitePeaks"></param>
         /// <returns></returns>
-        public Scan RemoveNoisePeaks(Scan scanForProcessing, double intensityThreshold, Dictionary<double, int> noiseAndSatellitePeaks)
+        public Scan RemoveNoisePeaks(Scan scanForProcessing, double intensityThreshold, Dictionary<double, int> noiseAndSatellitePeaks = null)
         {
             if (scanForProcessing == null)
             {

@@ -38,7 +38,7 @@ namespace BrimerelValvovia.SpectralCuration.Interface
         /// <param name="numberOfAdducts"></param>
         /// <param name="adductLimit"></param>
         /// <returns></returns>
-        ObservableCollection<ElementData> GetElementsFromFormula(string formula, string adduct, int numberOfAdducts, int adductLimit);
+        ObservableCollection<ElementData> GetElementsFromFormula(string formula, string adduct, int numberOfAdducts = 1, int adductLimit = 1);
 
         /// <summary>
         /// Gets the lock mass pairs
@@ -55,7 +55,7 @@ namespace BrimerelValvovia.SpectralCuration.Interface
         /// <param name="intensityThreshold"></param>
         /// <param name="noiseAndSatellitePeaks"></param>
         /// <returns></returns>
-        Scan RemoveNoisePeaks(Scan scanForProcessing, double intensityThreshold, Dictionary<double, int> noiseAndSatellitePeaks);
+        Scan RemoveNoisePeaks(Scan scanForProcessing, double intensityThreshold, Dictionary<double, int> noiseAndSatellitePeaks = null);
 
         /// <summary>
         /// Removes the satellite peaks from the Scan
