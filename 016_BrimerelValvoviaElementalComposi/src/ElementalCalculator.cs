@@ -216,13 +216,13 @@ namespace BrimerelValvovia.ElementalComposition
 
             switch (mode)
             {
-                case ToleranceMode.Da:
+                case ToleranceMode.Amu:
                     return observedMass - expectedMass;
 
-                case ToleranceMode.mDa:
+                case ToleranceMode.Mmu:
                     return (observedMass - expectedMass) * 1000;
 
-                case ToleranceMode.ppm:
+                case ToleranceMode.Ppm:
                     return (observedMass - expectedMass) * 1e6 / expectedMass;
 
                 // A mode never set by GetMassToleranceMode (unit outside 0 to 2) reports zero
@@ -334,15 +334,15 @@ namespace BrimerelValvovia.ElementalComposition
             switch (massToleranceUnit)
             {
                 case 0:
-                    massTols.Mode = ToleranceMode.mDa;
+                    massTols.Mode = ToleranceMode.Mmu;
                     break;
 
                 case 1:
-                    massTols.Mode = ToleranceMode.ppm;
+                    massTols.Mode = ToleranceMode.Ppm;
                     break;
 
                 case 2:
-                    massTols.Mode = ToleranceMode.Da;
+                    massTols.Mode = ToleranceMode.Amu;
                     break;
 
                 default:

@@ -31,7 +31,7 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         /// Matches the Description when present, otherwise the field name; returns default(T),
         /// usually the zero member, when nothing matches.
         /// </summary>
-        public static T GetValueFromDescription<T>(string description)
+        public static T GetValueFromDescription<T>(this string description)
         {
             var type = typeof(T);
             // Only enum types are accepted.

@@ -49,7 +49,52 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         [Description("Tag")]
         Tag = 9,
         [Description("mzCloudId")]
-        mzCloudId = 10
+        mzCloudId = 10,
+        [Description("None")]
+        NONE = None,
+        [Description("RT Range")]
+        RTRANGE = RTRange,
+        [Description("Compound Class")]
+        COMPOUNDCLASS = CompoundClass,
+        [Description("Compound Class")]
+        ClassificationText = CompoundClass,
+        [Description(".mol File Url")]
+        STRUCTURE = molFileUrl,
+        [Description(".mol File Url")]
+        MOLFile = molFileUrl,
+        [Description("ChemSpider ID")]
+        CHEMSPIDERID = ChemSpiderID,
+        [Description("ChemSpider ID")]
+        ChemSpider = ChemSpiderID,
+        [Description("HMDB ID")]
+        HMDB = HMDBID,
+        [Description("KEGG ID ")]
+        KEGG = KEGGID,
+        [Description("PubChem ID")]
+        PUBCHEMID = PubChemID,
+        [Description("Tag")]
+        TAG = Tag,
+        [Description("mzCloudId")]
+        mzCloudID = mzCloudId,
+        // Compound lists a database can be mapped to.
+        [Description("Additives")]
+        Additives = 11,
+        [Description("Adducts")]
+        Adducts = 12,
+        [Description("Core Pesticides")]
+        CorePesticides = 13,
+        [Description("Drugs")]
+        Drugs = 14,
+        [Description("Industrials")]
+        Industrials = 15,
+        [Description("Mammals")]
+        Mammals = 16,
+        [Description("Metabolites")]
+        Metabolites = 17,
+        [Description("Natural")]
+        Natural = 18,
+        [Description("Peptides")]
+        Peptides = 19
     };
 
     public enum CompoundMetadata
@@ -66,7 +111,18 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         [Description("Smiles")]
         Smiles = 3,
         [Description("None")]
-        None = 4
+        None = 4,
+        // The names the metadata views use for the same four fields and for no field.
+        [Description("Compound Name ")]
+        Description = CompoundName,
+        [Description("Chemical Formula")]
+        FormulaMoiety = ChemicalFormula,
+        [Description("InChi Key")]
+        FormulaWeight = InchiKey,
+        [Description("Smiles")]
+        MonoisotopicMass = Smiles,
+        [Description("None")]
+        NA = None
     }
 
     public enum UserLabels
@@ -93,7 +149,15 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         [Description("ppm")]
         Ppm = 1,
         [Description("amu")]
-        Amu = 2
+        Amu = 2,
+        [Description("mmu")]
+        sbtmmmu = Mmu,
+        [Description("ppm")]
+        sbtmppm = Ppm,
+        [Description("amu")]
+        sbtmUserdefinedAbsoluteMass = Amu,
+        [Description("ppm")]
+        PPM = Ppm
     }
 
     public enum DataBrowserCentroidAlgorithm
@@ -105,7 +169,15 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         [Description("MAT")]
         MAT = 2,
         [Description("FTOrbitrap")]
-        FTORBITRAP = 3
+        FTORBITRAP = 3,
+        [Description("TSQ")]
+        UnitMass = TSQ,
+        [Description("GCQ")]
+        UnitMassOffset = GCQ,
+        [Description("MAT")]
+        DoubleMass = MAT,
+        [Description("FTOrbitrap")]
+        FTCA = FTORBITRAP
     }
 
     public enum PatternNormalizationMode
@@ -115,7 +187,15 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         [Description("Linear")]
         NormModeLinear = 1,
         [Description("Quadratic")]
-        NormModeQuadratic = 2
+        NormModeQuadratic = 2,
+        [Description("Base peak")]
+        NoModification = NormModeBasePeak,
+        [Description("Linear")]
+        DeviationFromPeaksCount = NormModeLinear,
+        [Description("Quadratic")]
+        PatternIntensity = NormModeQuadratic,
+        [Description("Quadratic")]
+        FlatEnvelope = NormModeQuadratic
     }
 
     public enum MissingPacketPenaltyMode
@@ -130,6 +210,16 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         PenaltyClosestMatchMode = 3,
         [Description("Automatic")]
         PenaltyAutomaticMode = 4,
+        [Description("1 standard deviation")]
+        E2Finder = Penalty1StdDevMode,
+        [Description("4 standard deviation")]
+        NewIntensityCorrection = Penalty4StdDevMode,
+        [Description("16 standard deviation")]
+        O18Detection = Penalty16StdDevMode,
+        [Description("Closest match")]
+        RatioBasedScoring = PenaltyClosestMatchMode,
+        [Description("Automatic")]
+        RatioBasedTo13C = PenaltyAutomaticMode,
     }
 
     public enum NitrogenRule
@@ -139,7 +229,13 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         [Description("Even electron ions")]
         EvenElectronIons = 1,
         [Description("Odd electron ions")]
-        OddElectronIons = 2
+        OddElectronIons = 2,
+        [Description("Even electron ions")]
+        Even = EvenElectronIons,
+        [Description("Odd electron ions")]
+        Odd = OddElectronIons,
+        [Description("Do not use")]
+        Both = DoNotUse
     }
 
     /// <summary>
@@ -152,6 +248,10 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         PositivePolarity = '+',
         [Description("NegativePolarity")]
         NegativePolarity = '-',
+        [Description("PositivePolarity")]
+        Plus = PositivePolarity,
+        [Description("NegativePolarity")]
+        Minus = NegativePolarity,
     }
 
     public enum Adducts
@@ -172,6 +272,16 @@ namespace BrimerelValvovia.ElementalComposition.Enumerations
         /// None is the last value here, not zero, so default(Adducts) is H.
         /// </summary>
         [Description("None")]
-        None = 6
+        None = 6,
+        [Description("Cl")]
+        Cl = 7,
+        [Description("Br")]
+        Br = 8,
+        [Description("Ag")]
+        Ag = 9,
+        [Description("Li")]
+        Li = 10,
+        [Description("Dip")]
+        Dip = 11
     }
 }
