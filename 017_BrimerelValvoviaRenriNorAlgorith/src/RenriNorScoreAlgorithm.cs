@@ -118,19 +118,19 @@ namespace BrimerelValvovia.RenriNorAlgorithm
             if ((SelectedAlgorithm == SearchAlgorithm.All) || (SelectedAlgorithm & SearchAlgorithm.HighResolutionDp) == SearchAlgorithm.HighResolutionDp ||
                 SelectedAlgorithm == SearchAlgorithm.HighResLowResDpAndNist || SelectedAlgorithm == SearchAlgorithm.HighResAndNistOnly)
             {
-                results.HighResScore = 100 * (SpectraSimilarity.Similarity(filteredQuerySpectrum, filteredLibrarySpectrum, SpectraCompareType.HighResDp, CreateSpectrumSearchParameters()) ?? 0);
+                results.HighResScore = 100 * (SpectraSimilarity.Similarity(filteredQuerySpectrum, filteredLibrarySpectrum, SpectraCompareType.WDist, CreateSpectrumSearchParameters()) ?? 0);
             }
 
             if ((SelectedAlgorithm == SearchAlgorithm.All) || (SelectedAlgorithm & SearchAlgorithm.OptDp) == SearchAlgorithm.OptDp ||
                 SelectedAlgorithm == SearchAlgorithm.HighResLowResDpAndNist || SelectedAlgorithm == SearchAlgorithm.LowResAndNistOnly)
             {
-                results.OptDpScore = 100 * (SpectraSimilarity.Similarity(filteredQuerySpectrum, filteredLibrarySpectrum, SpectraCompareType.LowResDp, CreateSpectrumSearchParameters()) ?? 0);
+                results.OptDpScore = 100 * (SpectraSimilarity.Similarity(filteredQuerySpectrum, filteredLibrarySpectrum, SpectraCompareType.RenriNor, CreateSpectrumSearchParameters()) ?? 0);
             }
 
             if ((SelectedAlgorithm == SearchAlgorithm.All) || (SelectedAlgorithm & SearchAlgorithm.Nist) == SearchAlgorithm.Nist ||
                 SelectedAlgorithm == SearchAlgorithm.HighResAndNistOnly || SelectedAlgorithm == SearchAlgorithm.LowResAndNistOnly)
             {
-                results.NistScore = 100 * (SpectraSimilarity.Similarity(filteredQuerySpectrum, filteredLibrarySpectrum, SpectraCompareType.Nist, CreateSpectrumSearchParameters()) ?? 0);
+                results.NistScore = 100 * (SpectraSimilarity.Similarity(filteredQuerySpectrum, filteredLibrarySpectrum, SpectraCompareType.NIST, CreateSpectrumSearchParameters()) ?? 0);
             }
 
             return results;
@@ -162,19 +162,19 @@ namespace BrimerelValvovia.RenriNorAlgorithm
 
         /// <summary>
         /// A multiplier of exactly 1 leaves accuracy unchanged; otherwise the widened value is
-        /// capped, at 20 ppm of the peak mass for FTICR and at 0.4 amu for other analyzers.
+        /// capped, at 20 ppm of the peak mass for FT and at 0.4 amu for other analyzers.
         /// </summary>
         private double MultiplyAccuracy(Analyzer analyzer, double accuracy, double mass, double accuracyMultiplier)
         {
             if (accuracyMultiplier != 1.0)
             {
-                if (analyzer == Analyzer.FTICR)
+                if (analyzer == Analyzer.FT)
                 {
-                    accuracy = Math.Min(MSTolerance.GetAccuracy(mass, FtMaxAccuracyPpm, AccuracyUnit.Ppm), accuracy * accuracyMultiplier);
-                    // A zero or negative result falls back to the cap, using mass 300 for FTICR.
+                    accuracy = Math.Min(MSTolerance.GetAccuracy(mass, FtMaxAccuracyPpm, AccuracyUnit.PPM), accuracy * accuracyMultiplier);
+                    // A zero or negative result falls back to the cap, using mass 300 for FT.
                     if (accuracy <= 0)
                     {
-                        accuracy = MSTolerance.GetAccuracy(300, FtMaxAccuracyPpm, AccuracyUnit.Ppm);
+                        accuracy = MSTolerance.GetAccuracy(300, FtMaxAccuracyPpm, AccuracyUnit.PPM);
                     }
                 }
                 else
