@@ -271,7 +271,7 @@ namespace BrimerelValvovia.LibraryManager
                 this.EditCompoundListTab.IsEnabled = true;
                 this.Ribbon.SelectedItem = this.EditCompoundListTab;
             }
-            else if (viewModel is BrowseViewModel && !(this.Ribbon.SelectedItem is BrowseRibbonTabView || this.Ribbon.SelectedItem == this.MaintainTab || this.Ribbon.SelectedItem == this.BuildTab))
+            else if (viewModel is BrowseViewModel && (this.Ribbon.SelectedItem as FrameworkElement)?.DataContext != viewModel)
             {
                 this.Ribbon.SelectedItem = this.BrowseTab;
             }
@@ -287,7 +287,7 @@ namespace BrimerelValvovia.LibraryManager
         /// </summary>
         private void Ribbon_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (e.Source != this.Ribbon)
+            if (e.Source != this.Ribbon || this.Browse == null)
             {
                 return;
             }
