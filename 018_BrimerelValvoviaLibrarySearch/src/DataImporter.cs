@@ -18,7 +18,17 @@ namespace BrimerelValvovia.LibrarySearch
         /// <summary>
         /// Trying to insert into a readonly library
         /// </summary>
-        ReadOnlyLibrary = 2
+        ReadOnlyLibrary = 2,
+
+        /// <summary>
+        /// No list of records was given.
+        /// </summary>
+        NoRecords = 3,
+
+        /// <summary>
+        /// The list of records was empty.
+        /// </summary>
+        EmptyRecrodsCount = 4
     }
 
     /// <summary>

@@ -18,6 +18,15 @@ namespace BrimerelValvovia.LibrarySearch
         /// <summary>
         /// Importing spectrum and writing to library
         /// </summary>
-        Importing = 2
+        Importing = 2,
+
+        /// <summary>
+        /// Saving the library
+        /// </summary>
+        Save = 3,
+
+        Read = Reading,
+        Validate = Validating,
+        Import = Importing
     }
 }

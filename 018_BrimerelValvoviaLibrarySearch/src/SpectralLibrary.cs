@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -567,7 +568,7 @@ namespace BrimerelValvovia.LibrarySearch
                 }
 
                 // A bound of -1 or less on either side turns the range filter off. The bounds are
-                // put in with the current culture's number format.
+                // put in with the invariant number format, so SQL reads them the same under any culture.
                 if (filterParameters.MassRange != null && filterParameters.MassRange.LowMass > -1 && filterParameters.MassRange.HighMass > -1)
                 {
                     if (firstInvoked)
@@ -575,7 +576,7 @@ namespace BrimerelValvovia.LibrarySearch
                         searchKey += " and ";
                     }
 
-                    searchKey += "PrecursorMass" + " BETWEEN " + filterParameters.MassRange.LowMass + " AND " + filterParameters.MassRange.HighMass;
+                    searchKey += "PrecursorMass" + " BETWEEN " + filterParameters.MassRange.LowMass.ToString(CultureInfo.InvariantCulture) + " AND " + filterParameters.MassRange.HighMass.ToString(CultureInfo.InvariantCulture);
                     firstInvoked = true;
                 }
 
@@ -586,7 +587,7 @@ namespace BrimerelValvovia.LibrarySearch
                         searchKey += " and ";
                     }
 
-                    searchKey += "RetentionTime BETWEEN " + filterParameters.TimeRange.StartTime + " AND " + filterParameters.TimeRange.EndTime;
+                    searchKey += "RetentionTime BETWEEN " + filterParameters.TimeRange.StartTime.ToString(CultureInfo.InvariantCulture) + " AND " + filterParameters.TimeRange.EndTime.ToString(CultureInfo.InvariantCulture);
                     firstInvoked = true;
                 }
 
@@ -622,13 +623,13 @@ namespace BrimerelValvovia.LibrarySearch
 
                     if (filterParameters.IonActivationTolerance <= 0)
                     {
-                        searchKey += "CAST (CollisionEnergy as integer) = " + filterParameters.IonActivationEnergy;
+                        searchKey += "CAST (CollisionEnergy as integer) = " + filterParameters.IonActivationEnergy.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
                         double lowerValue = filterParameters.IonActivationEnergy - filterParameters.IonActivationTolerance;
                         double upperValue = filterParameters.IonActivationEnergy + filterParameters.IonActivationTolerance;
-                        searchKey += "CAST (CollisionEnergy as integer) BETWEEN " + lowerValue + " AND " + upperValue;                        
+                        searchKey += "CAST (CollisionEnergy as integer) BETWEEN " + lowerValue.ToString(CultureInfo.InvariantCulture) + " AND " + upperValue.ToString(CultureInfo.InvariantCulture);                        
                     }
 
                     firstInvoked = true;
