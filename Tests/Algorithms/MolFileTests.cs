@@ -1,0 +1,57 @@
+using System.IO;
+using System.Text;
+using BrimerelValvovia.CommonCore.MolFileReader;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace LibraryManager.Tests.Algorithms
+{
+    [TestClass]
+    public class MolFileTests
+    {
+        // Phenol, hydrogens implicit: a six-ring with three double bonds and an OH.
+        private const string Phenol =
+            "phenol\n  test\n\n" +
+            "  7  7  0  0  0  0  0  0  0  0999 V2000\n" +
+            "    1.2124    0.7000    0.0000 C   0  0  0  0  0  0  0  0  0  0  0  0\n" +
+            "    1.2124   -0.7000    0.0000 C   0  0  0  0  0  0  0  0  0  0  0  0\n" +
+            "    0.0000   -1.4000    0.0000 C   0  0  0  0  0  0  0  0  0  0  0  0\n" +
+            "   -1.2124   -0.7000    0.0000 C   0  0  0  0  0  0  0  0  0  0  0  0\n" +
+            "   -1.2124    0.7000    0.0000 C   0  0  0  0  0  0  0  0  0  0  0  0\n" +
+            "    0.0000    1.4000    0.0000 C   0  0  0  0  0  0  0  0  0  0  0  0\n" +
+            "    0.0000    2.8000    0.0000 O   0  0  0  0  0  0  0  0  0  0  0  0\n" +
+            "  1  2  2  0\n  2  3  1  0\n  3  4  2  0\n  4  5  1  0\n  5  6  2  0\n  6  1  1  0\n  6  7  1  0\n" +
+            "M  END\n";
+
+        private static void AssertPhenol(MolFile molFile)
+        {
+            molFile.CalculateResultData(0);
+            Assert.AreEqual("C6.H6.O1.", molFile.CalculateFormula);
+            Assert.AreEqual(94.041865, molFile.WeightOfComposition, 1e-5);
+            Assert.AreEqual(4, molFile.CountOfRings, "ring plus three double bonds");
+        }
+
+        [TestMethod]
+        public void ReadsWritesBackAndComputesFormulaWeightAndRdb()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                using (var molFile = new MolFile())
+                {
+                    Assert.IsTrue(molFile.ReadMolFile(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(Phenol)))));
+                    AssertPhenol(molFile);
+                    Assert.IsTrue(molFile.WriteMolFile(path));
+                }
+                using (var again = new MolFile())
+                {
+                    Assert.IsTrue(again.ReadMolFile(path));
+                    AssertPhenol(again);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
