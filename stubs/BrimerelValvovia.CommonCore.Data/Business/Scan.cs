@@ -14,6 +14,7 @@ namespace BrimerelValvovia.CommonCore.Data.Business
     {
         public Scan()
         {
+            CentroidScan = new CentroidStream();
             SegmentedScan = new SegmentedScan();
             ScanStatistics = new ScanStatistics();
             ScanType = string.Empty;
