@@ -65,10 +65,13 @@ namespace LibraryManager.Tests.Store
             Assert.IsTrue(library.AddEntry(Record("Caffeine", "C8H10N4O2", Spectrum("+", new[] { 100.0 }, new[] { 10.0 }))));
             Assert.IsTrue(library.AddEntry(Record("Paraxanthine", "C7H8N4O2", Spectrum("+", new[] { 100.0 }, new[] { 10.0 }))));
             Assert.AreEqual(InsertStatus.EmptyRecrodsCount, library.AddEntriesToLibrary(new List<HmaDatabaseRecord>()).Status);
+            // Without duplicates, a record of an identical compound adds its spectrum to that compound.
+            library.AddEntriesToLibrary(new List<HmaDatabaseRecord> { Record("Theobromine", "C7H8N4O2", Spectrum("+", new[] { 100.0 }, new[] { 10.0 })) }, true, false);
+            Assert.AreEqual(1, library.LibrarySearchObject.GetIdenticalCompoundsCount());
 
             var reopened = new SpectralLibrary(path);
             Assert.AreEqual(3, reopened.GetNoOfCompoundsFromDatabase(path));
-            Assert.AreEqual(5, reopened.GetNoOfSpectraFromDatabase(path));
+            Assert.AreEqual(6, reopened.GetNoOfSpectraFromDatabase(path));
             reopened.DoSearch(SearchKey.CompoundName, "Caffeine");
             CollectionAssert.AreEqual(new[] { 195.09, 193.07, 100.0 }, reopened.GetMatches()[0].SpectrumData.Select(s => s.blobMass.Last()).ToArray());
         }
