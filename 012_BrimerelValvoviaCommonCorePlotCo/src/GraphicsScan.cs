@@ -63,6 +63,21 @@ namespace BrimerelValvovia.CommonCore.PlotCore {
 		public int ScanNumber { get; set; }
 
 		/// <summary>
+		/// Gets or sets the low end of the plotted mass axis.
+		/// </summary>
+		public double LowMass { get; set; }
+
+		/// <summary>
+		/// Gets or sets the high end of the plotted mass axis.
+		/// </summary>
+		public double HighMass { get; set; }
+
+		/// <summary>
+		/// Gets the number of segments.
+		/// </summary>
+		public int Segments => readings.Length;
+
+		/// <summary>
 		/// Stores the first count points of the array for a segment.
 		/// </summary>
 		public void SetReadings(PeaksPointArray array, int count, int segment = 0) {
