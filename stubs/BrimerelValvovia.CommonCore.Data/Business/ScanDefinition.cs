@@ -1,6 +1,6 @@
 // Stand-in for the vendor's scan-filter parser (ScanDefinition, Precursor), written from the callers in this
 // repository. The text has the form "FTMS + p ESI d Full ms2 445.12@hcd35.00 [100.00-500.00]": analyzer,
-// polarity, data type (c/p), ionisation, scan mode, MS order, one "mass@activationEnergy" per reaction and
+// polarity, data type (c/p), ionisation, MS order, one "mass@activationEnergy" per reaction and
 // the mass ranges in brackets. GetFilterFromString of the raw-file stand-in returns the same object.
 using System;
 using System.Collections.Generic;
@@ -41,12 +41,6 @@ namespace BrimerelValvovia.CommonCore.Data.Business
             { "GD", IonizationModeType.GlowDischarge }
         };
 
-        private static readonly Dictionary<string, ScanModeType> ScanModes = new Dictionary<string, ScanModeType>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "Full", ScanModeType.Full }, { "Z", ScanModeType.Zoom }, { "SIM", ScanModeType.Sim }, { "SRM", ScanModeType.Srm },
-            { "CRM", ScanModeType.Crm }, { "Q1MS", ScanModeType.Q1Ms }, { "Q3MS", ScanModeType.Q3Ms }
-        };
-
         private static readonly Dictionary<string, ActivationType> Activations = new Dictionary<string, ActivationType>(StringComparer.OrdinalIgnoreCase)
         {
             { "cid", ActivationType.CollisionInducedDissociation }, { "mpd", ActivationType.MultiPhotonDissociation },
@@ -62,7 +56,6 @@ namespace BrimerelValvovia.CommonCore.Data.Business
             Polarity = Polarity.Any;
             ScanData = ScanDataType.Any;
             IonizationMode = IonizationModeType.Any;
-            ScanMode = ScanModeType.Any;
             MsOrder = 1;
             Precursors = new List<Precursor>();
             Ranges = new Range[0];
@@ -76,10 +69,6 @@ namespace BrimerelValvovia.CommonCore.Data.Business
 
         public IonizationModeType IonizationMode { get; set; }
 
-        public ScanModeType ScanMode { get; set; }
-
-        public bool IsDependent { get; set; }
-
         public int MsOrder { get; set; }
 
         public List<Precursor> Precursors { get; set; }
@@ -87,10 +76,6 @@ namespace BrimerelValvovia.CommonCore.Data.Business
         public Range[] Ranges { get; set; }
 
         PolarityType IScanFilter.Polarity => Polarity == Polarity.Positive ? PolarityType.Positive : Polarity == Polarity.Negative ? PolarityType.Negative : PolarityType.Any;
-
-        int IScanFilter.MSOrder => MsOrder;
-
-        int IScanFilter.MassRangeCount => Ranges.Length;
 
         IReaction IScanFilter.GetReaction(int index)
         {
@@ -132,12 +117,8 @@ namespace BrimerelValvovia.CommonCore.Data.Business
                     definition.Polarity = Polarity.Negative;
                 else if (token == "c" || token == "p")
                     definition.ScanData = token == "c" ? ScanDataType.Centroid : ScanDataType.Profile;
-                else if (token == "d")
-                    definition.IsDependent = true;
                 else if (Ionizations.TryGetValue(token, out var ionization))
                     definition.IonizationMode = ionization;
-                else if (ScanModes.TryGetValue(token, out var mode))
-                    definition.ScanMode = mode;
                 else if ((order = Regex.Match(token, @"^ms(\d*)$", RegexOptions.IgnoreCase)).Success)
                 {
                     definition.MsOrder = order.Groups[1].Value.Length == 0 ? 1 : int.Parse(order.Groups[1].Value, CultureInfo.InvariantCulture);

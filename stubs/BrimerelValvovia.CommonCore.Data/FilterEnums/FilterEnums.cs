@@ -20,6 +20,4 @@ namespace BrimerelValvovia.CommonCore.Data.FilterEnums
         HigherEnergyCollisionalDissociation, Any, SAactivation, ProtonTransferReaction, NegativeProtonTransferReaction,
         NegativeElectronTransferDissociation, UltraVioletPhotoDissociation
     }
-
-    public enum ScanModeType { Full, Zoom, Sim, Srm, Crm, Q1Ms, Q3Ms, Any }
 }

@@ -21,15 +21,7 @@ namespace BrimerelValvovia.CommonCore.Data.Interfaces
 
         PolarityType Polarity { get; }
 
-        ScanDataType ScanData { get; }
-
         IonizationModeType IonizationMode { get; }
-
-        ScanModeType ScanMode { get; }
-
-        int MSOrder { get; }
-
-        int MassRangeCount { get; }
 
         /// <summary>The reaction at the index; a reaction with no precursor and energy 0 when there is none.</summary>
         IReaction GetReaction(int index);
