@@ -53,5 +53,26 @@ namespace LibraryManager.Tests.Algorithms
                 File.Delete(path);
             }
         }
+
+        [TestMethod]
+        public void IsotopeAndChargeColumnsChangeWeightAndHydrogenCount()
+        {
+            // 13C-methylammonium: mass difference +1 on C, charge code 3 (+1) on N.
+            const string methylammonium =
+                "ion\n  test\n\n" +
+                "  2  1  0  0  0  0  0  0  0  0999 V2000\n" +
+                "    0.0000    0.0000    0.0000 C   1  0  0  0  0  0  0  0  0  0  0  0\n" +
+                "    1.4700    0.0000    0.0000 N   0  3  0  0  0  0  0  0  0  0  0  0\n" +
+                "  1  2  1  0\n" +
+                "M  END\n";
+            using (var molFile = new MolFile())
+            {
+                Assert.IsTrue(molFile.ReadMolFile(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(methylammonium)))));
+                molFile.CalculateResultData(0);
+                Assert.AreEqual(6, molFile.CountOfHAtoms, "five from valences plus one for the charge");
+                Assert.AreEqual("C1.H6.N1.", molFile.CalculateFormula);
+                Assert.AreEqual(13.003354839 + 6 * 1.007825037 + 14.003074008, molFile.WeightOfComposition, 1e-9);
+            }
+        }
     }
 }
