@@ -44,6 +44,7 @@ namespace MvvmDialogs
                 CheckFileExists = settings.CheckFileExists,
                 Multiselect = settings.Multiselect,
                 Filter = settings.Filter ?? string.Empty,
+                InitialDirectory = settings.InitialDirectory ?? string.Empty,
                 FileName = settings.FileName ?? string.Empty
             };
             var result = dialog.ShowDialog(FindOwner(ownerViewModel));
@@ -85,6 +86,8 @@ namespace MvvmDialogs.FrameworkDialogs.OpenFile
         public bool Multiselect { get; set; }
 
         public string Filter { get; set; } = string.Empty;
+
+        public string InitialDirectory { get; set; } = string.Empty;
 
         public string FileName { get; set; } = string.Empty;
 
