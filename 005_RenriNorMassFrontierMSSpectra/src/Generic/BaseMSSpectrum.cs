@@ -436,8 +436,6 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					abundSort[i] = i;
 				}
 				_peaks.Count = newLength;
-				// Setting the mode re-sorts unless the sort mode is locked.
-				SortMode = PeakSortType.AbundDecreaseSorted;
 			}
 		}
 

@@ -4,25 +4,25 @@ using RenriNor.Interfaces;
 namespace RenriNor.MassFrontier.MSSpectra.Generic
 {
     /// <summary>
-    /// Every constructor passes false to the base HugeArray; what that flag controls lives in
-    /// HugeArray.
+    /// Every constructor has the base HugeArray create a peak for each new slot, because the
+    /// spectra write into the slots right after growing Count.
     /// </summary>
     public class HugePeakArray<T> : HugeArray<T>, IPeakArray<T> where T : BaseMSPeak, new()
     {
         #region Constructors
 
         public HugePeakArray()
-            : base(false)
+            : base(true)
         {
         }
 
         public HugePeakArray(int size)
-            : base(size, false)
+            : base(size, true)
         {
         }
 
         public HugePeakArray(int segSize, int size)
-            : base(segSize, size, false)
+            : base(segSize, size, true)
         {
         }
 

@@ -32,7 +32,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     for (i = 0; i < Count; i += 1)
                         spekRef[i] = new PeakElement(Abund[i], i);
 
-                    spekRef.Sort((x, y) => y.X.CompareTo(x.X));
+                    spekRef.Sort((x, y) => x.X.CompareTo(y.X));
 
                     var dAvg = new Dictionary<int, AveragedPeak>();
 
@@ -80,7 +80,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                         if (Mass[i] == -1)
                         {
                             del++;
-                            Mass[i] = -1;
+                            // Removed peaks sort last by mass, so the Count cut below drops them.
+                            Mass[i] = double.MaxValue;
                         }
                         else if (Mass[i] < 0)
                         {
