@@ -55,8 +55,6 @@ namespace BrimerelValvovia.CommonCore.Data.Business
 
         public double PreferredBasePeakIntensity => MaxAt(PreferredIntensities, PreferredIntensities);
 
-        public double PreferredBasePeakMass => MaxAt(PreferredIntensities, PreferredMasses);
-
         public double PreferredBasePeakNoise => MaxAt(PreferredIntensities, PreferredNoises);
 
         public double PreferredBasePeakResolution => MaxAt(PreferredIntensities, PreferredResolutions);
@@ -173,7 +171,7 @@ namespace BrimerelValvovia.CommonCore.Data.Business
 
         public int ScanNumber { get; set; }
 
-        public LabelPeak[] LabelPeaks { get; private set; } = new LabelPeak[0];
+        private LabelPeak[] labelPeaks = new LabelPeak[0];
 
         public double BasePeakMass { get; private set; }
 
@@ -181,16 +179,16 @@ namespace BrimerelValvovia.CommonCore.Data.Business
 
         public void SetLabelPeaks(LabelPeak[] labelPeaks)
         {
-            LabelPeaks = labelPeaks ?? new LabelPeak[0];
+            this.labelPeaks = labelPeaks ?? new LabelPeak[0];
         }
 
         /// <summary>Finds the base peak among the label peaks, or among the masses when no label peak is set.</summary>
         public void RefreshBaseDetails()
         {
             BasePeakMass = BasePeakIntensity = 0;
-            if (LabelPeaks.Length > 0)
+            if (labelPeaks.Length > 0)
             {
-                foreach (var peak in LabelPeaks.Where(p => p != null && p.Intensity > BasePeakIntensity))
+                foreach (var peak in labelPeaks.Where(p => p != null && p.Intensity > BasePeakIntensity))
                 {
                     BasePeakMass = peak.Mass;
                     BasePeakIntensity = peak.Intensity;
