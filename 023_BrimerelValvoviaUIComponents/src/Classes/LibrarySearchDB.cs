@@ -1398,7 +1398,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                     collisionEnergy = rawDataService.SteppedCollisionEnergies;
                 }
 
-                HmaDatabaseRecord record = _spectralLibrary.GetSpectrumAsRecord(scan, rawFilename, 10, rawDataService.Accuracy, rawDataService, Version, isScanRecalibrated, preferredIntensities, true);
+                HmaDatabaseRecord scanRecord = _spectralLibrary.GetSpectrumAsRecord(scan, rawFilename, 10, rawDataService.Accuracy, rawDataService, Version, isScanRecalibrated, preferredIntensities, true);
                 if (Version < 4)
                 {
                     recordToSave.PrecursorMassZ = precursorMass;
@@ -1472,7 +1472,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                 // keepOriginalValues is true for a new record. It copies CAS id, formula and
                 // sequence from the scan record, but the compound name is always set to the
                 // default name.
-                recordToSave = CopySpectrum(recordToSave, record, true);
+                recordToSave = CopySpectrum(recordToSave, scanRecord, true);
                 // The new spectrum is written under the selected record's compound, so it joins
                 // that compound rather than starting a new one.
                 state = _spectralLibrary.LibrarySearchObject.WriteSingleRecord(recordToSave, out createdRecord, selectedRecord.CompoundId);

@@ -6,6 +6,7 @@ using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.CommonCore.Data.FilterEnums;
 using BrimerelValvovia.ElementalComposition.Interfaces;
 using BrimerelValvovia.ElementalComposition;
+using LabelPeak = BrimerelValvovia.ElementalComposition.LabelPeak;
 
 namespace BrimerelValvovia.UIComponents.Model
 {
@@ -107,7 +108,7 @@ namespace BrimerelValvovia.UIComponents.Model
                         labelPeak.Mass = scanObject.PreferredMasses[index];
                         labelPeak.Intensity = scanObject.PreferredIntensities[index];
                         labelPeak.Flags = new List<global::BrimerelValvovia.ElementalComposition.Enumerations.LabelOptions>();
-                        labelPeak.Flags.Add(scanObject.PreferredFlags[index]);
+                        labelPeak.Flags.Add((global::BrimerelValvovia.ElementalComposition.Enumerations.LabelOptions)scanObject.PreferredFlags[index]);
                         labelPeak.Noise = scanObject.PreferredNoises[index];
                         labelPeak.Resolution = scanObject.PreferredResolutions[index];
                         labelPeaks.Add(labelPeak);

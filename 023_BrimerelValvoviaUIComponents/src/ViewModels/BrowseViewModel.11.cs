@@ -21,6 +21,7 @@ using System.Xml.Serialization;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.ElementalComposition;
 using BrimerelValvovia.ElementalComposition.Interfaces;
+using LabelPeak = BrimerelValvovia.CommonCore.Data.Business.LabelPeak;
 
 /// <summary>
     /// browse Library view model class which contains all the method

@@ -24,7 +24,6 @@ using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.LibrarySearch.SearchCore;
 using BrimerelValvovia.SpectralCuration;
 using BrimerelValvovia.SpectralCuration.Interface;
-using BrimerelValvovia.SpectralCuration.Models;
 using BrimerelValvovia.UIComponents.BaseClasses;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Events;

@@ -963,7 +963,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 hmaDatabaseRecord.CompoundClass = compInfo.CompoundClass;
                 if (compInfo.mzCloudId != 0 || compInfo.mzCloudId != null)
                 {
-                    hmaDatabaseRecord.mzCloudId = compInfo.mzCloudId;
+                    hmaDatabaseRecord.mzCloudId = compInfo.mzCloudId.GetValueOrDefault();
                 }
 
                 if (!string.IsNullOrEmpty(compInfo.MolFile))
@@ -1001,7 +1001,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 // The invariant culture keeps the stored date format independent of the user's
                 // locale.
                 hmaSpectrumData.Date = rawData.CreationDate.ToString(CultureInfo.InvariantCulture);
-                hmaSpectrumData.Polarity = scanDefinition.Polarity == Polarity.Positive ? "+" : "-";
+                hmaSpectrumData.Polarity = scanDefinition.Polarity == BrimerelValvovia.CommonCore.Data.Business.Polarity.Positive ? "+" : "-";
                 hmaSpectrumData.CurationType = curationType;
                 processedRecords.Add(hmaDatabaseRecord);
 

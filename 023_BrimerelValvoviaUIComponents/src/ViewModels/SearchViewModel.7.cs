@@ -127,9 +127,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         Cell cell = new Cell();
                         // The first row holds the column headings of the library table: file,
                         // compound count and spectrum count.
-                        this.Createcells('A', row, BrimerelValvovia.UIComponents.Properties.Resources.DbFile_Label, CellValues.String);
-                        this.Createcells('B', row, BrimerelValvovia.UIComponents.Properties.Resources.CompoundCount_Label, CellValues.String);
-                        this.Createcells('C', row, BrimerelValvovia.UIComponents.Properties.Resources.SpectrumCount_Label, CellValues.String);
+                        Createcells('A', row, BrimerelValvovia.UIComponents.Properties.Resources.DbFile_Label, CellValues.String);
+                        Createcells('B', row, BrimerelValvovia.UIComponents.Properties.Resources.CompoundCount_Label, CellValues.String);
+                        Createcells('C', row, BrimerelValvovia.UIComponents.Properties.Resources.SpectrumCount_Label, CellValues.String);
                         sd.Append(row);
 
                         // Library rows start at row 2, directly under the header row. Each library
@@ -141,7 +141,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             row = new Row();
                             row.RowIndex = index;
                             char columnIndext = 'A';
-                            this.Createcells(columnIndext, row, System.IO.Path.GetFileNameWithoutExtension(filename), CellValues.String);
+                            Createcells(columnIndext, row, System.IO.Path.GetFileNameWithoutExtension(filename), CellValues.String);
 
                             List<int> data;
                             // The statistics are looked up by the library file name without its
@@ -154,9 +154,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                 // becomes 'B' and then 'C'. This only holds for single-letter
                                 // columns up to 'Z'.
                                 columnIndext += (char)1;
-                            this.Createcells(columnIndext, row, data[0].ToString(), CellValues.String);
+                            Createcells(columnIndext, row, data[0].ToString(), CellValues.String);
                                 columnIndext += (char)1;
-                                this.Createcells(columnIndext, row, data[1].ToString(), CellValues.String);
+                                Createcells(columnIndext, row, data[1].ToString(), CellValues.String);
                             }
 
                             sd.Append(row);
@@ -169,7 +169,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         //Adding Search Summary Header row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.Createcells('A', row, "Search Summary", CellValues.String);
+                        Createcells('A', row, "Search Summary", CellValues.String);
                         sd.Append(row);
                         index++;
 
@@ -178,70 +178,70 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         row.RowIndex = index;
                         // Each summary row puts its label and value from column B onward, indented
                         // under the "Search Summary" heading in column A.
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.RawFile_Label, this.RawFileSummary);
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.RawFile_Label, this.RawFileSummary);
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.QuerySpectrumSummary_Label, this.QueryScanNo.ToString());
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.QuerySpectrumSummary_Label, this.QueryScanNo.ToString());
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.IntensityTresholdSummary_Label, this.IntensitySummary);
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.IntensityTresholdSummary_Label, this.IntensitySummary);
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.FragmentToleranceSummary_Label, this.FragmentSummary);
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.FragmentToleranceSummary_Label, this.FragmentSummary);
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.PrecursorState_Label, this.PrecursorStateSummary);
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.PrecursorState_Label, this.PrecursorStateSummary);
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.FilterSelected_Label, this.FilterSummary);
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.FilterSelected_Label, this.FilterSummary);
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.FilterText_Label, this.FilterTextSummary);
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.FilterText_Label, this.FilterTextSummary);
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.Precursor_Label, this.PrecursorSummary);
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.Precursor_Label, this.PrecursorSummary);
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.PrecursorToleranceSummary_Label, this.PrecursorToleranceSummary);
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.PrecursorToleranceSummary_Label, this.PrecursorToleranceSummary);
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.SearchType_Label, this.SearchTypeSummary);
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.SearchType_Label, this.SearchTypeSummary);
                         sd.Append(row);
                         index++;
 
@@ -250,21 +250,21 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         row.RowIndex = index;
                         // Numeric settings are turned into text with the current culture, the same
                         // way as the other summary values.
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.HitsSummary_Label, this.HitsSummary.ToString());
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.HitsSummary_Label, this.HitsSummary.ToString());
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.ScoreCutoffSummary_Label, this.ScoreCutoffSummary.ToString());
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.ScoreCutoffSummary_Label, this.ScoreCutoffSummary.ToString());
                         sd.Append(row);
                         index++;
 
                         //Adding Search Summary row.
                         row = new Row();
                         row.RowIndex = index;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.CompoundMatches_Label, this.ResultCompoundCount.ToString());
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.CompoundMatches_Label, this.ResultCompoundCount.ToString());
                         sd.Append(row);
                         index++;
 
@@ -274,7 +274,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         // then advances it. The result is the same as the separate increment used
                         // on the earlier rows.
                         row.RowIndex = index++;
-                        this.CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.SpectrumMatches_Label, this.ResultSpectraCount.ToString());
+                        CreateRowAndColumn('B', row, BrimerelValvovia.UIComponents.Properties.Resources.SpectrumMatches_Label, this.ResultSpectraCount.ToString());
                         sd.Append(row);
 
                         // SheetData goes in after Columns. The worksheet schema requires cols to
@@ -304,37 +304,37 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         row = new Row();
                         row.RowIndex = 1;
                         cell = new Cell();
-                        this.Createcells('A', row, "Compound ID", CellValues.String);
-                        this.Createcells('B', row, "Compound", CellValues.String);
-                        this.Createcells('C', row, "Formula", CellValues.String);
-                        this.Createcells('D', row, "CAS ID", CellValues.String);
-                        this.Createcells('E', row, "Compound Class", CellValues.String);
+                        Createcells('A', row, "Compound ID", CellValues.String);
+                        Createcells('B', row, "Compound", CellValues.String);
+                        Createcells('C', row, "Formula", CellValues.String);
+                        Createcells('D', row, "CAS ID", CellValues.String);
+                        Createcells('E', row, "Compound Class", CellValues.String);
                         // The header letters are fixed per score column here, while the data rows
                         // below advance one letter per written column. Headers and values line up
                         // only where the same set of columns is written in both places.
                         if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.HighRes || this.defaultSearchAlgorithm == SearchAlgorithm.All || this.defaultSearchAlgorithm == SearchAlgorithm.LowRes)
                         {
-                            this.Createcells('F', row, "HighRes Score", CellValues.String);
+                            Createcells('F', row, "HighRes Score", CellValues.String);
                         }
 
                         if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.Optdp || this.defaultSearchAlgorithm == SearchAlgorithm.All || this.defaultSearchAlgorithm == SearchAlgorithm.Microbio)
                         {
-                            this.Createcells('G', row, "OptDp Score", CellValues.String);
+                            Createcells('G', row, "OptDp Score", CellValues.String);
                         }
 
                         if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.Optdp || this.defaultSearchAlgorithm == SearchAlgorithm.All || this.defaultSearchAlgorithm == SearchAlgorithm.Microbio)
                         {
-                            this.Createcells('H', row, "NIST Score", CellValues.String);
+                            Createcells('H', row, "NIST Score", CellValues.String);
                         }
 
-                        this.Createcells('I', row, "Classic Score", CellValues.String);
-                        this.Createcells('J', row, "Peptide Sequence", CellValues.String);
+                        Createcells('I', row, "Classic Score", CellValues.String);
+                        Createcells('J', row, "Peptide Sequence", CellValues.String);
                         // The LibraryFile column only appears when more than one library was
                         // searched, because with a single library every row would repeat the same
                         // file.
                         if (this.searchingLibraries.Count > 1)
                         {
-                            this.Createcells('K', row, "LibraryFile", CellValues.String);
+                            Createcells('K', row, "LibraryFile", CellValues.String);
                         }
 
                         sd1.Append(row);
@@ -346,21 +346,21 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             row.RowIndex = rowIndex;
                             // Compound ID and CAS ID go out as Number cells holding the text
                             // produced here, so the sheet reads them as numbers.
-                            this.Createcells(columnIndex, row, record.CompoundId.ToString(), CellValues.Number);
+                            Createcells(columnIndex, row, record.CompoundId.ToString(), CellValues.Number);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, record.Compound, CellValues.String);
+                            Createcells(columnIndex, row, record.Compound, CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, record.Formula, CellValues.String);
+                            Createcells(columnIndex, row, record.Formula, CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, record.CasId, CellValues.Number);
+                            Createcells(columnIndex, row, record.CasId, CellValues.Number);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, record.CompoundClass, CellValues.String);
+                            Createcells(columnIndex, row, record.CompoundClass, CellValues.String);
                             if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.HighRes || this.defaultSearchAlgorithm == SearchAlgorithm.All || this.defaultSearchAlgorithm == SearchAlgorithm.LowRes)
                             {
                                 columnIndex++;
                                 // "0.##" rounds to at most two decimals and drops trailing zeros,
                                 // so 12.345 becomes "12.35" and 3.0 becomes "3".
-                                this.Createcells(columnIndex, row, record.HighResScore.ToString("0.##"), CellValues.Number);
+                                Createcells(columnIndex, row, record.HighResScore.ToString("0.##"), CellValues.Number);
                             }
 
                             if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.Optdp || this.defaultSearchAlgorithm == SearchAlgorithm.All || this.defaultSearchAlgorithm == SearchAlgorithm.Microbio)
@@ -370,26 +370,26 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                 // so 1234.5 becomes "1,234.50" in an English culture. The value is
                                 // stored as a String cell so the separator stays text in the
                                 // sheet.
-                                this.Createcells(columnIndex, row, record.OptDpScore.ToString("N"), CellValues.String);
+                                Createcells(columnIndex, row, record.OptDpScore.ToString("N"), CellValues.String);
                             }
 
                             if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.NistMsms || this.defaultSearchAlgorithm == SearchAlgorithm.LowRes || this.defaultSearchAlgorithm == SearchAlgorithm.Microbio)
                             {
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, record.NistScore.ToString("N"), CellValues.String);
+                                Createcells(columnIndex, row, record.NistScore.ToString("N"), CellValues.String);
                             }
 
                             columnIndex++;
-                            this.Createcells(columnIndex, row, record.Result.ToString("N"), CellValues.String);
+                            Createcells(columnIndex, row, record.Result.ToString("N"), CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, record.PeptideSequence, CellValues.String);
+                            Createcells(columnIndex, row, record.PeptideSequence, CellValues.String);
                             if (this.searchingLibraries.Count > 1)
                             {
                                 // This check matches the header check above it, so the library
                                 // file lands under the LibraryFile heading only when that heading
                                 // was written.
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, record.LibraryFile, CellValues.String);
+                                Createcells(columnIndex, row, record.LibraryFile, CellValues.String);
                             }
 
                             sd1.Append(row);
@@ -409,41 +409,41 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                          OutlineLevel = 1,
                                          Hidden = true
                                      };
-                            this.Createcells(columnIndex, row, "Spectrum ID", CellValues.String);
+                            Createcells(columnIndex, row, "Spectrum ID", CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, "Filter", CellValues.String);
+                            Createcells(columnIndex, row, "Filter", CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, "Retention Time", CellValues.String);
+                            Createcells(columnIndex, row, "Retention Time", CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, "Scan No", CellValues.String);
+                            Createcells(columnIndex, row, "Scan No", CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, "Precursor m/z", CellValues.String);
+                            Createcells(columnIndex, row, "Precursor m/z", CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, "Neutral Mass", CellValues.String);
+                            Createcells(columnIndex, row, "Neutral Mass", CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, "Delta Mass", CellValues.String);
+                            Createcells(columnIndex, row, "Delta Mass", CellValues.String);
                             if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.HighRes || this.defaultSearchAlgorithm == SearchAlgorithm.All || this.defaultSearchAlgorithm == SearchAlgorithm.LowRes)
                             {
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, "HighRes Score", CellValues.String);
+                                Createcells(columnIndex, row, "HighRes Score", CellValues.String);
                             }
 
                             if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.Optdp || this.defaultSearchAlgorithm == SearchAlgorithm.All || this.defaultSearchAlgorithm == SearchAlgorithm.Microbio)
                             {
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, "OptDp Score", CellValues.String);
+                                Createcells(columnIndex, row, "OptDp Score", CellValues.String);
                             }
 
                             if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.NistMsms || this.defaultSearchAlgorithm == SearchAlgorithm.LowRes || this.defaultSearchAlgorithm == SearchAlgorithm.Microbio)
                             {
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, "NIST Score", CellValues.String);
+                                Createcells(columnIndex, row, "NIST Score", CellValues.String);
                             }
 
                             columnIndex++;
-                            this.Createcells(columnIndex, row, "Classic Score", CellValues.String);
+                            Createcells(columnIndex, row, "Classic Score", CellValues.String);
                             columnIndex++;
-                            this.Createcells(columnIndex, row, "RAW File URL", CellValues.String);
+                            Createcells(columnIndex, row, "RAW File URL", CellValues.String);
                             sd1.Append(row);
                             // A compound with no spectra still gets its hidden spectrum header
                             // row, with no rows under it.
@@ -462,44 +462,44 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                     OutlineLevel = 1,
                                     Hidden = true
                                 };
-                                this.Createcells(columnIndex, row, child.SpectrumID.ToString(), CellValues.Number);
+                                Createcells(columnIndex, row, child.SpectrumID.ToString(), CellValues.Number);
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, child.ScanFilter, CellValues.String);
+                                Createcells(columnIndex, row, child.ScanFilter, CellValues.String);
                                 columnIndex++;
                                 // Retention time and masses use "0.##", so they keep at most two
                                 // decimals in the exported sheet, whatever precision the record
                                 // holds.
-                                this.Createcells(columnIndex, row, child.RT.ToString("0.##"), CellValues.Number);
+                                Createcells(columnIndex, row, child.RT.ToString("0.##"), CellValues.Number);
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, child.Scannumber.ToString(), CellValues.Number);
+                                Createcells(columnIndex, row, child.Scannumber.ToString(), CellValues.Number);
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, child.Precusormass.ToString("0.##"), CellValues.Number);
+                                Createcells(columnIndex, row, child.Precusormass.ToString("0.##"), CellValues.Number);
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, child.Neutralmass.ToString("0.##"), CellValues.Number);
+                                Createcells(columnIndex, row, child.Neutralmass.ToString("0.##"), CellValues.Number);
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, child.DeltaMass.ToString("0.##"), CellValues.Number);
+                                Createcells(columnIndex, row, child.DeltaMass.ToString("0.##"), CellValues.Number);
                                 if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.HighRes || this.defaultSearchAlgorithm == SearchAlgorithm.All || this.defaultSearchAlgorithm == SearchAlgorithm.LowRes)
                                 {
                                     columnIndex++;
-                                    this.Createcells(columnIndex, row, child.HighResScore.ToString("0.##"), CellValues.Number);
+                                    Createcells(columnIndex, row, child.HighResScore.ToString("0.##"), CellValues.Number);
                                 }
 
                                 if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.Optdp || this.defaultSearchAlgorithm == SearchAlgorithm.All || this.defaultSearchAlgorithm == SearchAlgorithm.Microbio)
                                 {
                                     columnIndex++;
-                                    this.Createcells(columnIndex, row, child.OptDpScore.ToString("N"), CellValues.String);
+                                    Createcells(columnIndex, row, child.OptDpScore.ToString("N"), CellValues.String);
                                 }
 
                                 if (this.defaultSearchAlgorithm == SearchAlgorithm.Abio || this.defaultSearchAlgorithm == SearchAlgorithm.NistMsms || this.defaultSearchAlgorithm == SearchAlgorithm.LowRes || this.defaultSearchAlgorithm == SearchAlgorithm.Microbio)
                                 {
                                     columnIndex++;
-                                    this.Createcells(columnIndex, row, child.NistScore.ToString("N"), CellValues.String);
+                                    Createcells(columnIndex, row, child.NistScore.ToString("N"), CellValues.String);
                                 }
 
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, child.Result.ToString("N"), CellValues.String);
+                                Createcells(columnIndex, row, child.Result.ToString("N"), CellValues.String);
                                 columnIndex++;
-                                this.Createcells(columnIndex, row, child.RawFileURL, CellValues.String);
+                                Createcells(columnIndex, row, child.RawFileURL, CellValues.String);
                                 sd1.Append(row);
                             }
 

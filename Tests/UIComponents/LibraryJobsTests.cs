@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
+using BrimerelValvovia.LibrarySearch.SearchCore;
+using BrimerelValvovia.UIComponents.Classes;
+using BrimerelValvovia.UIComponents.ViewModels;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace LibraryManager.Tests.UIComponents
+{
+    /// <summary>
+    /// The jobs behind the browse, maintain and options screens, run on the non-UI classes against
+    /// libraries the tests make.
+    /// </summary>
+    [TestClass]
+    public class LibraryJobsTests
+    {
+        private const string Msp =
+            "NAME: Caffeine\nFORMULA: C8H10N4O2\nCOMPOUNDCLASS: Alkaloid\nIONMODE: Positive\nPRECURSORMZ: 195.0877\nNum Peaks: 3\n138.0662 100\n110.0713 40\n195.0877 20\n\n" +
+            "NAME: Theobromine\nFORMULA: C7H8N4O2\nCOMPOUNDCLASS: Alkaloid\nIONMODE: Positive\nPRECURSORMZ: 181.0720\nNum Peaks: 2\n138.0662 100\n163.0614 30\n\n" +
+            "NAME: Glucose\nFORMULA: C6H12O6\nCOMPOUNDCLASS: Sugar\nIONMODE: Negative\nPRECURSORMZ: 203.0526\nNum Peaks: 2\n185.0420 100\n143.0315 50\n\n" +
+            "NAME: NoPeaks\nFORMULA: H2O\nNum Peaks: 0\n\n";
+
+        private string folder;
+
+        [TestInitialize]
+        public void Initialize()
+        {
+            folder = Path.Combine(Path.GetTempPath(), "uicomponents-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            DatabaseSecurity.ClearProperties();
+        }
+
+        [TestCleanup]
+        public void Cleanup()
+        {
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+
+        /// <summary>
+        /// Makes a library holding the entries of the given MSP text.
+        /// </summary>
+        private string MakeLibrary(string name, string msp = Msp)
+        {
+            string library = Path.Combine(folder, name + ".db");
+            string mspFile = Path.Combine(folder, name + ".msp");
+            File.WriteAllText(mspFile, msp);
+            int existing = 0;
+            Assert.IsTrue(new ImportExport().ImportFile(new LibrarySearchDB(library), mspFile, ref existing));
+            return library;
+        }
+
+        [TestMethod]
+        public void ImportMspSkipsEntriesWithoutPeaks()
+        {
+            ImportExport import = new ImportExport();
+            string library = Path.Combine(folder, "import.db");
+            string mspFile = Path.Combine(folder, "import.msp");
+            File.WriteAllText(mspFile, Msp);
+            int existing = 0;
+
+            Assert.IsTrue(import.ImportFile(new LibrarySearchDB(library), mspFile, ref existing));
+
+            LibrarySearchDB db = new LibrarySearchDB(library);
+            Assert.AreEqual(3, db.GetCompoundCount(library));
+            StringAssert.Contains(import.ErrorMessage, "(1)");
+            HmaDatabaseRecord caffeine = db.GetAllRecords(library, 10, 0).Single(r => r.Compound == "Caffeine");
+            Assert.AreEqual("C8H10N4O2", caffeine.Formula);
+            CollectionAssert.AreEqual(new[] { 110.0713, 138.0662, 195.0877 }, caffeine.SpectrumData[0].blobMass);
+        }
+
+        [TestMethod]
+        public void OpenedLibraryPagesAndFilters()
+        {
+            string library = MakeLibrary("browse");
+            LibrarySearchDB db = new LibrarySearchDB(library);
+
+            Assert.AreEqual(2, db.FetchAllEntriesFromDatabase(library, 2, 0).Count);
+            Assert.AreEqual(1, db.FetchAllEntriesFromDatabase(library, 2, 2).Count);
+
+            Filters filters = new Filters();
+            filters.CompoundClassList.Add("Alkaloid");
+            Assert.AreEqual(2, db.FindCompoundSpectraCount(library, true, true, filters));
+        }
+
+        [TestMethod]
+        public void NewLibraryIsCurrentAndNeedsNoConversion()
+        {
+            string library = Path.Combine(folder, "new.db");
+            LibrarySearchDB db = new LibrarySearchDB(library);
+
+            Assert.IsTrue(File.Exists(library));
+            Assert.IsTrue(DatabaseHelper.ConvertLibrary(library, out bool converted, out _));
+            Assert.IsFalse(converted);
+            Assert.IsTrue(db.IsDatabaseFormatCurrent(library));
+            Assert.IsFalse(DatabaseHelper.AddMissingColumnsIfNotPresent(library));
+        }
+
+        [TestMethod]
+        public void ExportedMspImportsAgainAndCsvHoldsTopPeaks()
+        {
+            string library = MakeLibrary("export");
+            LibrarySearchDB db = new LibrarySearchDB(library);
+            ObservableCollection<HmaDatabaseRecord> records = new ObservableCollection<HmaDatabaseRecord>(db.GetAllRecords(library, 10, 0));
+            // The screen exports the ticked records and spectra.
+            foreach (HmaDatabaseRecord record in records)
+            {
+                record.IsSelected = true;
+                record.SpectrumData[0].IsSelected = true;
+            }
+            string mspFile = Path.Combine(folder, "exported.msp");
+            Assert.IsTrue(new ImportExport().ExportNistMspFile(records, mspFile));
+
+            string copy = Path.Combine(folder, "copy.db");
+            int existing = 0;
+            Assert.IsTrue(new ImportExport().ImportFile(new LibrarySearchDB(copy), mspFile, ref existing));
+            CollectionAssert.AreEquivalent(records.Select(r => r.Compound).ToList(), new LibrarySearchDB(copy).GetAllRecords(copy, 10, 0).Select(r => r.Compound).ToList());
+
+            string csvFile = Path.Combine(folder, "exported.csv");
+            var table = DatabaseHelper.CreateDataTableToGenerateCSV(2);
+            DatabaseHelper.FillDataForCSVExport(table, records.Where(r => r.Compound == "Caffeine").ToList(), new ExportCSVDialogViewModel { NumberOfPeaks = 2 });
+            table.ToCSV(csvFile);
+            string[] lines = File.ReadAllLines(csvFile);
+            Assert.AreEqual(2, lines.Length);
+            StringAssert.EndsWith(lines[1], ",138.0662,100,110.0713,40");
+        }
+
+        [TestMethod]
+        public void MergeCopiesBothLibraries()
+        {
+            string first = MakeLibrary("first");
+            string second = MakeLibrary("second", "NAME: Urea\nFORMULA: CH4N2O\nNum Peaks: 1\n61.0396 100\n\n");
+            string merged = Path.Combine(folder, "merged.db");
+            new LibrarySearchDB(merged);
+
+            Assert.AreEqual(string.Empty, new LibrarySearchDB().MergeDataBases(first, second, merged));
+            Assert.AreEqual(4, new LibrarySearchDB(merged).GetCompoundCount(merged));
+        }
+
+        [TestMethod]
+        public void DeleteCompoundAndSpectrum()
+        {
+            string library = MakeLibrary("delete");
+            LibrarySearchDB db = new LibrarySearchDB(library);
+            List<HmaDatabaseRecord> records = db.GetAllRecords(library, 10, 0);
+
+            // The screen deletes the ticked records.
+            HmaDatabaseRecord glucose = records.Single(r => r.Compound == "Glucose");
+            glucose.IsSelected = true;
+            Assert.IsTrue(db.DeleteSelectedRecords(new[] { glucose }));
+            Assert.AreEqual(2, db.GetCompoundCount(library));
+            Assert.IsTrue(db.SpectrumListForDeletion(new[] { records.First(r => r.Compound == "Caffeine").SpectrumData[0].SpectrumID }));
+            Assert.AreEqual(1, db.GetSpectraCount(library));
+        }
+
+        [TestMethod]
+        public void NewAndCopiedCompoundWithStructure()
+        {
+            string library = MakeLibrary("edit");
+            LibrarySearchDB db = new LibrarySearchDB(library);
+            int caffeineId = db.GetAllRecords(library, 10, 0).Single(r => r.Compound == "Caffeine").CompoundId;
+
+            Assert.IsTrue(db.AddBlankRecord(string.Empty, -1, library, out int blank));
+            Assert.IsTrue(db.CreateCopyOfRecord(caffeineId, library));
+            Assert.IsTrue(db.SaveStructureToDatabase("caffeine\n\n  0  0\nM  END", caffeineId));
+
+            List<HmaDatabaseRecord> records = db.GetAllRecords(library, 10, 0);
+            Assert.AreEqual(5, records.Count);
+            Assert.IsTrue(records.Any(r => r.Compound == "Caffeine" + BrimerelValvovia.UIComponents.Properties.Resources.CopyConcat_String && r.Formula == "C8H10N4O2"));
+            Assert.AreEqual("caffeine\n\n  0  0\nM  END", db.GetCompoundForCompoundId(caffeineId).Structure);
+        }
+
+        [TestMethod]
+        public void DuplicateCompoundsMatchOnTheChosenFields()
+        {
+            string library = MakeLibrary("duplicates", Msp + "NAME: Caffeine\nFORMULA: C8H10N4O2\nNum Peaks: 1\n138.0662 100\n\nNAME: Caffeine\nFORMULA: C8H9N4O2\nNum Peaks: 1\n138.0662 100\n\n");
+            List<HmaDatabaseRecord> records = new LibrarySearchDB(library).GetAllRecords(library, 10, 0);
+            DuplicateCompounds criteria = new DuplicateCompounds();
+            criteria.GetDefaultMapOptionsValues();
+
+            Assert.AreEqual(4, records.Distinct(new RemoveDuplicateRecordsComparer(criteria)).Count());
+            criteria.Formula = false;
+            criteria.Count = 1;
+            Assert.AreEqual(3, records.Distinct(new RemoveDuplicateRecordsComparer(criteria)).Count());
+        }
+
+        [TestMethod]
+        public void MaintenanceHistoryIsReadBack()
+        {
+            string library = MakeLibrary("history");
+            LibrarySearchDB db = new LibrarySearchDB(library);
+            Assert.IsTrue(db.GetSpectralLibrary().AddMaintainanceEntry(new HmaDataBaseMaintenanceRecord { Description = BrimerelValvovia.UIComponents.Constants.ApplicationConstants.DuplicateCompoundEntriesRemoved, Date = "2026 12 13", NoofCompoundsModified = 2 }));
+
+            HmaDataBaseMaintenanceRecord entry = db.FetchAllMaintenanceEntriesFromDatabase(library).Single();
+            Assert.AreEqual(2, entry.NoofCompoundsModified);
+            Assert.AreEqual(BrimerelValvovia.UIComponents.Constants.ApplicationConstants.DuplicateCompoundEntriesRemoved, entry.Description);
+        }
+
+        [TestMethod]
+        public void LockedLibraryOpensOnlyWithItsPassword()
+        {
+            string library = MakeLibrary("locked");
+            string userAccess = DatabaseSecurity.Encrypt("secret1", "<encryption-key>");
+            new LibrarySearchDB(library).GetSpectralLibrary().SetUserAccess(userAccess, true, false);
+
+            LibrarySearchDB opened = new LibrarySearchDB(library);
+            DatabaseSecurity.SetValues(library, LibrarySearchDB.Version, opened.UserAccess, opened.ReadOnly);
+            Assert.IsTrue(DatabaseSecurity.IsDBLocked);
+            Assert.IsTrue(DatabaseSecurity.ReadOnly);
+            Assert.AreEqual("secret1", DatabaseSecurity.Decrypt(DatabaseSecurity.Password, "<encryption-key>"));
+            Assert.ThrowsException<System.Security.Cryptography.CryptographicException>(() => DatabaseSecurity.Decrypt(DatabaseSecurity.Password, "another key"));
+        }
+
+        [TestMethod]
+        public void SavedSearchOptionsAreRestored()
+        {
+            DefaultSearchParameters saved = new DefaultSearchParameters();
+            saved.GetDefaultValues();
+            saved.SelectedFiles.Add(Path.Combine(folder, "a.db"));
+            saved.SelectedCompoundClasses.Add("Alkaloid");
+            saved.SearchAlgorithm = SearchAlgorithm.Nist;
+            string file = Path.Combine(folder, Path.GetFileName(saved.GetSearchOptionsFilePath()));
+            XmlSerializer serializer = new XmlSerializer(typeof(DefaultSearchParameters));
+            using (Stream stream = File.Create(file))
+            {
+                serializer.Serialize(stream, saved);
+            }
+
+            DefaultSearchParameters restored;
+            using (Stream stream = File.OpenRead(file))
+            {
+                restored = (DefaultSearchParameters)serializer.Deserialize(stream);
+            }
+            Assert.AreEqual(SearchAlgorithm.Nist, restored.SearchAlgorithm);
+            CollectionAssert.AreEqual(saved.SelectedFiles, restored.SelectedFiles);
+            CollectionAssert.AreEqual(saved.SelectedCompoundClasses, restored.SelectedCompoundClasses);
+            Assert.AreEqual(saved.PrecursorToleranceUnit, restored.PrecursorToleranceUnit);
+        }
+
+        [TestMethod]
+        public void CompoundListIsSavedAndLoaded()
+        {
+            ObservableCollection<CompoundInfo> list = new ObservableCollection<CompoundInfo>
+            {
+                new CompoundInfo { Compound = "Caffeine", Formula = "C8H10N4O2", RtRange = "5.1-5.3", RawFile = Path.Combine(folder, "a.raw") }
+            };
+            string file = Path.Combine(folder, "list.xml");
+            using (Stream stream = File.Create(file))
+            {
+                new XmlSerializer(typeof(ObservableCollection<CompoundInfo>)).Serialize(stream, list);
+            }
+
+            CompoundInfo loaded = new ImportExport().ImportCompoundDatabase(file).Single();
+            Assert.AreEqual("Caffeine", loaded.Compound);
+            Assert.AreEqual("5.1-5.3", loaded.RtRange);
+        }
+    }
+}
