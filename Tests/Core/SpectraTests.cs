@@ -173,7 +173,7 @@ namespace LibraryManager.Tests.Core
         }
 
         [TestMethod]
-        public void PeaksAreFoundNormalisedAndSimilarMassesMerged()
+        public void PeaksAreFoundNormalisedMergedAndAligned()
         {
             var s = Spectrum(100, 50, 100.005, 50, 150, 200);
             Assert.AreEqual(2, s.GetIndexForMass(150.005, 0.01));
@@ -185,6 +185,14 @@ namespace LibraryManager.Tests.Core
 
             s.MergeSimilarMasses();
             Assert.AreEqual("100.0025/50 150/100", Peaks(s.OrderBy(p => p.Mass)));
+
+            var shifted = Spectrum(100.02, 10, 150.02, 20);
+            var reference = Spectrum(100, 10, 150, 20);
+            reference.SortMode = PeakSortType.MZSorted;
+            Assert.IsFalse(shifted.AlignByMZ(reference));
+            Assert.IsTrue(shifted.AlignByMZ(reference, 3));
+            Assert.AreEqual(100.0, shifted.Mass[0], 1e-9);
+            Assert.AreEqual(150.0, shifted.Mass[1], 1e-9);
         }
     }
 }
