@@ -175,6 +175,29 @@ namespace LibraryManager.Tests.UIComponents
         }
 
         [TestMethod]
+        public void SpectrumFromRawFileFillsTheBlankCompound()
+        {
+            string raw = Path.Combine(folder, "run.raw");
+            File.WriteAllText(raw, "Instrument Orbitrap\nScan 1\nRT 2.5\nFilter FTMS + c ESI d Full ms2 195.09@hcd35.00 [50.00-300.00]\n110.0713 4000\n138.0662 10000\n195.0877 2000\n");
+            BrimerelValvovia.SharedServices.Services.RawDataService rawData = new BrimerelValvovia.SharedServices.Services.RawDataService();
+            Assert.IsTrue(rawData.OpenFile(raw));
+            BrimerelValvovia.CommonCore.Data.Business.Scan scan = rawData.GetScanAtScanNumber(1);
+            string library = MakeLibrary("spectrum");
+            LibrarySearchDB db = new LibrarySearchDB(library);
+            Assert.IsTrue(db.AddBlankRecord(string.Empty, -1, library, out _));
+            HmaDatabaseRecord blank = db.GetAllRecords(library, 10, 0).Single(r => r.Compound == BrimerelValvovia.UIComponents.Properties.Resources.DefaultCompoundName);
+
+            db.IntensityThreshold = db.GetRenriNorIntensityThreshold(scan, rawData.Accuracy.ToArray());
+            Assert.IsTrue(db.AddThresholdedSpectra(raw, 2.5, blank, library, rawData, scan, out _, false, true));
+
+            HmaSpectrumData spectrum = db.GetCompoundForCompoundId(blank.CompoundId).SpectrumData.Single();
+            Assert.AreEqual(195.09, spectrum.Precusormass, 0.01);
+            Assert.AreEqual("35.00", spectrum.CollisionEnergy);
+            Assert.AreEqual(BrimerelValvovia.UIComponents.Properties.Resources.ThresholdedType, spectrum.CurationType);
+            CollectionAssert.AreEqual(new[] { 110.0713, 138.0662, 195.0877 }, spectrum.blobMass);
+        }
+
+        [TestMethod]
         public void DuplicateCompoundsMatchOnTheChosenFields()
         {
             string library = MakeLibrary("duplicates", Msp + "NAME: Caffeine\nFORMULA: C8H10N4O2\nNum Peaks: 1\n138.0662 100\n\nNAME: Caffeine\nFORMULA: C8H9N4O2\nNum Peaks: 1\n138.0662 100\n\n");
