@@ -7,7 +7,6 @@ namespace BrimerelValvovia.UIComponents.Classes
     using System.Xml;
     using System.Xml.Serialization;
 
-    using BrimerelValvovia.CommonCore.Data;
     using BrimerelValvovia.CommonCore.Data.Business;
     using BrimerelValvovia.CommonCore.Data.Interfaces;
     using BrimerelValvovia.CommonCore.Element;

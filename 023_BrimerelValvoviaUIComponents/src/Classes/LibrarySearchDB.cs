@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using BrimerelValvovia.CommonCore.Data.Business;
-using BrimerelValvovia.CommonCore.Data.Interfaces;
 using BrimerelValvovia.CommonCore.PlotCore;
 using BrimerelValvovia.LibrarySearch;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;

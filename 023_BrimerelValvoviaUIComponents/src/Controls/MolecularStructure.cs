@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using MoleculeStructureBuilder = BrimerelValvovia.CommonCore.WpfMOLFileIO.MoleculeStructureBuilder;
-using WpfMolecularStructureControl = BrimerelValvovia.CommonCore.WpfMOLFileIO.WpfMolecularStructureControl;
 
 namespace BrimerelValvovia.UIComponents.Controls
 {

@@ -1,4 +1,3 @@
-using BrimerelValvovia.CommonCore.Data;
 using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.CommonCore.PlotCore;
 using BrimerelValvovia.LibrarySearch.SearchCore;

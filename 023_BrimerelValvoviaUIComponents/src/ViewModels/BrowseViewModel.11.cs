@@ -4,7 +4,6 @@ using BrimerelValvovia.UIComponents.BaseClasses;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Interface;
 using BrimerelValvovia.UIComponents.Properties;
-using BrimerelValvovia.CommonCore.Data;
 using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.CommonCore.Data.FilterEnums;
 using BrimerelValvovia.SpectralCuration;

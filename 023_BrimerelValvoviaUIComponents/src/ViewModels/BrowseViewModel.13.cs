@@ -10,11 +10,9 @@ using BrimerelValvovia.UIComponents.BaseClasses;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Constants;
 using BrimerelValvovia.UIComponents.Interface;
-using BrimerelValvovia.UIComponents.ViewModels;
 using BrimerelValvovia.UIComponents.Views;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.UIComponents.Properties;
-using Infragistics.Windows.DockManager.Events;
 using Microsoft.Win32;
 
 namespace BrimerelValvovia.UIComponents.ViewModels

@@ -3,23 +3,19 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
-using BrimerelValvovia.SharedServices;
 using BrimerelValvovia.UIComponents.BaseClasses;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Constants;
-using BrimerelValvovia.UIComponents.Controls;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Interface;
 using BrimerelValvovia.LibrarySearch;
 using BrimerelValvovia.UIComponents.Properties;
 using BrimerelValvovia.UXLibrary.Common;
-using Panel = System.Windows.Controls.Panel;
 
 
 namespace BrimerelValvovia.UIComponents.ViewModels

@@ -17,7 +17,6 @@ using BrimerelValvovia.UIComponents.Properties;
 
 using BrimerelValvovia.CommonCore.WpfMOLFileIO;
 using BrimerelValvovia.CommonCore.Element;
-using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.SharedServices;
 #endregion
 

@@ -6,7 +6,6 @@ using System.Windows;
 using BrimerelValvovia.UIComponents.Interface;
 using System.Windows.Controls;
 using BrimerelValvovia.UIComponents.Views;
-using Microsoft.Win32;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.BaseClasses;
 using System.Web.UI.WebControls;
@@ -15,9 +14,7 @@ using BrimerelValvovia.CommonCore.Data.Interfaces;
 using System.Windows.Documents;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.UIComponents.ChemSpider;
-using BrimerelValvovia.CommonCore.Data;
 using MvvmDialogs;
-using BrimerelValvovia.LibrarySearch;
 using System.Net.Http;
 using BrimerelValvovia.ElementalComposition;
 

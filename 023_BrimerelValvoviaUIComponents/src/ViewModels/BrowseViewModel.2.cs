@@ -13,16 +13,11 @@ using Prism.Events;
 using CommonServiceLocator;
 
 using BrimerelValvovia.SharedServices.Interfaces;
-using BrimerelValvovia.CommonCore.WpfPlot;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.ElementalComposition;
-using BrimerelValvovia.LibrarySearch;
 using BrimerelValvovia.UIComponents.BaseClasses;
-using BrimerelValvovia.SharedServices;
 using BrimerelValvovia.UIComponents.Classes;
-using BrimerelValvovia.CommonCore.Data.Business;
 using BrimerelValvovia.UIComponents.Interface;
-using BrimerelValvovia.UIComponents.Events;
 using System.Data.SQLite;
 using Microsoft.Win32;
 

@@ -22,9 +22,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
     using Prism.Commands;
 
-    using BrimerelValvovia.CommonCore.Data;
     using BrimerelValvovia.CommonCore.Data.Business;
-    using BrimerelValvovia.CommonCore.Data.Interfaces;
     using BrimerelValvovia.CommonCore.Element;
     using BrimerelValvovia.CommonCore.PlotCore;
     using BrimerelValvovia.ElementalComposition;
@@ -37,7 +35,6 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     using BrimerelValvovia.UIComponents.Interface;
     using BrimerelValvovia.UIComponents.Properties;
 
-    using Color = System.Windows.Media.Color;
     using Colors = System.Windows.Media.Colors;
     using Forms = System.Windows.Forms;
     using Scan = CommonCore.Data.Business.Scan;

@@ -18,7 +18,6 @@ using BrimerelValvovia.UIComponents.Interface;
 using BrimerelValvovia.UIComponents.Properties;
 using BrimerelValvovia.UIComponents.BaseClasses;
 using BrimerelValvovia.CommonCore.WpfMOLFileIO;
-using BrimerelValvovia.CommonCore.MolFileReader;
 
 namespace BrimerelValvovia.UIComponents.ViewModels
 {

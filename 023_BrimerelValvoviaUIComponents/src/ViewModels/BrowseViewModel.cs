@@ -1,4 +1,3 @@
-using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;
 using System;
@@ -11,10 +10,8 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using BrimerelValvovia.CommonCore.Data.Business;
-using BrimerelValvovia.CommonCore.Data.FilterEnums;
 using BrimerelValvovia.CommonCore.PlotCore;
 using BrimerelValvovia.CommonCore.WpfMOLFileIO;
-using BrimerelValvovia.ElementalComposition;
 using BrimerelValvovia.ElementalComposition.Interfaces;
 using BrimerelValvovia.LibrarySearch;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
@@ -26,7 +23,6 @@ using BrimerelValvovia.UIComponents.EventArguments;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Interface;
 using BrimerelValvovia.UIComponents.Properties;
-using BrimerelValvovia.UIComponents.Views;
 using BrimerelValvovia.UXLibrary.Common;
 
 namespace BrimerelValvovia.UIComponents.ViewModels

@@ -1,9 +1,7 @@
 using Infragistics.Windows.DataPresenter;
 using Prism.Commands;
 using Prism.Events;
-using BrimerelValvovia.CommonCore.Data;
 using BrimerelValvovia.CommonCore.Data.Business;
-using BrimerelValvovia.CommonCore.Data.FilterEnums;
 using BrimerelValvovia.CommonCore.Data.Interfaces;
 using BrimerelValvovia.CommonCore.Element;
 using BrimerelValvovia.CommonCore.PeakDetect;
@@ -21,7 +19,6 @@ using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Controls;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Interface;
-using BrimerelValvovia.UIComponents.Model;
 using BrimerelValvovia.UIComponents.Properties;
 using BrimerelValvovia.UIComponents.Views;
 using BrimerelValvovia.LibrarySearch;

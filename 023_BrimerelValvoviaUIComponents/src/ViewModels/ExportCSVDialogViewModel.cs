@@ -4,7 +4,6 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     using Prism.Commands;
     using Prism.Mvvm;
     using System.ComponentModel;
-    using BrimerelValvovia.UIComponents.Classes;
 
     /// <summary>
     /// Modal dialog for peak-export parameters. Export closes the dialog with DialogResult true,

@@ -1,14 +1,12 @@
 using System;
 using System.IO;
 using System.Globalization;
-using CommonServiceLocator;
 using System.ComponentModel;
 using System.Windows;
 using Prism.Commands;
 using Prism.Mvvm;
 using MvvmDialogs;
 using MvvmDialogs.FrameworkDialogs.OpenFile;
-using MvvmDialogs.FrameworkDialogs.SaveFile;
 using BrimerelValvovia.LibrarySearch;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.UIComponents.Classes;

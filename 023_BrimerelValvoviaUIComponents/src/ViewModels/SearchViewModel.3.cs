@@ -1,6 +1,4 @@
-using MvvmDialogs;
 using MvvmDialogs.FrameworkDialogs.OpenFile;
-using Prism.Commands;
 using Prism.Events;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using System.Windows;
 using System.IO;
 
-using CommonServiceLocator;
 using Prism.Events;
 
 using BrimerelValvovia.UIComponents.BaseClasses;
@@ -17,7 +16,6 @@ using BrimerelValvovia.UIComponents.Events;
 
 using BrimerelValvovia.LibrarySearch.SearchCore;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
-using BrimerelValvovia.LibrarySearch;
 using BrimerelValvovia.CommonCore.Data.Business;
 
 using MvvmDialogs;

@@ -2,7 +2,6 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 {
     using Classes;
     using EventArguments;
-    using Controls;
     using CommonCore.Data;
     using CommonCore.Data.Business;
     using CommonCore.PlotCore;

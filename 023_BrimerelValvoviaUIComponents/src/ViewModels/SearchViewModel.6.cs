@@ -1,4 +1,3 @@
-using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Prism.Events;
 using CommonServiceLocator;
@@ -16,10 +15,8 @@ using BrimerelValvovia.CommonCore.Data;
 using BrimerelValvovia.ElementalComposition;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.UIComponents.Classes;
-using BrimerelValvovia.UIComponents.Constants;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Interface;
-using BrimerelValvovia.UIComponents.Views;
 using BrimerelValvovia.UIComponents.BaseClasses;
 using System.IO.Packaging;
 using Infragistics.Windows.DockManager.Events;

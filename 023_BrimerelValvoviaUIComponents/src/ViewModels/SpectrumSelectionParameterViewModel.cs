@@ -1,12 +1,10 @@
 using MvvmDialogs;
-using Prism.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using BaseDialogViewModel = Prism.Mvvm.BindableBase;
 using Prism.Commands;
-using CommonServiceLocator;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using BrimerelValvovia.UIComponents.Properties;
 

@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Infragistics.Controls.Editors;
 using Infragistics.Windows;
-using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Ribbon;
 using CommonServiceLocator;
 using Prism.Events;
@@ -10,7 +9,6 @@ using System.Windows;
 using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.Interface;
 using BrimerelValvovia.UIComponents.ViewModels;
-using BrimerelValvovia.UIComponents.Views;
 using SelectionChangedEventArgs = Infragistics.Controls.Editors.SelectionChangedEventArgs;
 
 namespace BrimerelValvovia.UIComponents.Views

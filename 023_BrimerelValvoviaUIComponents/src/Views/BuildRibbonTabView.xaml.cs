@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Infragistics.Windows.Ribbon;
-using BrimerelValvovia.UIComponents.ViewModels;
 
 namespace BrimerelValvovia.UIComponents.Views
 {

@@ -6,9 +6,7 @@ using System.Windows.Input;
 using Prism.Events;
 using BrimerelValvovia.UIComponents.Classes;
 using BrimerelValvovia.UIComponents.Controls;
-using BrimerelValvovia.UIComponents.Events;
 using BrimerelValvovia.UIComponents.ViewModels;
-using Infragistics.Windows.DataPresenter;
 using CommonServiceLocator;
 
 namespace BrimerelValvovia.UIComponents.Views

@@ -1,5 +1,4 @@
 using System.Windows;
-using BrimerelValvovia.UIComponents.ViewModels;
 
 namespace BrimerelValvovia.UIComponents.Views
 {

@@ -1,4 +1,3 @@
-using Infragistics.Windows.Ribbon;
 using System.Windows;
 using BrimerelValvovia.UIComponents.ViewModels;
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using Infragistics.Windows.DataPresenter;
 
 namespace BrimerelValvovia.UIComponents.Views
 {
