@@ -154,7 +154,9 @@ namespace BrimerelValvovia.LibraryManager
         /// </summary>
         protected override void InitializeShell()
         {
-            new MzVaultSplashScreen("..\\Resources\\63XXX_mzVault_SS_2_3_SP1.png").Show(TimeSpan.FromSeconds(1), true);
+            // The build stores the splash image under the path relative to the project, lower-cased,
+            // and SplashScreen lower-cases this name before the look-up.
+            new MzVaultSplashScreen("Resources/63XXX_mzVault_SS_2_3_SP1.png").Show(TimeSpan.FromSeconds(1), true);
             // WPF makes the first window created in this application, the shell from CreateShell,
             // the MainWindow, so this cast and the later OpenLibrary call depend on that.
             App.Current.MainWindow.Show();
