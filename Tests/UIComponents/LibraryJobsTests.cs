@@ -101,6 +101,26 @@ namespace LibraryManager.Tests.UIComponents
         }
 
         [TestMethod]
+        public void OlderLibraryIsUpgradedUnlessConversionIsSkipped()
+        {
+            string library = MakeLibrary("older");
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + library))
+            {
+                connection.Open();
+                new System.Data.SQLite.SQLiteCommand("UPDATE HeaderTable SET version = 4; ALTER TABLE MaintenanceTable RENAME TO OldMaintenance; CREATE TABLE MaintenanceTable (MaintenanceId INTEGER PRIMARY KEY, CreationDate TEXT);", connection).ExecuteNonQuery();
+            }
+
+            Assert.IsFalse(DatabaseHelper.IsDescriptionColumnPresent(library));
+            Assert.IsTrue(DatabaseHelper.AddMissingColumnsIfNotPresent(library));
+            Assert.IsTrue(DatabaseHelper.IsDescriptionColumnPresent(library) && DatabaseHelper.IsNumberOfCompoundsModifiedColumnPresent(library));
+
+            Assert.IsFalse(DatabaseHelper.ConvertLibrary(library, out bool converted, out _, true));
+            Assert.IsFalse(converted);
+            Assert.IsTrue(DatabaseHelper.ConvertLibrary(library, out converted, out bool success));
+            Assert.IsTrue(converted && success);
+        }
+
+        [TestMethod]
         public void ExportedMspImportsAgainAndCsvHoldsTopPeaks()
         {
             string library = MakeLibrary("export");
