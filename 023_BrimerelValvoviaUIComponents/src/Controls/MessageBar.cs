@@ -22,7 +22,7 @@ namespace BrimerelValvovia.UIComponents.Controls
         /// <summary>
         /// Dependency property for the message type
         /// </summary>
-        public static readonly DependencyProperty MessageTypeProperty = DependencyProperty.Register("MessageType", typeof(CommunicatorMessageType), typeof(MessageBar), new PropertyMetadata(null));
+        public static readonly DependencyProperty MessageTypeProperty = DependencyProperty.Register("MessageType", typeof(CommunicatorMessageType), typeof(MessageBar), new PropertyMetadata(default(CommunicatorMessageType)));
 
         /// <summary>
         /// Dependency property for the icon source

@@ -25,11 +25,11 @@ namespace BrimerelValvovia.UIComponents.Controls
         /// <summary>
         /// Gets or sets the Molecule_Structure
         /// </summary>
-        public double MoleculeStructure
+        public MoleculeStructureBuilder MoleculeStructure
         {
             get
             {
-                return (double)GetValue(MoleculeStructureProperty);
+                return (MoleculeStructureBuilder)GetValue(MoleculeStructureProperty);
             }
             set
             {
