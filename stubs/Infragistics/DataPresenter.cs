@@ -53,7 +53,21 @@ namespace Infragistics.Windows.DataPresenter
             set { SelectedItem = value; }
         }
 
+        private static readonly DependencyPropertyKey ActiveRecordPropertyKey = DependencyProperty.RegisterReadOnly(
+            "ActiveRecord", typeof(Record), typeof(XamDataGrid), new PropertyMetadata(null));
+
+        /// <summary>
+        /// The record of the selected item; bindings follow the selection.
+        /// </summary>
+        public Record ActiveRecord => (Record)GetValue(ActiveRecordPropertyKey.DependencyProperty);
+
         public RecordCollection Records => new RecordCollection(this);
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            SetValue(ActiveRecordPropertyKey, SelectedItem == null ? null : new DataRecord(SelectedItem, null));
+        }
 
         public void BringRecordIntoView(Record record)
         {
