@@ -301,5 +301,27 @@ namespace LibraryManager.Tests.UIComponents
             Assert.AreEqual("Caffeine", loaded.Compound);
             Assert.AreEqual("5.1-5.3", loaded.RtRange);
         }
+
+        [TestMethod]
+        public void CompoundListFromSequenceTakesTheMappedUserTexts()
+        {
+            string sequence = Path.Combine(folder, "list.sld");
+            using (var writer = BrimerelValvovia.CommonCore.Data.Business.SequenceFileWriterFactory.CreateSequenceFileWriter(sequence, false))
+            {
+                writer.Info.UserLabel[1] = "RT Range";
+                writer.Samples.Add(new BrimerelValvovia.CommonCore.Data.Business.SampleInformation { RawFileName = "run1", Path = "C:\\data", SampleId = "C8H10N4O2", SampleName = "Caffeine", SampleWeight = 195.0877, UserText = new[] { "", "5.1-5.3", "", "", "" } });
+                writer.Save();
+            }
+            var map = new Dictionary<string, BrimerelValvovia.ElementalComposition.Enumerations.CompoundList>
+            {
+                { "User Text 2", BrimerelValvovia.ElementalComposition.Enumerations.CompoundList.RTRange }
+            };
+
+            CompoundInfo compound = new ImportExport().ImportXcalsldToCompoundDatabase(sequence, map).Single();
+            Assert.AreEqual("Caffeine", compound.Compound);
+            Assert.AreEqual("C8H10N4O2", compound.Formula);
+            Assert.AreEqual("C:\\data\\run1.raw", compound.RawFile);
+            Assert.AreEqual("5.1-5.3", compound.RtRange);
+        }
     }
 }
