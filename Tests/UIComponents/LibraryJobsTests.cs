@@ -74,6 +74,25 @@ namespace LibraryManager.Tests.UIComponents
         }
 
         [TestMethod]
+        public void MassBankRecordImportsAndOneWithoutPeaksIsRefused()
+        {
+            string library = Path.Combine(folder, "massbank.db");
+            string record = Path.Combine(folder, "record.txt");
+            File.WriteAllText(record, "ACCESSION: XX000001\nCH$NAME: Caffeine\nCH$FORMULA: C8H10N4O2\nPK$NUM_PEAK: 2\nPK$PEAK: m/z int. rel.int.\n  138.0662 10000 999\n  195.0877 2000 199\n//\n");
+            int existing = 0;
+            Assert.IsTrue(new ImportExport().ImportFile(new LibrarySearchDB(library), record, ref existing));
+            HmaDatabaseRecord caffeine = new LibrarySearchDB(library).GetAllRecords(library, 10, 0).Single();
+            Assert.AreEqual("C8H10N4O2", caffeine.Formula);
+            CollectionAssert.AreEqual(new[] { 138.0662, 195.0877 }, caffeine.SpectrumData[0].blobMass);
+
+            File.WriteAllText(record, "ACCESSION: XX000002\nCH$NAME: Empty\n//\n");
+            ImportExport import = new ImportExport();
+            Assert.IsFalse(import.ImportFile(new LibrarySearchDB(library), record, ref existing));
+            StringAssert.Contains(import.ErrorMessage, record);
+            Assert.AreEqual(1, new LibrarySearchDB(library).GetCompoundCount(library));
+        }
+
+        [TestMethod]
         public void OpenedLibraryPagesAndFilters()
         {
             string library = MakeLibrary("browse");
@@ -147,6 +166,27 @@ namespace LibraryManager.Tests.UIComponents
             string[] lines = File.ReadAllLines(csvFile);
             Assert.AreEqual(2, lines.Length);
             StringAssert.EndsWith(lines[1], ",138.0662,100,110.0713,40");
+        }
+
+        [TestMethod]
+        public void PsiExportImportsAgain()
+        {
+            string library = MakeLibrary("psi");
+            ObservableCollection<HmaDatabaseRecord> records = new ObservableCollection<HmaDatabaseRecord>(new LibrarySearchDB(library).GetAllRecords(library, 10, 0));
+            foreach (HmaDatabaseRecord record in records)
+            {
+                record.IsSelected = true;
+                record.SpectrumData[0].IsSelected = true;
+            }
+            string psiFile = Path.Combine(folder, "exported.psislf");
+            Assert.IsTrue(new ImportExport().ExportFile(records, psiFile));
+
+            string copy = Path.Combine(folder, "psicopy.db");
+            int existing = 0;
+            Assert.IsTrue(new ImportExport().ImportFile(new LibrarySearchDB(copy), psiFile, ref existing));
+            HmaDatabaseRecord caffeine = new LibrarySearchDB(copy).GetAllRecords(copy, 10, 0).Single(r => r.Compound == "Caffeine");
+            Assert.AreEqual("C8H10N4O2", caffeine.Formula);
+            CollectionAssert.AreEqual(new[] { 110.0713, 138.0662, 195.0877 }, caffeine.SpectrumData[0].blobMass);
         }
 
         [TestMethod]
