@@ -1025,11 +1025,11 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
         }
 
         /// <summary>
-        /// Writes a record read from an older layout as a new compound of this library.
+        /// Rewrites a record read from an older layout in place, with its rebuilt peak arrays.
         /// </summary>
         public bool ConvertEntry(HmaDatabaseRecord record)
         {
-            return WriteSingleRecord(record, out _);
+            return Update(_databasePath, new[] { record }, null);
         }
 
         /// <summary>

@@ -137,6 +137,7 @@ namespace LibraryManager.Tests.UIComponents
             Assert.IsFalse(converted);
             Assert.IsTrue(DatabaseHelper.ConvertLibrary(library, out converted, out bool success));
             Assert.IsTrue(converted && success);
+            Assert.AreEqual(3, new LibrarySearchDB(library).GetCompoundCount(library));
         }
 
         [TestMethod]
