@@ -10,6 +10,7 @@ using System.Linq;
 
 namespace BrimerelValvovia.CommonCore.Data.Business
 {
+    [Serializable]
     public class Scan
     {
         public Scan()
@@ -140,6 +141,7 @@ namespace BrimerelValvovia.CommonCore.Data.Business
         }
     }
 
+    [Serializable]
     public class CentroidStream
     {
         public CentroidStream()
@@ -233,6 +235,7 @@ namespace BrimerelValvovia.CommonCore.Data.Business
         }
     }
 
+    [Serializable]
     public class SegmentedScan
     {
         public SegmentedScan()
@@ -275,6 +278,7 @@ namespace BrimerelValvovia.CommonCore.Data.Business
         }
     }
 
+    [Serializable]
     public class ScanStatistics : ICloneable
     {
         public ScanStatistics()
