@@ -13,6 +13,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     using Interface;
     using MvvmDialogs;
     using System;
+using System.Globalization;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Data;
@@ -105,7 +106,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             if (restentionTimeCount == 0)
                             {
                                 restentionTimeCount++;
-                                retentionTimeSearchType = "RetentionTime BETWEEN " + startPosition + " AND " + endPosition;
+                                retentionTimeSearchType = "RetentionTime BETWEEN " + startPosition.ToString(CultureInfo.InvariantCulture) + " AND " + endPosition.ToString(CultureInfo.InvariantCulture);
                                 // A window starting at zero also matches records that have no
                                 // retention time stored, so a filter from zero does not drop them.
                                 if (startPosition == 0)
@@ -116,7 +117,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             else
                             {
                                 restentionTimeCount++;
-                                retentionTimeSearchType = retentionTimeSearchType + " OR RetentionTime BETWEEN " + startPosition + " AND " + endPosition;
+                                retentionTimeSearchType = retentionTimeSearchType + " OR RetentionTime BETWEEN " + startPosition.ToString(CultureInfo.InvariantCulture) + " AND " + endPosition.ToString(CultureInfo.InvariantCulture);
                                 if (startPosition == 0)
                                 {
                                     retentionTimeSearchType = retentionTimeSearchType + " OR  RetentionTime IS NULL";
@@ -132,7 +133,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             if (retentionTimeRangeCount == 0)
                             {
                                 retentionTimeRangeCount++;
-                                retentionTimeSearchString = "RetentionTime BETWEEN " + rtStartRange + " AND " + rtEndRange;
+                                retentionTimeSearchString = "RetentionTime BETWEEN " + rtStartRange.ToString(CultureInfo.InvariantCulture) + " AND " + rtEndRange.ToString(CultureInfo.InvariantCulture);
                                 // As with the single-value filter, a range starting at zero also
                                 // lets records with a NULL retention time through.
                                 if (rtStartRange == 0)
@@ -143,7 +144,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             else
                             {
                                 retentionTimeRangeCount++;
-                                retentionTimeSearchString = retentionTimeSearchString + " OR RetentionTime BETWEEN " + rtStartRange + " AND " + rtEndRange;
+                                retentionTimeSearchString = retentionTimeSearchString + " OR RetentionTime BETWEEN " + rtStartRange.ToString(CultureInfo.InvariantCulture) + " AND " + rtEndRange.ToString(CultureInfo.InvariantCulture);
                                 if (rtStartRange == 0)
                                 {
                                     retentionTimeSearchString = retentionTimeSearchString + " OR  RetentionTime IS NULL";
@@ -171,11 +172,11 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                 {
                                     // CollisionEnergy is cast to real so the comparison is numeric
                                     // and not textual.
-                                    collisionEnergySearchType = " Cast(CollisionEnergy as real) = " + startPosition;
+                                    collisionEnergySearchType = " Cast(CollisionEnergy as real) = " + startPosition.ToString(CultureInfo.InvariantCulture);
                                 }
                                 else
                                 {
-                                    collisionEnergySearchType = " Cast(CollisionEnergy as real) BETWEEN " + startPosition + " AND " + endPosition + "";
+                                    collisionEnergySearchType = " Cast(CollisionEnergy as real) BETWEEN " + startPosition.ToString(CultureInfo.InvariantCulture) + " AND " + endPosition.ToString(CultureInfo.InvariantCulture) + "";
                                 }
                             }
                             else
@@ -183,11 +184,11 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                 collisionEnergyCount++;
                                 if (startPosition == endPosition)
                                 {
-                                    collisionEnergySearchType = collisionEnergySearchType + " OR  Cast(CollisionEnergy as real) = " + startPosition;
+                                    collisionEnergySearchType = collisionEnergySearchType + " OR  Cast(CollisionEnergy as real) = " + startPosition.ToString(CultureInfo.InvariantCulture);
                                 }
                                 else
                                 {
-                                    collisionEnergySearchType = collisionEnergySearchType + " OR  Cast(CollisionEnergy as real) BETWEEN " + startPosition + " AND " + endPosition + "";
+                                    collisionEnergySearchType = collisionEnergySearchType + " OR  Cast(CollisionEnergy as real) BETWEEN " + startPosition.ToString(CultureInfo.InvariantCulture) + " AND " + endPosition.ToString(CultureInfo.InvariantCulture) + "";
                                 }
                             }
                         }
@@ -279,12 +280,12 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             if (precursorMassBetweenCount == 0)
                             {
                                 precursorMassBetweenCount = retentionTimeRangeCount + 1;
-                                precursorMassBetweenSearchType = "precursormass BETWEEN " + minPrecursorMassRange + " AND " + maxPrecursorMassRange;
+                                precursorMassBetweenSearchType = "precursormass BETWEEN " + minPrecursorMassRange.ToString(CultureInfo.InvariantCulture) + " AND " + maxPrecursorMassRange.ToString(CultureInfo.InvariantCulture);
                             }
                             else
                             {
                                 precursorMassBetweenCount++;
-                                precursorMassBetweenSearchType = precursorMassBetweenSearchType + " OR precursormass BETWEEN " + minPrecursorMassRange + " AND " + maxPrecursorMassRange;
+                                precursorMassBetweenSearchType = precursorMassBetweenSearchType + " OR precursormass BETWEEN " + minPrecursorMassRange.ToString(CultureInfo.InvariantCulture) + " AND " + maxPrecursorMassRange.ToString(CultureInfo.InvariantCulture);
                             }
                         }
                         else if (string.Equals(compoundClassNameSearchType, "Compound Class", StringComparison.OrdinalIgnoreCase))
@@ -509,9 +510,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     endPosition = endPosition + 0.01;
                 }
             }
-            // Both bounds are written with four decimals, so for a ppm window of 500 m/z at 10 ppm
-            // the text is "precursormass BETWEEN 499.9950 AND 500.0050".
-            return "precursormass BETWEEN " + startPosition.ToString("F4") + " AND " + endPosition.ToString("F4");
+            // Both bounds are written with four decimals and a decimal point, so for a ppm window
+            // of 500 m/z at 10 ppm the text is "precursormass BETWEEN 499.9950 AND 500.0050".
+            return "precursormass BETWEEN " + startPosition.ToString("F4", CultureInfo.InvariantCulture) + " AND " + endPosition.ToString("F4", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
