@@ -2,7 +2,6 @@
 // on the publisher's thread.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Prism.Events
 {
@@ -34,33 +33,23 @@ namespace Prism.Events
     {
     }
 
-    public class SubscriptionToken
-    {
-    }
-
     public class PubSubEvent<TPayload> : EventBase
     {
-        private readonly List<KeyValuePair<SubscriptionToken, Action<TPayload>>> subscriptions = new List<KeyValuePair<SubscriptionToken, Action<TPayload>>>();
+        private readonly List<Action<TPayload>> subscriptions = new List<Action<TPayload>>();
 
-        public SubscriptionToken Subscribe(Action<TPayload> action)
+        public void Subscribe(Action<TPayload> action)
         {
-            var token = new SubscriptionToken();
             lock (subscriptions)
             {
-                subscriptions.Add(new KeyValuePair<SubscriptionToken, Action<TPayload>>(token, action));
+                subscriptions.Add(action);
             }
-            return token;
         }
 
         public void Unsubscribe(Action<TPayload> subscriber)
         {
             lock (subscriptions)
             {
-                int index = subscriptions.FindIndex(s => s.Value == subscriber);
-                if (index >= 0)
-                {
-                    subscriptions.RemoveAt(index);
-                }
+                subscriptions.Remove(subscriber);
             }
         }
 
@@ -70,7 +59,7 @@ namespace Prism.Events
             Action<TPayload>[] actions;
             lock (subscriptions)
             {
-                actions = subscriptions.Select(s => s.Value).ToArray();
+                actions = subscriptions.ToArray();
             }
             foreach (var action in actions)
             {

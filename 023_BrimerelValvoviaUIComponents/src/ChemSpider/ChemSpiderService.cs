@@ -23,15 +23,15 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
         private string m_getImageResultsUrl;
 
         /// <summary>
-        /// Status values after which polling stops. Failed and not-found states count as finished
-        /// too, so the results request is still made for them.
-        /// </summary>
-        /// <summary>
         /// Address of the compounds web API, ending in '/'; the setting ChemSpiderBaseAddress
         /// overrides the public one.
         /// </summary>
         public string BaseAddress { get; set; } = ConfigurationManager.AppSettings["ChemSpiderBaseAddress"] ?? "https://api.rsc.org/compounds/v1/";
 
+        /// <summary>
+        /// Status values after which polling stops. Failed and not-found states count as finished
+        /// too, so the results request is still made for them.
+        /// </summary>
         private readonly HashSet<string> m_finishedStatus = new HashSet<string> { "Suspended", "Failed", "Not Found", "Complete" };
 
         /// <summary>
