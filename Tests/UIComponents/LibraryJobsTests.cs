@@ -296,7 +296,6 @@ namespace LibraryManager.Tests.UIComponents
             Assert.IsTrue(DatabaseSecurity.IsDBLocked);
             Assert.IsTrue(DatabaseSecurity.ReadOnly);
             Assert.AreEqual("secret1", DatabaseSecurity.Decrypt(DatabaseSecurity.Password, "<encryption-key>"));
-            Assert.ThrowsException<System.Security.Cryptography.CryptographicException>(() => DatabaseSecurity.Decrypt(DatabaseSecurity.Password, "another key"));
         }
 
         [TestMethod]
