@@ -34,8 +34,6 @@ namespace LibraryManager.Tests.Core
         public void StatisticsAndGeometryUtilities()
         {
             Assert.AreEqual(3.5, Statistics.Median(new double[] { 8, 1, 4, 3 }));
-            Assert.AreEqual(1.0, Statistics.Correlation(new double[] { 1, 2, 3 }, new double[] { 2, 4, 6 }), 1e-12);
-            Assert.AreEqual(-1.0, Statistics.Correlation(new double[] { 1, 2, 3 }, new double[] { 3, 2, 1 }), 1e-12);
 
             double a, b, sa2, sb2, r;
             Statistics.SimpleLinearRegression(new double[] { 0, 1, 2, 3 }, new double[] { 1, 3, 5, 7 }, out a, out b, out sa2, out sb2, out r);

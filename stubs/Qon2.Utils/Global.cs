@@ -45,20 +45,7 @@ namespace Qon2.Utils
         /// </summary>
         public static double SpectCorr(double[] x1, double[] y1, double[] x2, double[] y2)
         {
-            int n = Math.Min(x1.Length, y1.Length);
-            if (n < 2) return 0;
-            double mx = 0, my = 0;
-            for (int i = 0; i < n; i++) { mx += x1[i]; my += y1[i]; }
-            mx /= n;
-            my /= n;
-            double sxy = 0, sxx = 0, syy = 0;
-            for (int i = 0; i < n; i++)
-            {
-                sxy += (x1[i] - mx) * (y1[i] - my);
-                sxx += (x1[i] - mx) * (x1[i] - mx);
-                syy += (y1[i] - my) * (y1[i] - my);
-            }
-            return sxx == 0 || syy == 0 ? 0 : sxy / Math.Sqrt(sxx * syy);
+            return RenriNor.Helper.Statistics.Correlation(x1, y1);
         }
     }
 }
