@@ -30,24 +30,20 @@ namespace BrimerelValvovia.CommonCore.Data.Business
         private static readonly Dictionary<string, MassAnalyzerType> Analyzers = new Dictionary<string, MassAnalyzerType>(StringComparer.OrdinalIgnoreCase)
         {
             { "FTMS", MassAnalyzerType.MassAnalyzerFTMS }, { "ITMS", MassAnalyzerType.MassAnalyzerITMS }, { "TQMS", MassAnalyzerType.MassAnalyzerTQMS },
-            { "SQMS", MassAnalyzerType.MassAnalyzerSQMS }, { "TOFMS", MassAnalyzerType.MassAnalyzerTOFMS }, { "SECTOR", MassAnalyzerType.MassAnalyzerSector }
+            { "SQMS", MassAnalyzerType.MassAnalyzerSQMS }
         };
 
         private static readonly Dictionary<string, IonizationModeType> Ionizations = new Dictionary<string, IonizationModeType>(StringComparer.OrdinalIgnoreCase)
         {
-            { "EI", IonizationModeType.ElectronImpact }, { "CI", IonizationModeType.ChemicalIonization }, { "FAB", IonizationModeType.FastAtomBombardment },
-            { "ESI", IonizationModeType.ElectroSpray }, { "APCI", IonizationModeType.AtmosphericPressureChemicalIonization }, { "NSI", IonizationModeType.NanoSpray },
-            { "TSP", IonizationModeType.ThermoSpray }, { "FD", IonizationModeType.FieldDesorption }, { "MALDI", IonizationModeType.MatrixAssistedLaserDesorptionIonization },
-            { "GD", IonizationModeType.GlowDischarge }
+            { "CI", IonizationModeType.ChemicalIonization }, { "ESI", IonizationModeType.ElectroSpray },
+            { "APCI", IonizationModeType.AtmosphericPressureChemicalIonization }, { "NSI", IonizationModeType.NanoSpray }
         };
 
         private static readonly Dictionary<string, ActivationType> Activations = new Dictionary<string, ActivationType>(StringComparer.OrdinalIgnoreCase)
         {
             { "cid", ActivationType.CollisionInducedDissociation }, { "mpd", ActivationType.MultiPhotonDissociation },
-            { "ecd", ActivationType.ElectronCaptureDissociation }, { "pqd", ActivationType.PQD }, { "etd", ActivationType.ElectronTransferDissociation },
-            { "hcd", ActivationType.HigherEnergyCollisionalDissociation }, { "sa", ActivationType.SAactivation }, { "ptr", ActivationType.ProtonTransferReaction },
-            { "nptr", ActivationType.NegativeProtonTransferReaction }, { "netd", ActivationType.NegativeElectronTransferDissociation },
-            { "uvpd", ActivationType.UltraVioletPhotoDissociation }
+            { "ecd", ActivationType.ElectronCaptureDissociation }, { "etd", ActivationType.ElectronTransferDissociation },
+            { "hcd", ActivationType.HigherEnergyCollisionalDissociation }, { "uvpd", ActivationType.UltraVioletPhotoDissociation }
         };
 
         public ScanDefinition()

@@ -2,7 +2,7 @@
 // written from the callers in this repository; the values are what ScanDefinition.FromString parses.
 namespace BrimerelValvovia.CommonCore.Data.FilterEnums
 {
-    public enum MassAnalyzerType { Any, MassAnalyzerITMS, MassAnalyzerTQMS, MassAnalyzerSQMS, MassAnalyzerTOFMS, MassAnalyzerFTMS, MassAnalyzerSector }
+    public enum MassAnalyzerType { Any, MassAnalyzerITMS, MassAnalyzerTQMS, MassAnalyzerSQMS, MassAnalyzerFTMS }
 
     public enum PolarityType { Negative, Positive, Any }
 
@@ -10,14 +10,12 @@ namespace BrimerelValvovia.CommonCore.Data.FilterEnums
 
     public enum IonizationModeType
     {
-        ElectronImpact, ChemicalIonization, FastAtomBombardment, ElectroSpray, AtmosphericPressureChemicalIonization,
-        NanoSpray, ThermoSpray, FieldDesorption, MatrixAssistedLaserDesorptionIonization, GlowDischarge, Any
+        ChemicalIonization, ElectroSpray, AtmosphericPressureChemicalIonization, NanoSpray, Any
     }
 
     public enum ActivationType
     {
-        CollisionInducedDissociation, MultiPhotonDissociation, ElectronCaptureDissociation, PQD, ElectronTransferDissociation,
-        HigherEnergyCollisionalDissociation, Any, SAactivation, ProtonTransferReaction, NegativeProtonTransferReaction,
-        NegativeElectronTransferDissociation, UltraVioletPhotoDissociation
+        CollisionInducedDissociation, MultiPhotonDissociation, ElectronCaptureDissociation, ElectronTransferDissociation,
+        HigherEnergyCollisionalDissociation, Any, UltraVioletPhotoDissociation
     }
 }

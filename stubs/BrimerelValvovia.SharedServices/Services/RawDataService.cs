@@ -16,16 +16,14 @@ namespace BrimerelValvovia.SharedServices.Services
     {
         private static readonly Dictionary<IonizationModeType, string> IonizationNames = new Dictionary<IonizationModeType, string>
         {
-            { IonizationModeType.ElectronImpact, "EI" }, { IonizationModeType.ChemicalIonization, "CI" }, { IonizationModeType.FastAtomBombardment, "FAB" },
-            { IonizationModeType.ElectroSpray, "ESI" }, { IonizationModeType.AtmosphericPressureChemicalIonization, "APCI" }, { IonizationModeType.NanoSpray, "NSI" },
-            { IonizationModeType.ThermoSpray, "TSP" }, { IonizationModeType.FieldDesorption, "FD" },
-            { IonizationModeType.MatrixAssistedLaserDesorptionIonization, "MALDI" }, { IonizationModeType.GlowDischarge, "GD" }
+            { IonizationModeType.ChemicalIonization, "CI" }, { IonizationModeType.ElectroSpray, "ESI" },
+            { IonizationModeType.AtmosphericPressureChemicalIonization, "APCI" }, { IonizationModeType.NanoSpray, "NSI" }
         };
 
         private static readonly Dictionary<ActivationType, string> ActivationNames = new Dictionary<ActivationType, string>
         {
             { ActivationType.CollisionInducedDissociation, "CID" }, { ActivationType.MultiPhotonDissociation, "MPD" },
-            { ActivationType.ElectronCaptureDissociation, "ECD" }, { ActivationType.PQD, "PQD" }, { ActivationType.ElectronTransferDissociation, "ETD" },
+            { ActivationType.ElectronCaptureDissociation, "ECD" }, { ActivationType.ElectronTransferDissociation, "ETD" },
             { ActivationType.HigherEnergyCollisionalDissociation, "HCD" }, { ActivationType.UltraVioletPhotoDissociation, "UVPD" }
         };
 
