@@ -25,10 +25,10 @@ namespace BrimerelValvovia.CommonCore.PlotCore {
 
 		public IReadOnlyList<GraphicMarker> Markers => markers;
 
-		public IPeakLabelBuilder PeakLabelBuilder { get; private set; }
-
+		/// <summary>
+		/// Nothing here draws labels, so the builder is not kept.
+		/// </summary>
 		public void SetPeakLabelBuilder(IPeakLabelBuilder builder) {
-			PeakLabelBuilder = builder;
 		}
 
 		public void AddMarker(GraphicMarker marker) {

@@ -87,7 +87,7 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public void OnPropertyChanged(string propertyName)
+        private void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }

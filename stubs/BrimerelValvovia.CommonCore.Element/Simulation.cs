@@ -134,7 +134,7 @@ namespace BrimerelValvovia.CommonCore.Element
                 return null;
             }
 
-            var pattern = new Distribution(0, new[] { 1.0 }, new[] { 0.0 });
+            var pattern = new Distribution(new[] { 1.0 }, new[] { 0.0 });
             foreach (var pair in counts)
             {
                 var isotopes = AbundanceData.FindIsotopes(pair.Key);
@@ -174,13 +174,13 @@ namespace BrimerelValvovia.CommonCore.Element
             {
                 var nominal = masses.Select(m => (int)Math.Round(m)).ToArray();
                 var low = nominal.Min();
-                var single = new Distribution(low, new double[nominal.Max() - low + 1], new double[nominal.Max() - low + 1]);
+                var single = new Distribution(new double[nominal.Max() - low + 1], new double[nominal.Max() - low + 1]);
                 for (var i = 0; i < masses.Length; i++)
                 {
                     single.Abundances[nominal[i] - low] += abundances[i];
                     single.Masses[nominal[i] - low] = masses[i];
                 }
-                var result = new Distribution(0, new[] { 1.0 }, new[] { 0.0 });
+                var result = new Distribution(new[] { 1.0 }, new[] { 0.0 });
                 for (var n = count; n > 0; n >>= 1)
                 {
                     if ((n & 1) == 1)
@@ -196,17 +196,14 @@ namespace BrimerelValvovia.CommonCore.Element
             });
         }
 
-        /// <summary>Abundances and mean masses by nominal mass, starting at Start.</summary>
+        /// <summary>Abundances and mean masses by nominal mass.</summary>
         private class Distribution
         {
-            public Distribution(int start, double[] abundances, double[] masses)
+            public Distribution(double[] abundances, double[] masses)
             {
-                Start = start;
                 Abundances = abundances;
                 Masses = masses;
             }
-
-            public int Start { get; }
 
             public double[] Abundances { get; }
 
@@ -236,7 +233,7 @@ namespace BrimerelValvovia.CommonCore.Element
                     var a = abundances[first + k];
                     masses[k] = a > 0 ? weighted[first + k] / a : 0;
                 }
-                return new Distribution(Start + other.Start + first, abundances.Skip(first).Take(kept).ToArray(), masses);
+                return new Distribution(abundances.Skip(first).Take(kept).ToArray(), masses);
             }
         }
     }
