@@ -76,8 +76,6 @@ namespace Prism.Commands
 
         public void Execute() { executeMethod(); }
 
-        public bool CanExecute() { return canExecuteMethod(); }
-
         public DelegateCommand ObservesProperty<T>(Expression<Func<T>> propertyExpression)
         {
             ObservesPropertyInternal(propertyExpression);
@@ -86,7 +84,7 @@ namespace Prism.Commands
 
         protected override void Execute(object parameter) { Execute(); }
 
-        protected override bool CanExecute(object parameter) { return CanExecute(); }
+        protected override bool CanExecute(object parameter) { return canExecuteMethod(); }
     }
 
     public class DelegateCommand<T> : DelegateCommandBase

@@ -12,16 +12,13 @@ namespace Prism.Unity
     {
         public IUnityContainer Container { get; protected set; }
 
-        protected DependencyObject Shell { get; set; }
-
         public void Run()
         {
             Container = new UnityContainer();
             Container.RegisterInstance<IEventAggregator>(new EventAggregator());
             var locator = new UnityServiceLocatorAdapter(Container);
             ServiceLocator.SetLocatorProvider(() => locator);
-            Shell = CreateShell();
-            if (Shell != null)
+            if (CreateShell() != null)
             {
                 InitializeShell();
             }
