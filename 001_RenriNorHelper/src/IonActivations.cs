@@ -329,7 +329,7 @@ namespace RenriNor.Helper
         public void Union(IEnumerable<IonActivationItem> items)
         {
             // Enumerable.Union keeps the items already held first, in their order, and then adds
-            // incoming items that TupleComparer does not match to any earlier one. Incoming items
+            // incoming items that IonActivationItemComparer does not match to any earlier one. Incoming items
             // are taken in as they are, not copied, so they end up shared with the source.
             var data2 = _data.Union(items, new IonActivationItemComparer()).ToList();
             // Handlers are detached from every old item and attached to every merged one, so each

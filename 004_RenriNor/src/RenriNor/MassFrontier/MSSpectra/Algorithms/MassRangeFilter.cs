@@ -18,7 +18,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 		/// <param name="filteredLibrary">The filtered library.</param>
 		public static bool FilterWithoutEditingOriginal(ShortMSSpectrum originalQuery, ShortMSSpectrum originalLibrary, out ShortMSSpectrum filteredQuery, out ShortMSSpectrum filteredLibrary)
 		{
-			// Only ranges whose IsValid is true take part. If just one spectrum has a valid range,
+			// Only ranges whose IsDefined is true take part. If just one spectrum has a valid range,
 			// both spectra are cut to that range.
 			MassRange library = originalLibrary.MassRange;
 			MassRange query = originalQuery.MassRange;
