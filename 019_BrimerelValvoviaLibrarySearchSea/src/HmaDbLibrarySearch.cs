@@ -260,7 +260,7 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
         /// <summary>
         /// Loads the compounds that have a row matching the condition, each with its matching spectra,
         /// in CompoundId order and paged over compounds. With perSpectrum every spectrum becomes a
-        /// record of its own, keyed by its SpectrumId.
+        /// record of its own. DbKey is the CompoundId either way, as updates by DbKey expect.
         /// </summary>
         private static List<HmaDatabaseRecord> Load(string fileName, string condition, List<object> values, int limit, int offset, bool readPeaks, bool perSpectrum = false)
         {
@@ -280,11 +280,6 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
                     if (perSpectrum || record == null || record.CompoundId != (int)Number(reader, "CompoundId"))
                     {
                         record = ReadCompound(reader);
-                        if (perSpectrum)
-                        {
-                            record.DbKey = (ulong)Number(reader, "SpectrumId");
-                        }
-
                         records.Add(record);
                     }
 

@@ -192,6 +192,12 @@ namespace LibraryManager.Tests.Store
             caffeine.SpectrumData[0].CollisionEnergy = "40";
             Assert.IsTrue(library.UpdateCompoundEntry(caffeine, SearchKey.CompoundId));
             Assert.IsTrue(library.UpdateChemicalStructure("mol block", 1));
+            // The UI reads one spectrum as a record and updates it by its DbKey.
+            var theobromine = library.LibrarySearchObject.GetSingleResult(3);
+            theobromine.CasId = "83-67-0";
+            Assert.IsTrue(library.LibrarySearchObject.UpdateRecord(WriteOperation.Updating, theobromine, theobromine.DbKey));
+            library.DoSearch(SearchKey.CompoundName, "Theobromine");
+            Assert.AreEqual("83-67-0", library.GetMatches().Single().CasId);
 
             library.DoSearch(SearchKey.CompoundName, "Caffeine");
             var stored = library.GetMatches().Single();
