@@ -7,15 +7,19 @@ namespace BrimerelValvovia.UIComponents.Classes {
     /// no field.
     /// </summary>
     public class FillCompoundMetaDataParams {
-        public int Charge { get; set; } = 10;
+        public FillCompoundMetaDataParams() {
+            this.GetDefaultFillCompoundMetaDataParamsValues();
+        }
 
-        public int[] CompoundMetaDataListToUse { get; set; } = { 0, 1, 2, 3, 4 };
+        public int Charge { get; set; }
+
+        public int[] CompoundMetaDataListToUse { get; set; }
 
         public bool FillUsingChemSpider { get; set; }
 
         public bool FillUsingChemSpiderEnable { get; set; }
 
-        public bool OverWriteExistingData { get; set; } = true;
+        public bool OverWriteExistingData { get; set; }
 
         public string GetFillCompoundMetaParamsFilePath() {
             return Path.Combine(ApplicationConstants.GetSettingsFolder(), "FillCompoundMetaDataParams.xml");
