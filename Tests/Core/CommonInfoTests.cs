@@ -52,6 +52,20 @@ namespace LibraryManager.Tests.Core
 
             stream.Position = 0;
             Assert.ThrowsException<System.NotSupportedException>(() => new MSSpectralTreeCommonInfo().LoadFromStream(new BinaryReader(stream)));
+
+            var tree = new MSSpectralTreeCommonInfo();
+            tree.ChromatographicData.Rt = 2.5;
+            tree.Contributor.Institute = "Institute";
+            tree.SampleInfo.PH = 7;
+            stream = new MemoryStream();
+            tree.SaveToStream(new BinaryWriter(stream));
+            stream.Position = 0;
+            var treeLoaded = new MSSpectralTreeCommonInfo();
+            treeLoaded.LoadFromStream(new BinaryReader(stream));
+            Assert.AreEqual(2.5, treeLoaded.ChromatographicData.Rt);
+            Assert.AreEqual("Institute", treeLoaded.Contributor.Institute);
+            Assert.AreEqual(7.0, treeLoaded.SampleInfo.PH);
+            Assert.AreEqual(stream.Length, stream.Position);
         }
 
         [TestMethod]
