@@ -20,28 +20,21 @@ namespace BrimerelValvovia.CommonCore.PlotCore {
 	}
 
 	/// <summary>
-	/// An array of plotted points.
+	/// An array of plotted points; nothing here draws them, so only their number is kept.
 	/// </summary>
 	public class PeaksPointArray {
-		private PeaksPoint[] points = new PeaksPoint[0];
-
 		public void PointsArray(PeaksPoint[] array) {
-			points = array ?? new PeaksPoint[0];
+			Length = array?.Length ?? 0;
 		}
 
-		public int Length => points.Length;
-
-		public PeaksPoint this[int index] => points[index];
+		public int Length { get; private set; }
 	}
 
 	/// <summary>
-	/// A scan to plot, with one point array and mass range per segment.
+	/// A scan to plot, in segments. The points and mass ranges of the segments are not drawn here,
+	/// so they are not kept.
 	/// </summary>
 	public class GraphicsScan {
-		private readonly PeaksPoint[][] readings;
-		private readonly double[] lowMasses;
-		private readonly double[] highMasses;
-
 		public GraphicsScan() : this(1) {
 		}
 
@@ -49,9 +42,7 @@ namespace BrimerelValvovia.CommonCore.PlotCore {
 		}
 
 		public GraphicsScan(int segments) {
-			readings = new PeaksPoint[segments][];
-			lowMasses = new double[segments];
-			highMasses = new double[segments];
+			Segments = segments;
 		}
 
 		public double BasePeakMass { get; set; }
@@ -75,25 +66,12 @@ namespace BrimerelValvovia.CommonCore.PlotCore {
 		/// <summary>
 		/// Gets the number of segments.
 		/// </summary>
-		public int Segments => readings.Length;
+		public int Segments { get; }
 
-		/// <summary>
-		/// Stores the first count points of the array for a segment.
-		/// </summary>
 		public void SetReadings(PeaksPointArray array, int count, int segment = 0) {
-			var copy = new PeaksPoint[count];
-			for (int i = 0; i < count; i++) {
-				copy[i] = array[i];
-			}
-			readings[segment] = copy;
 		}
 
-		/// <summary>
-		/// Sets the mass range of a segment.
-		/// </summary>
 		public void SetSegmentMassRange(double low, double high, int segment = 0) {
-			lowMasses[segment] = low;
-			highMasses[segment] = high;
 		}
 	}
 }

@@ -30,17 +30,11 @@ namespace BrimerelValvovia.CommonCore.PlotCore {
 	}
 
 	/// <summary>
-	/// Font name and size.
+	/// Font name and size; nothing here draws text, so they are not kept.
 	/// </summary>
 	public class PlotFont {
 		public PlotFont(string name, double size) {
-			Name = name;
-			Size = size;
 		}
-
-		public string Name { get; }
-
-		public double Size { get; }
 	}
 
 	/// <summary>
@@ -51,39 +45,24 @@ namespace BrimerelValvovia.CommonCore.PlotCore {
 		}
 
 		public Symbol(SymbolType type) {
-			Type = type;
 		}
-
-		public SymbolType Type { get; }
 	}
 
 	/// <summary>
-	/// A block of text lines placed at a position, such as a plot header.
+	/// A block of text lines, such as a plot header. Only the texts are kept: the position, font,
+	/// colour and placement are not drawn.
 	/// </summary>
 	public class TextBlock {
 		/// <summary>One text item of the block.</summary>
 		public class Item {
 			public string Text;
-			public double X;
-			public double Y;
-			public PlotColor Color;
-			public bool LineUnits;
 		}
 
-		public TextBlock(float x, float y) : this(x, y, null) {
+		public TextBlock(float x, float y) {
 		}
 
 		public TextBlock(float x, float y, PlotFont font) {
-			X = x;
-			Y = y;
-			Font = font;
 		}
-
-		public float X { get; }
-
-		public float Y { get; }
-
-		public PlotFont Font { get; }
 
 		public List<Item> Items { get; } = new List<Item>();
 
@@ -91,7 +70,7 @@ namespace BrimerelValvovia.CommonCore.PlotCore {
 		/// Adds text at x, y (in lines when lineUnits is set) in a colour.
 		/// </summary>
 		public void Add(string text, double x, double y, PlotColor color, bool lineUnits) {
-			Items.Add(new Item { Text = text, X = x, Y = y, Color = color, LineUnits = lineUnits });
+			Items.Add(new Item { Text = text });
 		}
 	}
 }
