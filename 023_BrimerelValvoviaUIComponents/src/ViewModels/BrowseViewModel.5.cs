@@ -497,7 +497,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             {
                 // Any pending edits are saved without prompting before the database is changed, so
                 // the later page reload does not lose them.
-                SaveConfirm(false);
+                SaveConfirm(true);
                 // Copying needs exactly one checked record; a missing or non-positive id skips the
                 // copy without any message.
                 var recordId = CheckedRecords.Where(x => x.IsSelected).Select(x => x.CompoundId).FirstOrDefault();
@@ -549,7 +549,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         {
             try
             {
-                SaveConfirm(false);
+                SaveConfirm(true);
 
                 int compoundId;
                 if (dbSearch.AddBlankRecord(string.Empty, -1, DataBaseFile, out compoundId))
