@@ -14,7 +14,7 @@ namespace BrimerelValvovia.CommonCore.Element
         private readonly double[] masses;
         private double[] abundances;
 
-        public ElementIsotopes(string symbol, double[] masses, double[] abundances, double valence)
+        internal ElementIsotopes(string symbol, double[] masses, double[] abundances, double valence)
         {
             Symbol = symbol;
             this.masses = masses;

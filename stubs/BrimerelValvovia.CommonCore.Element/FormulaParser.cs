@@ -47,7 +47,7 @@ namespace BrimerelValvovia.CommonCore.Element
         /// Element counts of a formula in order of first appearance. Throws FormatException on an
         /// unknown symbol or other text.
         /// </summary>
-        public List<KeyValuePair<string, int>> Parse(string formula)
+        internal List<KeyValuePair<string, int>> Parse(string formula)
         {
             var counts = new List<KeyValuePair<string, int>>();
             var i = 0;
