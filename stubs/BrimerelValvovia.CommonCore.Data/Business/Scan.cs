@@ -207,7 +207,7 @@ namespace BrimerelValvovia.CommonCore.Data.Business
             }
         }
 
-        public CentroidStream DeepClone()
+        internal CentroidStream DeepClone()
         {
             var clone = (CentroidStream)MemberwiseClone();
             clone.Masses = (double[])Masses?.Clone();
@@ -266,7 +266,7 @@ namespace BrimerelValvovia.CommonCore.Data.Business
             return SegmentLengths.Take(segment).Sum();
         }
 
-        public SegmentedScan DeepClone()
+        internal SegmentedScan DeepClone()
         {
             var clone = (SegmentedScan)MemberwiseClone();
             clone.Positions = (double[])Positions.Clone();
