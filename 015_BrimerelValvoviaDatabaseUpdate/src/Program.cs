@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using BrimerelValvovia.CommonCore.Data.Interfaces;
@@ -319,12 +320,12 @@ namespace BrimerelValvovia.DatabaseUpdate
                             {
                                 // A failed parse leaves the value at 0.0, which the checks below
                                 // treat as "no RT for this polarity".
-                                double.TryParse(data[4], out postivert);
+                                double.TryParse(data[4], NumberStyles.Float, CultureInfo.InvariantCulture, out postivert);
                             }
 
                             if (!string.IsNullOrEmpty(data[5]))
                             {
-                                double.TryParse(data[5], out negativert);
+                                double.TryParse(data[5], NumberStyles.Float, CultureInfo.InvariantCulture, out negativert);
                             }
                         }
                         else if (data.Length == 5)
@@ -336,12 +337,12 @@ namespace BrimerelValvovia.DatabaseUpdate
                             mzcloudlink = data[2];
                             if (!string.IsNullOrEmpty(data[3]))
                             {
-                                double.TryParse(data[3], out postivert);
+                                double.TryParse(data[3], NumberStyles.Float, CultureInfo.InvariantCulture, out postivert);
                             }
 
                             if (!string.IsNullOrEmpty(data[4]))
                             {
-                                double.TryParse(data[4], out negativert);
+                                double.TryParse(data[4], NumberStyles.Float, CultureInfo.InvariantCulture, out negativert);
                             }
                         }
 

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using BrimerelValvovia.LibrarySearch;
 using BrimerelValvovia.LibrarySearch.SearchAlgorithms;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -74,7 +76,18 @@ namespace LibraryManager.Tests.Store
             var csv = NewFile(".csv");
             File.WriteAllText(csv, "Name of substance,Entry,mzCloud,RT positive,RT negative\n\"Acid, 2-hydroxy\",,,3.5,\nBee,,,,4.25\nx,3,,7,\n");
 
-            CollectionAssert.AreEqual(new[] { 3.5, 4.25, 7 }, Run(path, "-rt", path, csv).Select(s => s.RT).ToArray());
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                CollectionAssert.AreEqual(new[] { 3.5, 4.25, 7 }, Run(path, "-rt", path, csv).Select(s => s.RT).ToArray(), "the CSV's '.' decimals under a ',' culture");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+
             CollectionAssert.AreEqual(new[] { 0.0, 0, 0 }, Run(path, "-rt", path, csv, "true").Select(s => s.RT).ToArray());
         }
     }
