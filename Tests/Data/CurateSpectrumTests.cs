@@ -30,7 +30,7 @@ namespace LibraryManager.Tests.Data
             ICurateSpectrum curate = new CurateSpectrum();
 
             curate.RemoveNoisePeaks(scan, 100);
-            var elements = curate.GetElementsFromFormula("C8H10N4O2", "H");
+            var elements = curate.GetElementsFromFormula("C8H10 N4O2", "H"); // the parser accepts spaces
             var segments = new List<ISpectrumData> { new SpectrumData { Peaks = new[] { new PeakData { LabelPeak = 195.0897, Intensity = 10000 } } } };
             var parameters = new ElementalCompDataManager().CreateDefaultElementalCompositionParams();
             curate.CalculateElementalComposition(parameters, parameters, scan, elements, segments);
