@@ -246,7 +246,8 @@ namespace RenriNor.MassFrontier.MSSpectra
                                 if (string.Compare(attrib, "XYDATA", StringComparison.OrdinalIgnoreCase) == 0 ||
                                     string.Compare(attrib, "DATA_TABLE", StringComparison.OrdinalIgnoreCase) == 0 ||
                                     string.Compare(attrib, "DATA TABLE", StringComparison.OrdinalIgnoreCase) == 0 ||
-                                    string.Compare(attrib, "PEAK_TABLE", StringComparison.OrdinalIgnoreCase) == 0)
+                                    string.Compare(attrib, "PEAK_TABLE", StringComparison.OrdinalIgnoreCase) == 0 ||
+                                    string.Compare(attrib, "PEAK TABLE", StringComparison.OrdinalIgnoreCase) == 0)
                                     return true;
                             }
                         }

@@ -135,15 +135,13 @@ namespace RenriNor.MassFrontier.Tolerance
                     switch (this.ResolutionUnit)
                     {
                         case AccuracyUnit50.MMU:
-                            // Halving is not applied here, so a round trip through AMU or MMU does
-                            // not return the starting value. MMU 5 becomes MMUResolution 10 and
-                            // then 20.
-                            mSToleranceSetting.Accuracy = 2.0 * this.MMUResolution;
+                            // Halves the full width back: MMU 5 becomes MMUResolution 10 and then 5.
+                            mSToleranceSetting.Accuracy = this.MMUResolution / 2.0;
                             mSToleranceSetting.AccuracyUnit = AccuracyUnit.MMU;
                             break;
 
                         case AccuracyUnit50.PPM:
-                            mSToleranceSetting.Accuracy = 2.0 * this.PPMResolution;
+                            mSToleranceSetting.Accuracy = this.PPMResolution / 2.0;
                             mSToleranceSetting.AccuracyUnit = AccuracyUnit.PPM;
                             break;
                     }

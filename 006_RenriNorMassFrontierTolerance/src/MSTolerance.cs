@@ -160,16 +160,15 @@ namespace RenriNor.MassFrontier.Tolerance
         }
 
         /// <summary>
-        /// Converts a mass-unit accuracy into the target unit. The 1e-7 floors avoid division by
-        /// zero. MMU uses 2000, which is twice the 1000 in GetAccuracy, so the two are not
-        /// inverses.
+        /// Converts a mass-unit accuracy into the target unit, the inverse of GetAccuracy. The 1e-7
+        /// floors avoid division by zero.
         /// </summary>
         public static float GetRelativeAccuracy(double mass, double AMUAccuracy, AccuracyUnit accuracyUnit)
         {
             switch (accuracyUnit)
             {
                 case AccuracyUnit.MMU:
-                    return (float)(2000.0 * AMUAccuracy);
+                    return (float)(1000.0 * AMUAccuracy);
                 case AccuracyUnit.ResPower:
                     return (float)(mass / Math.Max(1E-07, AMUAccuracy));
                 case AccuracyUnit.PPM:

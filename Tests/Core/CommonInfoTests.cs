@@ -79,6 +79,14 @@ namespace LibraryManager.Tests.Core
             CollectionAssert.AreEqual(new[] { "Guaranine", "Theine" }, compound.Synonyms.Values.Select(v => v.Synonym).ToArray());
             Assert.AreEqual("17705", compound.References.OptionalReferences.Single().References.Single().Key);
 
+            var ms2 = new DelphiInfos();
+            ms2.AddGroup("MSMSInfo", "MSMSInfo").AddValue("IonActivation", "IonActivation", 1);
+            int? scanNo;
+            double? halfIsoWidth, nce;
+            IonActivation ia;
+            MapFromDelphiInfo.ReMapSpectrumInfo(new MSSpectrumCommonInfo(), ms2, out scanNo, out halfIsoWidth, out ia, out nce);
+            Assert.AreEqual(IonActivation.CID, ia);
+
             const string xml = "<XmlSpectrumMetaData><FileInfo><RawFileName>run1.raw</RawFileName><AcquisitionDate>2020-05-01T10:00:00</AcquisitionDate></FileInfo>" +
                 "<ScanInfo><Filter>FTMS + p ESI Full ms</Filter><ScanNumber>42</ScanNumber></ScanInfo>" +
                 "<MsMsInfo><IonActivations><XmlIonActivationMetaData><Kind><Id>5</Id></Kind><NormalizedAmount>35</NormalizedAmount><AbsoluteAmount>20</AbsoluteAmount></XmlIonActivationMetaData></IonActivations>" +

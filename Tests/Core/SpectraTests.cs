@@ -142,6 +142,8 @@ namespace LibraryManager.Tests.Core
                 Assert.AreEqual("4.24", jdx.Version);
                 Assert.AreEqual("71-43-2", jdx.CAS);
                 Assert.AreEqual(78.11, jdx.MW, 1e-9);
+                File.WriteAllText(file, "##TITLE=Benzene\n##PEAK TABLE=(XY..XY)\n78,999\n##END=\n");
+                Assert.IsTrue(new JDXHeader().ReadJCAMPDXHeader(file));
             }
             finally
             {
@@ -185,6 +187,12 @@ namespace LibraryManager.Tests.Core
 
             s.MergeSimilarMasses();
             Assert.AreEqual("100.0025/50 150/100", Peaks(s.OrderBy(p => p.Mass)));
+
+            s = Spectrum(83.0604, 8, 110.0713, 20, 138.0660, 30, 138.0668, 15, 195.0877, 100);
+            s.SortMode = PeakSortType.AbundDecreaseSorted;
+            Assert.AreEqual(110.0713, s.Mass[s.FindNearestPeak(100)]);
+            s.MergeSimilarMasses();
+            Assert.AreEqual(4, s.Count);
 
             var shifted = Spectrum(100.02, 10, 150.02, 20);
             var reference = Spectrum(100, 10, 150, 20);

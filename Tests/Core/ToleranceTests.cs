@@ -17,6 +17,7 @@ namespace LibraryManager.Tests.Core
             Assert.IsTrue(MSTolerance.CompareMM(100.05, 0.1, 100.0, 0.01));
             Assert.IsFalse(MSTolerance.CompareMM(100.2, 0.1, 100.0, 0.01));
             Assert.AreEqual(10.0.ToString("N1") + " ppm", MSTolerance.AccuracyToStringWithUnit(0.005, 500, AccuracyUnit.PPM));
+            Assert.AreEqual(3.0.ToString("N1") + " mmu", MSTolerance.AccuracyToStringWithUnit(0.003, 500, AccuracyUnit.MMU));
 
             var setting = new MSToleranceSetting();
             Assert.AreEqual("500.12346", setting.MassToString(500.123456));
@@ -46,6 +47,9 @@ namespace LibraryManager.Tests.Core
             Assert.AreEqual(20.0, old.PPMResolution);
             Assert.AreEqual(AccuracyUnit50.DIG, old.Precision);
             Assert.AreEqual(0.005, old.GetAccuMassValue50(500), 1e-12);
+            Assert.AreEqual(10.0, old.AccurateMass50ToMSTolerances().Accuracy);
+            setting = new MSToleranceSetting { AccuracyUnit = AccuracyUnit.MMU, Accuracy = 5 };
+            Assert.AreEqual(5.0, new AccurateMass50().MSTolerancesToTAccurateMass50(setting).AccurateMass50ToMSTolerances().Accuracy);
 
             old = new AccurateMass50 { Resolution = ResolutionType50.ResolvingPower, ResPower = 5000, Precision = AccuracyUnit50.PPM };
             var back = old.AccurateMass50ToMSTolerances();

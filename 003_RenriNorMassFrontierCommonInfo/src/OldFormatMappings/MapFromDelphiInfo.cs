@@ -356,7 +356,7 @@ namespace RenriNor.MassFrontier.CommonInfo.OldFormatMappings
 
                             ia = (IonActivation)(intToCast);
                             // Values outside the defined enum members fall back to Unspecified.
-                            if (!Enum.IsDefined(typeof(IonActivations), ia))
+                            if (!Enum.IsDefined(typeof(IonActivation), ia))
                             {
                                 ia = IonActivation.Unknown;
                             }

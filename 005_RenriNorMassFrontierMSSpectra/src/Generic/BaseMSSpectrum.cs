@@ -1193,12 +1193,12 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 					int high = Count - 1;
 					double distanceLow = Mass[low];
 					double distanceHigh = Mass[high];
-					// Masses at or beyond either end return that end directly.
+					// Masses at or beyond either end close the bracket on that end.
 					if (mz >= distanceHigh) {
-						return high;
+						low = high;
 					}
 					if (mz <= distanceLow) {
-						return low;
+						high = low;
 					}
 					distanceLow = Math.Abs(distanceLow - mz);
 					distanceHigh = Math.Abs(distanceHigh - mz);
@@ -1232,7 +1232,12 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 				}
 			}
 			finally {
-				this.SortMode = tmp;
+				// The result index belongs to mass order; it is mapped back by peak reference.
+				TPeak p = this[result];
+				if (this.SortMode != tmp) {
+					this.SortMode = tmp;
+					result = IndexOf(p);
+				}
 			}
 			return result;
 		}

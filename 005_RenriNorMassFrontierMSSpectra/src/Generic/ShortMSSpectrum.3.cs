@@ -22,8 +22,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
                 int del = 0;
 
-                //Sorting according to intensities (descending)
-                SortMode = PeakSortType.AbundDecreaseSorted;
+                //Sorting according to masses; spekRef gives the order of intensities (descending)
+                SortMode = PeakSortType.MZSorted;
                 LockSortMode();
 
                 try
