@@ -162,7 +162,7 @@ namespace BrimerelValvovia.DatabaseUpdate
                         // Scan polarity
                         if (string.IsNullOrEmpty(s.Polarity))
                         {
-                            s.Polarity = filter.Polarity.ToString();
+                            s.Polarity = filter.Polarity == BrimerelValvovia.CommonCore.Data.FilterEnums.PolarityType.Positive ? "+" : "-";
                         }
 
                         // Fragmentation mode

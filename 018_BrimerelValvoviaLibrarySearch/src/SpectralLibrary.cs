@@ -2171,8 +2171,8 @@ namespace BrimerelValvovia.LibrarySearch
 
         /// <summary>
         /// Buffers the valid records as results and writes them all in one pass. Invalid records
-        /// are counted as failed, with flags saying which required field was missing. Reading the
-        /// precursor flag requires each invalid record to have at least one spectrum.
+        /// are counted as failed, with flags saying which required field was missing; a record
+        /// without spectra has no valid precursor.
         /// </summary>
         private void AddRecordsToDataBase(List<HmaDatabaseRecord> listEntries, InsertRecordsStatus records, bool addDuplicates = true)
         {
@@ -2197,7 +2197,7 @@ namespace BrimerelValvovia.LibrarySearch
                     status.IsFormulaAvailable = !string.IsNullOrEmpty(record.Formula);
                     status.IsAccuracyAvailable = record.Accuracy == null ? false : true;
                     status.IsInputScanAvailable = (record.Masses == null) ? false : true;
-                    status.IsPrecursorMassValid = (record.SpectrumData[0].Precusormass < 1) ? false : true;
+                    status.IsPrecursorMassValid = (record.SpectrumData.Count == 0 || record.SpectrumData[0].Precusormass < 1) ? false : true;
                     records.RecordsInsertionStatus.Add(status);
                 }
             }

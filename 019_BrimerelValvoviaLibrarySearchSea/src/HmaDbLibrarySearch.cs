@@ -345,7 +345,11 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
             return Execute(connection, "UPDATE SpectrumTable SET " + string.Join(", ", columns.Select((x, i) => x + " = @p" + i)) + " WHERE SpectrumId = @p" + columns.Length, values);
         }
 
-        private bool Update(string fileName, IEnumerable<HmaDatabaseRecord> records, IEnumerable<HmaSpectrumData> spectra, int compoundId = 0)
+        /// <summary>
+        /// Writes the records and spectra in one transaction. False on an error; with changeRequired,
+        /// also when no row was updated (so UpdateOrAddNewRecord adds the record instead).
+        /// </summary>
+        private bool Update(string fileName, IEnumerable<HmaDatabaseRecord> records, IEnumerable<HmaSpectrumData> spectra, int compoundId = 0, bool changeRequired = true)
         {
             try
             {
@@ -371,7 +375,7 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
                     transaction.Commit();
                 }
 
-                return changed > 0;
+                return changed > 0 || !changeRequired;
             }
             catch (Exception e)
             {
@@ -1083,12 +1087,12 @@ namespace BrimerelValvovia.LibrarySearch.SearchAlgorithms
 
         public bool UpdateDatabaseRecord(string filename, List<HmaDatabaseRecord> compounds)
         {
-            return Update(filename, compounds, null);
+            return Update(filename, compounds, null, changeRequired: false);
         }
 
         public bool UpdateDatabaseRecord(string filename, List<HmaDatabaseRecord> compounds, List<HmaSpectrumData> spectra)
         {
-            return Update(filename, compounds, spectra);
+            return Update(filename, compounds, spectra, changeRequired: false);
         }
 
         public bool UpdateChemicalStructure(string structure, double compoundId)

@@ -59,7 +59,7 @@ namespace LibraryManager.Tests.Store
             var spectra = Run(path, "-scaninfo", path);
 
             var s = spectra[0];
-            CollectionAssert.AreEqual(new[] { "35", "Positive", "HCD", "ESI", "FTMS" }, new[] { s.CollisionEnergy, s.Polarity, s.FragmentationMode, s.IonizationMode, s.MassAnalyzer });
+            CollectionAssert.AreEqual(new[] { "35", "+", "HCD", "ESI", "FTMS" }, new[] { s.CollisionEnergy, s.Polarity, s.FragmentationMode, s.IonizationMode, s.MassAnalyzer });
             CollectionAssert.AreEqual(new[] { "20", "-", "ITMS" }, new[] { spectra[1].CollisionEnergy, spectra[1].Polarity, spectra[1].MassAnalyzer });
         }
 

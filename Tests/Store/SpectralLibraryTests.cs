@@ -65,6 +65,7 @@ namespace LibraryManager.Tests.Store
             Assert.IsTrue(library.AddEntry(Record("Caffeine", "C8H10N4O2", Spectrum("+", new[] { 100.0 }, new[] { 10.0 }))));
             Assert.IsTrue(library.AddEntry(Record("Paraxanthine", "C7H8N4O2", Spectrum("+", new[] { 100.0 }, new[] { 10.0 }))));
             Assert.AreEqual(InsertStatus.EmptyRecrodsCount, library.AddEntriesToLibrary(new List<HmaDatabaseRecord>()).Status);
+            Assert.AreEqual(1, library.AddEntriesToLibrary(new List<HmaDatabaseRecord> { Record(string.Empty, "C") }).FailedRecordsCount);
             // Without duplicates, a record of an identical compound adds its spectrum to that compound.
             library.AddEntriesToLibrary(new List<HmaDatabaseRecord> { Record("Theobromine", "C7H8N4O2", Spectrum("+", new[] { 100.0 }, new[] { 10.0 })) }, true, false);
             Assert.AreEqual(1, library.LibrarySearchObject.GetIdenticalCompoundsCount());
@@ -192,6 +193,8 @@ namespace LibraryManager.Tests.Store
             caffeine.SpectrumData[0].CollisionEnergy = "40";
             Assert.IsTrue(library.UpdateCompoundEntry(caffeine, SearchKey.CompoundId));
             Assert.IsTrue(library.UpdateChemicalStructure("mol block", 1));
+            // A list update with nothing to write ran without error.
+            Assert.IsTrue(library.UpdateCompoundEntry(path, new List<HmaDatabaseRecord>(), new List<HmaSpectrumData>()));
             // The UI reads one spectrum as a record and updates it by its DbKey.
             var theobromine = library.LibrarySearchObject.GetSingleResult(3);
             theobromine.CasId = "83-67-0";

@@ -143,7 +143,8 @@ namespace LibraryManager.Tests.UIComponents
         [TestMethod]
         public void ExportedMspImportsAgainAndCsvHoldsTopPeaks()
         {
-            string library = MakeLibrary("export");
+            // Urea has no IonMode: it is exported with an empty one, which imports again.
+            string library = MakeLibrary("export", Msp + "NAME: Urea\nFORMULA: CH4N2O\nNum Peaks: 1\n61.0396 100\n\n");
             LibrarySearchDB db = new LibrarySearchDB(library);
             ObservableCollection<HmaDatabaseRecord> records = new ObservableCollection<HmaDatabaseRecord>(db.GetAllRecords(library, 10, 0));
             // The screen exports the ticked records and spectra.
@@ -179,6 +180,9 @@ namespace LibraryManager.Tests.UIComponents
                 record.IsSelected = true;
                 record.SpectrumData[0].IsSelected = true;
             }
+            HmaDatabaseRecord exported = records.Single(r => r.Compound == "Caffeine");
+            exported.SmilesDescription = "Cn1cnc2c1c(=O)n(C)c(=O)n2C";
+            exported.SpectrumData[0].CollisionEnergy = "35";
             string psiFile = Path.Combine(folder, "exported.psislf");
             Assert.IsTrue(new ImportExport().ExportFile(records, psiFile));
 
@@ -188,6 +192,8 @@ namespace LibraryManager.Tests.UIComponents
             HmaDatabaseRecord caffeine = new LibrarySearchDB(copy).GetAllRecords(copy, 10, 0).Single(r => r.Compound == "Caffeine");
             Assert.AreEqual("C8H10N4O2", caffeine.Formula);
             CollectionAssert.AreEqual(new[] { 110.0713, 138.0662, 195.0877 }, caffeine.SpectrumData[0].blobMass);
+            Assert.AreEqual("Cn1cnc2c1c(=O)n(C)c(=O)n2C", caffeine.SmilesDescription);
+            Assert.AreEqual("35", caffeine.SpectrumData[0].CollisionEnergy);
         }
 
         [TestMethod]

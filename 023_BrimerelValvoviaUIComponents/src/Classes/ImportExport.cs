@@ -1131,9 +1131,10 @@ namespace BrimerelValvovia.UIComponents.Classes
                             {
                                 string polarity = list[list.Length - 1].Trim().ToUpper();
                                 // Any value starting with 'N' (for example "Negative" or "N")
-                                // becomes "-". Anything else becomes "+". An empty value makes
-                                // polarity[0] throw.
-                                record.SpectrumData[0].Polarity = polarity[0] == 'N' ? "-" : "+";
+                                // becomes "-". Anything else becomes "+". An empty value leaves
+                                // no polarity, as when the line is absent.
+                                if (polarity.Length > 0)
+                                    record.SpectrumData[0].Polarity = polarity[0] == 'N' ? "-" : "+";
                             }
                         }
                         else if (line.StartsWith("Ion_mode:", StringComparison.OrdinalIgnoreCase))
@@ -1142,7 +1143,8 @@ namespace BrimerelValvovia.UIComponents.Classes
                             if (LibrarySearchDB.Version >= 4 && record != null)
                             {
                                 string polarity = list[list.Length - 1].Trim().ToUpper();
-                                record.SpectrumData[0].Polarity = polarity[0] == 'N' ? "-" : "+";
+                                if (polarity.Length > 0)
+                                    record.SpectrumData[0].Polarity = polarity[0] == 'N' ? "-" : "+";
                             }
                         }
                         else if (line.StartsWith("PRECURSORMZ:", StringComparison.OrdinalIgnoreCase))
@@ -1506,7 +1508,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                         }
                         else if (line.StartsWith("MS:1000868|Smiles formula", StringComparison.OrdinalIgnoreCase))
                         {
-                            string[] list = line.Split('=');
+                            string[] list = line.Split(new[] { '=' }, 2);
                             if (record != null)
                             {
                                 record.SmilesDescription = list[list.Length - 1].Trim();
@@ -1544,9 +1546,9 @@ namespace BrimerelValvovia.UIComponents.Classes
                                 double result;
                                 if (double.TryParse(list[list.Length - 1].Trim(), out result))
                                 {
-                                    // The value is stored as the untrimmed text after "=", and
+                                    // The value is stored as the trimmed text after "=", and
                                     // only when that text parses as a number.
-                                    record.SpectrumData[0].CollisionEnergy = list[list.Length - 1];
+                                    record.SpectrumData[0].CollisionEnergy = list[list.Length - 1].Trim();
                                 }
                             }
                         }
