@@ -33,6 +33,7 @@ namespace ObviLix.ViewModels
                 if (value)
                 {
                     IsBusy = true;
+                    BootstrapperApp.MsiBundle.SetIqReportPaths();
                     // Takes the first main package that has a non-empty report path. If there is
                     // none, the path is null.
                     MainPackageIqReportPath =
