@@ -2,6 +2,7 @@ namespace BrimerelValvovia.LibraryManager
 {
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.ComponentModel;
     using System.IO;
     using System.Linq;
     using System.Windows;
@@ -11,6 +12,7 @@ namespace BrimerelValvovia.LibraryManager
 
     using BrimerelValvovia.UIComponents.BaseClasses;
     using BrimerelValvovia.UIComponents.Classes;
+    using BrimerelValvovia.UIComponents.Constants;
     using BrimerelValvovia.UIComponents.Events;
     using BrimerelValvovia.UIComponents.Interface;
     using BrimerelValvovia.UIComponents.ViewModels;
@@ -106,7 +108,8 @@ namespace BrimerelValvovia.LibraryManager
         #region methods
 
         /// <summary>
-        /// Opens the library in the browse workspace; an empty path opens nothing.
+        /// Opens the library in the browse workspace as the start page opens a recent library; an
+        /// empty path opens nothing.
         /// </summary>
         /// <param name="path">Path of the library file.</param>
         public void OpenLibrary(string path)
@@ -116,9 +119,7 @@ namespace BrimerelValvovia.LibraryManager
                 return;
             }
 
-            this.ShowWorkspace(this.BrowseWorkspace);
-            this.BrowseModel.LoadSelectedLibrary(path);
-            this.SetHeader(this.BrowseWorkspace);
+            this.OpenRecentLibrary(new RecentFileEntry { FileName = Path.GetFileName(path), Directory = path });
         }
 
         /// <summary>
@@ -265,8 +266,12 @@ namespace BrimerelValvovia.LibraryManager
                 this.SearchTab.IsEnabled = true;
                 this.Ribbon.SelectedItem = this.SearchTab;
             }
-            else if (viewModel is CompoundListViewmodel)
+            else if (viewModel is CompoundListViewmodel compoundList)
             {
+                // The selected compound list, also one just added, works on the browse workspace's library.
+                this.BrowseModel.CompoundListViewModel = compoundList;
+                compoundList.DataBaseFile = this.BrowseModel.DataBaseFile;
+                compoundList.IsReadOnly = this.BrowseModel.ReadOnly;
                 this.EditCompoundListTab.DataContext = viewModel;
                 this.EditCompoundListTab.IsEnabled = true;
                 this.Ribbon.SelectedItem = this.EditCompoundListTab;
@@ -365,6 +370,25 @@ namespace BrimerelValvovia.LibraryManager
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
+        }
+
+        /// <summary>
+        /// Asks to save each changed compound list (a failed save keeps the window open), then
+        /// unsubscribes the browse workspace and deletes the working copies.
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            foreach (var compoundList in this.Workspaces.Items.OfType<TabItem>().Select(t => (t.Content as FrameworkElement)?.DataContext).OfType<CompoundListViewmodel>())
+            {
+                if ((compoundList.IsListDirty || compoundList.IsValueChanged) && !compoundList.CheckToSaveChanges())
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
+
+            this.BrowseModel.UnsubscribeEvents();
+            BrowseViewModel.CleanFiles(ApplicationCache.TempFolderPath);
         }
 
         #endregion methods

@@ -97,6 +97,15 @@ namespace Infragistics.Controls.Editors
             "ItemsSource", typeof(IEnumerable), typeof(XamComboEditor),
             new PropertyMetadata(null, (d, e) => ((XamComboEditor)d).list.ItemsSource = (IEnumerable)e.NewValue));
 
+        // The first selected item; setting it selects that item alone unless it is selected already.
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
+            "SelectedItem", typeof(object), typeof(XamComboEditor),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) =>
+            {
+                var editor = (XamComboEditor)d;
+                if (!editor.SelectedItems.Contains(e.NewValue)) editor.list.SelectedItem = e.NewValue;
+            }));
+
         private readonly ListBox list = new ListBox { SelectionMode = SelectionMode.Multiple };
 
         public XamComboEditor()
@@ -118,6 +127,7 @@ namespace Infragistics.Controls.Editors
                     SelectedItems.Add(item);
                 }
                 toggle.Content = string.Join(", ", SelectedItems);
+                SelectedItem = SelectedItems.Count > 0 ? SelectedItems[0] : null;
                 SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
             };
         }
@@ -128,6 +138,12 @@ namespace Infragistics.Controls.Editors
         {
             get { return (IEnumerable)GetValue(ItemsSourceProperty); }
             set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        public object SelectedItem
+        {
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
         }
 
         public ObservableCollection<object> SelectedItems { get; } = new ObservableCollection<object>();

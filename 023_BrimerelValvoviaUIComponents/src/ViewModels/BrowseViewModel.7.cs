@@ -674,14 +674,13 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 Forms.SaveFileDialog sDialog = new Forms.SaveFileDialog
                 {
                     CheckFileExists = false,
-                    Filter = "Excel file (*.csv)|*.csv|NIST MSP file (*.msp)|*.msp",
+                    Filter = "Excel file (*.csv)|*.csv|NIST MSP file (*.msp)|*.msp|PSI spectral library file (*.psislf)|*.psislf",
                     InitialDirectory = this._defaultFolder
                 };
                 if (sDialog.ShowDialog() == Forms.DialogResult.OK)
                 {
                     sFile = sDialog.FileName;
-                    // Index 3 refers to a third filter entry, but the filter list above offers
-                    // only two, csv and msp.
+                    // The filter indexes are 1 csv, 2 msp, 3 psislf.
                     if (sDialog.FilterIndex == 3) // .psislf
                     {
                         if (!sFile.EndsWith(".psislf", StringComparison.OrdinalIgnoreCase))
