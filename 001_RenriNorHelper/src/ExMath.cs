@@ -267,10 +267,10 @@ namespace RenriNor.Helper
         {
             double result;
             NumberStyles styles = NumberStyles.AllowDecimalPoint | NumberStyles.Float;
-            // The first attempt uses the default style and the current culture; the following
+            // The first attempt allows a decimal point under the invariant culture; the following
             // attempts allow a decimal point under the current culture and then under en-US, so
             // both "1,5" and "1.5" can succeed depending on the local format.
-            if (!double.TryParse(s, out result))
+            if (!double.TryParse(s, styles, CultureInfo.InvariantCulture, out result))
             {
                 if (!double.TryParse(s, styles, CultureInfo.CurrentCulture, out result))
                 {
@@ -304,7 +304,7 @@ namespace RenriNor.Helper
                 NumberStyles styles = NumberStyles.AllowDecimalPoint | NumberStyles.Float;
                 // Same three-step parse order as MyStrToFloat, but every failure ends in defValue
                 // instead of an exception.
-                if (!double.TryParse(s, out result))
+                if (!double.TryParse(s, styles, CultureInfo.InvariantCulture, out result))
                 {
                     if (!double.TryParse(s, styles, CultureInfo.CurrentCulture, out result))
                     {
