@@ -35,10 +35,10 @@ namespace RenriNor.Helper
 
           public static string StripTagsRegexWithoutSome(string source) {
               if(source != null) { 
-                  // The lookaheads spare tags that begin like sup, sub, b or i, and their closing
-                  // forms. Every other tag is removed, together with literal <body>, </body> and
+                  // The lookaheads spare tags that begin like sup, sub or b, the i tag itself, and
+                  // their closing forms. Every other tag is removed, together with literal <body>, </body> and
                   // each "&nbsp;". Singleline lets ".*?" run across line breaks inside a tag.
-                  string result = Regex.Replace(source, @"<(?!.?sup.)+(?!./sup.)+(?!b)+(?!/b)+(?!i)+(?!/i)+(?!.?sub.)+(?!./sub.).*?>|<body>|</body>|&nbsp;", string.Empty, RegexOptions.Singleline);
+                  string result = Regex.Replace(source, @"<(?!.?sup.)+(?!./sup.)+(?!b)+(?!/b)+(?!i\b)+(?!/i\b)+(?!.?sub.)+(?!./sub.).*?>|<body>|</body>|&nbsp;", string.Empty, RegexOptions.Singleline);
                   // Attributes are dropped from the kept tags. For example, "<sup style=x>"
                   // becomes "<sup>".
                   result = Regex.Replace(result, "<sup[^>]*>", "<sup>", RegexOptions.Singleline);
@@ -57,7 +57,7 @@ namespace RenriNor.Helper
               {
                   // This is the same filter as StripTagsRegexWithoutSome, except that "</p>" also
                   // survives so it can be turned into a line break below.
-                  string result = Regex.Replace(source, @"<(?!.?sup.)+(?!./sup.)+(?!b)+(?!/b)+(?!/p)+(?!i)+(?!/i)+(?!.?sub.)+(?!./sub.).*?>|<body>|</body>|&nbsp;", string.Empty, RegexOptions.Singleline);
+                  string result = Regex.Replace(source, @"<(?!.?sup.)+(?!./sup.)+(?!b)+(?!/b)+(?!/p)+(?!i\b)+(?!/i\b)+(?!.?sub.)+(?!./sub.).*?>|<body>|</body>|&nbsp;", string.Empty, RegexOptions.Singleline);
                   result = Regex.Replace(result, "<sup[^>]*>", "<sup>", RegexOptions.Singleline);
                   result = Regex.Replace(result, "<i[^>]*>", "<i>", RegexOptions.Singleline);
                   // This runs after the filter, which kept "</p>". Each paragraph end becomes one
