@@ -155,6 +155,9 @@ namespace RenriNor.Helper
 				}
 			}
 
+			var absRounded = Math.Round(Math.Abs(seconds), Math.Min(ndigits, 3), MidpointRounding.AwayFromZero);
+			bool hasFraction = t % 1000 > 0;
+			t = (int)Math.Round(1000.0 * absRounded);
 			if (seconds < 0)
 			{
 				res = "-";
@@ -184,9 +187,9 @@ namespace RenriNor.Helper
 			// The fraction is appended only when the millisecond remainder is nonzero, so a value
 			// that rounds to a whole millisecond count of seconds shows none, whatever digits asks
 			// for.
-			if (t % 1000 > 0)
+			if (hasFraction)
 			{
-				var f = (Math.Abs(seconds)) - (int)(Math.Abs(seconds));
+				var f = ndigits > 3 ? Math.Abs(seconds) - (int)Math.Abs(seconds) : absRounded - (int)absRounded;
 				var s2 = f.ToString("F" + ndigits);
 				// Substring(1) drops the leading zero of the formatted fraction and keeps its
 				// separator, e.g. "0.50" becomes ".50".
