@@ -805,7 +805,7 @@ namespace RenriNor.Helper
 				}
 			}
 
-			if (newRows == 0)
+			if (!found)
 			{
 				tableGrid = null;
 				return;
@@ -877,7 +877,7 @@ namespace RenriNor.Helper
 				}
 			}
 
-			if (newColl == 0)
+			if (!found)
 			{
 				tableGrid = null;
 				return;
@@ -911,13 +911,13 @@ namespace RenriNor.Helper
 					return;
 				}
 
-				if (IsMass(tableGrid[1][1]))
+				if (rows > 1 && IsMass(tableGrid[1][1]))
 				{
 					vertOrient = false;
 					reverseColl = false;
 					return;
 				}
-				if (IsAbundance(tableGrid[1][1]))
+				if (rows > 1 && IsAbundance(tableGrid[1][1]))
 				{
 					vertOrient = false;
 					reverseColl = true;
@@ -954,12 +954,12 @@ namespace RenriNor.Helper
 			}
 			if (vertOrient)
 			{
-				if (IsMass(tableGrid[0][0]) || IsAbundance(tableGrid[1][1]))
+				if (IsMass(tableGrid[0][0]) || cols > 1 && IsAbundance(tableGrid[1][1]))
 				{
 					reverseColl = false;
 					return;
 				}
-				if (IsMass(tableGrid[1][0]) || IsAbundance(tableGrid[0][1]))
+				if (cols > 1 && IsMass(tableGrid[1][0]) || IsAbundance(tableGrid[0][1]))
 				{
 					reverseColl = false;
 					return;
@@ -968,12 +968,12 @@ namespace RenriNor.Helper
 				return;
 			}
 
-			if (IsMass(tableGrid[0][1]) || IsAbundance(tableGrid[1][0]))
+			if (rows > 1 && IsMass(tableGrid[0][1]) || IsAbundance(tableGrid[1][0]))
 			{
 				reverseColl = false;
 				return;
 			}
-			if (IsMass(tableGrid[1][1]) || IsAbundance(tableGrid[0][0]))
+			if (rows > 1 && IsMass(tableGrid[1][1]) || IsAbundance(tableGrid[0][0]))
 			{
 				reverseColl = false;
 				return;
