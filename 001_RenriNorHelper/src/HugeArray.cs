@@ -65,7 +65,7 @@ namespace RenriNor.Helper
         private void Copy(HugeArray<T> array)
         {
             Count = array.Count;
-            nextIndex = array.nextIndex;
+            nextIndex = array.Count - segmentSize * (data.Count - 1);
             for (int i = 0; i < Count; i++)
                 this[i] = CloneElement(array[i]);
         }
