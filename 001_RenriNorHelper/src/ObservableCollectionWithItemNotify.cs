@@ -52,8 +52,8 @@ namespace RenriNor.Helper
 
 
         /// <summary>
-        /// Only Add and Remove adjust subscriptions; Replace and Reset leave handlers on old items
-        /// and none on new ones.
+        /// Add, Remove and Replace adjust subscriptions here; Clear detaches handlers in
+        /// ClearItems before the items are dropped.
         /// </summary>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
@@ -73,7 +73,25 @@ namespace RenriNor.Helper
                     oldItem.PropertyChanged -= ItemPropertyChanged;
                 }
             }
+            else if (e.Action == NotifyCollectionChangedAction.Replace)
+            {
+                foreach (INotifyPropertyChanged oldItem in e.OldItems)
+                {
+                    oldItem.PropertyChanged -= ItemPropertyChanged;
+                }
+                foreach (INotifyPropertyChanged newItem in e.NewItems)
+                {
+                    newItem.PropertyChanged += ItemPropertyChanged;
+                }
+            }
             base.OnCollectionChanged(e);
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (var item in Items)
+                item.PropertyChanged -= ItemPropertyChanged;
+            base.ClearItems();
         }
 
         void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
