@@ -33,6 +33,8 @@ namespace RenriNor.Helper
                 // does not hold the lock.
                 if (aex.Mutex != null)
                     aex.Mutex.ReleaseMutex();
+                else if (_globalMutex != null)
+                    _globalMutex.ReleaseMutex();
             }
             catch (Exception ex)
             {
@@ -46,8 +48,8 @@ namespace RenriNor.Helper
         /// </summary>
         ~ProcessLock()
         {
-            // Called from the finalizer when Dispose was not; the mutex is still released if
-            // owned.
+            // Called from the finalizer when Dispose was not; the mutex is not released here,
+            // since the finalizer thread does not own it.
             Dispose(false);
         }
 
@@ -63,7 +65,7 @@ namespace RenriNor.Helper
             {
                 // Only a mutex this instance acquired is released; releasing an unowned mutex
                 // would throw.
-                if (_owned)
+                if (_owned && disposing)
                     _globalMutex.ReleaseMutex();
 
                 _globalMutex = null;
