@@ -95,10 +95,11 @@ namespace RenriNor.Helper
                 // start your asynchronous operation, passing the token to it
                 var ret = Task.Run((() => 
                 {
-                    var result = function(cts.Token);
+                    TResult result;
+                    try { result = function(cts.Token); }
                     // The entry is removed before the cancellation check, so IsInvoked and
                     // CancelAsync see the task as finished even when its result is dropped.
-                    lock (_lock) _actions.Remove(cts);
+                    finally { lock (_lock) _actions.Remove(cts); }
                     // A cancelled run, whether cancelled by a later Invoke or by the timeout,
                     // returns null instead of a result. This is why TResult must be a class.
                     if (cts.Token.IsCancellationRequested) return null;
@@ -129,8 +130,9 @@ namespace RenriNor.Helper
                 // start your asynchronous operation, passing the token to it
                 var ret = Task.Run((() => 
                 {
-                    var result = function(arg1, cts.Token);
-                    lock (_lock) _actions.Remove(cts);
+                    TResult result;
+                    try { result = function(arg1, cts.Token); }
+                    finally { lock (_lock) _actions.Remove(cts); }
                     if (cts.Token.IsCancellationRequested) return null;
                     return result;
                 }));
