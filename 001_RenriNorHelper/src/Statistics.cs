@@ -389,7 +389,7 @@ namespace RenriNor.Helper
 
             T = System.Math.Sqrt(-2.0 * Math.Log(Q));
             // Rational starting estimate in t = sqrt(-2 ln Q).
-            T = T - (((0.010328 * T + 0.802853) * T) + 2.515517) / (((T + 1.432788) * T + 0.189269) * T + 1.0);
+            T = T - (((0.010328 * T + 0.802853) * T) + 2.515517) / (((0.001308 * T + 0.189269) * T + 1.432788) * T + 1.0);
             double F, DF;
             Statistics.Norm(T, true, out F, out DF);
             // One higher-order correction step from the exact tail and density computed by Norm.
