@@ -163,7 +163,7 @@ namespace RenriNor.Helper
         {
             if (_data == null)
                 return 0;
-            return _data.GetHashCode();
+            return _data.Aggregate(0, (h, id) => h ^ id.GetHashCode());
         }
 
         public object DeepClone()
