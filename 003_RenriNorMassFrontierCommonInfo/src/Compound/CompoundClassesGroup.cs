@@ -134,8 +134,9 @@ namespace RenriNor.MassFrontier.CommonInfo.Compound
             using (new PositionChecker(reader, true))
             {
                 int count = reader.ReadInt32();
-                // Items are appended to what is already there, so a caller wanting a fresh load
-                // should clear first.
+                // The list is cleared first so the loaded items replace the contents instead of
+                // appending to them.
+                Clear();
                 for (int i = 0; i < count; i++)
                 {
                     var item = new CompoundClassInfoItem();
