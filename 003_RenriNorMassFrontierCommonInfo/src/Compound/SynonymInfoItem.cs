@@ -75,8 +75,10 @@ namespace RenriNor.MassFrontier.CommonInfo.Compound
 
             switch (streamVersion)
             {
-                // Only version index 0 is read. For other versions Synonym is not changed.
+                // 0 is the current version and 1 (CompatibilityKey) an older one; both share the
+                // 1.0.0 layout. For other results Synonym is not changed.
                 case 0:
+                case 1:
                     LoadFromStream_1_0_0(reader);
                     break;
                 default:
