@@ -291,9 +291,9 @@ namespace RenriNor.MassFrontier.CommonInfo.MSSpectrum
                 {
                     decPlaces = 5;
                 }
-                // Parsing uses the current culture, while the output uses the invariant culture.
-                if ((float.TryParse(fistPrecursor[0], out prec1))
-                    && float.TryParse(secondPrecursor[0], out prec2))
+                // Parsing and output both use the invariant culture.
+                if ((float.TryParse(fistPrecursor[0], NumberStyles.Float, CultureInfo.InvariantCulture, out prec1))
+                    && float.TryParse(secondPrecursor[0], NumberStyles.Float, CultureInfo.InvariantCulture, out prec2))
                 {
                     var intPrec1 = (int)prec1;
                     var intPrec2 = (int)prec2;
