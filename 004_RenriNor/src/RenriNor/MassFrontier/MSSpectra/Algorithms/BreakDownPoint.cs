@@ -43,6 +43,11 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
         public void Copy(BreakDownPoint src)
         {
             Energy = src.Energy;
+            if (src.Intensities == null)
+            {
+                _intensities = null;
+                return;
+            }
             // Resizing first lets a reused point take exactly the source's reading count, growing
             // or shrinking as needed.
             Array.Resize(ref _intensities, src.Intensities.Length);
