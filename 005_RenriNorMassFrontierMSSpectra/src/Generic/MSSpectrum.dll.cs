@@ -277,7 +277,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 		private static void AddAveragePeak<TPeak, TPeakList>(List<SpectrumData<TPeak, TPeakList>> peaks, SpectrumData<TPeak, TPeakList> highestSpectrum, bool normaliseAbundances, bool cummulateAbundances, double accuracyFactorm, double quantile, BaseMSSpectrum<TPeak, TPeakList> result, ref int pos) where TPeak : BaseMSPeak, new() where TPeakList : class, IPeakArray<TPeak>, new()
 		{
 			MergePeak<TPeak> nextPeak = highestSpectrum.NextPeak;
-			int matchCount = 0;
+			int matchCount = 1;
 			highestSpectrum.RemoveNextPeak();
 			// The slot at pos is reused when an earlier peak was rejected; the result grows only
 			// once pos reaches its end.
@@ -359,7 +359,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			}
 			// Keeps the peak only if enough spectra matched. With 5 spectra, 3 matches and
 			// quantile 0.5, 3/5 = 0.6 passes; a quantile of 0 or less keeps every peak. The
-			// spectrum that supplied the seed peak is not counted in matchCount.
+			// spectrum that supplied the seed peak is counted in matchCount.
 			if (quantile <= 0.0 || (double)matchCount / (double)peaks.Count >= quantile)
 			{
 				averagePeak.Normalise(matchCount, massSum, abundSum, cummulateAbundances);
