@@ -11,12 +11,12 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
     {
         /// <summary>
         /// Grows both buffers once the fill count comes within 10 of their length. Callers raise q
-        /// by one at a time, so this equality is always hit. Example: n = 200 on length 210 resizes
+        /// by one at a time and call this after each step. Example: n = 200 on length 210 resizes
         /// to 220.
         /// </summary>
         private void CheckLen(int n, ref double[] a, ref double[] b)
         {
-            if (n == a.Length - 10)
+            if (n >= a.Length - 10)
             {
                 Array.Resize(ref a, n + Math.Max(10, n / 10));
                 Array.Resize(ref b, n + Math.Max(10, n / 10));
@@ -268,20 +268,21 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 u2[q - 1] = n2;
             }
 
-            // Nothing passed the threshold, so 1.0 is returned before bs2 or d could divide by
+            // Nothing passed the threshold, so 1.0 is returned before bs2 could divide by
             // zero.
             if (q == 0)
                 return 1.0;
 
             as2 = Math.Sqrt(as2 / bs2);
-            absAvgDist = 100.0 * Math.Sqrt(absAvgDist / d);
+            if (d > 0.0)
+                absAvgDist = 100.0 * Math.Sqrt(absAvgDist / d);
 
             if (as2 < 0.0)
                 as2 = 0.0;
             if (as2 > 1.0)
                 as2 = 1.0;
 
-            as2 = 100.0 - as2;
+            as2 = 100.0 * (1.0 - as2);
 
             as2 = Statistics.Round(as2, 2); //use 2 decimal precision   
 
@@ -308,9 +309,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             // Example: r = 0.6 gives 80.
             altDirFit2 = Math.Max(50, 50 + 50 * altDirFit2);
 
-            // Blends the two scores. Example: altDirFit 0.8 and altDirFit2 80 give 0.2 + 98 * 80 /
-            // 100 = 78.6.
-            altDirFit2 = 0.25 * altDirFit + (100 - 25 * altDirFit) * altDirFit2 / 100.0;
+            // Blends the two scores. Example: altDirFit 0.8 and altDirFit2 80 give 20 + 80 * 80 /
+            // 100 = 84.
+            altDirFit2 = 25 * altDirFit + (100 - 25 * altDirFit) * altDirFit2 / 100.0;
 
             if (!identitySearch) //no sqrt for comparing with specific result
                 altDirFit2 = Math.Sqrt(altDirFit2);
