@@ -220,7 +220,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
       // factor near 1; the lower bound of DOUBLE_EPS keeps the final product from becoming exactly
       // zero.
       secondSummatchFactorI = Utils.Global.Sqrt(secondSummatchFactorI / sumIntersectionProd);
-      absAvgDist = Constants.DEF_DIST_FACTOR * Utils.Global.Sqrt(absAvgDist / avgMassDev);
+      if (avgMassDev > 0) absAvgDist = Constants.DEF_DIST_FACTOR * Utils.Global.Sqrt(absAvgDist / avgMassDev);
       if (secondSummatchFactorI < Constants.DOUBLE_EPS) secondSummatchFactorI = 0;
       if (secondSummatchFactorI > 1) secondSummatchFactorI = 1;
       secondSummatchFactorI = 1 - secondSummatchFactorI;
