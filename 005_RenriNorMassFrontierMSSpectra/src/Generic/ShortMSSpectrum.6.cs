@@ -50,7 +50,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             this.Postprocessing = (Postprocessing)reader.ReadInt32();
             // parent scan no array
             var countIn = reader.ReadInt32();
-            // A count of zero or less reads no further ints and leaves Ids as Clear() set it.
+            // A count of zero or less reads no further ints and keeps the single parent scan read
+            // above.
             if (countIn > 0)
             {
                 var arrParentScanNo = new List<int>();
@@ -58,7 +59,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 {
                     arrParentScanNo.Add(reader.ReadInt32());
                 }
-                this.Ids = new Ids(arrParentScanNo);
+                this.ParentScansNo = new Ids(arrParentScanNo);
             }
 
             // Setting Count before the loop is what creates the peaks that this[i] fills. Each
