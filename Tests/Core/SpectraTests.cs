@@ -171,6 +171,7 @@ namespace LibraryManager.Tests.Core
             Assert.AreEqual(445.12, precursors[0].Mass, 1e-9);
             Assert.AreEqual(IonActivation.HCD, precursors[1].IonActivation[0]);
             Assert.AreEqual(27.5, precursors[1].RelEnergy[0], 1e-9);
+            Assert.IsTrue(precursors[1].Equals(precursors[1]), "a precursor without absolute energy equals itself");
             Assert.AreEqual(0, MSSpectrum.GetPrecursors("FTMS + p ESI Full ms2 445.12@xyz35.00 [100.00-500.00]", precursors));
         }
 

@@ -110,8 +110,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         }
 
         /// <summary>
-        /// Exact double comparison; NaN never equals NaN, so two precursors with NaN energies are
-        /// never equal, even to themselves.
+        /// Exact double comparison; NaN energies count as equal to each other, while a NaN mass
+        /// never equals anything.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -127,10 +127,10 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 if (_types[i] != spi._types[i])
                     return false;
             for (int i = 0; i < _relEnergy.Length; i++)
-                if (_relEnergy[i] != spi._relEnergy[i])
+                if (!_relEnergy[i].Equals(spi._relEnergy[i]))
                     return false;
             for (int i = 0; i < _absEnergy.Length; i++)
-                if (_absEnergy[i] != spi._absEnergy[i])
+                if (!_absEnergy[i].Equals(spi._absEnergy[i]))
                     return false;
             return true;
         }
