@@ -55,7 +55,7 @@ namespace RenriNor.MassFrontier.Tolerance
             TreeIsoWidth = 1;
 
             //Iso Width here rather than in vm to avoid recreating libs
-            DefaultIsoWidth = 8 * DefaultIsoHalfWidth;
+            DefaultIsoWidth = 2 * DefaultIsoHalfWidth;
 
             //Show Off by default
             ShowAccuracy = false;
@@ -74,6 +74,7 @@ namespace RenriNor.MassFrontier.Tolerance
         public void Copy(MSToleranceSetting source)
         {
             Digits = source.Digits;
+            ExactDigits = source.ExactDigits;
             DigitsAuto = source.DigitsAuto;
             AccuracyUnit = source.AccuracyUnit;
             Accuracy = source.Accuracy;
@@ -316,6 +317,7 @@ namespace RenriNor.MassFrontier.Tolerance
                 ShowResolution = reader.ReadBoolean();
 
                 var fin = start + sz;
+                ret = true;
 
                 // A block longer or shorter than the fields read here is skipped or rewound to its
                 // recorded end, keeping any following data aligned.
@@ -323,7 +325,7 @@ namespace RenriNor.MassFrontier.Tolerance
                 {
                     var z = Default;
                     reader.BaseStream.Position = fin;
-                    ret = true;
+                    ret = false;
                 }
             }
             catch (Exception ex)
