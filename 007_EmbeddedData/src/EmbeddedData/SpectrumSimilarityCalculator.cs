@@ -202,7 +202,7 @@ namespace EmbeddedData
 
                 // When the ratio term gathered no usable weight, it falls back to the plain
                 // similarity so it does not drag the blend down.
-                if (ratioWeight > ratioSum)
+                if ((ratioWeight >= ratioSum) && (ratioWeight > 0))
                     ratioSum /= ratioWeight;
                 else
                     ratioSum = sim;
