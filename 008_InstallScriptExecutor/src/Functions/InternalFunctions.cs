@@ -49,7 +49,7 @@ namespace InstallScriptExecutor.Functions
                     {
                         //Check if we are out of the right section
                         if (isRightSection && chunkOfText.StartsWith("[") && !chunkOfText.Replace("[", "").Replace("]", "").Equals(sectionname))
-                            return int.Parse(string.Empty);
+                            return 0;
 
                         if (chunkOfText.Contains('='))
                         {
