@@ -70,9 +70,9 @@ namespace InstallScriptExecutor
                     InternalFunctions.WriteMessageToLog($"{DateTime.Now.ToLocalTime()} : Executing: '{startInfo.FileName}' with Parameters '{startInfo.Arguments}'\r\n");
                     if (p != null)
                     {
-                        // MainModule can throw for an elevated process, and that lands in the
-                        // catch and yields -100.
-                        InternalFunctions.WriteMessageToLog($"\r\n{DateTime.Now.ToShortTimeString()}: Process '{p.Id}-{p.ProcessName}' running...'{p.MainModule.FileName}'");
+                        // The path logged is the one the process was started with, since the
+                        // module of an elevated process cannot be read.
+                        InternalFunctions.WriteMessageToLog($"\r\n{DateTime.Now.ToShortTimeString()}: Process '{p.Id}-{p.ProcessName}' running...'{startInfo.FileName}'");
                         // Polls every 500 ms until exit, so the timed WaitForExit further down
                         // normally returns at once.
                         while (!p.HasExited)
