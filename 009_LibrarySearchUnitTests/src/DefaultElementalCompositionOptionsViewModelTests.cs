@@ -98,17 +98,31 @@ namespace LibrarySearchUnitTests
                 Directory.CreateDirectory(winSavePath);
             }
             winSavePath = Path.Combine(winSavePath, "UserDefinedElementCompOptions.xml");
+            string backupPath = null;
             if (File.Exists(winSavePath))
             {
                 // Deleting any saved file forces the constructor below onto its built-in defaults,
-                // which is the case this test covers. This removes the current user's real saved
-                // options.
+                // which is the case this test covers. The current user's saved options are copied
+                // aside first and put back when the test ends.
+                backupPath = Path.GetTempFileName();
+                File.Copy(winSavePath, backupPath, true);
                 File.Delete(winSavePath);
             }
-            // A new view model is needed because the one from the initializer was built before the
-            // file was deleted.
-            defaultElementalCompositionVM = new DefaultElementalCompositionOptionsViewModel();
-            Assert.AreEqual(defaultElementalCompositionVM.NormalizationMode, PatternNormalizationMode.FlatEnvelope);
+            try
+            {
+                // A new view model is needed because the one from the initializer was built before the
+                // file was deleted.
+                defaultElementalCompositionVM = new DefaultElementalCompositionOptionsViewModel();
+                Assert.AreEqual(defaultElementalCompositionVM.NormalizationMode, PatternNormalizationMode.FlatEnvelope);
+            }
+            finally
+            {
+                if (backupPath != null)
+                {
+                    File.Copy(backupPath, winSavePath, true);
+                    File.Delete(backupPath);
+                }
+            }
 
         }
 
