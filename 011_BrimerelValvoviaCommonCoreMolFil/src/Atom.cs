@@ -156,6 +156,7 @@ namespace BrimerelValvovia.CommonCore.MolFileReader
                 IsotopeLineValue = copyObject.IsotopeLineValue;
                 RadicalLinePresent = copyObject.RadicalLinePresent;
                 RadicalLineValue = copyObject.RadicalLineValue;
+                AliasLinePresent = copyObject.AliasLinePresent;
                 AtomStereoParity = copyObject.AtomStereoParity;
                 HydrogenCount = copyObject.HydrogenCount;
                 StereoCareBox = copyObject.StereoCareBox;
