@@ -160,6 +160,8 @@ namespace BrimerelValvovia.CommonCore.MolFileReader
                 BondType = GetInt(valueStrings[1]);
                 FirstAtom = GetInt(valueStrings[2]);
                 SecondAtom = GetInt(valueStrings[3]);
+                BondCount = 1;
+                BondIsActive = true;
             }
         }
 
