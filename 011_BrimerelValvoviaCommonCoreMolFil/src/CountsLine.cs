@@ -156,6 +156,11 @@ namespace BrimerelValvovia.CommonCore.MolFileReader
             builder.Append(FormatValueToString(NotNeededValue3));
             builder.Append(FormatValueToString(NotNeededValue4));
             builder.Append(FormatValueToString(NumberOfPropertiesBlockLines));
+            if (!string.IsNullOrEmpty(VersionString) && !VersionString.StartsWith(" "))
+            {
+                builder.Append(' ');
+            }
+
             builder.Append(VersionString);
             return builder.ToString();
         }
@@ -251,8 +256,8 @@ namespace BrimerelValvovia.CommonCore.MolFileReader
             NotNeededValue4 = GetNextValue(ref newCountLine);
             NumberOfPropertiesBlockLines = GetNextValue(ref newCountLine);
             // The version field is six characters wide and usually starts with a blank that is
-            // dropped. For example, " V2000" is stored as "V2000", and ToString appends it without
-            // the blank.
+            // dropped. For example, " V2000" is stored as "V2000", and ToString puts the blank back
+            // in front of it.
             VersionString = GetNextString(ref newCountLine, 6);
             if (VersionString.StartsWith(" "))
             {

@@ -42,6 +42,7 @@ namespace LibraryManager.Tests.Algorithms
                     AssertPhenol(molFile);
                     Assert.IsTrue(molFile.WriteMolFile(path));
                 }
+                Assert.AreEqual("  7  7  0  0  0  0  0  0  0  0999 V2000", File.ReadAllLines(path)[3]);
                 using (var again = new MolFile())
                 {
                     Assert.IsTrue(again.ReadMolFile(path));
