@@ -1282,7 +1282,7 @@ namespace BrimerelValvovia.CommonCore.MolFileReader
                         break;
                 }
             }
-            _calculateFormula = otherSb.ToString();
+            _calculateFormula = isMartixFind ? otherSb.ToString() : martixSb.ToString();
         }
         /// <summary>
         /// Splits the structure into connected fragments. Fragment n (CompositionId n, starting at
@@ -1539,7 +1539,7 @@ namespace BrimerelValvovia.CommonCore.MolFileReader
             while (_molReader.ReadLine() is string newLine)
             {
                 if (V3000Parse(newLine,countLine))	// (EOF is handled inside the function)
-                    return false;
+                    return true;
             }
             return false;	// Unexpected EOF
         }

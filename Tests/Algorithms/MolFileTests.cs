@@ -75,5 +75,36 @@ namespace LibraryManager.Tests.Algorithms
                 Assert.AreEqual(13.003354839 + 6 * 1.007825037 + 14.003074008, molFile.WeightOfComposition, 1e-9);
             }
         }
+
+        [TestMethod]
+        public void ReadsV3000FileAndStructureWithoutCarbon()
+        {
+            const string ethanol =
+                "ethanol\n  test\n\n" +
+                "  0  0  0     0  0            999 V3000\n" +
+                "M  V30 BEGIN CTAB\nM  V30 COUNTS 3 2 0 0 0\n" +
+                "M  V30 BEGIN ATOM\nM  V30 1 C 0 0 0 0\nM  V30 2 C 1.54 0 0 0\nM  V30 3 O 2.31 1.33 0 0\nM  V30 END ATOM\n" +
+                "M  V30 BEGIN BOND\nM  V30 1 1 1 2\nM  V30 2 1 2 3\nM  V30 END BOND\n" +
+                "M  V30 END CTAB\nM  END\n";
+            using (var molFile = new MolFile())
+            {
+                Assert.IsTrue(molFile.ReadMolFile(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(ethanol)))));
+                molFile.CalculateResultData(0);
+                Assert.AreEqual("C2.H6.O1.", molFile.CalculateFormula);
+            }
+
+            const string hydroxylamine =
+                "hydroxylamine\n  test\n\n" +
+                "  2  1  0  0  0  0  0  0  0  0999 V2000\n" +
+                "    0.0000    0.0000    0.0000 N   0  0  0  0  0  0  0  0  0  0  0  0\n" +
+                "    1.4000    0.0000    0.0000 O   0  0  0  0  0  0  0  0  0  0  0  0\n" +
+                "  1  2  1  0\nM  END\n";
+            using (var molFile = new MolFile())
+            {
+                Assert.IsTrue(molFile.ReadMolFile(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(hydroxylamine)))));
+                molFile.CalculateResultData(0);
+                Assert.AreEqual("H3.N1.O1.", molFile.CalculateFormula);
+            }
+        }
     }
 }
