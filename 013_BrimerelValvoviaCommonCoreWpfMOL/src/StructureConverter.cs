@@ -165,12 +165,11 @@ namespace BrimerelValvovia.CommonCore.WpfMOLFileIO
                 if (userSymbol == "C")
                 {
                     // With hydrogens hidden, or none to show, plain carbon draws nothing; a
-                    // positively charged carbon still gets an empty symbol so its charge is drawn.
-                    // Negative charges on carbon are dropped here.
+                    // charged carbon still gets an empty symbol so its charge is drawn.
                     if (hydrogen == string.Empty)
                     {
                         // don't display plain old carbon atoms, but handle those with charges
-                        if (mp.Charge > 0)
+                        if (mp.Charge != 0)
                         {
                             shape.AddElementText(string.Empty, string.Empty, string.Empty, mp);
                         }
