@@ -362,7 +362,7 @@ namespace BrimerelValvovia.CommonCore.WpfMOLFileIO
 
             if (isVertical)
             {
-                FormattedText myFormattedText = new FormattedText(structureText.Hydrogen, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, face, textSize, Brushes.Red, 1.0);
+                FormattedText myFormattedText = new FormattedText(structureText.Hydrogen + structureText.HydrogenPostfix, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, face, textSize, Brushes.Red, 1.0);
                 double thisWidth = myFormattedText.Width;
                 double textYv = textY + (verticalOffset * height);
                 double azX = AlignX(structureText.Alignment, textLocation.X, thisWidth);
