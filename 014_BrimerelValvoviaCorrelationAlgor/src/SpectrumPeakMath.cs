@@ -25,8 +25,8 @@ namespace BrimerelValvovia.CorrelationAlgorithm
             var queryToleranceMode = queryScan.ToleranceUnit;
             var libraryToleranceMode = libraryScan.ToleranceUnit;
             double tolerance;
-            var largestToleranceMode = GetLargestToleranceMode(queryToleranceMode, libraryScan.MassResolution, libraryToleranceMode,
-                queryScan.MassResolution, out tolerance);
+            var largestToleranceMode = GetLargestToleranceMode(queryToleranceMode, queryScan.MassResolution, libraryToleranceMode,
+                libraryScan.MassResolution, out tolerance);
             // Sized at 11 slots per input peak. Each step writes one point plus at most 3 front
             // and 3 back pad masses.
             var resultMasses = new double[(queryScan.PreferredMasses.Length + libraryScan.CentroidScan.Length) * 11];
