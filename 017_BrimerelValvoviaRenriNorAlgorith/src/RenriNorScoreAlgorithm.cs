@@ -28,6 +28,11 @@ namespace BrimerelValvovia.RenriNorAlgorithm
         /// </summary>
         private MSSpectrum _inputSpectrum; // query
 
+        /// <summary>
+        /// The query whose accuracies have already been widened, so they are widened only once.
+        /// </summary>
+        private MSSpectrum _widenedSpectrum;
+
         public RenriNorScoreAlgorithm()
         {
             _inputSpectrum = new MSSpectrum();
@@ -99,12 +104,13 @@ namespace BrimerelValvovia.RenriNorAlgorithm
             }
 
             // Calc search spectra
-            if (UseAutomaticFragmentTolerance)
+            if (UseAutomaticFragmentTolerance && !ReferenceEquals(_widenedSpectrum, querySourceSpectrum))
             {
                 foreach (ExMSPeak peak in querySourceSpectrum)
                 {
                     peak.Accuracy = MultiplyAccuracy(querySourceSpectrum.Analyzer, peak.Accuracy, peak.Mass, AccuracyMultiplier);
                 }
+                _widenedSpectrum = querySourceSpectrum;
             }
 
             MSSpectrum filteredQuerySpectrum = null;
