@@ -739,12 +739,12 @@ namespace BrimerelValvovia.LibrarySearch
         /// Compares two mass list objects for sorting
         /// </summary>
         /// <param name="obj">MassList Object</param>
-        /// <returns>Returns 1</returns>
+        /// <returns>Returns the comparison of the masses</returns>
         public int CompareTo(object obj)
         {
             if (obj is MSPeak)
             {
-                return 1;
+                return this.Mass.CompareTo(((MSPeak)obj).Mass);
             }
             else
             {
