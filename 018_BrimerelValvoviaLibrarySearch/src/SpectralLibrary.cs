@@ -2411,15 +2411,15 @@ namespace BrimerelValvovia.LibrarySearch
                     massAndIntensites.Add(blobMass);
                     massAndIntensites.Add(blobIntensity);
                     backupMassAndIntensities.Add(library.SpectrumID, massAndIntensites);
-                    // maximumIntensity is reused here for the library spectrum. An empty spectrum
+                    // The library spectrum's own maximum is used here. An empty spectrum
                     // gets 0, and CreateScanFromRecord then returns null for it, so it is skipped.
-                    maximumIntensity = library.blobIntensity.Any() ? library.blobIntensity.Max() : 0;
+                    var libraryMaximumIntensity = library.blobIntensity.Any() ? library.blobIntensity.Max() : 0;
                     if (parameters.RemovePrecursorIon && parameters.PrecursorPeak > 0)
                     {
                         RemovePrecursorIonFromScan(library, parameters.PrecursorPeak, PrecursorTolerance);
                     }
 
-                    var libraryScan = CreateScanFromRecord(tempLibraryRecord, library, maximumIntensity, true);
+                    var libraryScan = CreateScanFromRecord(tempLibraryRecord, library, libraryMaximumIntensity, true);
                     string tempLibraryScanPolarity = GetPolarityFromString(library.ScanFilter, library.Polarity);
                     // Spectra with no peaks, or whose polarity differs from the query, get no
                     // score. Polarity strings must match exactly, including the " " that
@@ -2507,13 +2507,13 @@ namespace BrimerelValvovia.LibrarySearch
                 for (var spectrumIndex = 0; spectrumIndex < libraryRecord.SpectrumData.Count; spectrumIndex++)
                 {
                     var spectrum = libraryRecord.SpectrumData[spectrumIndex];
-                    maximumIntensity = spectrum.blobIntensity.Any() ? spectrum.blobIntensity.Max() : 0;
+                    var spectrumMaximumIntensity = spectrum.blobIntensity.Any() ? spectrum.blobIntensity.Max() : 0;
                     if (parameters.RemovePrecursorIon && parameters.PrecursorPeak > 0)
                     {
                         this.RemovePrecursorIonFromScan(spectrum, parameters.PrecursorPeak, PrecursorTolerance);
                     }
 
-                    var libraryScan = this.CreateScanFromRecord(libraryRecord, spectrum, maximumIntensity, true);
+                    var libraryScan = this.CreateScanFromRecord(libraryRecord, spectrum, spectrumMaximumIntensity, true);
                     string tempLibraryScanPolarity = GetPolarityFromString(spectrum.ScanFilter, spectrum.Polarity);
                     if (libraryScan == null || tempQueryScanPolarity != tempLibraryScanPolarity)
                     {
@@ -2674,13 +2674,13 @@ namespace BrimerelValvovia.LibrarySearch
                     massAndIntensites.Add(blobMass);
                     massAndIntensites.Add(blobIntensity);
                     backupMassAndIntensities.Add(library.SpectrumID, massAndIntensites);
-                    maximumIntensity = library.blobIntensity.Any() ? library.blobIntensity.Max() : 0;
+                    var libraryMaximumIntensity = library.blobIntensity.Any() ? library.blobIntensity.Max() : 0;
                     if (parameters.RemovePrecursorIon && parameters.PrecursorMass > 0)
                     {
                         RemovePrecursorIonFromScan(library, parameters.PrecursorMass, PrecursorTolerance);
                     }
 
-                    var libraryScan = CreateScanFromRecord(tempLibraryRecord, library, maximumIntensity, true);
+                    var libraryScan = CreateScanFromRecord(tempLibraryRecord, library, libraryMaximumIntensity, true);
                     string tempLibraryScanPolarity = GetPolarityFromString(library.ScanFilter, library.Polarity);
                     if (libraryScan == null || tempQueryScanPolarity != tempLibraryScanPolarity)
                     {
@@ -2744,13 +2744,13 @@ namespace BrimerelValvovia.LibrarySearch
                 for (var spectrumIndex = 0; spectrumIndex < libraryRecord.SpectrumData.Count; spectrumIndex++)
                 {
                     var spectrum = libraryRecord.SpectrumData[spectrumIndex];
-                    maximumIntensity = spectrum.blobIntensity.Any() ? spectrum.blobIntensity.Max() : 0;
+                    var spectrumMaximumIntensity = spectrum.blobIntensity.Any() ? spectrum.blobIntensity.Max() : 0;
                     if (parameters.RemovePrecursorIon && parameters.PrecursorMass > 0)
                     {
                         this.RemovePrecursorIonFromScan(spectrum, parameters.PrecursorMass, PrecursorTolerance);
                     }
 
-                    var libraryScan = this.CreateScanFromRecord(libraryRecord, spectrum, maximumIntensity, true);
+                    var libraryScan = this.CreateScanFromRecord(libraryRecord, spectrum, spectrumMaximumIntensity, true);
                     string tempLibraryScanPolarity = GetPolarityFromString(spectrum.ScanFilter, spectrum.Polarity);
                     if (libraryScan == null || tempQueryScanPolarity != tempLibraryScanPolarity)
                     {

@@ -165,6 +165,32 @@ namespace LibraryManager.Tests.Store
         }
 
         [TestMethod]
+        public void SpectralSearchNormalisesTheQueryAgainstItsOwnMaximum()
+        {
+            var library = new SpectralLibrary(NewFile());
+            library.AddEntriesToLibrary(new List<HmaDatabaseRecord>
+            {
+                Record("Decoy", "C2H6", Spectrum("+", new[] { 150.0, 195.09 }, new[] { 10.0, 20 })),
+                Record("Caffeine", "C8H10N4O2", Spectrum("+", new[] { 110.0708, 138.0708, 195.0908 }, new[] { 300.0, 1000, 500 }))
+            });
+            var status = library.LibrarySpectralSearch(new List<LibrarySearchParameter>
+            {
+                new LibrarySearchParameter
+                {
+                    QueryScan = new MassSpectrum { PreferredMasses = new List<double> { 110.07, 138.07, 195.09 }, PreferredIntensities = new List<double> { 280, 1000, 520 } },
+                    SearchFilterParameter = new SearchFilterParameter
+                    {
+                        Accuracy = new List<double> { 0.001, 0.001, 0.001 }, NumberOfPeaksToUse = 3, Polarity = PolarityType.Positive, ForwardSearch = true, PrecursorPeak = 195.09,
+                        MassRange = new MassRange { LowMass = 190.5, HighMass = 200.5 }, SearchTolerance = 10, SearchToleranceMode = ToleranceMode.Ppm,
+                        SelectedAlgorithm = SearchAlgorithm.CorrelationScore, SortTypeValue = SortType.Compound
+                    }
+                }
+            });
+            // The decoy is scored first; the query is still normalised against its own base peak.
+            Assert.AreEqual(100.0, status.SearchStatus[0].SearchResults.Single(r => r.Compound == "Caffeine").Result, 1e-6);
+        }
+
+        [TestMethod]
         public void ReadsEntriesCountsAndCompoundClasses()
         {
             var library = NewLibrary(out var path);
