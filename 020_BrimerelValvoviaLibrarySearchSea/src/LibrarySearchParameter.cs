@@ -67,7 +67,7 @@ namespace BrimerelValvovia.LibrarySearch.SearchCore
         OptDpScore = 2,
         NistScore = 3,
         CompoundName = 4,
-        Formula = 4,
+        Formula = 5,
         // The names the callers use, each joined to the score it sorts by.
         SortByHighresScore = HighResScore,
         Hrms = HighResScore,
