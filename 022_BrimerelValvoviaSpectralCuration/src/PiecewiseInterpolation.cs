@@ -48,11 +48,12 @@ namespace BrimerelValvovia.SpectralCuration
                 return;
 
             int c = 0;
-            // Without fixed endpoints, the lowest scan mass anchors to itself, so masses below the
-            // first pair are interpolated between it and that pair. With fixed endpoints, NaN
+            // With fixed endpoints, a lowest scan mass below the first pair anchors to itself, so
+            // masses below the first pair are interpolated between it and that pair. Otherwise NaN
             // makes those masses shift by the first pair's offset.
-            double baseTest = DoFixedEndpoints ? double.NaN : scan.CentroidScan.Masses[0];
-            double baseTarget = DoFixedEndpoints ? double.NaN : scan.CentroidScan.Masses[0];
+            bool anchorLow = DoFixedEndpoints && scan.CentroidScan.Masses[0] < ObservedMzList[0];
+            double baseTest = anchorLow ? scan.CentroidScan.Masses[0] : double.NaN;
+            double baseTarget = anchorLow ? scan.CentroidScan.Masses[0] : double.NaN;
             double testMatch = ObservedMzList[c];
             double targetMatch = TargetMzList[c];
 

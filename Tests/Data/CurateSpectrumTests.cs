@@ -43,6 +43,10 @@ namespace LibraryManager.Tests.Data
             Assert.AreEqual("C8H11N4O2", segments[0].Peaks[0].ElementalResults[0].Formula);
             Assert.AreEqual(195.0877, scan.CentroidScan.Masses[1], 0.0002);
             Assert.AreEqual(260.0980, scan.CentroidScan.Masses[2], 0.0002, "masses above the lock mass shift by its offset");
+
+            var lockMassLowest = new Scan { PreferCentroids = true, CentroidScan = new CentroidStream { Masses = new[] { 195.0897, 260.1000 }, Intensities = new[] { 10000.0, 60.0 }, Noises = new double[2], Resolutions = new double[2], Length = 2 } };
+            curate.CalibrateSpectrum(lockMassLowest, observed, targets);
+            Assert.AreEqual(195.0877, lockMassLowest.CentroidScan.Masses[0], 0.0002, "a lock mass that is the lowest peak");
         }
     }
 }
