@@ -172,9 +172,9 @@ namespace BrimerelValvovia.UIComponents.Behaviors
                                         // picked up without recreating the timer.
                                         var command = targetElement.GetValue(SingleClickCommand) as ICommand;
                                         object commandParameter = targetElement.GetValue(SingleClickCommandParameter);
-                                        // CanExecute receives the change event args captured at
-                                        // setup, not the command parameter.
-                                        if (command != null && command.CanExecute(e))
+                                        // CanExecute receives the same command parameter that
+                                        // Execute gets.
+                                        if (command != null && command.CanExecute(commandParameter))
                                         {
                                             command.Execute(commandParameter);
                                         }
@@ -204,8 +204,8 @@ namespace BrimerelValvovia.UIComponents.Behaviors
                     timer.Stop();
                     var command = senderElement.GetValue(DoubleClickCommand) as ICommand;
                     object commandParameter = senderElement.GetValue(DoubleClickCommandParameter);
-                    // CanExecute gets the mouse event args while Execute gets the bound parameter.
-                    if (command != null && command.CanExecute(e))
+                    // CanExecute and Execute both get the bound parameter.
+                    if (command != null && command.CanExecute(commandParameter))
                     {
                         command.Execute(commandParameter);
                     }
