@@ -140,8 +140,8 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                 string urlSegment = BaseAddress + "records/{0}/details";
                 // Limits the fetch count to the number of hits. For example, 10 hits with 5
                 // requested fetches 5, and 10 hits with 20 requested fetches 10. A request of 0
-                // fetches nothing.
-                noOfResultsToDisplay = results.Count() > noOfResultsToDisplay ? noOfResultsToDisplay : results.Count();
+                // fetches all hits.
+                noOfResultsToDisplay = (noOfResultsToDisplay > 0 && results.Count() > noOfResultsToDisplay) ? noOfResultsToDisplay : results.Count();
                 for (int k = 0; k < noOfResultsToDisplay; k++)
                 {
                     // Each hit needs its own details request, so N hits cost N calls, plus N more
