@@ -22,8 +22,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
         }
 
         /// <summary>
-        /// Always returns true; a caret without a following closing brace will throw instead of
-        /// returning false.
+        /// Returns false when a caret is not followed by a braced group.
         /// </summary>
         public static bool TryConvertFormula (String formulaInChemSpiderFormat, out String convertedFormula)
         {
@@ -35,9 +34,11 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
             for (int i = 1; i < spaceSeparatedItems.Length; i++)
             {
                 int closeBracketIndex = spaceSeparatedItems[i].IndexOf('}');
+                if (!spaceSeparatedItems[i].StartsWith("{", StringComparison.Ordinal) || closeBracketIndex < 0)
+                    return false;
                 char[] chars = spaceSeparatedItems[i].ToCharArray();
-                // Assumes the piece's first character is the opening brace and that a closing
-                // brace exists in the piece.
+                // The piece's first character is the opening brace and a closing brace exists in
+                // the piece.
                 chars[0] = '[';
                 chars[closeBracketIndex] = ']';
                 spaceSeparatedItems[i] = new string(chars);
