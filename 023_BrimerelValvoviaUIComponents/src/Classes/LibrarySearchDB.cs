@@ -1091,8 +1091,8 @@ namespace BrimerelValvovia.UIComponents.Classes
             // The out value is the compound id of the inserted record, which is read back with
             // force. It is not the spectrum key that the write returned.
             HmaDatabaseRecord insertedRecord = GetRecord(rec, true);
-            record = insertedRecord.CompoundId;
-            return state;
+            record = insertedRecord != null ? insertedRecord.CompoundId : 0;
+            return state && insertedRecord != null;
         }
 
         /// <summary>
@@ -1184,10 +1184,10 @@ namespace BrimerelValvovia.UIComponents.Classes
         public HmaDatabaseRecord GetRecord(int entryNumber, bool force)
         {
             // Returns the cached ScratchRecord unless force is set or the cache holds another
-            // entry. Below version 4 the entry is matched by DbKey, and at version 4 by the
+            // entry. Below version 4 the entry is matched by DbKey, and from version 4 by the
             // SpectrumID of the first SpectrumData. Convert.ChangeType throws OverflowException
             // for a negative entryNumber when Version is below 4.
-            if (ScratchRecord == null || force || (Version < 4 && ScratchRecord.DbKey != (ulong)Convert.ChangeType(entryNumber, typeof(ulong)) || (Version == 4 && (ScratchRecord.SpectrumData == null || !ScratchRecord.SpectrumData.Any() || ScratchRecord.SpectrumData[0].SpectrumID != entryNumber))))
+            if (ScratchRecord == null || force || (Version < 4 && ScratchRecord.DbKey != (ulong)Convert.ChangeType(entryNumber, typeof(ulong)) || (Version >= 4 && (ScratchRecord.SpectrumData == null || !ScratchRecord.SpectrumData.Any() || ScratchRecord.SpectrumData[0].SpectrumID != entryNumber))))
             {
                 IHmaDbSearchInterface searcher = _spectralLibrary.LibrarySearchObject;
                 // A single read must include the spectrum so the data points can be rebuilt below.
