@@ -46,6 +46,11 @@ namespace BrimerelValvovia.UIComponents.Controls
         private string currentViewInfoMessage = string.Empty;
 
         /// <summary>
+        /// Set when a range message was just shown on losing focus, so the next got focus keeps it
+        /// </summary>
+        private bool keepRangeMessageOnNextFocus;
+
+        /// <summary>
         /// Dependency property for the message communicator
         /// </summary>
         public static readonly DependencyProperty MessageCommunicatorProperty = DependencyProperty.Register("MessageCommunicator", typeof(IMessageCommunicator), typeof(Communicator), null);
@@ -186,6 +191,7 @@ namespace BrimerelValvovia.UIComponents.Controls
                 // Every colon is removed from the composed text, so a tag ending in a colon does
                 // not leave one inside the sentence.
                 this.MessageCommunicator.Message = message.Replace(":", string.Empty);
+                this.keepRangeMessageOnNextFocus = !string.IsNullOrEmpty(message);
                 return;
             }
         }
@@ -198,7 +204,14 @@ namespace BrimerelValvovia.UIComponents.Controls
         private void ChildElementGotFocus(object sender, RoutedEventArgs e)
         {
             // GotFocus bubbles from any child, so moving between fields restores the current
-            // view's info message once an error or hint has replaced it.
+            // view's info message once an error or hint has replaced it, except right after a
+            // range message was shown on losing focus.
+            if (this.keepRangeMessageOnNextFocus)
+            {
+                this.keepRangeMessageOnNextFocus = false;
+                return;
+            }
+
             if (this.MessageCommunicator != null && this.MessageCommunicator.Message != this.currentViewInfoMessage)
             {
                 this.MessageCommunicator.Message = this.currentViewInfoMessage;
