@@ -19,8 +19,8 @@ namespace BrimerelValvovia.UIComponents.Model
         {
             /// <summary>
             /// Cursor into the label-peak array that GetCharge searches from and moves forward on
-            /// an exact match. It is never reset here, so it carries over between segments and
-            /// between calls on the same instance.
+            /// an exact match. It is reset at the start of each call, so it carries over between
+            /// segments only.
             /// </summary>
             private int SearchIndex;
             /// <summary>
@@ -35,6 +35,7 @@ namespace BrimerelValvovia.UIComponents.Model
                 int i;
                 int j;
                 List<ISpectrumData> dataSegments = new List<ISpectrumData>();
+                SearchIndex = 0;
 
                 //to speed up the search we start searching from the last point found
                 List<LabelPeak> labelPeaks = new List<LabelPeak>();
@@ -242,6 +243,7 @@ namespace BrimerelValvovia.UIComponents.Model
                 // last points.
                 spectrumData.HighMass = highMass;
                 spectrumData.LowMass = lowMass;
+                spectrumData.AnalyzerType = analyzerType;
                 spectrumData.IsCentroid = scanObject.ScanStatistics.IsCentroidScan;
                 dataSegments.Add(spectrumData);
             }
