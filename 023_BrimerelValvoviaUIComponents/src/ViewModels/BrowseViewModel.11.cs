@@ -109,9 +109,9 @@ using LabelPeak = BrimerelValvovia.CommonCore.Data.Business.LabelPeak;
                             if (elementDatas == null || elementDatas.Count == 0)
                             {
                                 this.DisplayErrorMsgInCommunicator(Resources.UnKnownFormula);
-                                // This returns from the whole method. No compound collected so far
-                                // is written, and the wait cursor is not reset here.
-                                return;
+                                // This leaves the spectra of this compound; the remaining compounds
+                                // are still processed and the collected ones are written.
+                                break;
                             }
 
                             if (this.CuratedScan != null)
@@ -168,7 +168,7 @@ using LabelPeak = BrimerelValvovia.CommonCore.Data.Business.LabelPeak;
                                     spectrumentry.CurationType += Resources.RecalibratedType;
                                 }
 
-                                spectrumentry.blobIntensity = thresholdedScan.PreferredIntensities;
+                                spectrumentry.blobIntensity = this.CuratedScan.PreferredIntensities;
                                 spectrumentry.blobMass = this.CuratedScan.PreferredMasses;
                                 spectrumentry.blobResolution = this.CuratedScan.PreferredResolutions;
                                 // The top-10 peak summary is rebuilt because the stored masses
