@@ -173,8 +173,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         lock (SpectrumToDelete)
                         {
                             // Candidates already queued are skipped at their own outer iteration.
-                            // A spectrum belongs to at most one group per call, though the inner
-                            // loop does not re-check whether index_next is already queued.
+                            // A spectrum belongs to at most one group per call, so a candidate
+                            // that is already queued is not taken into this group.
+                            if (SpectrumToDelete.Contains(SpectrumList[index_next].SpectrumID))
+                                continue;
                             SpectrumToDelete.Add(SpectrumList[index_next].SpectrumID);
                             duplucateSpectraoverraging.Add(SpectrumList[index_next]);
                         }
@@ -555,6 +557,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         // intensity, the later spectrum is removed and the anchor is kept.
                         lock (SpectrumToDelete)
                         {
+                            // A candidate already queued by an earlier anchor is not compared again.
+                            if (SpectrumToDelete.Contains(SpectrumList[index_next].SpectrumID))
+                                continue;
                             // If either spectrum has no peaks, nothing is queued. The pair still
                             // counts as matched for CompoundList, so the compound is recorded even
                             // though no spectrum is removed.
