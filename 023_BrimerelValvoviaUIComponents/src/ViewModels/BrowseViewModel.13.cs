@@ -729,6 +729,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                     lsDb.GetSpectralLibrary().DeleteSelectedRecords(tempAllCompounds);
 
                                     int countAdded = 0;
+                                    int countRemoved = tempAllCompounds.Count - modifiedCompoundCollection.Count;
                                     IsCompoundsHasResolveConflicts = true;
                                     foreach (var record in modifiedCompoundCollection)
                                     {
@@ -740,6 +741,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                             lsDb.GetRecord(recordWritten, true);
                                             countAdded++;
                                         }
+                                        else
+                                        {
+                                            DisplayErrorMsgInCommunicator($"Record {record.Compound} could not be written to the library.");
+                                        }
                                     }
                                     // TotalCompound becomes the number of records actually
                                     // written, not the number of survivors.
@@ -748,7 +753,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                     {
                                         Description = ApplicationConstants.DuplicateCompoundEntriesRemoved,
                                         Date = DateTime.Now.Date.ToString("yyyy MM dd"),
-                                        NoofCompoundsModified = tempAllCompounds.Count - TotalCompound
+                                        NoofCompoundsModified = countRemoved
                                     };
                                     lsDb.GetSpectralLibrary().AddMaintainanceEntry(databaseEntryRecord);
 
@@ -760,11 +765,11 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                     DisplayAllEntriesInDatabase(true);
                                     if (!duplicateCompoundsparams.FillCompoundMetadata)
                                     {
-                                        MessageBox.Show($"{tempAllCompounds.Count - TotalCompound} duplicates of {tempAllCompounds.Count} records were removed.", "Remove Duplicates");
+                                        MessageBox.Show($"{countRemoved} duplicates of {tempAllCompounds.Count} records were removed.", "Remove Duplicates");
                                     }
                                     else
                                     {
-                                        MessageBox.Show($"{counter} of {tempAllCompounds.Count} compound metadata records were updated.\n" + $"{tempAllCompounds.Count - TotalCompound} duplicates of {tempAllCompounds.Count} records were removed.", "Remove Duplicates");
+                                        MessageBox.Show($"{counter} of {tempAllCompounds.Count} compound metadata records were updated.\n" + $"{countRemoved} duplicates of {tempAllCompounds.Count} records were removed.", "Remove Duplicates");
                                     }
                                 }
                             }

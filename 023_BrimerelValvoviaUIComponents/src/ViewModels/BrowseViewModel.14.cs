@@ -561,6 +561,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                     dB.GetSpectralLibrary().DeleteSelectedRecords(lst);
 
                                     int dupCount = 0;
+                                    int removedCount = lst.Count - modifiedCompoundCollection.Count;
 
                                     foreach (var metaData in modifiedCompoundCollection)
                                     {
@@ -573,15 +574,19 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                             dB.GetRecord(modCompoundId, true);
                                             dupCount++;
                                         }
+                                        else
+                                        {
+                                            DisplayErrorMsgInCommunicator($"Record {metaData.Compound} could not be written to the library.");
+                                        }
                                     }
 
                                     TotalCompound = dupCount;
 
-                                    // Removed count = records read minus records written. Example:
-                                    // 120 read and 95 written gives 25 removed. Nothing is logged
+                                    // Removed count = records read minus records kept. Example:
+                                    // 120 read and 95 kept gives 25 removed. Nothing is logged
                                     // when the difference is zero or less.
-                                    if (lst.Count - TotalCompound > 0)
-                                        AddMaintenceEntry(lst.Count - TotalCompound, dB, ApplicationConstants.DuplicateCompoundEntriesRemoved);
+                                    if (removedCount > 0)
+                                        AddMaintenceEntry(removedCount, dB, ApplicationConstants.DuplicateCompoundEntriesRemoved);
 
                                     // Paging is reset to the first page because the record set and
                                     // its ids changed after the rewrite.
@@ -592,9 +597,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
                                     // The fill count is reported only when the fill step ran.
                                     if (!duplicateCompoundsparams.FillCompoundMetadata && modifiedCompoundCollection.Count > 0)
-                                        MessageBox.Show($"{lst.Count - TotalCompound} duplicates of {lst.Count} records were removed.", "Remove Duplicates");
+                                        MessageBox.Show($"{removedCount} duplicates of {lst.Count} records were removed.", "Remove Duplicates");
                                     else
-                                        MessageBox.Show($"{updatedCompound} of {lst.Count} compound metadata records were updated.\n{lst.Count - TotalCompound} duplicates of {lst.Count} records were removed.", "Remove Duplicates");
+                                        MessageBox.Show($"{updatedCompound} of {lst.Count} compound metadata records were updated.\n{removedCount} duplicates of {lst.Count} records were removed.", "Remove Duplicates");
                                 }
                             }
                         }
