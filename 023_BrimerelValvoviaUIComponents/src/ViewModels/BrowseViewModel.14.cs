@@ -521,8 +521,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                                 if (metadataCount == 13 || (!duplicateCompoundsparams.CompoundClass && metadataCount == 12 && !isCompoundClassMatched))
                                                 {
                                                     RetainCompoundClass(ele, entry);
-                                                    RetainSynonyms(hmaDatabaseRecord, entry);
-                                                    RetainTags(hmaDatabaseRecord, entry);
+                                                    RetainSynonyms(ele, entry);
+                                                    RetainTags(ele, entry);
                                                     ele.SpectrumData.AddRange(entry.SpectrumData);
                                                     lstDeleteRecords.Add(entry);
 
@@ -672,7 +672,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     tagStr = tagStr + ";" + str;
             }
             tagStr = tagStr.Trim(';');
-            record.Tag = record.Tag + tagStr;
+            record.Tag = string.IsNullOrEmpty(record.Tag) || string.IsNullOrEmpty(tagStr) ? record.Tag + tagStr : record.Tag + ";" + tagStr;
         }
 
         private void OpenXcaliburSequenceView()
