@@ -225,8 +225,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
             // These are the largest mass and the largest intensity taken separately, over all
             // peaks, including those of zero intensity. They need not come from the same peak.
-            basePeakMass = input.PreferredMasses.Max();
-            basePeakIntensity = input.PreferredIntensities.Max();
+            basePeakMass = input.PreferredMasses.DefaultIfEmpty().Max();
+            basePeakIntensity = input.PreferredIntensities.DefaultIfEmpty().Max();
             var graphics = new PeaksPointArray();
             graphics.PointsArray(points);
 
@@ -315,7 +315,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 System.IO.Path.GetFileNameWithoutExtension(rawDataService.Filename),
                 input.ScanStatistics.ScanNumber,
                 input.ScanStatistics.StartTime,
-                input.CentroidScan.Intensities.Max());
+                input.CentroidScan.Intensities.DefaultIfEmpty().Max());
             header.Add(scanLine, 0.0, 0.0, PlotColor.Blue, true);
             string filterLine = string.Format("F: {0}", input.ScanType);
             header.Add(filterLine, 0.0, 1.0, PlotColor.Red, true);
@@ -635,9 +635,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     }
                     else
                     {
-                        // In fill mode, a different service name replaces any existing synonyms
-                        // instead of being appended to them.
-                        if (chemSpiderResultCollection[0].CommonName != row.Compound)
+                        // In fill mode, a different service name is stored as a synonym only
+                        // when the record has no synonyms yet.
+                        if (chemSpiderResultCollection[0].CommonName != row.Compound && string.IsNullOrEmpty(row.Synonyms))
                         {
                             row.Synonyms = chemSpiderResultCollection[0].CommonName;
                         }

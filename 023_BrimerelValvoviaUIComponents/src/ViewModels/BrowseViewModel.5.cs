@@ -930,7 +930,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 CuratedScan = SelectedScan.DeepClone();
 
                 highestIntensity = CuratedScan.PreferredBasePeakIntensity;
-                CuratedScan.PreferredIntensities.Max();
+                CuratedScan.PreferredIntensities.DefaultIfEmpty().Max();
 
                 CurrentCuratedHeader = CreatePlotHeader(CuratedScan);
                 CuratedGraphicsScan = CreateGraphicsScan(CuratedScan);
