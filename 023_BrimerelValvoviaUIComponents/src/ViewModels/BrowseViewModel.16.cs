@@ -36,8 +36,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             if (!string.IsNullOrEmpty(DataBaseFile))
             {
                 // Loads every compound by searching the whole primary key range, with the limit
-                // set to the database's highest compound number. Returns null if no file is set,
-                // the library is not an .hma database, or the search fails.
+                // set to the database's highest compound number. Returns an empty list if no file
+                // is set, the library is not an .hma database, or the search fails.
                 var librarySearch = new SpectralLibrary(DataBaseFile);
                 var dbKeyNameSearch = librarySearch.LibrarySearchObject as HmaDbLibrarySearch;
                 if (dbKeyNameSearch != null)
@@ -55,7 +55,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 }
             }
 
-            return hmaDatabaseRecords;
+            return hmaDatabaseRecords ?? new List<HmaDatabaseRecord>();
         }
 
         /// <summary>
@@ -391,8 +391,6 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         /// </summary>
         private void FillCompoundMetadata()
         {
-            // GetEntriesFromDataBase can return null, and its Count is read further down without a
-            // null check.
             List<HmaDatabaseRecord> hmaDatabaseRecordsAll = GetEntriesFromDataBase();
             GetDefaultSearchParameters();
             List<HmaDatabaseRecord> result = new List<HmaDatabaseRecord>();
