@@ -137,7 +137,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     if (updatedCompoundCollection.Count > 0)
                     {
                         // Marks the updated entry as consistent so the conflict list, which keeps
-                        // only entries without "consistent" in the tag, leaves it out.
+                        // only entries without a "Consistent" tag, leaves it out.
                         updatedCompoundCollection[0].Tag = "Consistent";
                         librarySearchDB.GetSpectralLibrary().UpdateCompoundEntry(DataBaseFile, updatedCompoundCollection);
                         // Keeps the updated entries so the conflict dialog works on them instead
@@ -177,9 +177,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             ResolveConflictsView resolveConflictsView = new ResolveConflictsView();
             foreach (var record in dbRecords)
             {
-                // Matching is case-insensitive and by substring, so any tag containing
-                // "consistent", including e.g. "Inconsistent", is skipped.
-                if (!record.Tag.ToLower().Contains("consistent"))
+                // Matching is case-insensitive and on whole ';'-separated tags, so "A;Consistent"
+                // is skipped but "Inconsistent" is not.
+                if (!record.Tag.Split(';').Any(t => t.Equals("Consistent", StringComparison.OrdinalIgnoreCase)))
                 {
                     fileredCompoundCollection.Add(new ResolveConflictInfo()
                     {
