@@ -538,11 +538,13 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         {
                             success += dbSearch.ErrorString;
                         }
-
-                        // The pending lists are cleared even when the update fails, so failed
-                        // edits are not retried on the next save.
-                        modifiedCompoundCollection.Clear();
-                        modifiedSpectrumCollection.Clear();
+                        else
+                        {
+                            // The pending lists are cleared only when the update succeeds, so
+                            // failed edits stay pending for the next save.
+                            modifiedCompoundCollection.Clear();
+                            modifiedSpectrumCollection.Clear();
+                        }
                     }
                     else
                     {
@@ -550,8 +552,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         {
                             success += dbSearch.ErrorString;
                         }
-
-                        modifiedCompoundCollection.Clear();
+                        else
+                        {
+                            modifiedCompoundCollection.Clear();
+                        }
                     }
 
                     if (!string.IsNullOrEmpty(success))
