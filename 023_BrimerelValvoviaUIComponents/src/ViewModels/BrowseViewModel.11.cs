@@ -292,8 +292,8 @@ using LabelPeak = BrimerelValvovia.CommonCore.Data.Business.LabelPeak;
             }
             else
             {
-                // Without more than one accuracy value, baseIntensity keeps the value from the
-                // previous spectrum.
+                // Without more than one accuracy value no threshold is computed; baseIntensity is
+                // 0, so no peak is removed as noise.
                 if (spectrumdata.blobAccuracy != null && spectrumdata.blobAccuracy.Length > 1)
                 {
                     this.dbSearch.IntensityThreshold = this.dbSearch.GetRenriNorIntensityThreshold(thresholdedScan, spectrumdata.blobAccuracy.ToArray());
@@ -304,6 +304,10 @@ using LabelPeak = BrimerelValvovia.CommonCore.Data.Business.LabelPeak;
                     // The base peak intensity of 20000 at 2.35 percent gives a baseIntensity of
                     // 470.
                     this.baseIntensity = thresholdedScan.CentroidScan.BasePeakIntensity * this.IntensityTresholdForLibrarySpectrums / 100;
+                }
+                else
+                {
+                    this.baseIntensity = 0;
                 }
             }
 

@@ -198,8 +198,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             else
                             {
                                 // When the spectrum has no accuracy blob of more than one element,
-                                // baseIntensity is not recomputed and keeps whatever value the
-                                // previous spectrum or scan left in the field.
+                                // no threshold can be computed for it and the spectrum is skipped.
                                 if ((hmaSpectrumData.blobAccuracy != null) && (hmaSpectrumData.blobAccuracy.Length > 1))
                                 {
                                     dbSearch.IntensityThreshold = dbSearch.GetRenriNorIntensityThreshold(scan,hmaSpectrumData.blobAccuracy.ToArray());
@@ -208,6 +207,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                     // the raw fraction, drives baseIntensity below.
                                     IntensityTresholdForLibrarySpectrums = double.Parse((100.0 * dbSearch.IntensityThreshold).ToString("0.##"));
                                     baseIntensity = scan.CentroidScan.BasePeakIntensity * IntensityTresholdForLibrarySpectrums / 100;
+                                }
+                                else
+                                {
+                                    continue;
                                 }
                             }
 
