@@ -948,7 +948,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     // over to the new library.
                     if (this.MultiFilterClassList.Count(x => x.SelectedFilter == true) > 0)
                     {
-                        this.multiFilterClassList = null;
+                        this.MultiFilterClassList = null;
                     }
                 }
 
