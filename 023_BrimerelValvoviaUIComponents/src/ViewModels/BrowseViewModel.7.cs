@@ -459,8 +459,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                 // The compound count goes down only when every spectrum of the
                                 // record was selected, meaning the whole record was removed and
                                 // not just some of its spectra.
-                                if (checkedRecords.LastOrDefault().SpectrumData != null &&
-                                    checkedRecords.LastOrDefault().SpectrumData.Where(x => x.IsSelected == true).Count() == checkedRecords.LastOrDefault().SpectrumData.Count)
+                                if (viewModel.CheckedRecords.FirstOrDefault().SpectrumData != null &&
+                                    viewModel.CheckedRecords.FirstOrDefault().SpectrumData.Where(x => x.IsSelected == true).Count() == viewModel.CheckedRecords.FirstOrDefault().SpectrumData.Count)
                                 {
                                     this.TotalCompound -= 1;
                                     // The page count is rounded up: 21 compounds at page size 10
