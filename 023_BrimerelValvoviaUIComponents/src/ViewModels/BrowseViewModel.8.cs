@@ -152,9 +152,11 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         {
             try
             {
-                // The result is not checked, so Save As goes on even when saving the inline edits
-                // fails. SaveData stops in that case.
-                this.SaveInlineEditedChanges();
+                // Save As stops when saving the inline edits fails, as SaveData does.
+                if (!this.SaveInlineEditedChanges())
+                {
+                    return;
+                }
                 System.Windows.Forms.SaveFileDialog saveDialog = new System.Windows.Forms.SaveFileDialog { CreatePrompt = false, OverwritePrompt = true, CheckFileExists = false, CheckPathExists = false };
                 saveDialog.Filter = "Database file (*.db)|*.db";
                 if (saveDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -190,11 +192,11 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
                         foreach (var item in this.CheckedRecords)
                         {
+                            spectrumDataCollection = item.SpectrumData;
                             if (item.SpectrumData != null && item.SpectrumData.Count > 0)
                             {
                                 // The collection is rebuilt only for records that have spectra. A
-                                // record with none keeps the collection left by the previous
-                                // record in the loop, or null on the first pass.
+                                // record with none keeps its own collection.
                                 spectrumDataCollection = new ObservableCollection<HmaSpectrumData>();
                                 foreach (var specdata in item.SpectrumData.Where(specdata => specdata.IsSelected == true))
                                 {
@@ -494,6 +496,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                 if (parentCompound != null)
                                 {
                                     parentCompound.IsSelected = true;
+                                    this.checkedRecords = this.checkedRecords ?? new List<HmaDatabaseRecord>();
                                     //Checkedrecord here will be same parent if the parent is checked already previously
                                     if (this.checkedRecords.Count > 0)
                                     {
