@@ -784,10 +784,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
             GraphicsScan spectrumReading = new GraphicsScan(MassSpecServerDevice.MassSpecDevice.MS);
             // BasePeakMass receives basePeakInten, which by now equals the basePeakMass argument,
-            // and BasePeakIntensity receives the highest m/z found in the loop rather than an
-            // intensity.
+            // and BasePeakIntensity receives the largest intensity in the peak list.
             spectrumReading.BasePeakMass = basePeakInten;
-            spectrumReading.BasePeakIntensity = maxPeakMass;
+            spectrumReading.BasePeakIntensity = arrayIntensities.Length > 0 ? arrayIntensities.Max() : 0;
             spectrumReading.IsCentroid = isCentroid;
 
             spectrumReading.ScanNumber = scanNumber;
