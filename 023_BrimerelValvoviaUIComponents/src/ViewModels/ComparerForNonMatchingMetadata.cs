@@ -91,7 +91,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
             // Fourteen is the count of compared fields. When class is not a criterion, a record
             // matching all other thirteen fields but sharing no class still counts as equal.
-            if (result == 14 || (!Criteria.CompoundClass && result == 13 && !IsCompoundClassMatched))
+            if (result == 14 || (Criteria != null && !Criteria.CompoundClass && result == 13 && !IsCompoundClassMatched))
             {
                 return true;
             }
