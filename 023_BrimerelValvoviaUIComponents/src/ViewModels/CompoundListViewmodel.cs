@@ -572,8 +572,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 this.IsWaitCursor = false;
             }
             // Status changes are excluded so that status updates made during processing do not
-            // re-queue the compound.
-            if (e.PropertyName != "Status" && SelectedCompound != null && !ModifiedCompounds.Contains(SelectedCompound))
+            // re-queue the compound. Changes raised from the background processing thread are
+            // not queued either.
+            if (e.PropertyName != "Status" && SelectedCompound != null && !ModifiedCompounds.Contains(SelectedCompound)
+                && (Application.Current == null || Application.Current.Dispatcher.CheckAccess()))
             {
                 SelectedCompound.Status = string.Empty;
                 ModifiedCompounds.Add(SelectedCompound);
@@ -858,6 +860,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             curationType += this.IsThresholdChecked ? Resources.ThresholdedType : string.Empty;
 
                             this.CreateRecordForScan(averagedScan, false, compoundInformation, curationType, rawData);
+                            rawData.CloseFile();
                             return;
                         }
 
@@ -913,6 +916,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         this.CreateRecordForScan(scan, false, compoundInformation, curationType, rawData);
 
                     }
+                    rawData.CloseFile();
                 }
             }
 
@@ -1091,12 +1095,14 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
             rawDataService.OpenFile(compoundInformation.RawFile);
 
-            // The raw data service is passed open to the chosen search and is closed only on the
-            // fall-through path.
+            // The raw data service is passed open to the chosen search and is closed once the
+            // search returns.
             if (isBestSpectraSelected)
             {
                 Scan findMs2SpectraForCompound;
-                if (FindBestSpectrum(compoundInformation, rawDataService, out findMs2SpectraForCompound))
+                bool isBestSpectrumFound = FindBestSpectrum(compoundInformation, rawDataService, out findMs2SpectraForCompound);
+                rawDataService.CloseFile();
+                if (isBestSpectrumFound)
                 {
                     return new List<Scan>() { findMs2SpectraForCompound };
                 }
@@ -1107,11 +1113,15 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
             else if (isSpectrumForCollisionEnergySelected && isIntenseSpectraSelected)
             {
-               return GetBestScanForDifferentCollisions(compoundInformation, rawDataService);
+               List<Scan> bestScans = GetBestScanForDifferentCollisions(compoundInformation, rawDataService);
+               rawDataService.CloseFile();
+               return bestScans;
             }
             else if (isSpectrumForCollisionEnergySelected && isAverageSpectraSelected)
             {
-                return GetAverageScanForDifferentCollisions(compoundInformation,rawDataService);
+                List<Scan> averageScans = GetAverageScanForDifferentCollisions(compoundInformation,rawDataService);
+                rawDataService.CloseFile();
+                return averageScans;
             }
             rawDataService.CloseFile();
             return null;
@@ -1666,6 +1676,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             rawDataservice.OpenFile(CompoundCollection[index].RawFile);
                             var fromRT = rawDataservice.StartTime.ToString("0.##");
                             var toRT = rawDataservice.EndTime.ToString("0.##");
+                            rawDataservice.CloseFile();
                             // The RT range defaults to the file's whole run, formatted as
                             // "start-end" to two decimals to match the format ValidateRTRange
                             // parses.
@@ -1744,6 +1755,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
                 IsGridRefreshed = false;
                 this.SelectedCompound = new CompoundInfo();
+                this.SelectedCompound.PropertyChanged += RecordPropertyChanged;
                 this.CompoundCollection.Add(this.SelectedCompound);
                 this.ModifiedCompounds.Add(this.selectedCompound);
                 IsGridRefreshed = true;
@@ -1837,6 +1849,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     });
 
                     this.ModifiedCompounds.Add(this.CompoundCollection[this.CompoundCollection.Count - 1]);
+                    this.CompoundCollection[this.CompoundCollection.Count - 1].PropertyChanged += RecordPropertyChanged;
 
                     CompoundCollection[CompoundCollection.Count - 1].Status = string.Empty;
                     
@@ -1873,7 +1886,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 {
                     this.SavetoXml();
                 }
-                this.IsListDirty = false;
+                if (!isNewCompoundList && this.isNewXcalList != true)
+                {
+                    this.IsListDirty = false;
+                }
             }
             catch (Exception ex)
             {
@@ -2002,23 +2018,31 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         /// </summary>
         private void SaveAsCompounds()
         {
-            var dlg = new System.Windows.Forms.SaveFileDialog();
-            dlg.Filter = "XML Files|*.xml";
-            dlg.CreatePrompt = false;
-            dlg.OverwritePrompt = true;
-            dlg.CheckFileExists = false;
-            dlg.CheckPathExists = false;
-            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            try
             {
-                SaveCompoundList(dlg.FileName);
-                this.IsValueChanged = false;
-                LoadCompoundList(dlg.FileName);
+                var dlg = new System.Windows.Forms.SaveFileDialog();
+                dlg.Filter = "XML Files|*.xml";
+                dlg.CreatePrompt = false;
+                dlg.OverwritePrompt = true;
+                dlg.CheckFileExists = false;
+                dlg.CheckPathExists = false;
+                if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    SaveCompoundList(dlg.FileName);
+                    this.IsValueChanged = false;
+                    this.ModifiedCompounds.Clear();
+                    LoadCompoundList(dlg.FileName);
+                }
+            }
+            catch (Exception ex)
+            {
+                DisplayErrorMsgInCommunicator(ex.Message, CommunicatorMessageType.Error);
             }
         }
 
         /// <summary>
-        /// Asks whether to save. It returns false only when the user agrees but validation fails,
-        /// and answering "No" returns true.
+        /// Asks whether to save. It returns false when the user agrees but validation fails or no
+        /// file is chosen, and answering "No" returns true.
         /// </summary>
         public bool CheckToSaveChanges()
         {
@@ -2029,8 +2053,11 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 if (this.ValidateCompoundEntries())
                 {
                     this.SaveCompounds();
-                    saveDataBase = true;
-                    this.IsValueChanged = false;
+                    saveDataBase = !isNewCompoundList && this.isNewXcalList != true;
+                    if (saveDataBase)
+                    {
+                        this.IsValueChanged = false;
+                    }
                 }
                 else
                 {
