@@ -166,8 +166,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             {
                 SetProperty(ref selectedCompoundList1, value);
 
-                // NONE never writes to CompoundListToUse, so clearing a slot in the UI alone does
-                // not remove its key from the saved array.
+                // NONE zeroes this slot in CompoundListToUse, so clearing a slot in the UI also
+                // removes its key from the saved array.
                 if (SelectedCompoundList1.Key != Enumerations.CompoundList.NONE)
                 {
                     // A key already stored in any slot, including this one, goes through
@@ -180,6 +180,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     {
                         defaultFieldsMapParams.CompoundListToUse[0] = (int)SelectedCompoundList1.Key;
                     }
+                }
+                else if (defaultFieldsMapParams.CompoundListToUse != null)
+                {
+                    defaultFieldsMapParams.CompoundListToUse[0] = 0;
                 }
             }
         }
@@ -205,6 +209,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         defaultFieldsMapParams.CompoundListToUse[1] = (int)SelectedCompoundList2.Key;
                     }
                 }
+                else if (defaultFieldsMapParams.CompoundListToUse != null)
+                {
+                    defaultFieldsMapParams.CompoundListToUse[1] = 0;
+                }
             }
         }
 
@@ -228,6 +236,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     {
                         defaultFieldsMapParams.CompoundListToUse[2] = (int)SelectedCompoundList3.Key;
                     }
+                }
+                else if (defaultFieldsMapParams.CompoundListToUse != null)
+                {
+                    defaultFieldsMapParams.CompoundListToUse[2] = 0;
                 }
             }
         }
@@ -253,6 +265,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             defaultFieldsMapParams.CompoundListToUse[3] = (int)selectedCompoundList4.Key;
                         }
                     }
+                    else if (defaultFieldsMapParams.CompoundListToUse != null)
+                    {
+                        defaultFieldsMapParams.CompoundListToUse[3] = 0;
+                    }
                 }
             }
         }
@@ -277,6 +293,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     {
                         defaultFieldsMapParams.CompoundListToUse[4] = (int)SelectedCompoundList5.Key;
                     }
+                }
+                else if (defaultFieldsMapParams.CompoundListToUse != null)
+                {
+                    defaultFieldsMapParams.CompoundListToUse[4] = 0;
                 }
             }
         }
@@ -315,8 +335,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         SelectedCompoundList5 = new KeyValuePair<CompoundList, string>(Enumerations.CompoundList.NONE, string.Empty);
                         break;
                 }
-                // Setting a slot to NONE leaves its array entry untouched, so the old entry is
-                // zeroed here by hand.
+                // Setting a slot to NONE also zeroes its array entry; the old entry is zeroed
+                // here by hand as well.
                 defaultFieldsMapParams.CompoundListToUse[i] = 0;
             }
         }
