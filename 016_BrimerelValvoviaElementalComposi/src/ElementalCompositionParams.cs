@@ -189,7 +189,16 @@ namespace BrimerelValvovia.ElementalComposition
                 XmlSerializer mySerializer = new XmlSerializer(typeof(ElementalCompositionParams));
                // Values are copied onto this instance instead of replacing it, so existing
                // references see the loaded settings; ScanNumber is not restored from the file.
-               var parameters = (IElementalCompositionParams)mySerializer.Deserialize(streamObj);
+               // A malformed file leaves the current settings unchanged, as a missing one does.
+               IElementalCompositionParams parameters;
+               try
+               {
+                   parameters = (IElementalCompositionParams)mySerializer.Deserialize(streamObj);
+               }
+               catch (InvalidOperationException)
+               {
+                   return;
+               }
 
                 this.RDBMax = parameters.RDBMax;
                 this.RDBMin = parameters.RDBMin;

@@ -474,8 +474,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         #region Recalibration Parameters
 
         /// <summary>
-        /// This falls back to defaults when the file is absent. A missing or unreadable file does
-        /// not stop construction, but a malformed file makes Deserialize throw.
+        /// This falls back to defaults when the file is absent or malformed. An error opening the
+        /// file (locked, no access) still escapes the constructor.
         /// </summary>
         public void LoadElementalComposition()
         {
@@ -485,15 +485,22 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             if (!string.IsNullOrEmpty(savedElementalCompParamsFilePath) && File.Exists(savedElementalCompParamsFilePath))
             {
                 var xmlFile = new FileInfo(savedElementalCompParamsFilePath);
-                using (var fs = xmlFile.Open(FileMode.Open, FileAccess.Read))
+                try
                 {
-                    // The serializer must target the concrete type, because XmlSerializer cannot
-                    // deserialize to an interface.
-                    var serializer = new XmlSerializer(typeof(ElementalCompositionParams));
-                    // If the result is not an IElementalCompositionParams, this gives null, which
-                    // the SearchOptions setter then ignores.
-                    var elementalCompositionParams = serializer.Deserialize(fs) as IElementalCompositionParams;
-                    SearchOptions = elementalCompositionParams;
+                    using (var fs = xmlFile.Open(FileMode.Open, FileAccess.Read))
+                    {
+                        // The serializer must target the concrete type, because XmlSerializer cannot
+                        // deserialize to an interface.
+                        var serializer = new XmlSerializer(typeof(ElementalCompositionParams));
+                        // If the result is not an IElementalCompositionParams, this gives null, which
+                        // the SearchOptions setter then ignores.
+                        var elementalCompositionParams = serializer.Deserialize(fs) as IElementalCompositionParams;
+                        SearchOptions = elementalCompositionParams;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    SearchOptions = elementalCompDataManager.CreateDefaultElementalCompositionParams();
                 }
             }
             else
@@ -545,6 +552,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 WeightIntensityErrorByAbundance = SearchOptions.WeightIntensityErrorByAbundance;
                 WeightMassErrorByAbundance = SearchOptions.WeightMassErrorByAbundance;
                 UseRepresentativeElements = SearchOptions.UseRepresentativeElements;
+                double storedMassTolerance = SearchOptions.MassTolerance;
                 // Any stored unit other than mmu or ppm falls through to user-defined absolute
                 // mass.
                 if (((DataBrowserToleranceMode)SearchOptions.MassToleranceUnit) == DataBrowserToleranceMode.sbtmmmu)
@@ -565,11 +573,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     MassToleranceMinValue = 0;
                     MassToleranceMaxValue = 1000;
                 }
-                // This is read after the unit has been set on purpose. If the unit is mmu and the
-                // MassTolerance already held here is above 10, the unit setter first writes 10
-                // into both, so this line then reads 10. For example, a view sitting at 500 ppm
-                // that is restored to mmu defaults ends up at 10.
-                MassTolerance = SearchOptions.MassTolerance;
+                // The stored value is read before the unit is set, because the unit setter may
+                // clamp the tolerance held here and write that into SearchOptions.
+                MassTolerance = storedMassTolerance;
                 MassToleranceToolTip = "Please enter a value between " + MassToleranceMinValue + " and " +
                                        MassToleranceMaxValue;
 
