@@ -407,11 +407,6 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     SelectedPrecursorToleranceUnit = _defaultFieldsMapParams.Precursor_Tolerance_Unit;
                     PrecursorTolerance = _defaultFieldsMapParams.Precursor_Tolerance;
                     RetentionTimeTolerance = _defaultFieldsMapParams.Retention_Time_Tolerance;
-
-                    if (!IsPolarity_Checked)
-                    {
-                        return false;
-                    }
                 }
             }
             else
