@@ -294,9 +294,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 this.SaveConfirm(false);
 
                 string allErrorMessages = string.Empty;
-                // The handler is attached before the loop raises progress and detached after the
-                // files are done; if an exception escapes, the catch skips the detach and the
-                // handler stays attached.
+                // The handler is attached before the loop raises progress; the finally block
+                // detaches it on every path, including a cancelled dialog or an exception.
                 this.ProcessOnReading += this.ProgressOnImport;
                 // The indicator starts hidden so the first progress event creates the window.
                 this._indicator = new ProgressIndicator()
@@ -360,10 +359,6 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         this._indicator.Visibility = Visibility.Hidden;
                     }
 
-                    // Without this detach, every later import would attach the handler once more
-                    // and each event would run it more than once.
-                    this.ProcessOnReading -= this.ProgressOnImport;
-
                     if (!string.IsNullOrEmpty(allErrorMessages))
                     {
                         MessageBox.Show(allErrorMessages, "mzVault");
@@ -380,7 +375,19 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
             catch (Exception exception)
             {
+                if (this.progressIndicatorWindow != null)
+                {
+                    this.progressIndicatorWindow.Close();
+                    this._indicator.Visibility = Visibility.Hidden;
+                }
+
                 DisplayErrorMsgInCommunicator(exception.Message);
+            }
+            finally
+            {
+                // Without this detach, every later import would attach the handler once more
+                // and each event would run it more than once.
+                this.ProcessOnReading -= this.ProgressOnImport;
             }
         }        
         private bool CanImportDataExecute()

@@ -580,7 +580,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 }
 
                 // If an exception is thrown during the loop, these lines are skipped and the
-                // progress window stays open, with the handler still attached.
+                // catch block closes the progress window and detaches the handler instead.
                 if (this._progressIndicatorWindow != null)
                 {
                     _progressIndicatorWindow.Close();
@@ -608,6 +608,14 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
             catch (Exception exception)
             {
+                if (this._progressIndicatorWindow != null)
+                {
+                    _progressIndicatorWindow.Close();
+                    this._progressIndicatorWindow = null;
+                    this._indicator.Visibility = Visibility.Collapsed;
+                }
+
+                ProcessOnReading -= this.ProgressOnImport;
                 this.ImportedLibrary = string.Empty;
                 this.IsWaitCursor = false;
                 this.ShowMesage(exception.ToString(), MessageBoxImage.Error);
