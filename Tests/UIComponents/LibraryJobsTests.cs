@@ -276,6 +276,17 @@ namespace LibraryManager.Tests.UIComponents
             criteria.Formula = false;
             criteria.Count = 1;
             Assert.AreEqual(3, records.Distinct(new RemoveDuplicateRecordsComparer(criteria)).Count());
+
+            // Records without a class are no duplicates when the class is the only criterion.
+            DuplicateCompounds byClass = new DuplicateCompounds { CompoundClass = true, Count = 1 };
+            List<HmaDatabaseRecord> unclassified = new List<HmaDatabaseRecord>
+            {
+                new HmaDatabaseRecord { Compound = "Caffeine" },
+                new HmaDatabaseRecord { Compound = "Glucose" },
+                new HmaDatabaseRecord { Compound = "Theobromine", CompoundClass = "Alkaloid" },
+                new HmaDatabaseRecord { Compound = "Theophylline", CompoundClass = "Purine;Alkaloid" },
+            };
+            Assert.AreEqual(3, unclassified.Distinct(new RemoveDuplicateRecordsComparer(byClass)).Count());
         }
 
         [TestMethod]

@@ -162,7 +162,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                             // "A;B" and "B;C" overlap.
                                             foreach (var compoundClass in record.CompoundClass.Split(';'))
                                             {
-                                                if (entry.CompoundClass.Split(';').Contains(compoundClass))
+                                                if ((duplicateCompoundsparams.Count != 1 || compoundClass.Length > 0) && entry.CompoundClass.Split(';').Contains(compoundClass))
                                                 {
                                                     IsCompoundClassPresent = true;
                                                     break;

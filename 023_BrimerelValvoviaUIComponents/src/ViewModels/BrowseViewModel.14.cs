@@ -124,7 +124,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                             // one ';'-separated class.
                                             foreach (string str in hmaDatabaseRecord.CompoundClass.Split(';'))
                                             {
-                                                if (entry.CompoundClass.Split(';').Contains(str))
+                                                if ((duplicateCompoundsparams.Count != 1 || str.Length > 0) && entry.CompoundClass.Split(';').Contains(str))
                                                 {
                                                     isCompoundClassMatched = true;
                                                     break;

@@ -58,7 +58,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 var clses = x.CompoundClass.Split(';');
                 foreach(var cls in clses)
                 {
-                    if(y.CompoundClass.Split(';').Contains(cls))
+                    if((count != 1 || cls.Length > 0) && y.CompoundClass.Split(';').Contains(cls))
                     {
                         result++;
                         break;
