@@ -137,7 +137,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                             {
                                 // The library name without its extension is stored on each hit. It
                                 // is used later as the statisticsDictionary key and to find the
-                                // full path again with Contains.
+                                // full path again by comparing file names.
                                 hierarchicaldata[i].LibraryFile = Path.GetFileNameWithoutExtension(singleLibrary);
                                 clusteredResults.Add(hierarchicaldata[i]);
                                 singleLibrarySearchResults.Add(hierarchicaldata[i]);
@@ -287,9 +287,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     highestRecord = SearchResults.OrderByDescending(x => x.OptDpScore).FirstOrDefault();
                 }
 
-                // Finds the full library path again from the stored file name by substring match.
-                // The first path that contains the name wins.
-                string libraryForHighestMatched = searchingLibraries.FirstOrDefault(x => x.Contains(highestRecord.LibraryFile));
+                // Finds the full library path again from the stored file name. The first path
+                // whose file name without extension equals it wins.
+                string libraryForHighestMatched = searchingLibraries.FirstOrDefault(x => Path.GetFileNameWithoutExtension(x) == highestRecord.LibraryFile);
 
                 // A fresh searchDb is opened on the best hit's library, because the loop left it
                 // on the last library searched.

@@ -607,10 +607,9 @@ using System.Globalization;
                         }
                         if (this.searchingLibraries.Count > 0)
                         {
-                            // The library is found by a substring match on the file name, so with
-                            // several combined libraries the first path containing the name is
-                            // used.
-                            string libraryFileName = this.searchingLibraries.FirstOrDefault(x => x.Contains(searchResult.LibraryFile));
+                            // The library is found by its file name without extension; the first
+                            // path with that name is used.
+                            string libraryFileName = this.searchingLibraries.FirstOrDefault(x => Path.GetFileNameWithoutExtension(x) == searchResult.LibraryFile);
                             //This condition is added for  User selects folder containing combined libraries N, N+1 ...etc.
                             searchDb = new Classes.LibrarySearchDB(libraryFileName);
                             //if the db is not read only then call method to  add missing columns
@@ -678,7 +677,7 @@ using System.Globalization;
                         HmaSpectrumData searchSpectrum;
                         if (parentRecord != null)
                         {
-                            var libraryFileName = this.searchingLibraries.FirstOrDefault(x => x.Contains(parentRecord.LibraryFile));
+                            var libraryFileName = this.searchingLibraries.FirstOrDefault(x => Path.GetFileNameWithoutExtension(x) == parentRecord.LibraryFile);
                             //This condition is added for  User selects folder containing combined libraries N, N+1 ...etc.
                             searchDb = new Classes.LibrarySearchDB(libraryFileName);
                             if (!string.IsNullOrEmpty(libraryFileName) && !this.searchDb.ReadOnly)
