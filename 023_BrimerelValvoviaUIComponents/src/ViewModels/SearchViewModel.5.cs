@@ -304,7 +304,7 @@ using System.Globalization;
                                 if (!string.IsNullOrEmpty(filterValues1))
                                     compoundClassSearchType = compoundClassSearchType + " OR  c.CompoundClass LIKE '%" + EscapeSqlText(filterValues1) + "%'";
                                 else
-                                    compoundClassSearchType = " c.CompoundClass LIKE ''";
+                                    compoundClassSearchType = compoundClassSearchType + " OR  c.CompoundClass LIKE ''";
                             }
                         }
                         else if (string.Equals(compoundClassNameSearchType, "Fragmentation Mode", StringComparison.OrdinalIgnoreCase))
