@@ -146,9 +146,9 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
             set
             {
-                // Assigned directly without change notification, so the view is not told when this
-                // flag is set from code.
-                isBestSpectraSelected = value;
+                // Assigned with change notification, so the view is told when this flag is set
+                // from code.
+                SetProperty(ref isBestSpectraSelected, value);
 
                 // Choosing best spectra forces intense on and average off; clearing it leaves the
                 // other two flags unchanged.
@@ -171,8 +171,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
             set
             {
-                // Plain assignment with no change notification, like the other selection flags
-                // below.
+                // Plain assignment with no change notification.
                 isSpectrumForCollisionEnergySelected = value;
             }
         }
@@ -188,7 +187,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
             set
             {
-                isIntenseSpectraSelected = value;
+                SetProperty(ref isIntenseSpectraSelected, value);
             }
         }
 
@@ -203,7 +202,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
             set
             {
-                isAverageSpectraSelected = value;
+                SetProperty(ref isAverageSpectraSelected, value);
             }
         }
 
