@@ -171,9 +171,14 @@ namespace BrimerelValvovia.UIComponents.Views
             var browseView = d as BrowseView;
             if (browseView != null)
             {
-                // Value is read without a check, so clearing this property to null throws; the
-                // number is used as an index into the grid's top-level records.
+                // A null value selects nothing; otherwise the number is used as an index into the
+                // grid's top-level records.
                 var selectedRecordId = e.NewValue as int?;
+                if (!selectedRecordId.HasValue)
+                {
+                    return;
+                }
+
                 Record recordToSelect = browseView.RecordsGrid.Records[selectedRecordId.Value];
 
                 // When the selected record has children, the grid scrolls to its last viewable
