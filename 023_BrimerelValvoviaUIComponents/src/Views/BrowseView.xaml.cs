@@ -194,15 +194,14 @@ namespace BrimerelValvovia.UIComponents.Views
                                                          DependencyPropertyChangedEventArgs e)
         {
             var newValue = e.NewValue as bool?;
-            // Only true shows the wait cursor; false and null both set the arrow cursor on the
-            // override.
+            // Only true shows the wait cursor; false and null both clear the override.
             if (newValue != null && newValue == true)
             {
                 Mouse.OverrideCursor = Cursors.Wait;
             }
             else
             {
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
             }
         }
 

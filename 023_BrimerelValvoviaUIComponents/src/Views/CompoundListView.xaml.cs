@@ -121,7 +121,7 @@ namespace BrimerelValvovia.UIComponents.Views
                 else
                 {
                     
-                    Mouse.OverrideCursor = Cursors.Arrow;
+                    Mouse.OverrideCursor = null;
                   
                 }
             

@@ -42,14 +42,14 @@ namespace BrimerelValvovia.UIComponents.Views
 
             bool? _currentCursor = e.NewValue as bool?;
 
-            // False and null both restore the arrow cursor rather than clearing the override.
+            // False and null both clear the override.
             if (_currentCursor == true)
             {
                 Mouse.OverrideCursor = Cursors.Wait;
             }
             else
             {
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
             }
         }
 

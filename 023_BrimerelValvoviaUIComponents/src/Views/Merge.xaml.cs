@@ -10,7 +10,7 @@ namespace BrimerelValvovia.UIComponents.Views
 
         /// <summary>
         /// Attached-style property: true shows the wait cursor, anything else, including null,
-        /// restores the arrow.
+        /// clears the override.
         /// </summary>
         public static readonly DependencyProperty CurrentCursorProperty = DependencyProperty.Register(
            "CurrentCursor",
@@ -37,7 +37,7 @@ namespace BrimerelValvovia.UIComponents.Views
             if (value == true)
                 Mouse.OverrideCursor = Cursors.Wait;
             else
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
         }
 
         public Merge()

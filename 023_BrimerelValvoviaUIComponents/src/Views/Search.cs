@@ -83,12 +83,11 @@ namespace BrimerelValvovia.UIComponents.Views
         private static void CurrentCursorPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             
-            // Null and false both restore the arrow rather than clearing the override, so the
-            // arrow stays forced for the whole application until the next change.
+            // Null and false both clear the override, so controls show their own cursors again.
             if (e.NewValue is bool value && value)
                 Mouse.OverrideCursor = Cursors.Wait;
             else
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
         }
 
     }
