@@ -44,7 +44,7 @@ namespace BrimerelValvovia.UXLibrary.Interactivity
 		}
 		private bool InvokeCommandCanExecute(CanExecuteRoutedEventArgs args)
 		{
-			if (Command == null) return false;
+			if (Command == null) return true;
 			// A set CommandParameter takes precedence over the parameter carried by the routed
 			// command.
 			object               param  = (CommandParameter ?? args.Parameter);
@@ -64,7 +64,7 @@ namespace BrimerelValvovia.UXLibrary.Interactivity
 		private void HandleCanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
 			// Both the CanExecute flag and the inner Command must allow execution. With no
-			// Command, the routed command always reports disabled, so its actions never fire.
+			// Command, only the CanExecute flag decides.
 			e.CanExecute = CanExecute && InvokeCommandCanExecute(e);
 		}
 		private void HandleExecuted(object sender, ExecutedRoutedEventArgs e)
