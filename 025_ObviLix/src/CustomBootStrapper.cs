@@ -427,7 +427,7 @@ namespace ObviLix
                     // A value that is a single bracketed upper-case name, such as "[INSTALLDIR]",
                     // is treated as a reference. The package variable then takes the current value
                     // of that Burn variable.
-                    if (Regex.IsMatch(configurableMsiProperty.Value, @"\[[A-Z][A-Z\d\._]+\]")) //Indicates that the value of the MSI Property is set to another variable (i.g. [MYVARIABLE])
+                    if (Regex.IsMatch(configurableMsiProperty.Value, @"^\[[A-Z][A-Z\d\._]+\]$")) //Indicates that the value of the MSI Property is set to another variable (i.g. [MYVARIABLE])
                     {
                         //We need to assign the same value to the burn variable from the source package
                         var referencedBurnVariableName = configurableMsiProperty.Value.Replace("[", "").Replace("]", ""); 
