@@ -57,20 +57,17 @@ namespace RenriNor.Helper
 		/// </summary>
 		public static void Rotate90(double aX, double aY, double bX, double bY, out double cX, out double cY)
 		{
-			double num = bX;
-			double num2 = bY;
-			double num3 = aX - num;
-			double num4 = aY - num2;
-			cX = num - num4;
-			cY = num2 + num3;
+			double dx = aX - bX;
+			double dy = aY - bY;
+			cX = bX - dy;
+			cY = bY + dx;
 		}
 
         public static double Distance(double aX, double aY, double bX, double bY)
         {
-            double num3 = aX - bX;
-            double num4 = aY - bY;
-            double num6 = (num3 * num3) + (num4 * num4);
-            return Math.Sqrt(num6);
+            double dx = aX - bX;
+            double dy = aY - bY;
+            return Math.Sqrt((dx * dx) + (dy * dy));
         }
 
 		/// <summary>
@@ -84,24 +81,23 @@ namespace RenriNor.Helper
 			{
 				if (y1 == y2)
 				{
-					result = CompGeom.Distance(x0, y0, x1, y1);
-					return result;
+					return CompGeom.Distance(x0, y0, x1, y1);
 				}
 			}
-			double num;
-			double num2;
+			double rotatedX;
+			double rotatedY;
 			// The line through x1 and its rotated point is perpendicular to the segment at x1. A
 			// point on the far side of it lies beyond that end, so the end point is nearest.
-			CompGeom.Rotate90(x2, y2, x1, y1, out num, out num2);
+			CompGeom.Rotate90(x2, y2, x1, y1, out rotatedX, out rotatedY);
 
-			if (CompGeom.Orientation(x1, y1, num, num2, x0, y0) > 0.0)
+			if (CompGeom.Orientation(x1, y1, rotatedX, rotatedY, x0, y0) > 0.0)
 			{
 				result = CompGeom.Distance(x1, y1, x0, y0);
 			}
 			else
 			{
-				CompGeom.Rotate90(x1, y1, x2, y2, out num, out num2);
-			    if (CompGeom.Orientation(x2, y2, num, num2, x0, y0) > 0.0)
+				CompGeom.Rotate90(x1, y1, x2, y2, out rotatedX, out rotatedY);
+			    if (CompGeom.Orientation(x2, y2, rotatedX, rotatedY, x0, y0) > 0.0)
 			    {
 			        result = CompGeom.Distance(x2, y2, x0, y0);
 			    }
@@ -110,13 +106,13 @@ namespace RenriNor.Helper
 			        // Cross product divided by the segment length gives the perpendicular distance
 			        // to the line. The zero check only guards the division; equal ends already
 			        // returned above.
-			        double num3 = (x2 - x1) * (y1 - y0) - ((y2 - y1) * (x1 - x0));
-			        double num4 = CompGeom.Distance(x1, y1, x2, y2);
-			        if (num4 != 0.0)
+			        double cross = (x2 - x1) * (y1 - y0) - ((y2 - y1) * (x1 - x0));
+			        double segmentLength = CompGeom.Distance(x1, y1, x2, y2);
+			        if (segmentLength != 0.0)
 			        {
-			            num3 /= num4;
+			            cross /= segmentLength;
 			        }
-			        result = Math.Abs(num3);
+			        result = Math.Abs(cross);
 			    }
 			}
 			return result;
@@ -133,36 +129,36 @@ namespace RenriNor.Helper
             // angle test below relies on.
             if (CompGeom.Orientation(x1, y1, x2, y2, x3, y3) < 0.0)
             {
-                double num = x3;
+                double swap = x3;
                 x3 = x1;
-                x1 = num;
-                num = y3;
+                x1 = swap;
+                swap = y3;
                 y3 = y1;
-                y1 = num;
+                y1 = swap;
             }
             double result;
-            if (CompGeom.ArcFromPoints(x1, y1, x2, y2, x3, y3, out var num2, out var num3, out var num4, out var num5, out var num6))
+            if (CompGeom.ArcFromPoints(x1, y1, x2, y2, x3, y3, out var centerX, out var centerY, out var radius, out var startAngle, out var endAngle))
             {
-                double num7 = num2 - x0;
-                double num8 = num3 - y0;
-                double num9 = Math.Abs(Math.Sqrt(num7 * num7 + num8 * num8) - num4);
-                double num10 = CompGeom.Angle(num2, num3, num2 + 1.0, num3, x0, y0);
+                double dx = centerX - x0;
+                double dy = centerY - y0;
+                double distanceToCircle = Math.Abs(Math.Sqrt(dx * dx + dy * dy) - radius);
+                double pointAngle = CompGeom.Angle(centerX, centerY, centerX + 1.0, centerY, x0, y0);
                 // Shifts both angles so the arc starts at 0, then wraps them into [0, 2π). The
                 // point lies within the sweep exactly when its angle is not past the end angle.
-                num6 -= num5;
-                num10 -= num5;
-                num5 = 0.0;
-                while (num6 < 0.0)
+                endAngle -= startAngle;
+                pointAngle -= startAngle;
+                startAngle = 0.0;
+                while (endAngle < 0.0)
                 {
-                    num6 += Math.PI * 2;
+                    endAngle += Math.PI * 2;
                 }
-                while (num10 < 0.0)
+                while (pointAngle < 0.0)
                 {
-                    num10 += Math.PI * 2;
+                    pointAngle += Math.PI * 2;
                 }
-                if (num10 <= num6)
+                if (pointAngle <= endAngle)
                 {
-                    result = num9;
+                    result = distanceToCircle;
                 }
                 else
                 {
@@ -179,8 +175,8 @@ namespace RenriNor.Helper
 
 		/// <summary>
 		/// Measures along the ray from the centre through the point, not along the true normal, so
-		/// it is exact only on the axes and for circles. Example: a=2, b=1, point (3,0): num3=3,
-		/// the hit is at (2,0), and the result is 1.
+		/// it is exact only on the axes and for circles. Example: a=2, b=1, point (3,0):
+		/// scaledLength=3, the hit is at (2,0), and the result is 1.
 		/// </summary>
 		public static double DistanceToEllipse(double x0, double y0, double xc, double yc, double a, double b)
 		{
@@ -191,19 +187,19 @@ namespace RenriNor.Helper
 			}
 			else
 			{
-				double num = x0 - xc;
-				double num2 = y0 - yc;
-				double num3 = Math.Sqrt(b * num * b * num + a * num2 * a * num2);
+				double dx = x0 - xc;
+				double dy = y0 - yc;
+				double scaledLength = Math.Sqrt(b * dx * b * dx + a * dy * a * dy);
 				// The point is at the centre, where the ray has no direction.
-				if (num3 == 0.0)
+				if (scaledLength == 0.0)
 				{
 					result = Math.Min(a, b);
 				}
 				else
 				{
-					double num4 = a * b * num / Math.Sqrt(b * num * b * num + a * num2 * a * num2);
-					double num5 = a * b * num2 / Math.Sqrt(b * num * b * num + a * num2 * a * num2);
-					result = Math.Sqrt((num - num4) * (num - num4) + (num2 - num5) * (num2 - num5));
+					double hitX = a * b * dx / Math.Sqrt(b * dx * b * dx + a * dy * a * dy);
+					double hitY = a * b * dy / Math.Sqrt(b * dx * b * dx + a * dy * a * dy);
+					result = Math.Sqrt((dx - hitX) * (dx - hitX) + (dy - hitY) * (dy - hitY));
 				}
 			}
 			return result;
@@ -215,50 +211,50 @@ namespace RenriNor.Helper
 		/// </summary>
 		public static double Angle(double px, double py, double qx, double qy, double rx, double ry)
 		{
-			double num = qx - px;
-			double num2 = qy - py;
-			double num3 = rx - px;
-			double num4 = ry - py;
+			double qDx = qx - px;
+			double qDy = qy - py;
+			double rDx = rx - px;
+			double rDy = ry - py;
 			double result;
-			if ((num == 0.0 && num2 == 0.0) || (num3 == 0.0 && num4 == 0.0))
+			if ((qDx == 0.0 && qDy == 0.0) || (rDx == 0.0 && rDy == 0.0))
 			{
 				result = 0.0;
 			}
 			else
 			{
-				double num5 = num * num + num2 * num2;
-				double num6 = num * num3 + num2 * num4;
-				double num7 = num6 / Math.Sqrt(num5 * (num3 * num3 + num4 * num4));
+				double qLengthSquared = qDx * qDx + qDy * qDy;
+				double dotProduct = qDx * rDx + qDy * rDy;
+				double cosine = dotProduct / Math.Sqrt(qLengthSquared * (rDx * rDx + rDy * rDy));
 				// Rounding can push the cosine slightly outside [-1,1], and Acos would then return
 				// NaN.
-				if (num7 >= 1.0)
+				if (cosine >= 1.0)
 				{
 					result = 0.0;
 				}
 				else
 				{
-					if (num7 <= -1.0)
+					if (cosine <= -1.0)
 					{
 						result = Math.PI;
 					}
 					else
 					{
-						double num8 = Math.Acos(num7);
+						double angle = Math.Acos(cosine);
 						// A negative cross product means r lies clockwise of q, so the angle is
 						// reflected before wrapping.
-						if (num * num4 < num2 * num3)
+						if (qDx * rDy < qDy * rDx)
 						{
-							num8 = -num8;
+							angle = -angle;
 						}
-						while (num8 < 0.0)
+						while (angle < 0.0)
 						{
-							num8 += Math.PI * 2;
+							angle += Math.PI * 2;
 						}
-						while (num8 > Math.PI * 2)
+						while (angle > Math.PI * 2)
 						{
-							num8 -= Math.PI * 2;
+							angle -= Math.PI * 2;
 						}
-						result = num8;
+						result = angle;
 					}
 				}
 			}
@@ -282,9 +278,9 @@ namespace RenriNor.Helper
 			}
 			else
 			{
-				double num = x2 - x1;
-				double d = (y2 - y1) / num;
-				result = Math.Atan(d);
+				double dx = x2 - x1;
+				double slope = (y2 - y1) / dx;
+				result = Math.Atan(slope);
 				if (x1 < x2)
 				{
 					result += Math.PI;
@@ -294,20 +290,20 @@ namespace RenriNor.Helper
 		}
 
 		/// <summary>
-		/// Returns false with zero outputs when the points are collinear, since num7 is then 0. The
-		/// radius is rounded to a whole number, while the centre is not.
+		/// Returns false with zero outputs when the points are collinear, since the determinant is
+		/// then 0. The radius is rounded to a whole number, while the centre is not.
 		/// </summary>
 		public static bool CircleFromPoints(double p1X, double p1Y, double p2X, double p2Y, double p3X, double p3Y, out double sX, out double sY, out double r)
 		{
-			double num = p2X - p1X;
-			double num2 = p2Y - p1Y;
-			double num3 = p3X - p1X;
-			double num4 = p3Y - p1Y;
-			double num5 = num * (p1X + p2X) + num2 * (p1Y + p2Y);
-			double num6 = num3 * (p1X + p3X) + num4 * (p1Y + p3Y);
-			double num7 = 2.0 * (num * (p3Y - p2Y) - num2 * (p3X - p2X));
+			double dx2 = p2X - p1X;
+			double dy2 = p2Y - p1Y;
+			double dx3 = p3X - p1X;
+			double dy3 = p3Y - p1Y;
+			double rhs2 = dx2 * (p1X + p2X) + dy2 * (p1Y + p2Y);
+			double rhs3 = dx3 * (p1X + p3X) + dy3 * (p1Y + p3Y);
+			double determinant = 2.0 * (dx2 * (p3Y - p2Y) - dy2 * (p3X - p2X));
 			bool result;
-			if (num7 == 0.0)
+			if (determinant == 0.0)
 			{
 				sX = 0.0;
 				sY = 0.0;
@@ -316,13 +312,13 @@ namespace RenriNor.Helper
 			}
 			else
 			{
-				double num8 = (num4 * num5 - num2 * num6) / num7;
-				double num9 = (num * num6 - num3 * num5) / num7;
-				double num10 = p1X - num8;
-				double num11 = p1Y - num9;
-				r = Math.Round(Math.Sqrt(num10 * num10 + num11 * num11));
-				sX = num8;
-				sY = num9;
+				double centerX = (dy3 * rhs2 - dy2 * rhs3) / determinant;
+				double centerY = (dx2 * rhs3 - dx3 * rhs2) / determinant;
+				double dx = p1X - centerX;
+				double dy = p1Y - centerY;
+				r = Math.Round(Math.Sqrt(dx * dx + dy * dy));
+				sX = centerX;
+				sY = centerY;
 				result = true;
 			}
 			return result;
@@ -330,8 +326,8 @@ namespace RenriNor.Helper
 
 		public static bool ArcFromPoints(double p1X, double p1Y, double p2X, double p2Y, double p3X, double p3Y, out double sX, out double sY, out double r, out double alpha, out double beta)
 		{
-			bool flag = CompGeom.CircleFromPoints(p1X, p1Y, p2X, p2Y, p3X, p3Y, out sX, out sY, out r);
-			if (flag)
+			bool hasCircle = CompGeom.CircleFromPoints(p1X, p1Y, p2X, p2Y, p3X, p3Y, out sX, out sY, out r);
+			if (hasCircle)
 			{
 				// Angles are measured counterclockwise from the +x direction, so alpha belongs to
 				// the first point and beta to the last.
@@ -343,7 +339,7 @@ namespace RenriNor.Helper
 				alpha = 0.0;
 				beta = 0.0;
 			}
-			return flag;
+			return hasCircle;
 		}
 
 		private static void AddPoint(double x, double y, ref double left, ref double top, ref double right, ref double bottom)
@@ -371,7 +367,7 @@ namespace RenriNor.Helper
 				{
 					CompGeom.AddPoint(sx, sy + r, ref left, ref top, ref right, ref bottom);
 				}
-				if (alpha < 3.1415926535897931 && beta > 3.1415926535897931)
+				if (alpha < Pi && beta > Pi)
 				{
 					CompGeom.AddPoint(sx - r, sy, ref left, ref top, ref right, ref bottom);
 				}
@@ -389,7 +385,7 @@ namespace RenriNor.Helper
 				{
 					CompGeom.AddPoint(sx, sy + r, ref left, ref top, ref right, ref bottom);
 				}
-				if (!(beta < 3.1415926535897931) || !(alpha > 3.1415926535897931))
+				if (!(beta < Pi) || !(alpha > Pi))
 				{
 					CompGeom.AddPoint(sx - r, sy, ref left, ref top, ref right, ref bottom);
 				}
@@ -410,20 +406,20 @@ namespace RenriNor.Helper
 		/// </summary>
 		public static bool InEllipse(double p1X, double p1Y, double p2X, double p2Y, double qX, double qY)
 		{
-			double num = (p2X - p1X) / 2.0;
-			double num2 = (p2Y - p1Y) / 2.0;
-			double num3 = p1X + num;
-			double num4 = p1Y + num2;
-			double num5 = qX - num3;
-			double num6 = qY - num4;
+			double radiusX = (p2X - p1X) / 2.0;
+			double radiusY = (p2Y - p1Y) / 2.0;
+			double centerX = p1X + radiusX;
+			double centerY = p1Y + radiusY;
+			double dx = qX - centerX;
+			double dy = qY - centerY;
 			bool result;
-			if (num * num == 0.0 || num2 * num2 == 0.0)
+			if (radiusX * radiusX == 0.0 || radiusY * radiusY == 0.0)
 			{
 				result = false;
 			}
 			else
 			{
-				result = (num5 * num5 / (num * num) + num6 * num6 / (num2 * num2) <= 1.0);
+				result = (dx * dx / (radiusX * radiusX) + dy * dy / (radiusY * radiusY) <= 1.0);
 			}
 			return result;
 		}
@@ -441,14 +437,14 @@ namespace RenriNor.Helper
 		/// </summary>
 		public static void DifXY(double dif, int x1, int y1, int x2, int y2, out int dX, out int dY)
 		{
-			double num = (double)(x2 - x1);
-			double num2 = (double)(y2 - y1);
-			double num3 = num * num + num2 * num2;
-			if (num3 > 0.0)
+			double deltaX = x2 - x1;
+			double deltaY = y2 - y1;
+			double length = deltaX * deltaX + deltaY * deltaY;
+			if (length > 0.0)
 			{
-				num3 = Math.Sqrt(num3);
-				dX = (int)Math.Round(dif * num2 / num3);
-				dY = (int)(-Math.Round(dif * num / num3));
+				length = Math.Sqrt(length);
+				dX = (int)Math.Round(dif * deltaY / length);
+				dY = (int)(-Math.Round(dif * deltaX / length));
 			}
 			else
 			{
@@ -459,14 +455,14 @@ namespace RenriNor.Helper
 
 		public static void DifXY(double dif, double x1, double y1, double x2, double y2, out double dX, out double dY)
 		{
-			double num = x2 - x1;
-			double num2 = y2 - y1;
-			double num3 = num * num + num2 * num2;
-			if (num3 > 0.0)
+			double deltaX = x2 - x1;
+			double deltaY = y2 - y1;
+			double length = deltaX * deltaX + deltaY * deltaY;
+			if (length > 0.0)
 			{
-				num3 = Math.Sqrt(num3);
-				dX = Math.Round(dif * num2 / num3);
-				dY = -Math.Round(dif * num / num3);
+				length = Math.Sqrt(length);
+				dX = Math.Round(dif * deltaY / length);
+				dY = -Math.Round(dif * deltaX / length);
 			}
 			else
 			{
@@ -481,30 +477,30 @@ namespace RenriNor.Helper
 		/// </summary>
 		internal static long CompOutCode(double X, double Y, double XMin, double XMax, double YMin, double YMax)
 		{
-			long num = 0L;
+			long outCode = 0L;
 			if (Y > YMax)
 			{
-				num |= 1L;
+				outCode |= TopCode;
 			}
 			else
 			{
 				if (Y < YMin)
 				{
-					num |= 2L;
+					outCode |= BottomCode;
 				}
 			}
 			if (X > XMax)
 			{
-				num |= 4L;
+				outCode |= RightCode;
 			}
 			else
 			{
 				if (X < XMin)
 				{
-					num |= 8L;
+					outCode |= LeftCode;
 				}
 			}
-			return num;
+			return outCode;
 		}
 
 		public static bool IntersectionOfRectAndSegment(double rLeft, double rTop, double rRight, double rBottom, double x1, double y1, double x2, double y2)
@@ -521,81 +517,81 @@ namespace RenriNor.Helper
 		public static bool IntersectionOfRectAndSegmentEx(double rLeft, double rTop, double rRight, double rBottom, ref double x1, ref double y1, ref double x2, ref double y2)
 		{
 			bool result = false;
-			bool flag = false;
+			bool done = false;
 			// rTop is passed as the lower y limit and rBottom as the upper, so the rectangle must
 			// satisfy top <= bottom.
-			long num9 = CompGeom.CompOutCode(x1, y1, rLeft, rRight, rTop, rBottom);
-			long num10 = CompGeom.CompOutCode(x2, y2, rLeft, rRight, rTop, rBottom);
+			long outCode1 = CompGeom.CompOutCode(x1, y1, rLeft, rRight, rTop, rBottom);
+			long outCode2 = CompGeom.CompOutCode(x2, y2, rLeft, rRight, rTop, rBottom);
 			do
 			{
-				if ((num9 | num10) == 0L)
+				if ((outCode1 | outCode2) == 0L)
 				{
 					result = true;
-					flag = true;
+					done = true;
 				}
 				else
 				{
-					if ((num9 & num10) != 0L)
+					if ((outCode1 & outCode2) != 0L)
 					{
-						flag = true;
+						done = true;
 					}
 					else
 					{
-						long num11;
-						if (num9 != 0L)
+						long outsideCode;
+						if (outCode1 != 0L)
 						{
-							num11 = num9;
+							outsideCode = outCode1;
 						}
 						else
 						{
-							num11 = num10;
+							outsideCode = outCode2;
 						}
-						double num12;
-						double num13;
-						if ((num11 & 1L) != 0L)
+						double clipX;
+						double clipY;
+						if ((outsideCode & TopCode) != 0L)
 						{
-							num12 = x1 + (x2 - x1) * (rBottom - y1) / (y2 - y1);
-							num13 = rBottom;
+							clipX = x1 + (x2 - x1) * (rBottom - y1) / (y2 - y1);
+							clipY = rBottom;
 						}
 						else
 						{
-							if ((num11 & 2L) != 0L)
+							if ((outsideCode & BottomCode) != 0L)
 							{
-								num12 = x1 + (x2 - x1) * (rTop - y1) / (y2 - y1);
-								num13 = rTop;
+								clipX = x1 + (x2 - x1) * (rTop - y1) / (y2 - y1);
+								clipY = rTop;
 							}
 							else
 							{
-								if ((num11 & 4L) != 0L)
+								if ((outsideCode & RightCode) != 0L)
 								{
-									num13 = y1 + (y2 - y1) * (rRight - x1) / (x2 - x1);
-									num12 = rRight;
+									clipY = y1 + (y2 - y1) * (rRight - x1) / (x2 - x1);
+									clipX = rRight;
 								}
 								else
 								{
-									num13 = y1 + (y2 - y1) * (rLeft - x1) / (x2 - x1);
-									num12 = rLeft;
+									clipY = y1 + (y2 - y1) * (rLeft - x1) / (x2 - x1);
+									clipX = rLeft;
 								}
 							}
 						}
 						// Always moves the end that is still outside. That end's code is
 						// recomputed, so each pass clears at least one bit and the loop ends.
-						if (num11 == num9)
+						if (outsideCode == outCode1)
 						{
-							x1 = num12;
-							y1 = num13;
-							num9 = CompGeom.CompOutCode(x1, y1, rLeft, rRight, rTop, rBottom);
+							x1 = clipX;
+							y1 = clipY;
+							outCode1 = CompGeom.CompOutCode(x1, y1, rLeft, rRight, rTop, rBottom);
 						}
 						else
 						{
-							x2 = num12;
-							y2 = num13;
-							num10 = CompGeom.CompOutCode(x2, y2, rLeft, rRight, rTop, rBottom);
+							x2 = clipX;
+							y2 = clipY;
+							outCode2 = CompGeom.CompOutCode(x2, y2, rLeft, rRight, rTop, rBottom);
 						}
 					}
 				}
 			}
-			while (!flag);
+			while (!done);
 			return result;
 		}
 
@@ -613,10 +609,10 @@ namespace RenriNor.Helper
 		{
 			// All three edge signs must match. A point exactly on an edge has sign 0, which counts
 			// as not negative.
-			bool flag = CompGeom.Sign(ptx, pty, v1x, v1y, v2x, v2y) < 0.0;
-			bool flag2 = CompGeom.Sign(ptx, pty, v2x, v2y, v3x, v3y) < 0.0;
-			bool flag3 = CompGeom.Sign(ptx, pty, v3x, v3y, v1x, v1y) < 0.0;
-			return flag == flag2 && flag2 == flag3;
+			bool negative1 = CompGeom.Sign(ptx, pty, v1x, v1y, v2x, v2y) < 0.0;
+			bool negative2 = CompGeom.Sign(ptx, pty, v2x, v2y, v3x, v3y) < 0.0;
+			bool negative3 = CompGeom.Sign(ptx, pty, v3x, v3y, v1x, v1y) < 0.0;
+			return negative1 == negative2 && negative2 == negative3;
 		}
 
 		public static bool IntersectionOfTwoRectangles(double r1Left, double r1Top, double r1Right, double r1Bottom, double r2Left, double r2Top, double r2Right, double r2Bottom, out double left, out double top, out double right, out double bottom)
@@ -632,11 +628,7 @@ namespace RenriNor.Helper
 
 		public static bool IntersectionOfTwoRectangles(double r1Left, double r1Top, double r1Right, double r1Bottom, double r2Left, double r2Top, double r2Right, double r2Bottom)
 		{
-			double num;
-			double num2;
-			double num3;
-			double num4;
-			return CompGeom.IntersectionOfTwoRectangles(r1Left, r1Top, r1Right, r1Bottom, r2Left, r2Top, r2Right, r2Bottom, out num, out num2, out num3, out num4);
+			return CompGeom.IntersectionOfTwoRectangles(r1Left, r1Top, r1Right, r1Bottom, r2Left, r2Top, r2Right, r2Bottom, out _, out _, out _, out _);
 		}
 
 		/// <summary>
@@ -659,16 +651,16 @@ namespace RenriNor.Helper
 
 		private static int ComputeDirection(double xi, double yi, double xj, double yj, double xk, double yk)
 		{
-			double num = (xk - xi) * (yj - yi);
-			double num2 = (xj - xi) * (yk - yi);
+			double lhs = (xk - xi) * (yj - yi);
+			double rhs = (xj - xi) * (yk - yi);
 			int result;
-			if (num < num2)
+			if (lhs < rhs)
 			{
 				result = 1;
 			}
 			else
 			{
-				if (num > num2)
+				if (lhs > rhs)
 				{
 					result = -1;
 				}
@@ -682,17 +674,17 @@ namespace RenriNor.Helper
 
 		public static bool IsIntersectionOfTwoSegments(double x1, double y1, double x2, double y2, double x3, double y3, double x4, double y4)
 		{
-			int num = CompGeom.ComputeDirection(x3, y3, x4, y4, x1, y1);
-			int num2 = CompGeom.ComputeDirection(x3, y3, x4, y4, x2, y2);
-			int num3 = CompGeom.ComputeDirection(x1, y1, x2, y2, x3, y3);
-			int num4 = CompGeom.ComputeDirection(x1, y1, x2, y2, x4, y4);
+			int direction1 = CompGeom.ComputeDirection(x3, y3, x4, y4, x1, y1);
+			int direction2 = CompGeom.ComputeDirection(x3, y3, x4, y4, x2, y2);
+			int direction3 = CompGeom.ComputeDirection(x1, y1, x2, y2, x3, y3);
+			int direction4 = CompGeom.ComputeDirection(x1, y1, x2, y2, x4, y4);
 			// Either the segments straddle each other properly, or an end point lies on the other
 			// segment, which covers touching and collinear overlap.
-			return (((num > 0 && num2 < 0) || (num < 0 && num2 > 0)) && ((num3 > 0 && num4 < 0) || (num3 < 0 && num4 > 0)))
-				|| (num == 0 && CompGeom.IsOnSegment(x3, y3, x4, y4, x1, y1))
-				|| (num2 == 0 && CompGeom.IsOnSegment(x3, y3, x4, y4, x2, y2))
-				|| (num3 == 0 && CompGeom.IsOnSegment(x1, y1, x2, y2, x3, y3))
-				|| (num4 == 0 && CompGeom.IsOnSegment(x1, y1, x2, y2, x4, y4));
+			return (((direction1 > 0 && direction2 < 0) || (direction1 < 0 && direction2 > 0)) && ((direction3 > 0 && direction4 < 0) || (direction3 < 0 && direction4 > 0)))
+				|| (direction1 == 0 && CompGeom.IsOnSegment(x3, y3, x4, y4, x1, y1))
+				|| (direction2 == 0 && CompGeom.IsOnSegment(x3, y3, x4, y4, x2, y2))
+				|| (direction3 == 0 && CompGeom.IsOnSegment(x1, y1, x2, y2, x3, y3))
+				|| (direction4 == 0 && CompGeom.IsOnSegment(x1, y1, x2, y2, x4, y4));
 		}
 	}
 }
