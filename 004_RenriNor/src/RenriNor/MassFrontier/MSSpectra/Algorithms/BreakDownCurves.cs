@@ -15,37 +15,36 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
       var breakdownCurves = new List<BreakDownCurve>();
       var spectraList = spectra.Where(sp => sp != null && sp.SingleIonActivation == ionActivation && sp.Analyzer == analyzer).ToList();
       var spectrumDataList = new List<SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>>>(spectraList.Count);
-      double maxint = EmbeddedTable.ReadDouble(140);
+      double maxIntensity = EmbeddedTable.ReadDouble(140);
       foreach (MSSpectrum spectrum in spectraList)
       {
         // Sorting comes first because the later binary search over the peak list depends on mass
         // order.
         spectrum.SortMode = PeakSortType.MZSorted;
         double max = spectrum.FindMaxAbund();
-        if (maxint < max)
-          maxint = max;
+        if (maxIntensity < max)
+          maxIntensity = max;
         SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> spectrumData = new SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>>(spectrum.FindMaxAbund(), spectrum);
         spectrumData.Comparer = MergePeak<ExMSPeak>.ComparePeakByAbsIntensityDecreased;
-        SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> nextPeak = spectrumData;
-        spectrumDataList.Add(nextPeak);
-        CollectAllStrayPeaks(nextPeak, normalization, accuracyCorrection, noiseThreshold);
-        nextPeak.SortPeaks();
+        spectrumDataList.Add(spectrumData);
+        CollectAllStrayPeaks(spectrumData, normalization, accuracyCorrection, noiseThreshold);
+        spectrumData.SortPeaks();
       }
-      SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> maincpd;
+      SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> seedSpectrum;
       // Each pass takes the most intense remaining peak across all spectra as the seed of a new
       // curve. Building that curve removes its matched peaks, so the loop always ends once no
       // spectrum has a next peak.
-      while (GetMaxStrayPeak(spectrumDataList, out maincpd))
+      while (GetMaxStrayPeak(spectrumDataList, out seedSpectrum))
       {
         // Without normalisation the seed intensity is compared unscaled; otherwise it is divided
         // by the largest abundance seen across the spectra.
-        double relativeBDC = normalization == BreakDownCurveNormalization.None ? maincpd.NextPeak.AbsAbund : maincpd.NextPeak.AbsAbund / maxint;
+        double relativeBDC = normalization == BreakDownCurveNormalization.None ? seedSpectrum.NextPeak.AbsAbund : seedSpectrum.NextPeak.AbsAbund / maxIntensity;
         // The post-decrement means maxCurves curves are built before the stop; a start of zero
         // yields none. A seed below maxBDCThreshold also ends the search, as every later seed is
         // weaker.
         if (maxCurves-- == 0 || relativeBDC < maxBDCThreshold)
           break;
-        breakdownCurves.Add(GetBDCforPeaky(ionActivation, analyzer, spectrumDataList, maincpd, normalization, accuracyCorrection));
+        breakdownCurves.Add(BuildBreakDownCurve(ionActivation, analyzer, spectrumDataList, seedSpectrum, normalization, accuracyCorrection));
       }
       // Interpolation runs only when at least one spectrum passed the filter. The sorted distinct
       // precursor masses give the covered range, lowest first.
@@ -65,93 +64,93 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
     /// Builds one curve from the seed peak: a point at the seed spectrum's precursor value, then
     /// one point for every other spectrum, matched or not.
     /// </summary>
-    private static BreakDownCurve GetBDCforPeaky(Helper.IonActivation ionActivation, Helper.Analyzer analyzer,
+    private static BreakDownCurve BuildBreakDownCurve(Helper.IonActivation ionActivation, Helper.Analyzer analyzer,
       List<SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>>> spectrumDataList,
-      SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> phenom, BreakDownCurveNormalization normalization, double accuracyCorrection)
+      SpectrumData<ExMSPeak, NotificationHugePeakArray<ExMSPeak>> seedSpectrum, BreakDownCurveNormalization normalization, double accuracyCorrection)
     {
-      var mergePeak = phenom.NextPeak;
+      var mergePeak = seedSpectrum.NextPeak;
       var breakDownCurve = new BreakDownCurve();
       breakDownCurve.IonActivation = ionActivation;
       breakDownCurve.Analyzer = analyzer;
       // The curve's m/z is the intensity-weighted mean of the matched masses. For example, a seed
       // of mass 100 at intensity 3 plus a match of 102 at intensity 1 gives (300 + 102) / 4 =
       // 100.5.
-      var norm = new WeightedAccumulator(mergePeak.AbsAbund, mergePeak.Mass);
-      BreakDownPoint point = breakDownCurve.Add((phenom.SpecRef.Precursor?.XPos ?? 0),
+      var mzAccumulator = new WeightedAccumulator(mergePeak.AbsAbund, mergePeak.Mass);
+      BreakDownPoint point = breakDownCurve.Add((seedSpectrum.SpecRef.Precursor?.XPos ?? 0),
         normalization == BreakDownCurveNormalization.None ? mergePeak.AbsAbund : mergePeak.AbsAbund / EmbeddedTable.ReadDouble(172));
-      double dmassMax = mergePeak.Mass;
+      double seedMass = mergePeak.Mass;
       double minusDeltaMass = (mergePeak.Right - mergePeak.Mass) / EmbeddedTable.ReadDouble(180);
       double plusdeltaMass = mergePeak.Mass + minusDeltaMass;
-      foreach (var spectrum in spectrumDataList.Where(spec => spec != phenom))
+      foreach (var spectrum in spectrumDataList.Where(spec => spec != seedSpectrum))
       {
         bool hasNoPeaks = spectrum.MassSortedPeaks.Count == 0;
-        double? dmassProd = null;
-        double putativeProduct = EmbeddedTable.ReadDouble(192);
+        double? bestMatchAbundance = null;
+        double bestMatchMass = EmbeddedTable.ReadDouble(192);
         if (!hasNoPeaks)
         {
-          int smallestindex = BinarySearch(spectrum.MassSortedPeaks, dmassMax);
+          int index = BinarySearch(spectrum.MassSortedPeaks, seedMass);
           // A negative result is the bitwise complement of the insertion point. If it equals the
           // count, the start is clamped to the last peak.
-          if (smallestindex < 0) smallestindex = ~smallestindex;
-          if (smallestindex == spectrum.MassSortedPeaks.Count)
-            smallestindex -= 1;
+          if (index < 0) index = ~index;
+          if (index == spectrum.MassSortedPeaks.Count)
+            index -= 1;
           // Steps back from the search position until a peak's upper edge, mass plus scaled
           // tolerance, falls below the fragment mass, so lower-mass peaks whose window still
           // reaches it are not skipped. Index 0 is never tested by this loop.
-          while (smallestindex > 0)
+          while (index > 0)
           {
-            var precBelowDmassMax = spectrum.MassSortedPeaks[smallestindex].Item1;
-            if (precBelowDmassMax.Mass + precBelowDmassMax.Accuracy * accuracyCorrection < mergePeak.Mass)
+            var candidate = spectrum.MassSortedPeaks[index].Item1;
+            if (candidate.Mass + candidate.Accuracy * accuracyCorrection < mergePeak.Mass)
               break;
-            smallestindex--;
+            index--;
           }
           // Walks forward from the first candidate and stops once a peak's lower edge, mass minus
           // tolerance, lies above the right edge of the fragment window, since no later peak can match.
-          while (smallestindex < spectrum.MassSortedPeaks.Count)
+          while (index < spectrum.MassSortedPeaks.Count)
           {
-            var front = spectrum.MassSortedPeaks[smallestindex].Item1;
-            if (front.Mass - front.Accuracy > mergePeak.Right)
+            var candidate = spectrum.MassSortedPeaks[index].Item1;
+            if (candidate.Mass - candidate.Accuracy > mergePeak.Right)
               break;
-            if (front.IsSimilarAs(plusdeltaMass, minusDeltaMass, accuracyCorrection))
+            if (candidate.IsSimilarAs(plusdeltaMass, minusDeltaMass, accuracyCorrection))
             {
-              var node = spectrum.MassSortedPeaks[smallestindex].Item2;
+              var node = spectrum.MassSortedPeaks[index].Item2;
               // The index is not advanced after a removal because the next peak shifts into this
               // slot. Each matched peak leaves both lists, so it cannot seed or join another
               // curve.
-              spectrum.MassSortedPeaks.RemoveAt(smallestindex);
+              spectrum.MassSortedPeaks.RemoveAt(index);
               spectrum.PrioritySortedPeaks.Remove(node);
               // Among several matches in one spectrum, only the most intense sets the point's
               // value and the mass fed to the weighted mean.
-              if (dmassProd == null || dmassProd < node.Value.AbsAbund)
+              if (bestMatchAbundance == null || bestMatchAbundance < node.Value.AbsAbund)
               {
-                dmassProd = node.Value.AbsAbund;
-                putativeProduct = front.Mass;
+                bestMatchAbundance = node.Value.AbsAbund;
+                bestMatchMass = candidate.Mass;
               }
             }
             else
             {
-              smallestindex++;
+              index++;
             }
           }
         }
-        if (hasNoPeaks || dmassProd == null)
+        if (hasNoPeaks || bestMatchAbundance == null)
         {
-          lock (norm)
+          lock (mzAccumulator)
           {
             BreakDownPoint bdp = breakDownCurve.Add((spectrum.SpecRef.Precursor?.XPos ?? 0), EmbeddedTable.ReadDouble(224));
           }
         }
         else
         {
-          lock (norm)
+          lock (mzAccumulator)
           {
-            norm.Accumulate(dmassProd.Value, putativeProduct);
+            mzAccumulator.Accumulate(bestMatchAbundance.Value, bestMatchMass);
             BreakDownPoint bdp = breakDownCurve.Add((spectrum.SpecRef.Precursor?.XPos ?? 0),
-              normalization == BreakDownCurveNormalization.None ? dmassProd.Value : dmassProd.Value / EmbeddedTable.ReadDouble(240));
+              normalization == BreakDownCurveNormalization.None ? bestMatchAbundance.Value : bestMatchAbundance.Value / EmbeddedTable.ReadDouble(240));
           }
         }
       }
-      breakDownCurve.MZ = norm.WeightedMean;
+      breakDownCurve.MZ = mzAccumulator.WeightedMean;
       return breakDownCurve;
     }
 
@@ -185,33 +184,33 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
 
 
     /// <summary>
-    /// Returns false with maincpd null when no spectrum has a next peak. Ties keep the first
+    /// Returns false with seedSpectrum null when no spectrum has a next peak. Ties keep the first
     /// spectrum found.
     /// </summary>
-    private static bool GetMaxStrayPeak<BasicMSPeak, NotificationPeakArrayT>(IEnumerable<SpectrumData<BasicMSPeak, NotificationPeakArrayT>> spectrumDataList,
-      out SpectrumData<BasicMSPeak, NotificationPeakArrayT> maincpd)
-      where BasicMSPeak : BaseMSPeak, new()
-      where NotificationPeakArrayT : class, IPeakArray<BasicMSPeak>, new()
+    private static bool GetMaxStrayPeak<TPeak, TPeakList>(IEnumerable<SpectrumData<TPeak, TPeakList>> spectrumDataList,
+      out SpectrumData<TPeak, TPeakList> seedSpectrum)
+      where TPeak : BaseMSPeak, new()
+      where TPeakList : class, IPeakArray<TPeak>, new()
     {
-      maincpd = null;
-      MergePeak<BasicMSPeak> maxPeak = null;
+      seedSpectrum = null;
+      MergePeak<TPeak> maxPeak = null;
       foreach (var data in spectrumDataList)
-        if (data.NextPeak != null && (maxPeak == null || MergePeak<BasicMSPeak>.ComparePeakByAbsIntensityDecreased(maxPeak, data.NextPeak) > 0))
+        if (data.NextPeak != null && (maxPeak == null || MergePeak<TPeak>.ComparePeakByAbsIntensityDecreased(maxPeak, data.NextPeak) > 0))
         {
           maxPeak = data.NextPeak;
-          maincpd = data;
+          seedSpectrum = data;
         }
 
-      return maincpd != null;
+      return seedSpectrum != null;
     }
 
-    private static void CollectAllStrayPeaks<BasicMSPeak, NotificationPeakArrayT>(SpectrumData<BasicMSPeak, NotificationPeakArrayT> cineSpecRef, BreakDownCurveNormalization breakDownCurveNormalization, double accuracyCorrection, double noiseThreshold)
-      where BasicMSPeak : BaseMSPeak, new()
-      where NotificationPeakArrayT : class, IPeakArray<BasicMSPeak>, new()
+    private static void CollectAllStrayPeaks<TPeak, TPeakList>(SpectrumData<TPeak, TPeakList> spectrumData, BreakDownCurveNormalization breakDownCurveNormalization, double accuracyCorrection, double noiseThreshold)
+      where TPeak : BaseMSPeak, new()
+      where TPeakList : class, IPeakArray<TPeak>, new()
     {
-      var spec = cineSpecRef.SpecRef;
-      BasicMSPeak prevPeak = default(BasicMSPeak);
-      BasicMSPeak nextPeak = default(BasicMSPeak);
+      var spec = spectrumData.SpecRef;
+      TPeak prevPeak = default(TPeak);
+      TPeak nextPeak = default(TPeak);
       double maxAbundance = spec.FindMaxAbund();
       if (noiseThreshold > EmbeddedTable.ReadDouble(272))
       {
@@ -224,18 +223,18 @@ namespace RenriNor.MassFrontier.MSSpectra.Algorithms
           // Each peak is passed with its neighbours; the last peak gets a default next neighbour
           // and the first a default previous one.
           var curPeak = i != 0 ? nextPeak : peaks[i];
-          nextPeak = i + 1 != count ? peaks[i + 1] : default(BasicMSPeak);
-          cineSpecRef.AddPeak(curPeak, prevPeak, nextPeak, accuracyCorrection, breakDownCurveNormalization == BreakDownCurveNormalization.None);
+          nextPeak = i + 1 != count ? peaks[i + 1] : default(TPeak);
+          spectrumData.AddPeak(curPeak, prevPeak, nextPeak, accuracyCorrection, breakDownCurveNormalization == BreakDownCurveNormalization.None);
           prevPeak = curPeak;
         }
         return;
       }
-      var num = spec.Count;
+      var peakCount = spec.Count;
       for (int i = 0; i < spec.Count; i++)
       {
         var curPeak = i != 0 ? nextPeak : spec[i];
-        nextPeak = i + 1 != num ? spec[i + 1] : default(BasicMSPeak);
-        cineSpecRef.AddPeak(curPeak, prevPeak, nextPeak, accuracyCorrection, breakDownCurveNormalization == BreakDownCurveNormalization.None);
+        nextPeak = i + 1 != peakCount ? spec[i + 1] : default(TPeak);
+        spectrumData.AddPeak(curPeak, prevPeak, nextPeak, accuracyCorrection, breakDownCurveNormalization == BreakDownCurveNormalization.None);
         prevPeak = curPeak;
       }
     }
