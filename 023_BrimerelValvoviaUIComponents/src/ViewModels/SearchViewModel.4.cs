@@ -180,31 +180,31 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 // libraries at 5 hits each give 15 records, trimmed to the top 5.
                 if (searchingLibraries.Count > 1)
                 {
-                    var taking = SearchHits < SearchResults.Count ? SearchHits : SearchResults.Count;
-                    ObservableCollection<HmaDatabaseRecord> fin = new ObservableCollection<HmaDatabaseRecord>();
-                    IEnumerable<HmaDatabaseRecord> ress = new ObservableCollection<HmaDatabaseRecord>();
+                    var topCount = SearchHits < SearchResults.Count ? SearchHits : SearchResults.Count;
+                    ObservableCollection<HmaDatabaseRecord> finalResults = new ObservableCollection<HmaDatabaseRecord>();
+                    IEnumerable<HmaDatabaseRecord> sortedResults = new ObservableCollection<HmaDatabaseRecord>();
 
                     if (this.sortyType == SortType.SortByHighresScore)
                     {
-                        ress = SearchResults.OrderByDescending(x => x.HighResScore);
+                        sortedResults = SearchResults.OrderByDescending(x => x.HighResScore);
                     }
                     else if (this.sortyType == SortType.SortByNistScore)
                     {
-                        ress = SearchResults.OrderByDescending(x => x.NistScore);
+                        sortedResults = SearchResults.OrderByDescending(x => x.NistScore);
                     }
                     else if (this.sortyType == SortType.SortByOptDspScore)
                     {
-                        ress = SearchResults.OrderByDescending(x => x.OptDpScore);
+                        sortedResults = SearchResults.OrderByDescending(x => x.OptDpScore);
                     }
 
-                    for (int i = 0; i < taking; i++)
+                    for (int i = 0; i < topCount; i++)
                     {
-                        // ress is a deferred query, so ToList re-sorts the results on every pass
-                        // of this loop.
-                        fin.Add(ress.ToList()[i]);
+                        // sortedResults is a deferred query, so ToList re-sorts the results on every
+                        // pass of this loop.
+                        finalResults.Add(sortedResults.ToList()[i]);
                     }
                     SearchResults = new ObservableCollection<HmaDatabaseRecord>();
-                    SearchResults = fin;
+                    SearchResults = finalResults;
                 }
 
                 if (this.sortyType == SortType.SortByHighresScore)
