@@ -575,7 +575,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     {
       bool returnValue = false;
       
-      LibrarySearchDB research = new LibrarySearchDB();
+      LibrarySearchDB libraryDb = new LibrarySearchDB();
       this.isLibraryLatestVersion = false;
       var latestLibaries = new List<string>();
       // CurrentLibraries and selectedDb are the same list object, so removing entries below also
@@ -584,7 +584,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
       this.CurrentLibraries = selectedDb;
       foreach (var library in this.CurrentLibraries)
       {
-        research = new LibrarySearchDB(library);
+        libraryDb = new LibrarySearchDB(library);
         if (LibrarySearchDB.Version < 4)
         {
           this.isLibraryLatestVersion = true;
@@ -593,7 +593,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
         // Missing columns are added only to databases that are not read-only. Read-only ones are
         // opened as they are.
-        if (!research.ReadOnly)
+        if (!libraryDb.ReadOnly)
         {
           DatabaseHelper.AddMissingColumnsIfNotPresent(library);
         }
@@ -671,13 +671,13 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         this.statisticsDictionary.Clear();
         foreach (var library in this.CurrentLibraries)
         {
-          research = new LibrarySearchDB(library);
-          if (!research.ReadOnly)
+          libraryDb = new LibrarySearchDB(library);
+          if (!libraryDb.ReadOnly)
           {
             DatabaseHelper.AddMissingColumnsIfNotPresent(library);
           }
 
-          this.tempCompoundCollection = research.GetCompoundClasses(library);
+          this.tempCompoundCollection = libraryDb.GetCompoundClasses(library);
           foreach (var compoundClass in this.tempCompoundCollection)
           {
             // Compound classes and curation types are merged across all libraries without
@@ -688,7 +688,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
           }
 
-          this.tempCuratedSpectrum = research.GetCuratedSpectrum(library);
+          this.tempCuratedSpectrum = libraryDb.GetCuratedSpectrum(library);
 
           foreach (var curatedType in this.tempCuratedSpectrum)
           {
@@ -698,8 +698,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
           }
 
-          var compoundDbCount = research.GetCompoundCount(library);
-          var spectraDbCount = research.GetSpectraCount(library);
+          var compoundDbCount = libraryDb.GetCompoundCount(library);
+          var spectraDbCount = libraryDb.GetSpectraCount(library);
           // The counts are stored as a list of two values per library: index 0 is the compound
           // count and index 1 is the spectra count.
           List<int> dbCount = new List<int>();
