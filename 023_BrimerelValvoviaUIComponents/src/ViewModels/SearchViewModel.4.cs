@@ -60,7 +60,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 {
                     searchTolerance = FragmentTolerance;
                 }
-                // With no algorithm chosen, HighResSearch is used, so sortyType below always gets
+                // With no algorithm chosen, HighResSearch is used, so sortType below always gets
                 // one of its three values.
                 if (this.defaultSearchAlgorithm == SearchAlgorithm.NoSelection)
                 {
@@ -76,16 +76,16 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     || this.defaultSearchAlgorithm == SearchAlgorithm.OptimalFullSearch
                     || this.defaultSearchAlgorithm == SearchAlgorithm.ExhaustiveSeach)
                 {
-                    this.sortyType = SortType.SortByHighresScore;
+                    this.sortType = SortType.SortByHighresScore;
                 }
                 else if (this.defaultSearchAlgorithm == SearchAlgorithm.OptimalSearch
                     || this.defaultSearchAlgorithm == SearchAlgorithm.ALL)
                 {
-                    this.sortyType = SortType.SortByOptDspScore;
+                    this.sortType = SortType.SortByOptDspScore;
                 }
                 else if (this.defaultSearchAlgorithm == SearchAlgorithm.NistSearch)
                 {
-                    this.sortyType = SortType.SortByNistScore;
+                    this.sortType = SortType.SortByNistScore;
                 }
 
                 var searchParams = new SearchParameters
@@ -102,7 +102,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     UseAutomaticIntensityThresholdFilter = IsIntensityTresholdOn,
                     UseAutomaticFragmentTolerance = IsAutomaticFragmentToleranceChecked,
                     SelectedAlgorithm = this.defaultSearchAlgorithm,
-                    SortTypeValue = this.sortyType,
+                    SortTypeValue = this.sortType,
                 };
                 var clusteredResults = new ObservableCollection<HmaDatabaseRecord>();
                 // Rebuilt on every search, with one entry per library path. Add throws if the same
@@ -127,7 +127,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         string searchCommand;
                         this.GetKeyValueAndConstructSearchCommand(out searchCommand);
                         this.searchDb.DoSearch(searchParams, searchCommand, searchDirection, this.rawDataService);
-                        var hierarchicaldata = this.searchDb.GetHierarchicalDataBasedOnScore(this.ScoreCutOff, this.sortyType);
+                        var hierarchicaldata = this.searchDb.GetHierarchicalDataBasedOnScore(this.ScoreCutOff, this.sortType);
                         if (hierarchicaldata != null)
                         {
                             // Each library contributes at most SearchHits records. With SearchHits
@@ -184,15 +184,15 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     ObservableCollection<HmaDatabaseRecord> finalResults = new ObservableCollection<HmaDatabaseRecord>();
                     IEnumerable<HmaDatabaseRecord> sortedResults = new ObservableCollection<HmaDatabaseRecord>();
 
-                    if (this.sortyType == SortType.SortByHighresScore)
+                    if (this.sortType == SortType.SortByHighresScore)
                     {
                         sortedResults = SearchResults.OrderByDescending(x => x.HighResScore);
                     }
-                    else if (this.sortyType == SortType.SortByNistScore)
+                    else if (this.sortType == SortType.SortByNistScore)
                     {
                         sortedResults = SearchResults.OrderByDescending(x => x.NistScore);
                     }
-                    else if (this.sortyType == SortType.SortByOptDspScore)
+                    else if (this.sortType == SortType.SortByOptDspScore)
                     {
                         sortedResults = SearchResults.OrderByDescending(x => x.OptDpScore);
                     }
@@ -207,16 +207,16 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     SearchResults = finalResults;
                 }
 
-                if (this.sortyType == SortType.SortByHighresScore)
+                if (this.sortType == SortType.SortByHighresScore)
                 {
                     // Picks the top record by the same score the list was ranked with.
                     bestHit = SearchResults.OrderByDescending(x => x.HighResScore).FirstOrDefault();
                 }
-                else if (this.sortyType == SortType.SortByNistScore)
+                else if (this.sortType == SortType.SortByNistScore)
                 {
                     bestHit = SearchResults.OrderByDescending(x => x.NistScore).FirstOrDefault();
                 }
-                else if (this.sortyType == SortType.SortByOptDspScore)
+                else if (this.sortType == SortType.SortByOptDspScore)
                 {
                     bestHit = SearchResults.OrderByDescending(x => x.OptDpScore).FirstOrDefault();
                 }
@@ -224,7 +224,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 if (bestHit != null && bestHit.SpectrumData != null && bestHit.SpectrumData.Any())
                 {
                     IEnumerable<int> selectedScanNos = null;
-                    if (this.sortyType == SortType.SortByHighresScore)
+                    if (this.sortType == SortType.SortByHighresScore)
                     {
                         // Joining SpectrumData to itself on CompoundID and keeping c only where
                         // its score is at least dc's keeps every spectrum that has some partner in
@@ -236,7 +236,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                            orderby c.HighResScore descending, c.SpectrumID ascending
                                            select c.SpectrumID);
                     }
-                    else if (this.sortyType == SortType.SortByNistScore)
+                    else if (this.sortType == SortType.SortByNistScore)
                     {
                         selectedScanNos = (from c in bestHit.SpectrumData
                                            join dc in bestHit.SpectrumData on c.CompoundID equals dc.CompoundID
@@ -244,7 +244,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                                            orderby c.NistScore descending, c.SpectrumID ascending
                                            select c.SpectrumID);
                     }
-                    else if (this.sortyType == SortType.SortByOptDspScore)
+                    else if (this.sortType == SortType.SortByOptDspScore)
                     {
                         selectedScanNos = (from c in bestHit.SpectrumData
                                            join dc in bestHit.SpectrumData on c.CompoundID equals dc.CompoundID
@@ -274,15 +274,15 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 this.highMass = 0;
 
                 HmaDatabaseRecord highestRecord = null;
-                if (this.sortyType == SortType.SortByHighresScore)
+                if (this.sortType == SortType.SortByHighresScore)
                 {
                     highestRecord = SearchResults.OrderByDescending(x => x.HighResScore).FirstOrDefault();
                 }
-                else if (this.sortyType == SortType.SortByNistScore)
+                else if (this.sortType == SortType.SortByNistScore)
                 {
                     highestRecord = SearchResults.OrderByDescending(x => x.NistScore).FirstOrDefault();
                 }
-                else if (this.sortyType == SortType.SortByOptDspScore)
+                else if (this.sortType == SortType.SortByOptDspScore)
                 {
                     highestRecord = SearchResults.OrderByDescending(x => x.OptDpScore).FirstOrDefault();
                 }

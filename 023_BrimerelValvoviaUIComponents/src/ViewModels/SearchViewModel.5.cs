@@ -593,15 +593,15 @@ using System.Globalization;
                         int spectrumID = 0;
                         // The spectrum shown for a compound hit is the one with the highest score
                         // of the active sort type; with any other sort type spectrumID stays 0.
-                        if (sortyType == SortType.Hrms)
+                        if (sortType == SortType.Hrms)
                         {
                             spectrumID = searchResult.SpectrumData.OrderByDescending(x => x.HighResScore).FirstOrDefault().SpectrumID;
                         }
-                        else if (sortyType == SortType.Nist)
+                        else if (sortType == SortType.Nist)
                         {
                             spectrumID = searchResult.SpectrumData.OrderByDescending(x => x.NistScore).FirstOrDefault().SpectrumID;
                         }
-                        else if (sortyType == SortType.DotProduct)
+                        else if (sortType == SortType.DotProduct)
                         {
                             spectrumID = searchResult.SpectrumData.OrderByDescending(x => x.OptDpScore).FirstOrDefault().SpectrumID;
                         }

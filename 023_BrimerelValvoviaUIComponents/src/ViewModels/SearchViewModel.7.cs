@@ -75,15 +75,15 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         w.Append(columns);
                         Row row = null;
                          List<HmaDatabaseRecord> dataSource = null;
-                        if (this.sortyType == SortType.HighResScore)
+                        if (this.sortType == SortType.HighResScore)
                         {
                             dataSource = this.SearchResults.OrderByDescending(x => x.HighResScore).ToList();
                         }
-                        else if (this.sortyType == SortType.NistScore)
+                        else if (this.sortType == SortType.NistScore)
                         {
                             dataSource = this.SearchResults.OrderByDescending(x => x.NistScore).ToList();
                         }
-                        else if (this.sortyType == SortType.OptdpScore)
+                        else if (this.sortType == SortType.OptdpScore)
                         {
                             dataSource = this.SearchResults.OrderByDescending(x => x.OptDpScore).ToList();
                         }
@@ -94,15 +94,15 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         foreach (HmaDatabaseRecord record in dataSource)
                         {
                             List<HmaSpectrumData> list = null;
-                            if (this.sortyType == SortType.HighResScore)
+                            if (this.sortType == SortType.HighResScore)
                             {
                                 list = record.SpectrumData.OrderByDescending(x => x.HighResScore).ToList();
                             }
-                            else if (this.sortyType == SortType.NistScore)
+                            else if (this.sortType == SortType.NistScore)
                             {
                                 list = record.SpectrumData.OrderByDescending(x => x.NistScore).ToList();
                             }
-                            else if (this.sortyType == SortType.OptdpScore)
+                            else if (this.sortType == SortType.OptdpScore)
                             {
                                 list = record.SpectrumData.OrderByDescending(x => x.OptDpScore).ToList();
                             }

@@ -1259,7 +1259,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         private bool isNistScoreVisible;
         private bool isHighResScoreVisible;
         private SearchAlgorithm defaultSearchAlgorithm;
-        private SortType sortyType;
+        private SortType sortType;
         private bool closeTrigger;
         private string libDetails;
         private bool defaultSearchViewTabHeader;
