@@ -144,19 +144,19 @@ namespace RenriNor.MassFrontier.Tolerance
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId="2")]
         public static int GetMassDigitPrecision(string number, char decimalSeparator = '.')
         {
-            int num = 0;
-            int num2 = number.IndexOf(decimalSeparator);
-            if (num2 >= 0)
+            int digits = 0;
+            int separatorIndex = number.IndexOf(decimalSeparator);
+            if (separatorIndex >= 0)
             {
-                for (int i = 1 + num2; i < number.Length; i++)
+                for (int i = 1 + separatorIndex; i < number.Length; i++)
                 {
-                    if (number[i] != '0' && number[i] != number[num2])
+                    if (number[i] != '0' && number[i] != number[separatorIndex])
                     {
-                        num = i - num2;
+                        digits = i - separatorIndex;
                     }
                 }
             }
-            return num;
+            return digits;
         }
 
         /// <summary>
@@ -208,21 +208,21 @@ namespace RenriNor.MassFrontier.Tolerance
         /// </summary>
         public static int GetPrecision(double mass, double accuracy, AccuracyUnit accuracyUnit)
         {
-            int num = 0;
+            int digits = 0;
             if (accuracy <= 1E-07)
             {
                 return 7;
             }
-            double num2 = MSTolerance.GetRelativeAccuracy(mass, accuracy, accuracyUnit);
+            double relativeAccuracy = MSTolerance.GetRelativeAccuracy(mass, accuracy, accuracyUnit);
             // Counts the decades needed to reach 1 and adds two guard digits. Relative accuracy
             // 0.02 needs 2 steps, giving 4. Values of 1 or more give 2.
-            while (num2 < 1.0)
+            while (relativeAccuracy < 1.0)
             {
-                num++;
-                num2 *= 10.0;
+                digits++;
+                relativeAccuracy *= 10.0;
             }
-            num += 2;
-            return Math.Min(num, 7);
+            digits += 2;
+            return Math.Min(digits, 7);
         }
 
         /// <summary>
