@@ -83,7 +83,7 @@ namespace RenriNor.MassFrontier.Tolerance
             {
                 case AccuracyUnit.Unit:
                     // Unit resolution always prints the fixed 0.5 and ignores the value passed in.
-                    return 0.5f.ToString("N2");
+                    return UnitAccuracy.ToString("N2");
                 case AccuracyUnit.AMU:
                     return accuracyValue.ToString("N" + MSTolerance.GetMyDigits(accuracyValue, accuracyUnit));
                 case AccuracyUnit.MMU:
@@ -170,14 +170,14 @@ namespace RenriNor.MassFrontier.Tolerance
                 case AccuracyUnit.MMU:
                     return (float)(1000.0 * AMUAccuracy);
                 case AccuracyUnit.ResPower:
-                    return (float)(mass / Math.Max(1E-07, AMUAccuracy));
+                    return (float)(mass / Math.Max(BestAccuracy, AMUAccuracy));
                 case AccuracyUnit.PPM:
                     // 0.001 at mass 500 gives 1e6 * 0.001 / 500 = 2 ppm.
                     return (float)(1000000.0 * AMUAccuracy / Math.Max(1E-07, mass));
                 case AccuracyUnit.AMU:
                     return (float)AMUAccuracy;
                 default:
-                    return 1E-07f;
+                    return (float)BestAccuracy;
             }
         }
 
@@ -198,7 +198,7 @@ namespace RenriNor.MassFrontier.Tolerance
                 case AccuracyUnit.AMU:
                     return (float)accuracy;
                 default:
-                    return 1E-07f;
+                    return (float)BestAccuracy;
             }
         }
 
@@ -209,7 +209,7 @@ namespace RenriNor.MassFrontier.Tolerance
         public static int GetPrecision(double mass, double accuracy, AccuracyUnit accuracyUnit)
         {
             int digits = 0;
-            if (accuracy <= 1E-07)
+            if (accuracy <= BestAccuracy)
             {
                 return 7;
             }
@@ -236,7 +236,7 @@ namespace RenriNor.MassFrontier.Tolerance
         public static int GetPrecision(double accuracy, AccuracyUnit unit)
         {
             // Relative units are evaluated at the fixed 300 base mass.
-            return MSTolerance.GetPrecision(300.0, accuracy, unit);
+            return MSTolerance.GetPrecision(BaseToleranceMass, accuracy, unit);
         }
     }
 }
