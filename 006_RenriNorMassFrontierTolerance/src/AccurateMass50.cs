@@ -29,7 +29,7 @@ namespace RenriNor.MassFrontier.Tolerance
             switch (this.Resolution)
             {
                 case ResolutionType50.UnitResolution:
-                    return 0.5;
+                    return MSTolerance.UnitAccuracy;
 
                 case ResolutionType50.ResolvingPower:
                     // Resolving power 10000 at mass 500 gives 0.5 * 500 / 10000 = 0.025.
@@ -122,7 +122,7 @@ namespace RenriNor.MassFrontier.Tolerance
             switch (this.Resolution)
             {
                 case ResolutionType50.UnitResolution:
-                    mSToleranceSetting.Accuracy = 0.5;
+                    mSToleranceSetting.Accuracy = MSTolerance.UnitAccuracy;
                     mSToleranceSetting.AccuracyUnit = AccuracyUnit.Unit;
                     break;
 
