@@ -13,7 +13,7 @@ namespace RenriNor.MassFrontier.Tolerance
 
         public MSToleranceSetting()
         {
-             MSToleranceSetting eee = Default;   
+            SetDefault();
         }
 
         public int Digits { get; set; }
@@ -323,14 +323,14 @@ namespace RenriNor.MassFrontier.Tolerance
                 // recorded end, keeping any following data aligned.
                 if (reader.BaseStream.Position != fin)
                 {
-                    var z = Default;
+                    SetDefault();
                     reader.BaseStream.Position = fin;
                     ret = false;
                 }
             }
             catch (Exception ex)
             {
-                var z = Default;
+                SetDefault();
                 var fin = start + sz;
                 reader.BaseStream.Position = fin;
                 ret = false;
