@@ -67,7 +67,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                     var a1 = p1.Accuracy * accuracyFactor;
                     // The lookup window is widened to 3.1 times the accuracy factor, so peaks
                     // displaced by the offset being estimated can still be found.
-                    var index = spec.GetIndexForMass(0, m11, a1, false, 3.1d * accuracyFactor);
+                    var index = spec.GetIndexForMass(0, m11, a1, false, Constants.DEF_LARGEST_MASS_DIFF * accuracyFactor);
                     if (index < 0)
                         continue;
 
