@@ -647,7 +647,7 @@ namespace BrimerelValvovia.CommonCore.MolFileReader
         {
             // Capacity only. The list holds as many rows as the table provides, up to
             // base_icisfile_rows.
-            var symbolArray = new List<SymbolTable>(400);  //set array dimension to max row count
+            var symbolArray = new List<SymbolTable>(base_icisfile_rows);  //set array dimension to max row count
 
 
             var stringReader = new StringReader(FileIcisMaxVersion);
