@@ -354,11 +354,11 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         {
             // The marker outlines the averaged retention-time span on the chromatogram at the base
             // peak height. The group name lets it be identified as the averaging marker.
-            var style = (GraphicMarker.Style)0;
+            var style = GraphicMarker.Style.Solid;
             var marker = new GraphicMarker
             {
                 MarkerStyle = style,
-                IntensityScale = (GraphicMarker.ScaleType)0,
+                IntensityScale = GraphicMarker.ScaleType.Absolute,
                 StartIntensity = averageScan.PreferredBasePeakIntensity,
                 EndIntensity = averageScan.PreferredBasePeakIntensity,
                 StartPosition = startScanRetentionTime,
