@@ -295,7 +295,7 @@ namespace RenriNor.Helper
 			get
 			{
 				// A Max of zero gives NaN or infinity rather than an exception.
-				return (double)Pos / (double)Max;
+				return (double)Pos / Max;
 			}
 		}
 
