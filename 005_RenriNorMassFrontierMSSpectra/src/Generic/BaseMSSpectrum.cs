@@ -1277,7 +1277,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			if (Count > 1) {
 				// Re-sorts fully when more than half of the peaks lie after the sorted prefix;
 				// with Count 10 and LastSortedPeakIndex 3, 0.7 triggers QuickSort.
-				if (((double) (Count - LastSortedPeakIndex)/(double) Count) > 0.5)
+				if (((double) (Count - LastSortedPeakIndex)/Count) > 0.5)
 					QuickSort();
 				else
 					InsertionSort();
@@ -1557,7 +1557,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 		public override int GetHashCode()
 		{
 			// Uses only the peak count, so spectra that compare equal must have the same count.
-			return (int) this.Count;
+			return this.Count;
 		}
 
 		public static int Compare(MSSpectrum spectrum1, MSSpectrum spectrum2)

@@ -30,7 +30,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 		}
 		internal static void MergeProperties<TPeak, TPeakList>(ShortMSSpectrum<TPeak, TPeakList> result, IEnumerable<ShortMSSpectrum<TPeak, TPeakList>> list) where TPeak : MSPeak, new() where TPeakList : class, IPeakArray<TPeak>, new()
 		{
-			AverageSpectra.MergeProperties<TPeak, TPeakList>((BaseMSSpectrum<TPeak, TPeakList>)result, list.Cast<BaseMSSpectrum<TPeak, TPeakList>>());
+			AverageSpectra.MergeProperties<TPeak, TPeakList>(result, list.Cast<BaseMSSpectrum<TPeak, TPeakList>>());
 			bool isFirst = true;
 			foreach (ShortMSSpectrum<TPeak, TPeakList> current in list)
 			{
@@ -360,7 +360,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 			// Keeps the peak only if enough spectra matched. With 5 spectra, 3 matches and
 			// quantile 0.5, 3/5 = 0.6 passes; a quantile of 0 or less keeps every peak. The
 			// spectrum that supplied the seed peak is counted in matchCount.
-			if (quantile <= 0.0 || (double)matchCount / (double)peaks.Count >= quantile)
+			if (quantile <= 0.0 || (double)matchCount / peaks.Count >= quantile)
 			{
 				averagePeak.Normalise(matchCount, massSum, abundSum, cummulateAbundances);
 				if (averagePeak.Abund <= 0.0)

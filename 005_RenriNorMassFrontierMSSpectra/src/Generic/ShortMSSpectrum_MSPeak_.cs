@@ -58,21 +58,21 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             {
                 for (int i = 0; i < Count; i++)
                 {
-                    (this[i] as TPeak).LoadFromStreamEx(reader);
+                    this[i].LoadFromStreamEx(reader);
                 }
             }
             else if (newVersion == 9860)
             {
                 for (int i = 0; i < Count; i++)
                 {
-                    (this[i] as TPeak).LoadFromStreamEx_Delphi(reader);
+                    this[i].LoadFromStreamEx_Delphi(reader);
                 }
             }
             else
             {
                 for (int i = 0; i < Count; i++)
                 {
-                    (this[i] as TPeak).LoadPeaksFromStream(reader);
+                    this[i].LoadPeaksFromStream(reader);
                 }
             }
         }
@@ -116,7 +116,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 }
 
                 // Override records are sparse pairs of a 1-based peak index and an ion type.
-                recordCount = (uint)(reader.ReadUInt32());
+                recordCount = reader.ReadUInt32();
                 for (i = 1; i <= (long)(ulong)recordCount; i++)
                 {
                     var index = reader.ReadUInt32();
