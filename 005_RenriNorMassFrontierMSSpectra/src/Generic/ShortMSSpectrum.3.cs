@@ -324,7 +324,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             try
             {
                 result.Clear();
-                if ((object)spec1 == (object)spec2)
+                if (spec1 == spec2)
                     return;
 
                 var peaks1 = new LinkedList<MergePeak<TPeak>>();
@@ -346,7 +346,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 LinkedList<MergePeak<TPeak>> opposite;
                 while (GetNextPeak(peaks1, peaks2, out highestPek, out opposite))
                 {
-                    AddAveragePeak(highestPek, opposite, (object)opposite == (object)peaks1, result, ref i);
+                    AddAveragePeak(highestPek, opposite, opposite == peaks1, result, ref i);
                 }
                 result.Count = i;
             }

@@ -175,7 +175,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             for (int i = 0; i < spec.Count; i += 1)
             {
                 if ((spec.PeakFlags[i] & flagsToCopy) != PeakFlag.None)
-                    this.GetPeakRefernece(j++).Copy((BaseMSPeak)spec[i]);
+                    this.GetPeakRefernece(j++).Copy(spec[i]);
             }
             if (Count != j)
                 Count = j;
@@ -243,7 +243,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 SortMode = PeakSortType.MZSorted;
                 Count += spec.Count;
                 for (int i = pos; i < Count; i += 1)
-                    this[i].Copy((BaseMSPeak)spec[i - pos]);
+                    this[i].Copy(spec[i - pos]);
             }
             finally
             {
@@ -296,7 +296,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             SortMode = PeakSortType.MZSorted;
             for (int i = pos; i < Count; i += 1)
             {
-                this[i].Copy((BaseMSPeak)spec[i - pos]);
+                this[i].Copy(spec[i - pos]);
                 if (addMaxAbund > 0.0)
                     Abund[i] = maxAbund * Abund[i] / addMaxAbund;
             }
@@ -414,7 +414,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             double maxAbund = 0.0;
             for (int i = 0, c = Count; i < c; i += 1)
             {
-                if ((((MSPeak)((BaseMSSpectrum<TPeak, TPeakList>)this)[i]).PeakFlags & flags) != PeakFlag.None)
+                if ((this[i].PeakFlags & flags) != PeakFlag.None)
                 {
                     if (Abund[i] > maxAbund)
                         maxAbund = Abund[i];
@@ -545,13 +545,13 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             // The destination peak is fetched, merged and written back, because the indexer may
             // return a copy.
             var p =  this[dest];
-            p.Merge((MSPeak)this[src], cumulateAbundances);
+            p.Merge(this[src], cumulateAbundances);
             this[dest] = p;
         }
 
         public double GetNormAbund(int i, double maxAbund, double norm = 100.0)
         {
-            return GetNormAbund(((TPeak)((BaseMSSpectrum<TPeak, TPeakList>)this)[i]), maxAbund, norm);
+            return GetNormAbund(this[i], maxAbund, norm);
         }
 
         public double GetNormAbund(TPeak peak, double maxAbund, double norm = 100.0)
