@@ -302,7 +302,7 @@ namespace RenriNor.Helper
         {
             OnPropertyChanged("Count");
             OnPropertyChanged("Item[]");
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (object)item, index));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
         }
         protected virtual void OnInsertComplete(T[] itemsAdded)
         {
@@ -320,7 +320,7 @@ namespace RenriNor.Helper
         {
             OnPropertyChanged("Count");
             OnPropertyChanged("Item[]");
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, (object)item, index));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
         }
 
 
