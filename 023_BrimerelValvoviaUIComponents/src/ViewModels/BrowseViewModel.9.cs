@@ -662,7 +662,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             }
             // Ceiling division. Example: 101 compounds at 25 per page gives 4 pages, and 100
             // compounds gives exactly 4.
-            TotalPage = (TotalCompound % pageSize) != 0 ? (int)(TotalCompound / pageSize) + 1 : (int)(TotalCompound / pageSize);
+            TotalPage = (TotalCompound % pageSize) != 0 ? TotalCompound / pageSize + 1 : TotalCompound / pageSize;
             // Clamps the current page after the page size grows, so that 3 of 4 becomes 1 of 1
             // when the size changes from 25 to 100 with 100 compounds.
             CurrentPageNumber = CurrentPageNumber > TotalPage ? TotalPage : CurrentPageNumber;

@@ -785,7 +785,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 // User element-composition options are loaded from a fixed file under the user
                 // profile. They supply the constraints used for recalibration.
                 var pathName = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Brimerel Scientific", "mzVault"), "UserDefinedElementCompOptions.xml");
-                var parameters = ((IElementalCompDataManager)new ElementalCompDataManager()).CreateDefaultElementalCompositionParams();
+                var parameters = new ElementalCompDataManager().CreateDefaultElementalCompositionParams();
                 parameters.LoadElementalComposition(pathName);
                 foreach (var scan in ms2Spectrum)
                 {
@@ -1365,7 +1365,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             // The formula and adduct are first resolved to elements. An empty result marks the
             // compound invalid and returns NaN, so callers that test "> 0" treat it as a failure
             // because NaN > 0 is false.
-            var ionList = ((ICurateSpectrum)new CurateSpectrum()).GetElementsFromFormula(compoundInformation.Formula, compoundInformation.Adduct);
+            var ionList = new CurateSpectrum().GetElementsFromFormula(compoundInformation.Formula, compoundInformation.Adduct);
             if ( null == ionList || ionList.Count==0)
             {
                 compoundInformation.Status = Resources.UnKnownFormula;

@@ -178,7 +178,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             using (Stream file = fileInfo.Open(FileMode.Create, FileAccess.Write))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(DuplicateCompounds));
-                serializer.Serialize(file, (object)_defaultFieldsMapParams);
+                serializer.Serialize(file, _defaultFieldsMapParams);
             }
         }
 

@@ -446,7 +446,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             using (Stream file = fileInfo.Open(FileMode.Create, FileAccess.Write))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(DuplicateSpectra));
-                serializer.Serialize(file, (object)_defaultFieldsMapParams);
+                serializer.Serialize(file, _defaultFieldsMapParams);
             }
         }
 
