@@ -80,8 +80,8 @@ namespace BrimerelValvovia.CommonCore.PlotCore {
 				return false;
 			}
 			PlotDashStyle ds = obj as PlotDashStyle;
-			// The cast selects the overloaded operator rather than reference comparison.
-			if (ds == (PlotDashStyle)null) {
+			// This calls the overloaded operator, which is true here only when ds is null.
+			if (ds == null) {
 				return false;
 			}
 			return this == ds;
