@@ -1052,7 +1052,7 @@ namespace BrimerelValvovia.LibrarySearch
             if (LibrarySearchObject != null)
             {
                 List<string> compoundClasses = new List<string>();
-                var listClass = ((HmaDbCommonBase)(LibrarySearchObject as HmaDbLibrarySearch)).GetCompoundClasses(dbFileName);
+                var listClass = (LibrarySearchObject as HmaDbLibrarySearch).GetCompoundClasses(dbFileName);
                 var compoundResult = new ObservableCollection<string>();
                 const string split = "\r\n";
                 foreach (var tempClass in listClass)
