@@ -79,8 +79,7 @@ namespace RenriNor.Helper
               if(name != null) { 
                   // This matches "<p>" and "</p>" with optional whitespace before '>', in
                   // lowercase only. A paragraph tag with attributes is left in place.
-                  string result = Regex.Replace(name, @"</?p\s*>", string.Empty);
-                  return result;
+                  return Regex.Replace(name, @"</?p\s*>", string.Empty);
               }
               
               return name;
@@ -429,8 +428,7 @@ namespace RenriNor.Helper
 
               // The lookahead checks for a bold span at the same position without consuming it.
               // Only the italic span is then matched and wrapped in both <b> and <i>.
-              string result = Regex.Replace(source, @"(?=\<span style=\""[^\>]*font\-weight\:bold[^\>]*\""\>(.*?)\<\/span\>)(\<span style=\""[^\>]*font\-style\:italic[^\>]*\""\>(.*?)\<\/span\>)", "<b><i>${1}</i></b>", RegexOptions.Singleline);
-            return result;
+            return Regex.Replace(source, @"(?=\<span style=\""[^\>]*font\-weight\:bold[^\>]*\""\>(.*?)\<\/span\>)(\<span style=\""[^\>]*font\-style\:italic[^\>]*\""\>(.*?)\<\/span\>)", "<b><i>${1}</i></b>", RegexOptions.Singleline);
         }
 
         public static string ReplaceStyleBoldAttribute(string source)
@@ -438,14 +436,12 @@ namespace RenriNor.Helper
 
             // The lazy "(.*?)" stops at the first "</span>". A nested span cuts the bold text
             // short at the inner closing tag.
-            string result = Regex.Replace(source, @"\<span style=\""[^\>]*font\-weight\:bold[^\>]*\""\>(.*?)\<\/span\>", "<b>${1}</b>", RegexOptions.Singleline);
-            return result;
+            return Regex.Replace(source, @"\<span style=\""[^\>]*font\-weight\:bold[^\>]*\""\>(.*?)\<\/span\>", "<b>${1}</b>", RegexOptions.Singleline);
         }
 
         public static string ReplaceStyleItalicAttribute(string source)
         { 
-            string result = Regex.Replace(source, @"\<span style=\""[^\>]*font\-style\:italic[^\>]*\""\>(.*?)\<\/span\>", "<i>${1}</i>", RegexOptions.Singleline);
-            return result;
+            return Regex.Replace(source, @"\<span style=\""[^\>]*font\-style\:italic[^\>]*\""\>(.*?)\<\/span\>", "<i>${1}</i>", RegexOptions.Singleline);
         }
         
         public static string ClearHtmlTagsFromName(string source , bool withNumber = true) { 
