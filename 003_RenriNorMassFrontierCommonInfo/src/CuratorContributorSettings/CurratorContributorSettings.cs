@@ -87,8 +87,7 @@ namespace RenriNor.MassFrontier.CommonInfo.CuratorContributorSettings
           {
             return new List<ExtendedContributorInfoGroup>();
           }
-          var item = Serializer.Deserialize<List<ExtendedContributorInfoGroup>>(fileText);
-          return item;
+          return Serializer.Deserialize<List<ExtendedContributorInfoGroup>>(fileText);
         }
         catch (Exception e)
         {
@@ -118,8 +117,7 @@ namespace RenriNor.MassFrontier.CommonInfo.CuratorContributorSettings
           {
             return new List<ExtendedCuratorInfoItem>();
           }
-          var item = Serializer.Deserialize<List<ExtendedCuratorInfoItem>>(fileText);
-          return item;
+          return Serializer.Deserialize<List<ExtendedCuratorInfoItem>>(fileText);
         }
         catch (Exception e)
         {
@@ -204,8 +202,7 @@ namespace RenriNor.MassFrontier.CommonInfo.CuratorContributorSettings
         // CodeBase is a URI, so it is unescaped before taking the directory, turning escapes such
         // as %20 back into spaces.
         var dir = new System.UriBuilder(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
-        var path = System.IO.Path.GetDirectoryName(Uri.UnescapeDataString(dir.Path));
-        return path;
+        return System.IO.Path.GetDirectoryName(Uri.UnescapeDataString(dir.Path));
       }
     }
   }

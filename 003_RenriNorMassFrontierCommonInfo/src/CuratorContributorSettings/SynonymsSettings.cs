@@ -56,8 +56,7 @@ namespace RenriNor.MassFrontier.CommonInfo.CuratorContributorSettings
         }
         // If the root element is not DataRules the result can still be null, which is returned as
         // is.
-        var item = Serializer.Deserialize<DataRules>(fileText);
-        return item;
+        return Serializer.Deserialize<DataRules>(fileText);
       }
       catch (Exception e)
       {
