@@ -87,8 +87,7 @@ namespace RenriNor.MassFrontier.MSSpectra
 
         public override BaseMSPeak Alloc()
         {
-            var p = new MSPeak();
-            return p;
+            return new MSPeak();
         }
 
         public override void Dealloc()

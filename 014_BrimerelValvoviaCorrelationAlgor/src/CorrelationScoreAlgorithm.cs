@@ -41,9 +41,7 @@ namespace BrimerelValvovia.CorrelationAlgorithm
         private static double SubtractAndUpdateCorrelations(Scan queryScan, Scan libraryScan, int peaksToUse, bool useIntensities, double[] masses, bool[] matchedMasses)
         {
             var spectrumPeakMath = new SpectrumPeakMath();
-            var similarity = spectrumPeakMath.GetCorrelation(queryScan, libraryScan, masses, matchedMasses, peaksToUse, useIntensities);
-
-            return similarity;
+            return spectrumPeakMath.GetCorrelation(queryScan, libraryScan, masses, matchedMasses, peaksToUse, useIntensities);
         }
     }
 }

@@ -37,8 +37,7 @@ namespace BrimerelValvovia.CorrelationAlgorithm
             GetCorrelationMethod(queryScan, libraryScan, resultIntensities, tolerance, resultMasses, largestToleranceMode);
             IComparer mySorter = new MySortSimsByIntensityDescending();
             _similarities.Sort(mySorter);
-            var calculateMiCorrelation = CalculateMiCorrelation(numberOfPeaksToCorrelate, masses, matchedMasses, useIntensities);
-            return calculateMiCorrelation;
+            return CalculateMiCorrelation(numberOfPeaksToCorrelate, masses, matchedMasses, useIntensities);
         }
 
         /// <summary>
