@@ -1011,8 +1011,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         /// </summary>
         private bool CanExecuteOpenRawFile()
         {
-            bool status = true;
-            return status;
+            return true;
         }
 
         /// <summary>
