@@ -182,7 +182,8 @@ namespace BrimerelValvovia.UIComponents.Model
                             bool validPeakValue = true;
                             LabelPeak labelPeak = null;
 
-                            //PaS-2479 added below code to get the exact label peak even its < 150mmu because it checking Relative delta ppm values also
+                            // A label peak is looked up only for a point that is higher than both of its
+                            // neighbours.
                             if (scanIntensityValue > previousScanIntensityValue && scanIntensityValue > nextScanIntensityValue)
                             {
                                 // 0.000015 is the absolute mass tolerance for an exact match. It

@@ -307,7 +307,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 IsWaitCursor = false;
             }
 
-            // fix for issue: MSF-4006- unwatned record is getting selected.
+            // After an update the checked records are cleared, so no unwanted record stays selected.
             if (modifiedCompoundCollection.Count() > 0 && CheckedRecords.Count() > 0)
             {
                 CheckedRecords.Clear();
