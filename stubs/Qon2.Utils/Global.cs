@@ -1,5 +1,5 @@
 // Stand-in for the numeric helpers of the Qon2.Utils library (not in the repo, not served by a
-// registry): only the members that 005's ShortMSSpectrum.5.cs calls.
+// registry): only the members that 005's ShortMSSpectrum.IdenticalPeaks.cs calls.
 using System;
 
 namespace Qon2.Utils

@@ -34,8 +34,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
     /// </summary>
     public partial class BrowseViewModel : BaseViewModel, IBrowseViewModel, IDataErrorInfo
     {
-        // These fields and properties repeat members that BrowseViewModel.cs, .2 and .3 hold in full;
-        // the repeat stays out of the build.
+        // These fields and properties repeat members that BrowseViewModel.cs, .Constructors.cs
+        // and .Commands.cs hold in full; the repeat stays out of the build.
 #if BROWSEVIEWMODEL_REPEAT
         #region Private Variables
        
