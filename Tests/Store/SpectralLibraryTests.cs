@@ -127,6 +127,21 @@ namespace LibraryManager.Tests.Store
             Assert.IsFalse(library.DoSearch(SearchKey.CompoundName, "Nothing"));
         }
 
+        /// <summary>Caffeine's [M+H]+ MS2 spectrum as a query, correlation-scored against positive spectra.</summary>
+        private static LibrarySearchParameter CaffeineQuery()
+        {
+            return new LibrarySearchParameter
+            {
+                QueryScan = new MassSpectrum { PreferredMasses = new List<double> { 110.07, 138.07, 195.09 }, PreferredIntensities = new List<double> { 280, 1000, 520 } },
+                SearchFilterParameter = new SearchFilterParameter
+                {
+                    Accuracy = new List<double> { 0.001, 0.001, 0.001 }, NumberOfPeaksToUse = 3, Polarity = PolarityType.Positive, ForwardSearch = true, PrecursorPeak = 195.09,
+                    MassRange = new MassRange { LowMass = 190.5, HighMass = 200.5 }, SearchTolerance = 10, SearchToleranceMode = ToleranceMode.Ppm,
+                    SelectedAlgorithm = SearchAlgorithm.CorrelationScore, SortTypeValue = SortType.Compound
+                }
+            };
+        }
+
         [TestMethod]
         public void SpectralSearchFindsMatchingCompoundUnderAnyCulture()
         {
@@ -135,19 +150,7 @@ namespace LibraryManager.Tests.Store
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             try
             {
-                var status = library.LibrarySpectralSearch(new List<LibrarySearchParameter>
-                {
-                    new LibrarySearchParameter
-                    {
-                        QueryScan = new MassSpectrum { PreferredMasses = new List<double> { 110.07, 138.07, 195.09 }, PreferredIntensities = new List<double> { 280, 1000, 520 } },
-                        SearchFilterParameter = new SearchFilterParameter
-                        {
-                            Accuracy = new List<double> { 0.001, 0.001, 0.001 }, NumberOfPeaksToUse = 3, Polarity = PolarityType.Positive, ForwardSearch = true, PrecursorPeak = 195.09,
-                            MassRange = new MassRange { LowMass = 190.5, HighMass = 200.5 }, SearchTolerance = 10, SearchToleranceMode = ToleranceMode.Ppm,
-                            SelectedAlgorithm = SearchAlgorithm.CorrelationScore, SortTypeValue = SortType.Compound
-                        }
-                    }
-                });
+                var status = library.LibrarySpectralSearch(new List<LibrarySearchParameter> { CaffeineQuery() });
                 Assert.AreEqual("Caffeine", status.SearchStatus[0].SearchResults.Single().Compound);
             }
             finally
@@ -173,19 +176,7 @@ namespace LibraryManager.Tests.Store
                 Record("Decoy", "C2H6", Spectrum("+", new[] { 150.0, 195.09 }, new[] { 10.0, 20 })),
                 Record("Caffeine", "C8H10N4O2", Spectrum("+", new[] { 110.0708, 138.0708, 195.0908 }, new[] { 300.0, 1000, 500 }))
             });
-            var status = library.LibrarySpectralSearch(new List<LibrarySearchParameter>
-            {
-                new LibrarySearchParameter
-                {
-                    QueryScan = new MassSpectrum { PreferredMasses = new List<double> { 110.07, 138.07, 195.09 }, PreferredIntensities = new List<double> { 280, 1000, 520 } },
-                    SearchFilterParameter = new SearchFilterParameter
-                    {
-                        Accuracy = new List<double> { 0.001, 0.001, 0.001 }, NumberOfPeaksToUse = 3, Polarity = PolarityType.Positive, ForwardSearch = true, PrecursorPeak = 195.09,
-                        MassRange = new MassRange { LowMass = 190.5, HighMass = 200.5 }, SearchTolerance = 10, SearchToleranceMode = ToleranceMode.Ppm,
-                        SelectedAlgorithm = SearchAlgorithm.CorrelationScore, SortTypeValue = SortType.Compound
-                    }
-                }
-            });
+            var status = library.LibrarySpectralSearch(new List<LibrarySearchParameter> { CaffeineQuery() });
             // The decoy is scored first; the query is still normalised against its own base peak.
             Assert.AreEqual(100.0, status.SearchStatus[0].SearchResults.Single(r => r.Compound == "Caffeine").Result, 1e-6);
         }
