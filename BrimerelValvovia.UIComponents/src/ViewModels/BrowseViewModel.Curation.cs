@@ -933,7 +933,6 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 CuratedScan = SelectedScan.DeepClone();
 
                 highestIntensity = CuratedScan.PreferredBasePeakIntensity;
-                CuratedScan.PreferredIntensities.DefaultIfEmpty().Max();
 
                 CurrentCuratedHeader = CreatePlotHeader(CuratedScan);
                 CuratedGraphicsScan = CreateGraphicsScan(CuratedScan);
