@@ -197,11 +197,12 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         sortedResults = SearchResults.OrderByDescending(x => x.OptDpScore);
                     }
 
+                    // sortedResults is a deferred query, so it is sorted once here rather than on
+                    // every pass of the loop.
+                    List<HmaDatabaseRecord> sortedList = sortedResults.ToList();
                     for (int i = 0; i < topCount; i++)
                     {
-                        // sortedResults is a deferred query, so ToList re-sorts the results on every
-                        // pass of this loop.
-                        finalResults.Add(sortedResults.ToList()[i]);
+                        finalResults.Add(sortedList[i]);
                     }
                     SearchResults = new ObservableCollection<HmaDatabaseRecord>();
                     SearchResults = finalResults;
