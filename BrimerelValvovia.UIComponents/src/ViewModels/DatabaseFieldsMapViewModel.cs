@@ -335,9 +335,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                         SelectedCompoundList5 = new KeyValuePair<CompoundList, string>(Enumerations.CompoundList.NONE, string.Empty);
                         break;
                 }
-                // Setting a slot to NONE also zeroes its array entry; the old entry is zeroed
-                // here by hand as well.
-                defaultFieldsMapParams.CompoundListToUse[i] = 0;
+                // Setting a slot to NONE zeroes its array entry, so the old holder is cleared.
             }
         }
 
