@@ -36,8 +36,9 @@ namespace RenriNor.Helper
           public static string StripTagsRegexWithoutSome(string source) {
               if(source != null) { 
                   // The lookaheads spare tags that begin like sup, sub or b, the i tag itself, and
-                  // their closing forms. Every other tag is removed, together with literal <body>, </body> and
-                  // each "&nbsp;". Singleline lets ".*?" run across line breaks inside a tag.
+                  // their closing forms. Every other tag is removed, together with literal <body>,
+                  // </body> and each "&nbsp;". Singleline lets ".*?" run across line breaks inside a
+                  // tag.
                   string result = Regex.Replace(source, @"<(?!.?sup.)+(?!./sup.)+(?!b)+(?!/b)+(?!i\b)+(?!/i\b)+(?!.?sub.)+(?!./sub.).*?>|<body>|</body>|&nbsp;", string.Empty, RegexOptions.Singleline);
                   // Attributes are dropped from the kept tags. For example, "<sup style=x>"
                   // becomes "<sup>".
