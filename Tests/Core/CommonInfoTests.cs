@@ -74,10 +74,12 @@ namespace LibraryManager.Tests.Core
             var delphi = new DelphiInfos();
             delphi.AddGroup("Synonyms", "Synonyms").AddValue("Synonym", "Synonym", "<P>Guaranine</P><BR>Theine");
             delphi.AddGroup("Compound", "Compound").AddValue("BRN", "Beilstein", "17705");
+            delphi.AddGroup("BiologicalActivity", "BiologicalActivity").AddValue("MetabolicPathwayKEGG", "KEGG", "C07481");
             var compound = new CompoundCommonInfo();
             compound.ReMapCompoundInfo(delphi);
             CollectionAssert.AreEqual(new[] { "Guaranine", "Theine" }, compound.Synonyms.Values.Select(v => v.Synonym).ToArray());
             Assert.AreEqual("17705", compound.References.OptionalReferences.Single().References.Single().Key);
+            Assert.AreEqual("C07481", compound.References.KEGG.References.Single().Key);
 
             var ms2 = new DelphiInfos();
             ms2.AddGroup("MSMSInfo", "MSMSInfo").AddValue("IonActivation", "IonActivation", 1);

@@ -162,21 +162,15 @@ namespace RenriNor.MassFrontier.CommonInfo.OldFormatMappings
                         }
                         else if (groupName == "BiologicalActivity" && k == "MetabolicPathwayKEGG")
                         {
-                            var _ = result.References.KEGG;
-                            new HomePageUrlReference { Caption = oldInfoValue.Caption }.References
-                                .Add(new UrlReference { Key = oldInfoValue.Value.ToString() });
+                            result.References.KEGG.References.Add(new UrlReference { Key = oldInfoValue.Value.ToString() });
                         }
                         else if (groupName == "BiologicalActivity" && k == "MetabolicPathway")
                         {
-                            var _ = result.References.KEGG;
-                            new HomePageUrlReference { Caption = oldInfoValue.Caption }.References
-                            .Add(new UrlReference { Key = oldInfoValue.Value.ToString() });
+                            result.References.KEGG.References.Add(new UrlReference { Key = oldInfoValue.Value.ToString() });
                         }
                         else if (groupName == "BiologicalActivity" && k == "TherapeuticCategory")
                         {
-                            var _ = result.References.KEGG;
-                            new HomePageUrlReference { Caption = oldInfoValue.Caption }.References
-                            .Add(new UrlReference { Key = oldInfoValue.Value.ToString() });
+                            result.References.KEGG.References.Add(new UrlReference { Key = oldInfoValue.Value.ToString() });
                         }
                     }
                     catch (Exception valueEx)
