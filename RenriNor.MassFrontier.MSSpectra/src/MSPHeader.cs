@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 
 
@@ -45,7 +46,7 @@ namespace RenriNor.MassFrontier.MSSpectra
                     if (Header.Contributor.Length > 0)
                         AFile.WriteLine("Contributor: " + Header.Contributor);
                     if (Header.MW > 0)
-                        AFile.WriteLine("MW: " + Header.MW.ToString("F4"));
+                        AFile.WriteLine("MW: " + Header.MW.ToString("F4", CultureInfo.InvariantCulture));
 
                     if (Header.CAS.Length > 0)
                     {
@@ -65,7 +66,7 @@ namespace RenriNor.MassFrontier.MSSpectra
                         // Line counts in steps of 10, so reaching 100 means ten pairs; with 23
                         // peaks, breaks follow pairs 10 and 20.
                         Line += 10;
-                        AFile.Write(ASpectrum[i].Mass.ToString("F4") + " " + ASpectrum[i].Abund.ToString("F4") + "; ");
+                        AFile.Write(ASpectrum[i].Mass.ToString("F4", CultureInfo.InvariantCulture) + " " + ASpectrum[i].Abund.ToString("F4", CultureInfo.InvariantCulture) + "; ");
                         if (Line == 100)
                         {
                             AFile.WriteLine();

@@ -132,6 +132,21 @@ namespace LibraryManager.Tests.Core
             StringAssert.Contains(msp, "Num Peaks: 2");
             StringAssert.Contains(msp, "100.0000 10.0000; 150.0000 20.0000;");
 
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                stream = new MemoryStream();
+                writer = new StreamWriter(stream);
+                Assert.IsTrue(MSPHeader.WriteMSPSpectrum(writer, Spectrum(100, 10), ref header));
+                writer.Flush();
+                StringAssert.Contains(System.Text.Encoding.UTF8.GetString(stream.ToArray()), "100.0000 10.0000;");
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+
             var file = Path.GetTempFileName();
             try
             {
@@ -172,6 +187,9 @@ namespace LibraryManager.Tests.Core
             Assert.AreEqual(IonActivation.HCD, precursors[1].IonActivation[0]);
             Assert.AreEqual(27.5, precursors[1].RelEnergy[0], 1e-9);
             Assert.IsTrue(precursors[1].Equals(precursors[1]), "a precursor without absolute energy equals itself");
+            var isolated = new FullPrecursorInfo(500, 0.001, 1, 1, IonActivation.CID, 35);
+            Assert.IsTrue(FullPrecursorInfo.OverlappingIsolationWidths(isolated, new FullPrecursorInfo(501.5, 0.001, 1, 1, IonActivation.CID, 35)));
+            Assert.IsFalse(FullPrecursorInfo.OverlappingIsolationWidths(isolated, new FullPrecursorInfo(503, 0.001, 1, 1, IonActivation.CID, 35)));
             Assert.AreEqual(0, MSSpectrum.GetPrecursors("FTMS + p ESI Full ms2 445.12@xyz35.00 [100.00-500.00]", precursors));
         }
 
@@ -188,6 +206,23 @@ namespace LibraryManager.Tests.Core
 
             s.MergeSimilarMasses();
             Assert.AreEqual("100.0025/50 150/100", Peaks(s.OrderBy(p => p.Mass)));
+            s = Spectrum(100, 10, 100.004, 30);
+            s.MergeSimilarMasses(RenriNor.MassFrontier.Tolerance.AccuracyUnit.AMU, 0.01, true, false);
+            Assert.AreEqual("100.004/40", Peaks(s));
+
+            Assert.AreEqual(1, Spectrum(100, -5, 150, 3, 200, 7).FindMinAbundIndex());
+            s = Spectrum(100, 5, 200, 5, 500, 5);
+            RenriNor.MassFrontier.Tolerance.AccuracyUnit unit;
+            double accuracy;
+            s.GetCumulativeAccuracy(out unit, out accuracy);
+            Assert.AreEqual(RenriNor.MassFrontier.Tolerance.AccuracyUnit.PPM, unit);
+            Assert.AreEqual(100.0, accuracy, 1e-3, "0.01 at m/z 100 is the worst");
+            s.GetCumulativeAccuracy(out unit, out accuracy, false);
+            Assert.AreEqual(RenriNor.MassFrontier.Tolerance.AccuracyUnit.MMU, unit);
+            Assert.AreEqual(10.0, accuracy, 1e-3);
+            s.Polarity = Polarity.Positive;
+            s.Analyzer = Analyzer.FT;
+            Assert.IsFalse(s.Check(true, false), "no precursor");
 
             s = Spectrum(83.0604, 8, 110.0713, 20, 138.0660, 30, 138.0668, 15, 195.0877, 100);
             s.SortMode = PeakSortType.AbundDecreaseSorted;

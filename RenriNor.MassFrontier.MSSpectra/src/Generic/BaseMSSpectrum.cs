@@ -982,6 +982,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
                 for (i = 0; i < Count; i++) {
                     if (Abund[i] >= 0.0f) {
                         value = Abund[i];
+                        pos = i;
                         break;
                     }
                 }
@@ -991,8 +992,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             }
 			else {
 				value = Abund[0];
+				pos = 0;
 			}
-			pos = 0;
 			for (i = 0; i < Count; i++) {
 				if (ignoreNegativeValues) {
 					if (Abund[i] >= 0.0f) {

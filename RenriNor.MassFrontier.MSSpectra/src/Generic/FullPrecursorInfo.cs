@@ -90,8 +90,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 
         public static bool OverlappingIsolationWidths(FullPrecursorInfo x, FullPrecursorInfo y)
         {
-            // Passes mass and accuracy, not the isolation widths, to MSTolerance.CompareMM.
-            return MSTolerance.CompareMM(x.Mass, x.Accuracy, y.Mass, y.Accuracy);
+            // The windows run from Mass - IsolationWidthLeft to Mass + IsolationWidthRight.
+            return x.Mass - x.IsolationWidthLeft <= y.Mass + y.IsolationWidthRight && y.Mass - y.IsolationWidthLeft <= x.Mass + x.IsolationWidthRight;
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 				{
 					// The non-throwing path applies the same XMin <= XPos <= XMax range, but only
 					// when checkPrecursor is set.
-					if ((Precursor.Value.XPos > 0.0) &&
+					if (Precursor.HasValue && (Precursor.Value.XPos > 0.0) &&
 						(Precursor.Value.XMax > 0.0) &&
 						(Precursor.Value.XMin > 0.0) &&
 						(Precursor.Value.XPos >= Precursor.Value.XMin))

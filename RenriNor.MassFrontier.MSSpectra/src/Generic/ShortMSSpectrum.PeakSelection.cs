@@ -111,7 +111,7 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
         public void MergeSimilarMasses(Tolerance.AccuracyUnit accuracyUnit, double accuracyVal, bool cummulateAbundances = true, bool averageMZ = true)
         {
             SetCumulativeAccuracy(accuracyUnit, accuracyVal);
-            MergeSimilarMasses(1.0, cummulateAbundances, true);
+            MergeSimilarMasses(1.0, cummulateAbundances, averageMZ);
         }
 
         public int GetMaxPeaks(double minMZ, double maxMZ, double minA, int n, out HugeArray<TPeak> peaks)

@@ -344,39 +344,37 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             accuracyVal = 0.0;
             AccuracyUnit above;
             if (worstValue)
-                above = AccuracyUnit.Unknown;
+                above = AccuracyUnit.PPM;
             else
                 above = AccuracyUnit.MMU;
             double? val = null;
-            // The loop visits only even indices and stops while at least six peaks remain beyond
-            // i, so spectra with fewer than seven peaks leave val null and return ppm with 0.0.
-            // For example, with Count 10 it reads peaks 0 and 2 only.
-            for (int i = 0; i <= Count - 7; i += 2) //loop performed per 2 peaks only
+            // Every peak is visited; an empty spectrum leaves val null and returns ppm with 0.0.
+            for (int i = 0; i < Count; i++)
             {
                 double check;
-                // While the unit is still ppm and the worst value is wanted, the chain keeps the
-                // largest absolute tolerance seen so far; otherwise each step folds the new
-                // tolerance into the running value through GetRelativeToleranceForMass.
+                // Each peak's accuracy, held in mass units, is converted to the above unit. While
+                // the unit is still ppm and the worst value is wanted, the chain keeps the largest
+                // tolerance seen so far; otherwise each step folds the new tolerance into the
+                // running value through GetRelativeToleranceForMass.
                 if (accuracyUnit == AccuracyUnit.PPM && worstValue)
                     check = Math.Max(val == null ? 0.0 : (double)val, // we need create chain from max absolute tolerance
-                        MSTolerance.GetAccuracy(this.Mass[i], this.Accuracy[i], above));
+                        MSTolerance.GetRelativeAccuracy(this.Mass[i], this.Accuracy[i], above));
                 else //mDa or ppm and !worstValue
                     check = MSTolerance.GetRelativeToleranceForMass(val == null ? 0.0 : (double)val, // we need create chain from min relative tolerance
-                        MSTolerance.GetAccuracy(this.Mass[i], this.Accuracy[i], above));
+                        MSTolerance.GetRelativeAccuracy(this.Mass[i], this.Accuracy[i], above));
 
                 val = check;
 
                 // The first visited peak whose accuracy differs from zero by more than 0.0001
-                // switches the unit to the chosen above unit, and later iterations then take the
-                // relative branch.
+                // switches the unit to the chosen above unit. For the best value, later iterations
+                // then take the relative branch; for the worst, the unit stays ppm.
                 if (accuracyUnit == AccuracyUnit.PPM && (!ExMath.AreIdentical(Accuracy[i], 0.0, 0.0001)))
                 {
                     accuracyUnit = above;
                 }
             }
-            // When val has a value, the reported unit is always the above unit, which is None for
-            // worstValue; so the worst-value path reports None whenever at least one peak was
-            // visited.
+            // When val has a value, the reported unit is always the above unit: ppm for the worst
+            // value and mmu for the best.
             if (accuracyUnit != AccuracyUnit.Unknown)
             {
                 Debug.Assert(!val.HasValue || AccuracyUnit.PPM == accuracyUnit || AccuracyUnit.MMU == accuracyUnit);
