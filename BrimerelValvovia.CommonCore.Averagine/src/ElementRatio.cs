@@ -138,7 +138,8 @@ namespace BrimerelValvovia.CommonCore.Averagine
         /// <returns>True if the first ElementRatio's weight is smaller than the seconds.</returns>
         public static bool operator <(ElementRatio ratio1, ElementRatio ratio2)
         {
-            return (ratio1.CompareTo(ratio2) < 0);
+            // CompareTo sorts the heaviest first, so a lighter ratio compares greater than 0.
+            return (ratio1.CompareTo(ratio2) > 0);
         }
 
         /// <summary>Check if the first ElementRatio's weight is greater.</summary>
@@ -147,7 +148,7 @@ namespace BrimerelValvovia.CommonCore.Averagine
         /// <returns>True if the first ElementRatio's weight is greater than the seconds.</returns>
         public static bool operator >(ElementRatio ratio1, ElementRatio ratio2)
         {
-            return (ratio1.CompareTo(ratio2) > 0);
+            return (ratio1.CompareTo(ratio2) < 0);
         }
     }
 }

@@ -14,6 +14,9 @@ namespace LibraryManager.Tests.Algorithms
             table.InitializeTable("test", 2000, 500);
             table.AddAveragineElements();
             Assert.AreEqual(2000.0, table.CreateTable(new AveraginePerformanceOptions()), "every entry keeps its monoisotopic peak");
+            // The elements are sorted heaviest first.
+            Assert.IsTrue(table.GetElement(table.NumberOfElements - 1) < table.GetElement(0));
+            Assert.IsTrue(table.GetElement(0) > table.GetElement(1));
 
             var lower = table.GetLowerAveragineDistribution(1250);
             var upper = table.GetUpperAveragineDistribution(1250);
