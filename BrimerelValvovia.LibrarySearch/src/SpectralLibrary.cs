@@ -458,8 +458,7 @@ namespace BrimerelValvovia.LibrarySearch
         /// <summary>
         /// Moves every loaded record into the current table layout. The flat per-peak arrays are
         /// rebuilt from the spectral data points. The old tables are removed afterwards, so
-        /// conversion must finish for every record first. Only records among the first 10000 IDs
-        /// are converted.
+        /// conversion must finish for every record first.
         /// </summary>
         public void ConvertLibrary()
         {
@@ -1545,7 +1544,7 @@ namespace BrimerelValvovia.LibrarySearch
         }
 
         /// <summary>
-        /// Loads spectrum IDs 1 to 10000 into the result set and returns how many were found. A
+        /// Loads every spectrum ID from 1 up into the result set and returns how many were found. A
         /// library without a file name reports 0.
         /// </summary>
         public int ReadAllEntriesInDatabase()
@@ -1555,7 +1554,7 @@ namespace BrimerelValvovia.LibrarySearch
                 return 0;
             }
 
-            LibrarySearchObject.QueryDatabaseWithPrimaryKeyRange(SearchKey.SpectrumID, 1, 10000);
+            LibrarySearchObject.QueryDatabaseWithPrimaryKeyRange(SearchKey.SpectrumID, 1, long.MaxValue);
             return LibrarySearchObject.GetNumberOfRecordsInResults();
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -108,7 +109,7 @@ namespace LibraryManager.Tests.Store
         [TestMethod]
         public void SearchesByNameFormulaCompoundIdAndKeyRange()
         {
-            var library = NewLibrary(out _);
+            var library = NewLibrary(out var path);
             library.AddEntry(Record("Caffeine citrate", "C14H18N4O9", Spectrum("+", new[] { 100.0 }, new[] { 10.0 })));
 
             Assert.IsTrue(library.DoSearch(SearchKey.CompoundName, "Caffeine"));
@@ -125,6 +126,13 @@ namespace LibraryManager.Tests.Store
             Assert.IsTrue(library.DoSearch(SearchKey.PrimaryKeyRange, string.Empty));
             CollectionAssert.AreEqual(new[] { 2, 3 }, library.GetMatches().Select(r => r.CompoundId).ToArray());
             Assert.IsFalse(library.DoSearch(SearchKey.CompoundName, "Nothing"));
+
+            using (var connection = new SQLiteConnection("Data Source=" + path))
+            {
+                connection.Open();
+                new SQLiteCommand("UPDATE SpectrumTable SET SpectrumId = SpectrumId + 10000", connection).ExecuteNonQuery();
+            }
+            Assert.AreEqual(4, new SpectralLibrary(path).ReadAllEntriesInDatabase(), "spectrum IDs above 10000 are read too");
         }
 
         /// <summary>Caffeine's [M+H]+ MS2 spectrum as a query, correlation-scored against positive spectra.</summary>
