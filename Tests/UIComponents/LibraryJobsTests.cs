@@ -379,6 +379,7 @@ namespace LibraryManager.Tests.UIComponents
             Assert.AreEqual("C8H10N4O2", compound.Formula);
             Assert.AreEqual("C:\\data\\run1.raw", compound.RawFile);
             Assert.AreEqual("5.1-5.3", compound.RtRange);
+            Assert.AreEqual("Caffeine", new ImportExport().ImportXcalsldToCompoundDatabase(sequence).Single().Compound, "imported without a map");
         }
     }
 }

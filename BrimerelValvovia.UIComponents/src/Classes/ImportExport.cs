@@ -492,9 +492,10 @@ namespace BrimerelValvovia.UIComponents.Classes
                     {
                         // The map is keyed "User Text 1", "User Text 2" and so on, numbered from
                         // 1, while i counts from 0. Only labels that are not blank are looked up.
-                        CompoundList mapToCompoundListValue = mapValuesToUserText["User Text " + (i + 1)];
-                        // A mapped value of 0 means the column is not assigned to any compound
-                        // field.
+                        CompoundList mapToCompoundListValue = 0;
+                        mapValuesToUserText?.TryGetValue("User Text " + (i + 1), out mapToCompoundListValue);
+                        // A mapped value of 0, or no map or key, means the column is not assigned
+                        // to any compound field.
                         if (mapToCompoundListValue != 0)
                         {
                             SetUserTextValuesForCompoundList(compoundInfo, mapToCompoundListValue, sample.UserText[i]);
