@@ -945,8 +945,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             // their setters clears the filter text.
             FilterQueryText = defaultSearchParams.FilterText;
             PrecursorMass = defaultSearchParams.PrecursorMass;
-            PrecursorTolerance = defaultSearchParams.PrecursorTolerance;
+            // The unit setter overwrites PrecursorTolerance with its unit default, so the saved
+            // tolerance is assigned after it.
             SelectedPrecursorToleranceUnit = defaultSearchParams.PrecursorToleranceUnit;
+            PrecursorTolerance = defaultSearchParams.PrecursorTolerance;
 
             // Setting search options UI properties.
             IsForwardSearchChecked = defaultSearchParams.SearchMethod == "Forward Search";

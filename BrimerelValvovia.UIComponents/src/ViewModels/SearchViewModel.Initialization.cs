@@ -840,8 +840,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
             ScoreCutOff = defaultSearchParams.ScoreCutOff;
             SelectedFilterCategory = defaultSearchParams.SelectedFilterCategory;
             FilterQueryText = defaultSearchParams.FilterText;
-            PrecursorTolerance = defaultSearchParams.PrecursorTolerance;
+            // The unit setter overwrites PrecursorTolerance with its unit default, so the saved
+            // tolerance is assigned after it.
             SelectedPrecursorToleranceUnit = defaultSearchParams.PrecursorToleranceUnit;
+            PrecursorTolerance = defaultSearchParams.PrecursorTolerance;
             // Any SearchMethod other than exactly "Forward Search" selects reverse search, so the
             // two options are always opposite.
             IsForwardSearchChecked = defaultSearchParams.SearchMethod == @"Forward Search" ? true : false;
