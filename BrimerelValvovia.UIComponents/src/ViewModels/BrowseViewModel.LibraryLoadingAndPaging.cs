@@ -557,8 +557,8 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                 // Parent folder exists
                 DirectoryInfo directory = new DirectoryInfo(directoryPath);
 
-                // Locked files are moved rather than deleted. The destination is the folder path
-                // itself.
+                // Locked files are moved rather than deleted, under a new name in the system
+                // temporary folder.
                 foreach (FileInfo file in directory.GetFiles())
                 {
                     // Check file accessibility and delete
@@ -571,7 +571,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
                     else
                     {
                         // Else move the file to be deleted later
-                        File.Move(file.FullName, directoryPath);
+                        File.Move(file.FullName, Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
                     }
                 }
 
