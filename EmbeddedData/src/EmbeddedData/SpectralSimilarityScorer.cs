@@ -181,7 +181,7 @@ namespace EmbeddedData
         return null;
 
       // Both spectra are normalised to a base peak of 999 on copies, so the caller's spectra keep
-      // their abundances; abundance ordering is applied to the copies.
+      // their abundances; the copies are walked in mass order.
       T MSSin = (T)inspec.DeepCloneNormalised(999.0);
       T MSSln = (T)dbspec.DeepCloneNormalised(999.0);
       MSSin.SortMode = PeakSortType.MZSorted;
@@ -318,11 +318,11 @@ namespace EmbeddedData
 
       double lperc = GetDissimilarity(MSSin, MSSln);
       // The dissimilarity is subtracted only when it is smaller than the score; otherwise the
-      // score is tripled.
+      // score is divided by three.
       if (lperc < f)
         f -= lperc;
       else
-        f *= 3;
+        f /= 3;
 
       // Each spectrum keeps the partner with the highest score seen so far; when keepBest is false
       // any stored partner is cleared.
