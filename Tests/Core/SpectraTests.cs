@@ -7,6 +7,7 @@ using RenriNor.Helper;
 using RenriNor.MassFrontier.MSSpectra;
 using RenriNor.MassFrontier.MSSpectra.Algorithms;
 using RenriNor.MassFrontier.MSSpectra.Generic;
+using RenriNor.MassFrontier.Tolerance;
 
 namespace LibraryManager.Tests.Core
 {
@@ -207,18 +208,18 @@ namespace LibraryManager.Tests.Core
             s.MergeSimilarMasses();
             Assert.AreEqual("100.0025/50 150/100", Peaks(s.OrderBy(p => p.Mass)));
             s = Spectrum(100, 10, 100.004, 30);
-            s.MergeSimilarMasses(RenriNor.MassFrontier.Tolerance.AccuracyUnit.AMU, 0.01, true, false);
+            s.MergeSimilarMasses(AccuracyUnit.AMU, 0.01, true, false);
             Assert.AreEqual("100.004/40", Peaks(s));
 
             Assert.AreEqual(1, Spectrum(100, -5, 150, 3, 200, 7).FindMinAbundIndex());
             s = Spectrum(100, 5, 200, 5, 500, 5);
-            RenriNor.MassFrontier.Tolerance.AccuracyUnit unit;
+            AccuracyUnit unit;
             double accuracy;
             s.GetCumulativeAccuracy(out unit, out accuracy);
-            Assert.AreEqual(RenriNor.MassFrontier.Tolerance.AccuracyUnit.PPM, unit);
+            Assert.AreEqual(AccuracyUnit.PPM, unit);
             Assert.AreEqual(100.0, accuracy, 1e-3, "0.01 at m/z 100 is the worst");
             s.GetCumulativeAccuracy(out unit, out accuracy, false);
-            Assert.AreEqual(RenriNor.MassFrontier.Tolerance.AccuracyUnit.MMU, unit);
+            Assert.AreEqual(AccuracyUnit.MMU, unit);
             Assert.AreEqual(10.0, accuracy, 1e-3);
             s.Polarity = Polarity.Positive;
             s.Analyzer = Analyzer.FT;
