@@ -115,6 +115,17 @@ namespace LibraryManager.Tests.Core
             shortLoaded.LoadFromStream(new BinaryReader(stream));
             Assert.AreEqual("200/5 120/7", Peaks(shortLoaded));
 
+            // A version 3.0.0 record has polarity, precursor flag, energy and postprocessing.
+            stream = new MemoryStream();
+            var old = new BinaryWriter(stream);
+            new CaptionedStreamableVersion(3, 0, 0, "RenriNor Short Spectrum").SaveToStream(old);
+            foreach (int field in new[] { 7, 0, 12, 0, (int)Polarity.Negative, 0 }) old.Write(field);
+            old.Write(35.0); old.Write(1); old.Write(1); old.Write(0); old.Write(0L);
+            stream.Position = 0;
+            var fromOld = new ShortMSSpectrum();
+            fromOld.LoadFromStream(new BinaryReader(stream));
+            Assert.AreEqual(Polarity.Negative, fromOld.Polarity);
+
             stream.Position = 0;
             stream.WriteByte(9);
             stream.Position = 0;
@@ -224,12 +235,16 @@ namespace LibraryManager.Tests.Core
             s.Polarity = Polarity.Positive;
             s.Analyzer = Analyzer.FT;
             Assert.IsFalse(s.Check(true, false), "no precursor");
+            Assert.IsTrue(s.Check(false, true), "no precursor asked for");
 
             s = Spectrum(83.0604, 8, 110.0713, 20, 138.0660, 30, 138.0668, 15, 195.0877, 100);
             s.SortMode = PeakSortType.AbundDecreaseSorted;
             Assert.AreEqual(110.0713, s.Mass[s.FindNearestPeak(100)]);
             s.MergeSimilarMasses();
             Assert.AreEqual(4, s.Count);
+            s = Spectrum(100, 1, 100, 2, 100, 3, 200, 4);
+            s.SortMode = PeakSortType.MZSorted;
+            Assert.AreEqual(200.0, s.Mass[s.FindNearestPeak(160)]);
 
             var shifted = Spectrum(100.02, 10, 150.02, 20);
             var reference = Spectrum(100, 10, 150, 20);

@@ -1209,11 +1209,11 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 						int middle = (low+high)/2;
 						double d = Mass[middle];
 						double distance = Math.Abs(d - mz);
-						if (distance < distanceLow && d <= mz) {
+						if (distance <= distanceLow && d <= mz) {
 							distanceLow = distance;
 							low = middle;
 						}
-						else if (distance < distanceHigh && d >= mz) {
+						else if (distance <= distanceHigh && d >= mz) {
 							distanceHigh = distance;
 							high = middle;
 						}

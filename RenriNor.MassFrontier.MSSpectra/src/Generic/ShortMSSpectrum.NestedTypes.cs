@@ -28,8 +28,9 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
 						throw new Exception("Precursor was not defined");
 					}
 				}
-				// Precursor must satisfy 0 < XMin <= XPos <= XMax; without checkPrecursor only the
-				// XPos > 0 test is dropped.
+				// Without checkPrecursor a missing precursor passes. A present one must satisfy
+				// 0 < XMin <= XPos <= XMax; without checkPrecursor only the XPos > 0 test is dropped.
+				if (!Precursor.HasValue) return true;
 				if ((!checkPrecursor || Precursor.Value.XPos > 0.0) &&
 					(Precursor.Value.XMax > 0.0) &&
 					(Precursor.Value.XMin > 0.0) &&

@@ -219,8 +219,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             {
                 if (sv == ShortSpecInfo.Version_4_0 && sv.Revision == 0) LoadFromStream4_0_0(reader);
                 else if (sv == ShortSpecInfo.Version_4_0 && sv.Revision == 2) LoadFromStream3_2_0(reader);
-                else if (sv == ShortSpecInfo.Version_3_0 && sv.Revision == 0) LoadFromStream2_0_0(reader);
                 else if (sv == ShortSpecInfo.Version_3_0 && sv.Revision == 0) LoadFromStream3_0_0(reader);
+                else if (sv == ShortSpecInfo.Version_3_0 && sv.Revision == 0) LoadFromStream2_0_0(reader);
                 else if (sv == ShortSpecInfo.Version_3_0 && sv.Revision == 1) LoadFromStream3_1_0(reader);
                 else throw new InvalidOperationException("Unsupported data version: " + sv.ToString());
             }
@@ -241,8 +241,8 @@ namespace RenriNor.MassFrontier.MSSpectra.Generic
             else if (sver == Version.CompatibilityKey)
             {
                 if (sv == ShortSpecInfo.Version_4_0 && sv.Revision == 2) LoadFromStream3_2_0(reader);
-                else if (sv == ShortSpecInfo.Version_3_0 && sv.Revision == 0) LoadFromStream2_0_0(reader);
                 else if (sv == ShortSpecInfo.Version_3_0 && sv.Revision == 0) LoadFromStream3_0_0(reader);
+                else if (sv == ShortSpecInfo.Version_3_0 && sv.Revision == 0) LoadFromStream2_0_0(reader);
                 else if (sv == ShortSpecInfo.Version_3_0 && sv.Revision == 1) LoadFromStream3_1_0(reader);
                 else throw new InvalidOperationException("Unsupported data version: " + sv.ToString());
             }
