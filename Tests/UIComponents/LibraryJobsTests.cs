@@ -71,6 +71,23 @@ namespace LibraryManager.Tests.UIComponents
             HmaDatabaseRecord caffeine = db.GetAllRecords(library, 10, 0).Single(r => r.Compound == "Caffeine");
             Assert.AreEqual("C8H10N4O2", caffeine.Formula);
             CollectionAssert.AreEqual(new[] { 110.0713, 138.0662, 195.0877 }, caffeine.SpectrumData[0].blobMass);
+
+            // On a decimal-comma system, and with a peak block that ends before its count.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                File.WriteAllText(mspFile, "NAME: Short\nPRECURSORMZ: 101.5\nNum Peaks: 3\n100.5 10\n\nNAME: After\nNum Peaks: 1\n50.25 5\n\n");
+                Assert.IsTrue(import.ImportFile(new LibrarySearchDB(library), mspFile, ref existing));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            HmaDatabaseRecord shortEntry = db.GetAllRecords(library, 10, 0).Single(r => r.Compound == "Short");
+            CollectionAssert.AreEqual(new[] { 100.5 }, shortEntry.SpectrumData[0].blobMass);
+            Assert.AreEqual(101.5, shortEntry.SpectrumData[0].Precusormass);
+            Assert.AreEqual(5, db.GetCompoundCount(library));
         }
 
         [TestMethod]
@@ -78,12 +95,13 @@ namespace LibraryManager.Tests.UIComponents
         {
             string library = Path.Combine(folder, "massbank.db");
             string record = Path.Combine(folder, "record.txt");
-            File.WriteAllText(record, "ACCESSION: XX000001\nCH$NAME: Caffeine\nCH$FORMULA: C8H10N4O2\nPK$NUM_PEAK: 2\nPK$PEAK: m/z int. rel.int.\n  138.0662 10000 999\n  195.0877 2000 199\n//\n");
+            File.WriteAllText(record, "ACCESSION: XX000001\nCH$NAME: PC 16:0/18:1\nCH$FORMULA: C42H82NO8P\nPK$NUM_PEAK: 2\nPK$PEAK: m/z int. rel.int.\n  138.0662 10000 999\n  195.0877 2000 199\n//\n");
             int existing = 0;
             Assert.IsTrue(new ImportExport().ImportFile(new LibrarySearchDB(library), record, ref existing));
-            HmaDatabaseRecord caffeine = new LibrarySearchDB(library).GetAllRecords(library, 10, 0).Single();
-            Assert.AreEqual("C8H10N4O2", caffeine.Formula);
-            CollectionAssert.AreEqual(new[] { 138.0662, 195.0877 }, caffeine.SpectrumData[0].blobMass);
+            HmaDatabaseRecord lipid = new LibrarySearchDB(library).GetAllRecords(library, 10, 0).Single();
+            Assert.AreEqual("PC 16:0/18:1", lipid.Compound);
+            Assert.AreEqual("C42H82NO8P", lipid.Formula);
+            CollectionAssert.AreEqual(new[] { 138.0662, 195.0877 }, lipid.SpectrumData[0].blobMass);
 
             File.WriteAllText(record, "ACCESSION: XX000002\nCH$NAME: Empty\n//\n");
             ImportExport import = new ImportExport();
@@ -194,6 +212,8 @@ namespace LibraryManager.Tests.UIComponents
             CollectionAssert.AreEqual(new[] { 110.0713, 138.0662, 195.0877 }, caffeine.SpectrumData[0].blobMass);
             Assert.AreEqual("Cn1cnc2c1c(=O)n(C)c(=O)n2C", caffeine.SmilesDescription);
             Assert.AreEqual("35", caffeine.SpectrumData[0].CollisionEnergy);
+            StringAssert.Contains(File.ReadAllText(psiFile), "MS:1000129|Negative scan");
+            Assert.AreEqual("-", new LibrarySearchDB(copy).GetAllRecords(copy, 10, 0).Single(r => r.Compound == "Glucose").SpectrumData[0].Polarity);
         }
 
         [TestMethod]

@@ -17,6 +17,8 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
         private const string QueryIdString = "queryId";
         private const string ResultsString = "results";
         private const string StatusString = "status";
+        private const int StatusPollDelay = 1000;
+        private const int MaxStatusPolls = 60;
 
         private string m_getResultsUrl;
         private string m_getStatusUrl;
@@ -256,10 +258,10 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
             queryId = queryIDResponseStatus[QueryIdString].ToString();
             var statusUrl = string.Format(m_getStatusUrl, queryId);
 
-            // Polls with no delay until a finished status arrives. A failed or unsuccessful status
-            // reply just repeats the request, so the loop only ends on a status in the finished
-            // set.
-            while (true)
+            // Polls once a second until a finished status arrives. A failed or unsuccessful status
+            // reply repeats the request; after MaxStatusPolls requests the results are asked for
+            // as they stand.
+            for (int poll = 0; poll < MaxStatusPolls; poll++)
             {
                 var statusResponseMessage = client.GetAsync(statusUrl).Result;
                 if (statusResponseMessage != null)
@@ -275,6 +277,7 @@ namespace BrimerelValvovia.UIComponents.ChemSpider
                         }
                     }
                 }
+                System.Threading.Thread.Sleep(StatusPollDelay);
             }
 
             m_getResultsUrl = BaseAddress + "filter/{0}/results";

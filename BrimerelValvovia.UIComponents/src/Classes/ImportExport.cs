@@ -3,6 +3,7 @@ namespace BrimerelValvovia.UIComponents.Classes
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Globalization;
     using System.IO;
     using System.Xml;
     using System.Xml.Serialization;
@@ -296,12 +297,12 @@ namespace BrimerelValvovia.UIComponents.Classes
                                     }
 
                                     sw.WriteLine("Name: {0}", record.Compound);
-                                    sw.WriteLine("PrecursorMz: {0:F5}", entry.Precusormass);
+                                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "PrecursorMz: {0:F5}", entry.Precusormass));
                                     sw.WriteLine("Precursor_type: {0}", entry.PrecursorIonType);
                                     sw.WriteLine("Collision_energy: {0}", entry.CollisionEnergy);
                                     sw.WriteLine("Ionization: {0}", entry.IonizationMode);
                                     sw.WriteLine("IonMode: {0}", polarity);
-                                    sw.WriteLine("RetentionTime: {0:F5}", entry.RT);
+                                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "RetentionTime: {0:F5}", entry.RT));
                                     sw.WriteLine("InChiKey: {0}", record.InChiKey);
                                     sw.WriteLine("Formula: {0}", record.Formula);
                                     sw.WriteLine("CASNo: {0}", record.CasId);
@@ -312,7 +313,7 @@ namespace BrimerelValvovia.UIComponents.Classes
 
                                     for (int i = 0; i < entry.blobMass.Length; i++)
                                     {
-                                        sw.WriteLine("{0:F4} {1:F2}", entry.blobMass[i], entry.blobIntensity[i]);
+                                        sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:F4} {1:F2}", entry.blobMass[i], entry.blobIntensity[i]));
                                     }
 
                                     sw.WriteLine(string.Empty);
@@ -363,14 +364,14 @@ namespace BrimerelValvovia.UIComponents.Classes
                                 {
                                     sw.WriteLine("MS:1003061|Spectrum name = {0}", record.Compound);
                                     sw.WriteLine("MS:1003062|Spectrum index = {0}", entry.Scannumber);
-                                    sw.WriteLine("MS:1000894|Retention time = {0:F5}", entry.RT);
+                                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "MS:1000894|Retention time = {0:F5}", entry.RT));
                                     sw.WriteLine("MS:1000864|Chemical formula = {0}", record.Formula);
                                     sw.WriteLine("MS:1002894|InChiKey = {0}", record.InChiKey);
                                     sw.WriteLine("MS:1009100|CASNo = {0}", record.CasId);
                                     sw.WriteLine("MS:1000868|Smiles formula = {0}", record.SmilesDescription);
                                     sw.WriteLine("MS:1009101|CompoundClass = {0}", record.CompoundClass);
                                     sw.WriteLine("PEFF:0001033|Comment = {0}", string.Empty);
-                                    sw.WriteLine("MS:1000744|Selected ion m/z = {0:F5}", entry.Precusormass);
+                                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "MS:1000744|Selected ion m/z = {0:F5}", entry.Precusormass));
                                     sw.WriteLine("MS:1000045|Collision energy = {0}", entry.CollisionEnergy);
                                     // The charge is always written as 1. The importer ignores this
                                     // line.
@@ -401,7 +402,7 @@ namespace BrimerelValvovia.UIComponents.Classes
 
                                     if (entry.Polarity == "negative" || entry.Polarity == "n" || entry.Polarity == "-")
                                     {
-                                        sw.WriteLine("MS:1000130|Negative scan");
+                                        sw.WriteLine("MS:1000129|Negative scan");
                                     }
 
                                     if (entry.Polarity == "positive" || entry.Polarity == "p" || entry.Polarity == "+")
@@ -412,7 +413,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                                     sw.WriteLine("MS:1003059|number of peaks = {0}", entry.blobMass.Length);
                                     for (int i = 0; i < entry.blobMass.Length; i++)
                                     {
-                                        sw.WriteLine("{0:F4} {1:F2}", entry.blobMass[i], entry.blobIntensity[i]);
+                                        sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:F4} {1:F2}", entry.blobMass[i], entry.blobIntensity[i]));
                                     }
 
                                     sw.WriteLine(string.Empty);
@@ -642,7 +643,8 @@ namespace BrimerelValvovia.UIComponents.Classes
                         }
                         else if (line.StartsWith("CH$NAME:", StringComparison.OrdinalIgnoreCase))
                         {
-                            string[] list = line.Split(':');
+                            // Names such as lipids hold colons, so only the key's colon splits.
+                            string[] list = line.Split(new[] { ':' }, 2);
                             // Only the first CH$NAME line sets the compound. Later synonym lines
                             // are ignored.
                             if (entryCompoundName == 0)
@@ -843,7 +845,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                                 foreach (string var in variables)
                                 {
                                     double value;
-                                    if (double.TryParse(var, out value))
+                                    if (double.TryParse(var, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                     {
                                         if (LibrarySearchDB.Version < 4)
                                         {
@@ -881,7 +883,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                                 foreach (string var in variables)
                                 {
                                     double value;
-                                    if (double.TryParse(var, out value))
+                                    if (double.TryParse(var, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                     {
                                         record.SpectrumData[0].Precusormass = value;
                                     }
@@ -904,7 +906,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                                 foreach (string var in variables)
                                 {
                                     double value;
-                                    if (double.TryParse(var, out value))
+                                    if (double.TryParse(var, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                     {
                                         // The last numeric token is used, and negative retention
                                         // times are clamped to 0.
@@ -937,8 +939,8 @@ namespace BrimerelValvovia.UIComponents.Classes
                                 // first, so indented peak lines keep mass in the first field.
                                 string[] decomposedLine = line.Split(' ');
 
-                                masses[loop] = Convert.ToDouble(decomposedLine[0]);
-                                intensities[loop] = Convert.ToDouble(decomposedLine[1]);
+                                masses[loop] = Convert.ToDouble(decomposedLine[0], CultureInfo.InvariantCulture);
+                                intensities[loop] = Convert.ToDouble(decomposedLine[1], CultureInfo.InvariantCulture);
                             }
 
                             if (LibrarySearchDB.Version < 4)
@@ -1154,7 +1156,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                             if (record != null)
                             {
                                 double result;
-                                if (double.TryParse(list[list.Length - 1].Trim(), out result))
+                                if (double.TryParse(list[list.Length - 1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                                 {
                                     record.SpectrumData[0].Precusormass = result;
                                 }
@@ -1182,7 +1184,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                             if (record != null)
                             {
                                 double result;
-                                if (double.TryParse(list[list.Length - 1].Trim(), out result))
+                                if (double.TryParse(list[list.Length - 1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                                 {
                                     record.SpectrumData[0].RT = Math.Max(result, 0);
                                 }
@@ -1200,7 +1202,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                                 foreach (string var in variables)
                                 {
                                     double value;
-                                    if (double.TryParse(var, out value))
+                                    if (double.TryParse(var, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                     {
                                         record.SpectrumData[0].CollisionEnergy = var;
                                         success = true;
@@ -1239,7 +1241,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                                 // x" it yields "181.0707 " and double.TryParse accepts the
                                 // trailing whitespace. If the text does not parse, the precursor
                                 // set from PRECURSORMZ is kept.
-                                if (double.TryParse(line.Substring(ind, ind2 - ind + 1), out precursor))
+                                if (double.TryParse(line.Substring(ind, ind2 - ind + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out precursor))
                                 {
                                     record.SpectrumData[0].Precusormass = precursor;
                                     if (targetCE > 0)
@@ -1262,8 +1264,6 @@ namespace BrimerelValvovia.UIComponents.Classes
                             numberOfpeaks = Convert.ToInt32(variables[variables.Length - 1].Trim());
 
                             List<PeakInfo> tempPeaksList = new List<PeakInfo>();
-                            double[] masses = new double[numberOfpeaks];
-                            double[] intensities = new double[numberOfpeaks];
                             for (int loop = 0; loop < numberOfpeaks; loop++)
                             {
                                 line = sr.ReadLine();
@@ -1284,8 +1284,8 @@ namespace BrimerelValvovia.UIComponents.Classes
                                     {
                                         tempPeaksList.Add(new PeakInfo
                                         {
-                                            Mass = Convert.ToDouble(variables[0]),
-                                            Intensity = Convert.ToDouble(variables[1])
+                                            Mass = Convert.ToDouble(variables[0], CultureInfo.InvariantCulture),
+                                            Intensity = Convert.ToDouble(variables[1], CultureInfo.InvariantCulture)
                                         });
                                     }
                                 }
@@ -1296,22 +1296,23 @@ namespace BrimerelValvovia.UIComponents.Classes
                                     {
                                         tempPeaksList.Add(new PeakInfo
                                         {
-                                            Mass = Convert.ToDouble(variables[0]),
-                                            Intensity = Convert.ToDouble(variables[1])
+                                            Mass = Convert.ToDouble(variables[0], CultureInfo.InvariantCulture),
+                                            Intensity = Convert.ToDouble(variables[1], CultureInfo.InvariantCulture)
                                         });
                                     }
                                 }
                             }
+                            // The entry keeps the peaks that were read, which is fewer than declared
+                            // when a blank line ends the block early.
+                            numberOfpeaks = tempPeaksList.Count;
+                            double[] masses = new double[numberOfpeaks];
+                            double[] intensities = new double[numberOfpeaks];
                             if (LibrarySearchDB.Version < 4)
                             {
                                 // Sorting happens only when the first two peaks are in descending
                                 // order. Any other disorder is kept as read. The sort uses
                                 // PeakInfo's default ordering.
                                 if (numberOfpeaks > 1 && tempPeaksList[0].Mass > tempPeaksList[1].Mass) tempPeaksList.Sort();
-                                // This copy reads numberOfpeaks items from tempPeaksList. Every
-                                // declared peak line must therefore have produced a peak.
-                                // Otherwise the index goes past the list, and the exception is
-                                // reported through the catch below.
                                 for (int loop = 0; loop < numberOfpeaks; loop++)
                                 {
                                     masses[loop] = tempPeaksList[loop].Mass;
@@ -1521,7 +1522,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                             if (record != null)
                             {
                                 double result;
-                                if (double.TryParse(list[list.Length - 1].Trim(), out result))
+                                if (double.TryParse(list[list.Length - 1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                                 {
                                     record.SpectrumData[0].RT = Math.Max(result, 0);
                                 }
@@ -1545,7 +1546,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                             if (record != null)
                             {
                                 double result;
-                                if (double.TryParse(list[list.Length - 1].Trim(), out result))
+                                if (double.TryParse(list[list.Length - 1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                                 {
                                     // The value is stored as the trimmed text after "=", and
                                     // only when that text parses as a number.
@@ -1559,7 +1560,7 @@ namespace BrimerelValvovia.UIComponents.Classes
                             if (record != null)
                             {
                                 double result;
-                                if (double.TryParse(list[list.Length - 1].Trim(), out result))
+                                if (double.TryParse(list[list.Length - 1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                                 {
                                     // Negative m/z values are clamped to 0.
                                     record.SpectrumData[0].Precusormass = Math.Max(result, 0);
@@ -1575,7 +1576,9 @@ namespace BrimerelValvovia.UIComponents.Classes
                             // dereferenced here without a null check.
                             record.SpectrumData[0].Polarity = "+";
                         }
-                        else if (line.StartsWith("MS:1000130|Negative scan", StringComparison.OrdinalIgnoreCase))
+                        // Files written before the accession was corrected hold MS:1000130 for
+                        // negative scans as well.
+                        else if (line.StartsWith("MS:1000129|Negative scan", StringComparison.OrdinalIgnoreCase) || line.StartsWith("MS:1000130|Negative scan", StringComparison.OrdinalIgnoreCase))
                         {
                             record.SpectrumData[0].Polarity = "-";
                         }
@@ -1586,8 +1589,6 @@ namespace BrimerelValvovia.UIComponents.Classes
                             int numberOfpeaks = Convert.ToInt32(list[list.Length - 1].Trim());
 
                             List<PeakInfo> tempPeaksList = new List<PeakInfo>();
-                            double[] masses = new double[numberOfpeaks];
-                            double[] intensities = new double[numberOfpeaks];
                             for (int loop = 0; loop < numberOfpeaks; loop++)
                             {
                                 line = sr.ReadLine();
@@ -1599,11 +1600,14 @@ namespace BrimerelValvovia.UIComponents.Classes
                                 {
                                     tempPeaksList.Add(new PeakInfo
                                     {
-                                        Mass = Convert.ToDouble(list[0]),
-                                        Intensity = Convert.ToDouble(list[1])
+                                        Mass = Convert.ToDouble(list[0], CultureInfo.InvariantCulture),
+                                        Intensity = Convert.ToDouble(list[1], CultureInfo.InvariantCulture)
                                     });
                                 }
                             }
+                            numberOfpeaks = tempPeaksList.Count;
+                            double[] masses = new double[numberOfpeaks];
+                            double[] intensities = new double[numberOfpeaks];
                             if (LibrarySearchDB.Version < 4)
                             {
                                 // Same partial ordering rule as the MSP import: the list is sorted

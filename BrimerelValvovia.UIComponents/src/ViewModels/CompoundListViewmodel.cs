@@ -851,8 +851,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
                         var elements = curateSpectrum.GetElementsFromFormula(compoundInformation.Formula, adduct );
                         // If the formula and adduct give no elements, recalibration is impossible.
-                        // The cleaned spectrum is stored as is and the method returns, which also
-                        // skips any later scans for this compound.
+                        // The cleaned spectrum is stored as is and the next scan follows.
                         if (elements == null || elements.Count == 0)
                         {
                             if (!string.IsNullOrEmpty(curationType))
@@ -861,7 +860,7 @@ namespace BrimerelValvovia.UIComponents.ViewModels
 
                             this.CreateRecordForScan(averagedScan, false, compoundInformation, curationType, rawData);
                             rawData.CloseFile();
-                            return;
+                            continue;
                         }
 
                         var massAnalyzerType = rawData.GetMassAnalyzerType(averagedScan.ScanStatistics.ScanNumber);

@@ -230,10 +230,10 @@ namespace BrimerelValvovia.UIComponents.ViewModels
         {
             try
             {
-                isConfirmed = true;
                 LibraryPassword1 = dbPassword.PasswordTxt.Password;
                 LibraryPassword2 = dbConfirmPassword.PasswordTxt.Password;
-                if (!ValidatePassword())
+                isConfirmed = ValidatePassword();
+                if (!isConfirmed)
                 {
                     CloseTrigger = false;
                     return;
